@@ -1,0 +1,10 @@
+namespace Obberio.FileReplication
+{
+	public enum FileReplicatorStatus
+	{
+		Idle,
+		Syncing,
+		Disconnected,
+		Error
+	}
+}

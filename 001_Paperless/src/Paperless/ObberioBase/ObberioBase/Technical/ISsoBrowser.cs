@@ -1,0 +1,9 @@
+using Duende.IdentityModel.OidcClient.Browser;
+
+namespace Obberio.Sso
+{
+    public interface ISsoBrowser : IBrowser
+    {
+        string RedirectUri { get; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace Peak.Tools.Logger.IO
+{
+    internal interface IPathWrapper
+    {
+        string? GetDirectoryName(string path);
+    }
+}

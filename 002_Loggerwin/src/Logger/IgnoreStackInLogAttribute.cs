@@ -1,0 +1,9 @@
+using System;
+
+namespace Peak.Tools.Logger
+{
+    [AttributeUsage(AttributeTargets.Method | AttributeTargets.Constructor)]
+    public class IgnoreStackInLogAttribute : Attribute
+    {
+    }
+}

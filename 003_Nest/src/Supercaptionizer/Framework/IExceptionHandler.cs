@@ -1,0 +1,8 @@
+using System;
+
+namespace Obberio.Nest;
+
+public interface IExceptionHandler
+{
+    bool Handle(Exception exception);
+}

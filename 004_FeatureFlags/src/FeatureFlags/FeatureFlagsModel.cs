@@ -1,0 +1,6 @@
+namespace FeatureFlags;
+
+public static class FeatureFlagsModelVersions
+{
+    public const int FeatureFlagsContainerModelVersion = 1;
+}

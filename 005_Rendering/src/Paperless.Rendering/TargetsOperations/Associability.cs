@@ -1,0 +1,7 @@
+namespace Obberio.Rendering.TargetsOperations;
+
+public enum Associability
+{
+	Left,
+	Right
+}

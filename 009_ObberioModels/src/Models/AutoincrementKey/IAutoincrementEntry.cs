@@ -1,0 +1,11 @@
+namespace Obberio.Models.AutoincrementKey
+{
+    public interface IAutoincrementEntry
+    {
+        string ValueAsString { get; }
+
+        string Format { get; set; }
+
+        string GenerateNextValue();
+    }
+}

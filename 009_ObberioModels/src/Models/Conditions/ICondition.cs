@@ -1,0 +1,17 @@
+using Newtonsoft.Json;
+using System.Collections.Generic;
+
+using Validator;
+
+namespace Obberio.Models.Conditions
+{
+    public interface ICondition
+    {
+        string ExecuteOn { get; set; }
+
+        [JsonIgnore]
+        IEnumerable<string> DependentIds { get; }
+
+        bool TryExecute(IValueGetter valueGetter, string id, bool isRequirement, out bool value);
+    }
+}

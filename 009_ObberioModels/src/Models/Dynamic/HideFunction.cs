@@ -1,0 +1,9 @@
+namespace Obberio.Models.Dynamic
+{
+    public enum HideFunction
+    {
+        Hide,
+        Unhide,
+        UnhideWithHiddenModifier
+    }
+}

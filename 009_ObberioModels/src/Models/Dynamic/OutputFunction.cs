@@ -1,0 +1,8 @@
+namespace Obberio.Models.Dynamic
+{
+    public enum OutputFunction
+    {
+        None,
+        Now
+    }
+}

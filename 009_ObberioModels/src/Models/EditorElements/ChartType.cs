@@ -1,0 +1,9 @@
+namespace Obberio.Models.EditorElements
+{
+    public enum ChartType
+    {
+        PieChart,
+        BarChart,
+        LineChart
+    }
+}

@@ -1,0 +1,9 @@
+namespace Obberio.Models.EditorElements
+{
+    public interface IArithmeticEditor
+    {
+        string Arithmetic { get; set; }
+        bool IgnoreNA { get; set; }
+
+    }
+}

@@ -1,0 +1,7 @@
+namespace Obberio.Models.EditorElements
+{
+    public interface IValidityEditor
+    {
+        string Validation { get; set; }
+    }
+}

@@ -1,0 +1,8 @@
+namespace Obberio.Models.EditorElements
+{
+    public enum SignatureType
+    {
+        CurrentUser, 
+        Handwritten
+    }
+}

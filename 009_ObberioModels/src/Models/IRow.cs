@@ -1,0 +1,9 @@
+using System;
+
+namespace Obberio.Models
+{
+    public interface IRow
+    {
+        Guid Id { get; set; }
+    }
+}

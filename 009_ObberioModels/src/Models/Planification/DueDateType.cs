@@ -1,0 +1,11 @@
+namespace Obberio.Models.Planification
+{
+    public enum DueDateType
+    {
+        Duration = 0,
+        EndDate,
+        EndOfDay,
+        EndOfWeek,
+        EndOfMonth,
+    }
+}

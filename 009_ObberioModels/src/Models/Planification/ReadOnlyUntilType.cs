@@ -1,0 +1,12 @@
+namespace Obberio.Models.Planification
+{
+    public enum ReadOnlyUntilType
+    {
+        AtStart = 0,
+        AtMidnight,
+        HourBefore,
+        DayBefore,
+        WeekBefore,
+        Custom
+    }
+}

@@ -1,0 +1,12 @@
+namespace Obberio.Models.Planification
+{
+    public enum TimeUnit
+    {
+        Minute = 0,
+        Hour,
+        Day,
+        Week,
+        Month,
+        Year
+    }
+}

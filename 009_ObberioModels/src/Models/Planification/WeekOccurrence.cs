@@ -1,0 +1,11 @@
+namespace Obberio.Models.Planification
+{
+    public enum WeekOccurrence
+    {
+        First = 1,
+        Second,
+        Third,
+        Fourth,
+        Last = -1
+    }
+}

@@ -1,0 +1,8 @@
+namespace Obberio.Models.VisualElements
+{
+    public interface IVisualElement 
+    {
+        string Id { get; set; }
+        bool IsHidden { get; set; }
+    } 
+}

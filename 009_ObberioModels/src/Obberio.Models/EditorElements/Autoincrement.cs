@@ -1,0 +1,10 @@
+using Newtonsoft.Json;
+
+namespace Obberio.Models.EditorElements
+{
+  public class Autoincrement : EditorElementBase
+  {
+    [JsonProperty(Order = 2)]
+    public string AutoincrementKeyName { get; set; }
+  }
+}

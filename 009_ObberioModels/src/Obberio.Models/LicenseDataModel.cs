@@ -1,0 +1,10 @@
+using Obberio.Models.Licenses;
+
+namespace Obberio.Models
+{
+    public class LicenseAcquisitionResponse
+    {
+        public bool Licensed { get; set; }
+        public DeviceLicense CompanyLicenses { get; set; }
+    }
+}

@@ -1,0 +1,9 @@
+namespace Obberio.Models.EditorElements
+{
+    public class Check : EditorElementBase
+    {
+        public Check()
+        {
+        }
+    }
+}

@@ -1,0 +1,16 @@
+using Newtonsoft.Json;
+
+namespace Obberio.Models.EditorElements
+{
+    public class Time : EditorElementBase, IArithmeticEditor
+    {
+        [JsonProperty(Order = 2)]
+        public bool ShowNA { get; set; }
+
+        [JsonProperty(Order = 3)]
+        public string Arithmetic { get; set; }
+
+        [JsonProperty(Order = 5)]
+        public bool IgnoreNA { get; set; }
+    }
+}

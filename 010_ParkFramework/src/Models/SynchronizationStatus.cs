@@ -1,0 +1,12 @@
+namespace ParkFramework.Models
+{
+    public enum SynchronizationStatus : short
+    {
+        Stopped,
+        Idle,
+        Active,
+        Offline,
+        Failed,
+        Dispose
+    }
+}

@@ -1,0 +1,10 @@
+using System.Threading.Tasks;
+
+namespace ParkFramework
+{
+    internal interface IInternalParkDB : IParkDB
+    {
+        void Delete();
+        Task UnloadAsync();
+    }
+}

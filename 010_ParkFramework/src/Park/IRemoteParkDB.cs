@@ -1,0 +1,11 @@
+using ParkFramework.Facades;
+using System;
+
+namespace ParkFramework
+{
+    public interface IRemoteParkDB : IParkDB
+    {
+        Uri DatabaseUri { get; }
+        IRemoteViews Views { get; }
+    }
+}

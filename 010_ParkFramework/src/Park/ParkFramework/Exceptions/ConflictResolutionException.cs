@@ -1,0 +1,11 @@
+using System;
+
+namespace ParkFramework.Exceptions
+{
+    public class ConflictResolutionException : Exception
+    {
+        public ConflictResolutionException(string message) : base(message)
+        {
+        }
+    }
+}

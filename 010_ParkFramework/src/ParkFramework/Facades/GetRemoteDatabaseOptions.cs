@@ -1,0 +1,9 @@
+namespace ParkFramework.Facades
+{
+    public enum GetRemoteDatabaseOptions
+    {
+        DontCheckIfExists,
+        CreateIfDoesntExist,
+        ThrowIfDoesntExist
+    }
+}

@@ -1,0 +1,7 @@
+namespace ParkFramework.Facades
+{
+    public interface IConflicts
+    {
+        IResolvers Resolvers { get; }
+    }
+}

@@ -1,0 +1,9 @@
+namespace ParkFramework.Facades
+{
+    public interface ISync
+    {
+        IContinuousSynchronization Continuous { get; }
+
+        IOneShotSynchronization OneShot { get; }
+    }
+}

@@ -1,0 +1,4 @@
+namespace ParkFramework.Models
+{
+    public delegate void EmitViewEntry<TReturnType>(string key, TReturnType value);
+}

@@ -1,0 +1,9 @@
+namespace ParkFramework.Models
+{
+    public enum NextAction : short
+    {
+        Terminate,
+        Retry,
+        Ignore
+    }
+}

@@ -1,0 +1,9 @@
+namespace ParkFramework.Models
+{
+    public enum ViewStatus
+    {
+        Processing,
+        Completed,
+        Error
+    }
+}

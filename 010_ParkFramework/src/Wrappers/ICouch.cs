@@ -1,0 +1,10 @@
+using System.Collections.Generic;
+
+namespace ParkFramework.Wrappers
+{
+    interface ICouch
+    {
+        ICouchDatabase CreateDatabase(string name, string folder);
+        IEnumerable<string> GetAllDatabaseNames(string databaseFolder);
+    }
+}

@@ -1,0 +1,9 @@
+namespace PilgrimFramework
+{
+    internal class ICloudHelper : IICloudHelper
+    {
+        public void DisableICloud(string databasePath)
+        {
+        }
+    }
+}

@@ -1,0 +1,7 @@
+namespace PilgrimFramework
+{
+    internal interface IICloudHelper
+    {
+        void DisableICloud(string databasePath);
+    }
+}

@@ -1,0 +1,4 @@
+namespace PilgrimFramework.Models
+{
+    public delegate void Emit(string key, string value);
+}

@@ -1,0 +1,12 @@
+namespace PilgrimFramework.Models
+{
+    public enum ReplicationStatus
+    {
+        Stopped,
+        Idle,
+        Active,
+        Offline,
+        Failed,
+        Dispose
+    }
+}

@@ -1,0 +1,7 @@
+namespace PilgrimFramework.Models
+{
+    internal class RevisionHistoryWithJson : RevisionHistory
+    {
+        public string OlderJson { get; set; }
+    }
+}

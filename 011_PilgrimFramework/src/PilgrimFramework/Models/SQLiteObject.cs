@@ -1,0 +1,7 @@
+namespace PilgrimFramework.Models
+{
+    internal class SQLiteObject<T>
+    {
+        public T Value { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace Peak.Tools.CloudFileStorage.Azure
+{
+    public interface IAzureSettingsGetter
+    {
+        AzureSettings GetAzureSettings();
+    }
+}

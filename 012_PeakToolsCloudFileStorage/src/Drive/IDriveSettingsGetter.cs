@@ -1,0 +1,9 @@
+using Peak.Tools.CloudFileStorage.Drive;
+
+namespace Peak.Tools.CloudFileStorage.Drive
+{
+    public interface IDriveSettingsGetter
+    {
+        DriveSettings GetDriveSettings();
+    }
+}

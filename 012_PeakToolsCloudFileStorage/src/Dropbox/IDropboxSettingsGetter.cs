@@ -1,0 +1,7 @@
+namespace Peak.Tools.CloudFileStorage.Dropbox
+{
+    public interface IDropboxSettingsGetter
+    {
+        DropboxSettings GetDropboxSettings();
+    }
+}

@@ -1,0 +1,28 @@
+using System;
+using System.Windows;
+using System.Windows.Controls;
+
+using Peak.Tools;
+namespace UIUtilities;
+public class LeftAndRightBigButtonsController : StackPanel
+{
+    public LeftAndRightBigButtonsController(BigButton.BigButtonOption leftButtonOption, BigButton.BigButtonOption rightButtonOption)
+    {
+        Orientation = Orientation.Horizontal;
+
+        LeftButton = new BigButton(leftButtonOption.Caption, leftButtonOption.Icon, leftButtonOption.BackgroundColor);
+        LeftButton.Tapped += () => LeftTapped.Execute();
+        LeftButton.Margin = new Thickness(0, 0, 50, 0);
+        Children.Add(LeftButton);
+
+        RightButton = new BigButton(rightButtonOption.Caption, rightButtonOption.Icon, rightButtonOption.BackgroundColor);
+        RightButton.Tapped += () => RightTapped.Execute();
+        Children.Add(RightButton);
+    }
+    public event Action LeftTapped;
+    public event Action RightTapped;
+
+
+    private BigButton LeftButton { get; set; }
+    private BigButton RightButton { get; set; }
+}

@@ -1,0 +1,7 @@
+namespace UIUtilities.Editors
+{
+	public interface IMediaData
+	{
+		public string? ErrorMessage { get; set; }
+	}
+}

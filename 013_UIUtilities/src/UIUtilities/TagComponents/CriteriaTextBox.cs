@@ -1,0 +1,15 @@
+using System.Windows.Media;
+using UIUtilities.TagComponents.Models;
+
+namespace UIUtilities.TagComponents
+{
+    public class CriteriaTextBox : CriteriaView
+    {
+        public CriteriaTextBox() : base(CriteriaType.TextBox)
+        {
+            // CriteriaView's style
+            Background = Brushes.Transparent;
+            BorderThickness = new System.Windows.Thickness(0);
+        }
+    }
+}

@@ -1,0 +1,8 @@
+using StateEditorCell = UIUtilities.Editors.StateEditorRound;
+
+namespace UIUtilities.Editors
+{
+    public class ValidityEditor : StateEditorCell
+    {
+    }
+}

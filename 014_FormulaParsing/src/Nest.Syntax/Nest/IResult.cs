@@ -1,0 +1,10 @@
+using System.Collections.Generic;
+
+namespace Obberio.Nest
+{
+    public interface IResult<out T>
+    {
+        T Value { get; }
+        IEnumerable<string> Leftover { get; }
+    }
+}
