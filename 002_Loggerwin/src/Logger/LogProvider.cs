@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Timers;
+using Timer = System.Timers.Timer;
 using Peak.Tools.Logger.Models;
 using Peak.Tools.Logger.Outputs;
 

@@ -74,6 +74,11 @@ namespace Peak.Tools.Logger.Outputs
                 Outputs.Add(Factory.CreateOutput(Options, OutputSources.File, Enumerable.Empty<IOutputLogger>()));
             }
 
+            if (Options.OutputSources.HasFlag(OutputSources.Diagnostic))
+            {
+                Outputs.Add(Factory.CreateOutput(Options, OutputSources.Diagnostic, Enumerable.Empty<IOutputLogger>()));
+            }
+
             Outputs.AddRange(Options.CustomOutputLoggers);
         }
 

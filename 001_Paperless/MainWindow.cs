@@ -1,0 +1,15 @@
+using System.Windows;
+
+namespace Obberio
+{
+    public class MainWindow : Window
+    {
+        public MainWindow()
+        {
+            Title = "Paperless";
+            Width = 1280;
+            Height = 800;
+            WindowStartupLocation = WindowStartupLocation.CenterScreen;
+        }
+    }
+}
