@@ -2,13 +2,16 @@ using System.Windows;
 
 namespace Obberio
 {
-    public class App : Application
+    public partial class App : Application
     {
         [STAThread]
         public static void Main()
         {
             var app = new App();
+            app.OnStarting();
             app.Run(new MainWindow());
         }
+
+        partial void OnStarting();
     }
 }

@@ -2,7 +2,7 @@ using System.Windows;
 
 namespace Obberio
 {
-    public class MainWindow : Window
+    public partial class MainWindow : Window
     {
         public MainWindow()
         {
@@ -10,6 +10,10 @@ namespace Obberio
             Width = 1280;
             Height = 800;
             WindowStartupLocation = WindowStartupLocation.CenterScreen;
+
+            InitSession();
         }
+
+        partial void InitSession();
     }
 }

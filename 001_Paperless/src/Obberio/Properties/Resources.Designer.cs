@@ -641,6 +641,15 @@ namespace Obberio.Properties {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to on.
+        /// </summary>
+        internal static string Date {
+            get {
+                return ResourceManager.GetString("Date", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to MMMM d.
         /// </summary>
         internal static string DateFormatDayAndFullMonth {

@@ -115,6 +115,11 @@ namespace Obberio.Workspace.Nest
             //Intentionally left blank
         }
 
+        protected override void RemoteSendSyncStatus(bool isTransparent, Action callback)
+        {
+            callback.Execute();
+        }
+
         protected override void NavigateToCompleted()
         {
             base.NavigateToCompleted();

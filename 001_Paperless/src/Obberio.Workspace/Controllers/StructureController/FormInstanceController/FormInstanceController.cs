@@ -64,7 +64,7 @@ namespace Obberio.Workspace
             {
                 NoExistingFormLabel = new TextBlock();
                 NoExistingFormLabel.Foreground = Brushes.Black;
-                NoExistingFormLabel.Text = Resources.NoExistingDocuments;
+                NoExistingFormLabel.Text = Properties.Resources.NoExistingDocuments;
                 NoExistingFormLabel.TextAlignment = TextAlignment.Center;
                 this.AddChild(NoExistingFormLabel, row: 1);
             }
@@ -118,7 +118,7 @@ namespace Obberio.Workspace
                 SearchListController.SetTopViewVisibility(allowCreateForms);
                 if (allowCreateForms)
                 {
-                    AddText.Text = string.Format(Resources.CreateNew, ApplicationProvider.Instance.CurrentWorkspaceManager.GetTranslatedName(Model.Name, Model.FormNameTranslations));
+                    AddText.Text = string.Format(Properties.Resources.CreateNew, ApplicationProvider.Instance.CurrentWorkspaceManager.GetTranslatedName(Model.Name, Model.FormNameTranslations));
                 }
             }
             

@@ -75,19 +75,19 @@ namespace Obberio.Workspace
         public SelectableDaysOfWeekView()
         {
             DayButtons = new List<DayButton>();
-            var sundayButton = new DayButton(DayOfWeek.Sunday, Resources.AbbreviatedSunday);
+            var sundayButton = new DayButton(DayOfWeek.Sunday, Properties.Resources.AbbreviatedSunday);
             DayButtons.Add(sundayButton);
-            var mondayButton = new DayButton(DayOfWeek.Monday, Resources.AbbreviatedMonday);
+            var mondayButton = new DayButton(DayOfWeek.Monday, Properties.Resources.AbbreviatedMonday);
             DayButtons.Add(mondayButton);
-            var tuesdayButton = new DayButton(DayOfWeek.Tuesday, Resources.AbbreviatedTuesday);
+            var tuesdayButton = new DayButton(DayOfWeek.Tuesday, Properties.Resources.AbbreviatedTuesday);
             DayButtons.Add(tuesdayButton);
-            var wednesdayButton = new DayButton(DayOfWeek.Wednesday, Resources.AbbreviatedWednesday);
+            var wednesdayButton = new DayButton(DayOfWeek.Wednesday, Properties.Resources.AbbreviatedWednesday);
             DayButtons.Add(wednesdayButton);
-            var thursdayButton = new DayButton(DayOfWeek.Thursday, Resources.AbbreviatedThursday);
+            var thursdayButton = new DayButton(DayOfWeek.Thursday, Properties.Resources.AbbreviatedThursday);
             DayButtons.Add(thursdayButton);
-            var fridayButton = new DayButton(DayOfWeek.Friday, Resources.AbbreviatedFriday);
+            var fridayButton = new DayButton(DayOfWeek.Friday, Properties.Resources.AbbreviatedFriday);
             DayButtons.Add(fridayButton);
-            var saturdayButton = new DayButton(DayOfWeek.Saturday, Resources.AbbreviatedSaturday);
+            var saturdayButton = new DayButton(DayOfWeek.Saturday, Properties.Resources.AbbreviatedSaturday);
             DayButtons.Add(saturdayButton);
             InitSelectableDaysOfWeekView(sundayButton, mondayButton, tuesdayButton, wednesdayButton, thursdayButton, fridayButton, saturdayButton);
             foreach (var dayButton in DayButtons)
@@ -111,7 +111,7 @@ namespace Obberio.Workspace
             this.AddChild(DaysStackPanel, row: 0, column: 0);
 
             WarningLabel = new PeakLabel();
-            WarningLabel.Content = Resources.DailyRepeatWarning;
+            WarningLabel.Content = Properties.Resources.DailyRepeatWarning;
             WarningLabel.FontSize = 12;
             WarningLabel.Foreground = Brushes.Red;
             WarningLabel.HorizontalAlignment = HorizontalAlignment.Center;

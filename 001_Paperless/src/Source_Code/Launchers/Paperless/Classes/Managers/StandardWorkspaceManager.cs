@@ -254,7 +254,7 @@ public partial class StandardWorkspaceManager : WorkspaceManager, IStandardWorks
             {
                 NewFormController = new NavigableController();
                 NewFormController.FormSelectedAndFinished += HandleFormSelectedAndFinished;
-                NewFormController.NestImportTapped += () => HandleNestImportTapped(true, true);
+                NewFormController.NestImportTapped += () => HandleNestImportTapped(true, true, false);
                 NewFormController.Height = 500;
                 NewFormModal = new Modal(NewFormController);
                 NewFormModal.AnimationScale = 1.1;
@@ -1764,7 +1764,7 @@ public partial class StandardWorkspaceManager : WorkspaceManager, IStandardWorks
             //This is a draft (unsent form) so we need to save the document as is
             formModel = draftController.LoadFormModelFromDraft();
             using (var formController = CreateFormController(FormModelLite.FromFormModel(formModel), formModel, draftController, false))
-            using (var viewManager = formController.GetFormViewManager())
+            using (var viewManager = formController.GetFormViewManager(draftController.Draft.CanDiscard))
             {
                 viewManager.AddActionDetail(ActionType.UnsentForm);
                 viewManager.Save();
