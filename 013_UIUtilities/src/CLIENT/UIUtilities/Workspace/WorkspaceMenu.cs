@@ -118,6 +118,16 @@ namespace UIUtilities.Workspace
             }
         }
 
+        public void SetMenuItemContainer(MenuComponents.MenuItemContainer menuItemContainer)
+        {
+            if (CurrentMenuItemContainer != null)
+                UnbindManagerEvents();
+
+            CurrentMenuItemContainer = menuItemContainer;
+            BindManagerEvents();
+            RefreshMenu(MenuComponents.MenuItemContainer.Position.Both);
+        }
+
         private void BindManagerEvents()
         {
             CurrentMenuItemContainer.NeedToRefreshMenuItems += RefreshMenu;
