@@ -5,7 +5,6 @@ using Peak.Tools;
 using Obberio.Models;
 using Obberio.Models.Link;
 using Obberio.Workspace.Nest;
-using SmallCard;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -53,7 +52,7 @@ namespace Obberio.Workspace.Remote
             }
             return forms;
         }
-        protected override async  Task<string> GetExternalLinkFilePathAsync(ExternalLink externalLinkCard, bool cardIsFromLocalFile)
+        protected override async  Task<string> GetExternalLinkFilePathAsync(SmallCard.ExternalLink externalLinkCard, bool cardIsFromLocalFile)
         {
             string cachePath = FolderConstants.GetExternalLinkLocalFilePath(externalLinkCard.Path);
             if (File.Exists(cachePath))
