@@ -13,7 +13,6 @@ using Peak.Tools.CloudFileStorage.Exceptions;
 using ParkFramework;
 using UIUtilities.Containers;
 using UIUtilities;
-using UIUtilities.Resources;
 using UIUtilities.Workspace;
 
 namespace Obberio.Workspace.SelectByFolder;

@@ -5,7 +5,6 @@ using System.Windows.Input;
 using System.Windows.Media;
 using Peak.Tools;
 using Obberio.Models;
-using Obberio.Workspace.Forms;
 using UIUtilities;
 using UIUtilities.Workspace;
 

@@ -13,7 +13,6 @@ using UIUtilities;
 using UIUtilities.Workspace;
 using Peak.Tools;
 using Obberio.Models;
-using UIUtilities.Workspace.Constants;
 
 namespace Obberio
 {

@@ -12,8 +12,6 @@ using ParkFramework;
 using ParkFramework.Exceptions;
 using ParkFramework.Models;
 
-using Obberio.Compatibility.StampAccess;
-using Obberio.Components.Compatibility;
 using Obberio.Models;
 using Obberio.Models.Link;
 using Obberio.Notification;
@@ -23,13 +21,10 @@ using Obberio.Synchronization;
 using Obberio.Workspace.Nest;
 using Obberio.Workspace.Remote;
 
-using Peak.CloudFileStorageFramework;
-using Peak.FeatureFlags;
 using Peak.Tools;
 
 using UIUtilities;
 using UIUtilities.Alerts;
-using UIUtilities.Animations;
 using UIUtilities.Containers;
 using UIUtilities.Workspace.MenuComponents;
 using UIUtilities.Workspace;

@@ -17,7 +17,7 @@ using Peak.Tools.Reachable;
 using Peak.Tools.Serialization;
 using Obberio.Draft;
 using Obberio.Models;
-using Obberio.Models.Data;
+using static Obberio.Models.Data;
 using Obberio.Models.Document;
 using Obberio.Notification;
 using Obberio.Properties;

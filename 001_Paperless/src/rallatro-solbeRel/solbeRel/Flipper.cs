@@ -17,7 +17,6 @@ using Peak.Tools.Logger.Models;
 using Peak.Tools.Serialization;
 using UIUtilities;
 using UIUtilities.Ai;
-using UIUtilities.Fa;
 
 namespace Obberio.Workspace
 {

@@ -1,8 +1,6 @@
-using Park;
 using Peak.Tools;
 using Obberio.Models;
 using Obberio.Models.Link;
-using Obberio.AttachedFileCache.Models;
 
 namespace Obberio.Workspace.Remote
 {

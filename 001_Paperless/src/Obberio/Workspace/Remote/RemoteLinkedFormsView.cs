@@ -1,5 +1,4 @@
 using Newtonsoft.Json;
-using Park;
 using ParkFramework;
 using Peak.Tools;
 using Obberio.Models;
@@ -14,12 +13,6 @@ using System.Net.Http.Headers;
 using Newtonsoft.Json.Serialization;
 using Duende.IdentityModel.OidcClient;
 using System.IO;
-using CloudFileStorage.Azure.Cloud.KeyVault;
-using ParkFramework.Converters;
-using Obberio.AttachedFileCache.Models;
-using CloudFileStorage;
-using ParkFramework.Extensions;
-using UIUtilities.Adorners;
 
 namespace Obberio.Workspace.Remote
 {

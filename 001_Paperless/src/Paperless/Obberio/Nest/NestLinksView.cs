@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
-using Obberio.Workspace.Forms;
 using ParkFramework;
 using Peak.Tools;
 using Peak.Tools.CloudFileStorage;

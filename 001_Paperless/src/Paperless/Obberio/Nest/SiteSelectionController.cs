@@ -6,7 +6,6 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
 using Peak.Tools;
-using Obberio.Models.User;
 using UIUtilities;
 using UIUtilities.ModalManagement;
 using UIUtilities.Workspace;

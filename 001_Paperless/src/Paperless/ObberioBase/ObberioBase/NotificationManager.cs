@@ -9,7 +9,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Threading;
 using Obberio.Models;
-using Obberio.Technical;
 using UIUtilities;
 using UIUtilities.Alerts;
 using UIUtilities.Containers;

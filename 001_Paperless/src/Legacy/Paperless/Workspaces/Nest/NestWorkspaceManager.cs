@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using Obberio.Constants;
 using Obberio.Models;
 using Obberio.Workspace.Remote;
 using Peak.Tools;

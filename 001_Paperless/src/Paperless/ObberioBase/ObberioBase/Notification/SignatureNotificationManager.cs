@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Drawing;
-using Obberio.Classes;
 using Obberio.Models;
 using UIUtilities.Alerts;
 using Obberio.Properties;
@@ -10,7 +9,6 @@ using ParkFramework;
 using ParkFramework.NoSql;
 using Obberio.Listeners;
 using Peak.Tools;
-using Obberio.Technical;
 using System;
 using UIUtilities;
 

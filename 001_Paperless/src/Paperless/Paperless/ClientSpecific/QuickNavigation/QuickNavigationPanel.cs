@@ -6,7 +6,7 @@ using UIUtilities;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
-using System.Windows.Effects;
+using System.Windows.Media.Effects;
 using System.Windows.Input;
 
 namespace Obberio.Workspace

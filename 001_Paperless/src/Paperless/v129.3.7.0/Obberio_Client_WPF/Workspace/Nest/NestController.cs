@@ -38,7 +38,6 @@ using Peak.Tools.Logger.Models;
 using Peak.Tools.Serialization;
 using UIUtilities;
 using UIUtilities.Alerts;
-using UIUtilities.BigButton;
 using UIUtilities.Editors;
 using UIUtilities.ModalManagement;
 using UIUtilities.Workspace;

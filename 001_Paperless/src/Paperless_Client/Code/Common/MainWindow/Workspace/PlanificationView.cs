@@ -1,5 +1,4 @@
 using FormCard;
-using Paperless;
 using Peak.Tools;
 using Obberio.Models.Planification;
 using Obberio.Properties;

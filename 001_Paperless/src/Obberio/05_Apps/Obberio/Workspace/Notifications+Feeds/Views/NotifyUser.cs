@@ -7,7 +7,6 @@ using UIUtilities.Alerts;
 using UIUtilities.Editors;
 using UIUtilities.Editors.Models;
 using UIUtilities.ModelLinkers;
-using Park;
 using Peak.Tools;
 using Obberio.Models;
 using Obberio.Models.Notifications;
