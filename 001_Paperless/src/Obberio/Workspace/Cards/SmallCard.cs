@@ -103,6 +103,22 @@ namespace Obberio.Workspace
             Activity.Hide();
         }
 
+        public void ShowRemoveButton()
+        {
+            if (RemoveButton != null)
+            {
+                RemoveButton.Visibility = Visibility.Visible;
+            }
+        }
+
+        public void HideRemoveButton()
+        {
+            if (RemoveButton != null)
+            {
+                RemoveButton.Visibility = Visibility.Collapsed;
+            }
+        }
+
         public class ExternalLink : SmallCard
         {
             public ExternalLink(LinkModels.ExternalLink externalLink, bool canRemove)

@@ -32,8 +32,6 @@ using Peak.Tools;
 using Peak.Tools.Attachments;
 using Peak.Tools.Logger;
 using Peak.Tools.Logger.Models;
-using Peak.Tools.MandrillMail.Model;
-using Peak.Tools.MandrillMail;
 using Peak.Tools.Reachable;
 using Peak.Tools.Serialization;
 using UIUtilities.Workspace;
