@@ -6,7 +6,6 @@ using Newtonsoft.Json;
 using Peak.Tools;
 using Peak.Tools.Logger;
 using Peak.Tools.Serialization;
-using PilgrimFramework.Invokers;
 using PilgrimFramework.Models;
 using PilgrimFramework.Replication;
 using TinyIoC;

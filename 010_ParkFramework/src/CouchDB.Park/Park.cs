@@ -8,7 +8,7 @@ using Peak.Tools;
 using Peak.Tools.Serialization;
 using Peak.Tools.Logger;
 using Peak.Tools.Logger.Models;
-using ParkFramework.Facades.ParkFacades;
+using static ParkFramework.Facades.ParkFacades;
 using ParkFramework.NoSql;
 using ParkFramework.NoSql.CouchEntityCache;
 using ParkFramework.Utilities;
@@ -68,7 +68,7 @@ namespace ParkFramework
         internal static class Constants
         {
             public const OutputSources DefaultInternalOutputSources = OutputSources.Console;
-            public const LogLevel DefaultInternalLogLevel = LogLevel.Debug;
+            public const LogLevel DefaultInternalLogLevel = LogLevel.Information;
             public static readonly string FullNameLogFile = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Park", "Park.log");
             public static readonly string FullNameInternalLogFile = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Park", "Internal-Park.log");
         }

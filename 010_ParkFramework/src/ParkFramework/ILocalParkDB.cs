@@ -1,4 +1,4 @@
-using ParkFramework.Facades.ParkDBFacades;
+using static ParkFramework.Facades.ParkDBFacades;
 using Peak.Tools;
 using System;
 using System.Collections.Generic;

@@ -46,7 +46,7 @@ namespace PilgrimFramework.Replication
 
         private bool CloseConnectionsRequested { get; set; }
 
-        private CancellationTokenSource CancellationTokenSource { get; set; }
+        private CancellationTokenSource CancellationTokenSource { get; set; } = new CancellationTokenSource();
 
         private bool ConnectionOpened { get; set; }
 
@@ -325,7 +325,7 @@ namespace PilgrimFramework.Replication
                                 () => HttpClient.Get<OpenRevResponse[]>(
                                     uriPrefix.AppendQuery("open_revs", Uri.EscapeDataString(PeakSerializer.Serialize(revisions))),
                                     RefreshableCredentials,
-                                    CancellationTokenSource.Token, isLongRequest: true),
+                                    CancellationTokenSource.Token),
                                 // Try/Catch for specific exceptions but retry only for the Timeout WebException exception.
                                 // This is looking for a Timeout error on a big document, different then the read operation timeout (which is the default IPeakHttpClient.Timeout).
                                 exception => exception.Status == WebExceptionStatus.Timeout,
@@ -349,7 +349,7 @@ namespace PilgrimFramework.Replication
                 foreach (var jsonRevision in jsonRevisions)
                 {
                     var revisions = new Revisions();
-                    var cleanJson = Serializer.GetAndRemoveProperty("_revisions", jsonRevision, ref revisions);
+                    var cleanJson = Serializer.GetAndRemoveProperty("_revisions", jsonRevision, out revisions);
                     // We need to remove the last EOL otherwise SQLite's json_valid function returns 0.
                     cleanJson = cleanJson.TrimEnd('\n');
                     var revisionsList = RevisionHelper.GetHistoryHashFormat(revisions);

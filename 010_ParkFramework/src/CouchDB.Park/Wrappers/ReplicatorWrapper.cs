@@ -166,7 +166,7 @@ namespace ParkFramework.Wrappers
                     refreshRate = PilgrimFramework.Models.RefreshRate.Slow;
                     break;
                 default:
-                    refreshRate = PilgrimFramework.Models.RefreshRate.Default;
+                    refreshRate = PilgrimFramework.Models.RefreshRate.Normal;
                     break;
             }
             var replicationOptions = new ReplicationOptions(

@@ -46,6 +46,6 @@ internal class SerializeProvider : ISerializeProvider
 
     public string SetProperty<TEntity, TValue>(Expression<Func<TEntity, TValue>> propertySelector, TValue value, string json)
     {
-        return SetProperty<TEntity, TValue>(propertySelector, value, json);
+        return Serializer.SetValue(propertySelector, value, json);
     }
 }

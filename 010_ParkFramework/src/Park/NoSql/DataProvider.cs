@@ -956,7 +956,7 @@ namespace ParkFramework.NoSql
                 {
                     Logger.Log(
                         $"Failed to persist additional entity of type \"{typeof(T).FullName}\" with id \"{additionalDocumentEntity.Id}\" on database \"{this.CouchDB.Name}\". Aborting conflict resolution so the next sync retries.",
-                        e, Peak.Tools.Logger.Models.LogLevel.Severe);
+                        e, Peak.Tools.Logger.Models.LogLevel.Critical);
                     throw;
                 }
             }

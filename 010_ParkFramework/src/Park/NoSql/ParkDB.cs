@@ -1,7 +1,7 @@
 using Peak.Tools;
 using Peak.Tools.Http;
 using ParkFramework.Facades;
-using ParkFramework.Facades.ParkDBFacades;
+using static ParkFramework.Facades.ParkDBFacades;
 using ParkFramework.Wrappers;
 using ParkFramework.Wrappers.RemoteCouchDBWrapper;
 

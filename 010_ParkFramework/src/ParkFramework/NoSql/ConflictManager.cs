@@ -115,7 +115,7 @@ namespace ParkFramework.NoSql
 						{
 							try
 							{
-								var result = CouchDB.QueryView<DocumentEntity?>("Conflicts", "Conflicts", descending:true, options: new ViewOptions{ Limit = ConflictToIgnore.Count+1 });
+								var result = CouchDB.QueryView<DocumentEntity?>("Conflicts", "Conflicts", true, false, new ViewOptions{ Limit = ConflictToIgnore.Count+1, Ascending = false });
 								conflictedDocuments = result.Rows.Select(r => r.Value).ToArray();
 							}
 							catch (Exception e) when (e.IsDueToOffline())
@@ -153,9 +153,9 @@ namespace ParkFramework.NoSql
 				{
 					// Since we are handing null db, we will receive errors that can be ignore
 					if (CouchDB.IsDeleted)
-						Park.Log("Getting the conflict thrown an exception, but ignoring since the database is deleted", e, LogLevel.ERROR);
+						Park.Log("Getting the conflict thrown an exception, but ignoring since the database is deleted", e, LogLevel.Error);
 					else if(CouchDB.IsUnloaded) 
-						Park.Log("Getting the conflict thrown an exception, but ignoring since the database is unloaded", e, LogLevel.ERROR);
+						Park.Log("Getting the conflict thrown an exception, but ignoring since the database is unloaded", e, LogLevel.Error);
 					else
 					{
 						Park.Log("Getting the conflict threw an exception", e);
@@ -310,7 +310,7 @@ namespace ParkFramework.NoSql
 			}
 			catch (NoSqlConflictException ex)
 			{ /*will get resolved next time*/
-				Park.InternalLogger.Log("A conflict occurred while trying to resolve a conflicted revision. Skipping to the next conflict.", ex, LogLevel.ERROR);
+				Park.InternalLogger.Log("A conflict occurred while trying to resolve a conflicted revision. Skipping to the next conflict.", ex, LogLevel.Error);
 			}
 		}
 
@@ -328,7 +328,7 @@ namespace ParkFramework.NoSql
 					return new ConflictResolver<T>(DefaultResolver);
 			}
 
-			Peak.Tools.Logger.Logger.Log($"There was no conflict resolver setup for {type}", LogLevel.WARN,
+			Peak.Tools.Logger.Logger.Log($"There was no conflict resolver setup for {type}", LogLevel.Warning,
 										new Dictionary<string, string>
 										{
 											{ "entityType", type.ToString() },

@@ -1,7 +1,6 @@
 using Newtonsoft.Json;
 using PilgrimFramework.Models;
 using PilgrimFramework.Replication;
-using Tools;
 
 namespace PilgrimFramework.Views
 {

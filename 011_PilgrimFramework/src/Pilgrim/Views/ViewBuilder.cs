@@ -1,8 +1,7 @@
 using DatabaseHelper;
-using DatabaseHelper.Models.Changes;
+using static DatabaseHelper.Models.Changes;
 using Newtonsoft.Json.Linq;
 using Peak.Tools;
-using PeakSQLite;
 using PilgrimFramework.Exceptions;
 using PilgrimFramework.Models;
 using PilgrimFramework.Utilities;
@@ -92,7 +91,7 @@ namespace PilgrimFramework.Views
 
       lock (SequenceReachedWaitHandlesLock)
       {
-        currentSequence = DataSql.GetMaxSequence(includeUncommitted: true);
+        currentSequence = DataSql.GetMaxSequence(includeMissingJson: true);
         autoResetEvent = new AutoResetEvent(false);
         SequenceReachedWaitHandles.Add(autoResetEvent);
       }

@@ -1,7 +1,5 @@
-using DatabaseHelper.Data;
 using PilgrimFramework.Exceptions;
 using PilgrimFramework.Models;
-using PilgrimFramework.Tasking;
 using PilgrimFramework.Utilities;
 using System.Diagnostics.CodeAnalysis;
 
@@ -55,7 +53,7 @@ namespace PilgrimFramework.Views
 
     internal void Add(ViewBuilder builder)
     {
-      long maxSequence = DataSql.GetMaxSequence(includeUncommitted: true);
+      long maxSequence = DataSql.GetMaxSequence(includeMissingJson: true);
 
       if (builder.Name == "TaskSchedules" && builder.WasNewlyCreated)
         builder.SetSequence(maxSequence);

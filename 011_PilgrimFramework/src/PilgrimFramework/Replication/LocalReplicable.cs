@@ -185,6 +185,24 @@ namespace PilgrimFramework.Replication
             return Sql.ReadScalar<int>("SELECT COUNT(*) FROM ReplicationExcludedRevisions WHERE Id = ? AND Revision = ?", id, rev) > 0;
         }
 
+        public void ObtainDeletionStatuses(RevisionToPotentiallyExcludeFromSync revToPotentiallyExclude)
+        {
+            if (IsDisposed)
+                throw new ObjectDisposedException(GetType().FullName);
+
+            var revisionHistory = Sql.Read<RevisionHistory>(@"SELECT RevisionHistory.Deleted, RevisionHistory.Json
+                                                                FROM RevisionHistory
+                                                                JOIN Document ON RevisionHistory.DocumentId = Document.Id
+                                                                WHERE Document.Key = ? AND RevisionHistory.Revision = ?",
+                revToPotentiallyExclude.Id, revToPotentiallyExclude.Rev).FirstOrDefault();
+            if (revisionHistory != null)
+            {
+                revToPotentiallyExclude.IsDeleted = revisionHistory.Deleted;
+                revToPotentiallyExclude.IsSoftDeleted = !string.IsNullOrEmpty(revisionHistory.Json)
+                    && Serializer.Deserialize<Newtonsoft.Json.Linq.JObject>(revisionHistory.Json).Value<bool?>("IsSoftDeleted") == true;
+            }
+        }
+
         public void SaveRevisionAsExcludedFromSync(string id, string rev)
         {
             if (!RevisionIsExcludedFromSync(id, rev))
@@ -260,7 +278,7 @@ namespace PilgrimFramework.Replication
                             if (document.Deleted)
                             {
                                 //Deleted
-                                var oldHeads = SqlQueries.FindHeadsRevision(connection, oldDocumentId, includeCurrent: true, true);
+                                var oldHeads = SqlQueries.FindHeadsRevision(connection, oldDocumentId, true, true);
                                 if (oldHeads.Any())
                                 {
                                     var oldHeadsWinningRevision = RevisionHelper.GetWinningRevision(oldHeads);

@@ -7,7 +7,7 @@ namespace PilgrimFramework.Utilities
         /// <summary>
         /// Inject a property at the root of the given json doc.
         /// </summary>
-        public static string InjectProperty(string json, string propertyName, string serializedValue)
+        public static string InjectProperty(this string json, string propertyName, string serializedValue)
         {
             if (json == null)
                 throw new ArgumentNullException("json");

@@ -7,7 +7,7 @@ using ParkFramework.Exceptions;
 using ParkFramework.Models;
 using ParkFramework.NoSql;
 using ParkFramework.NoSql.CouchEntityCache;
-using ParkFramework.NoSql.DataProvider;
+using static ParkFramework.NoSql.DataProvider;
 using ParkFramework.NoSql.Views;
 using System;
 using System.Collections.Generic;
@@ -234,7 +234,7 @@ internal class PilgrimDatabase : ICouchDatabase
     {
         QueryViewOptions options = new QueryViewOptions()
         {
-            Stale = updateView ? QueryViewOptionsStale.False : QueryViewOptionsStale.UpdateAfter,
+            Stale = updateView ? QueryViewOptionsStale.None : QueryViewOptionsStale.UpdateAfter,
             Keys = GetAlternativeCompoundKeys(compoundKey, possibleAdditionalKeys)
         };
         Int32 count = Database.QueryViewCount(viewName, options);
@@ -245,7 +245,7 @@ internal class PilgrimDatabase : ICouchDatabase
     {
         QueryViewOptions options = new QueryViewOptions()
         {
-            Stale = updateView ? QueryViewOptionsStale.False : QueryViewOptionsStale.UpdateAfter,
+            Stale = updateView ? QueryViewOptionsStale.None : QueryViewOptionsStale.UpdateAfter,
         };
         Int32 count = Database.QueryViewCount(viewName, options);
         return count;
@@ -294,7 +294,8 @@ internal class PilgrimDatabase : ICouchDatabase
     {
         EnsureAllDocIsCreated();
         var rows = Database.QueryView("_all_docs", new QueryViewOptions { Keys = ids.ToArray() }).Rows;
-        return rows.ToDictionary(r => r.Id, r => Park.Deserialize<RevisionAllDoc>(r.Value).Revision);
+        return rows.Where(r => !ignoreDeleted || ExistsInDatabase(r.Id, true))
+            .ToDictionary(r => r.Id, r => Park.Deserialize<RevisionAllDoc>(r.Value).Revision);
     }
 
     public void Purge(IEnumerable<KeyValuePair<string, string[]>> idsToPurge)
@@ -325,7 +326,12 @@ internal class PilgrimDatabase : ICouchDatabase
     public string QueryAllDocs(Boolean includeDocs, Boolean conflicts, params Guid[] keys)
     {
         EnsureAllDocIsCreated();
-        return Database.QueryViewAsString("_all_docs", new PilgrimFramework.Models.QueryViewOptions { IncludeDocs = true, Conflicts = true });
+        return Database.QueryViewAsString("_all_docs", new PilgrimFramework.Models.QueryViewOptions
+        {
+            IncludeDocs = includeDocs,
+            Conflicts = conflicts,
+            Keys = keys != null && keys.Length > 0 ? keys.Select(k => k.Normalize()).ToArray() : null
+        });
     }
 
     public Dictionary<string, string[]> GetDocumentsToPush(Uri databaseUri, IRefreshableCredentials refreshableCredentials)

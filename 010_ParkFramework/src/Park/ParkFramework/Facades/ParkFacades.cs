@@ -16,7 +16,7 @@ using Peak.Tools;
 using Peak.Tools.Logger;
 
 using static System.Environment;
-using static ParkFramework.Wrappers.RemoteCouchDBWrapper;
+using ParkFramework.Wrappers.RemoteCouchDBWrapper;
 
 namespace ParkFramework.Facades
 {
@@ -181,7 +181,7 @@ namespace ParkFramework.Facades
 
             private ParkDB.Remote CreateRemoteDatabase(UriCredentials key, GetRemoteDatabaseOptions option, bool canResolveConflicts)
             {
-                if (option >= GetRemoteDatabaseOptions.Create && !ContainsRemoteDatabase(key.Uri, key.Credentials))
+                if (option >= GetRemoteDatabaseOptions.CreateIfDoesntExist && !ContainsRemoteDatabase(key.Uri, key.Credentials))
                 {
                     if (option == GetRemoteDatabaseOptions.ThrowIfDoesntExist)
                     {

@@ -8,7 +8,6 @@ using Peak.Tools.Logger.Models;
 using PilgrimFramework.Models;
 using SQLite;
 using DatabaseHelper;
-using DatabaseHelper.Extensions;
 using DatabaseHelper.Models;
 
 namespace PilgrimFramework.Utilities;
@@ -91,7 +90,7 @@ internal static class SqlQueries
         connection.Execute(command, sequence);
     }
 
-    public static long GetMaxSequence(ISqlOperator sql,
+    public static long GetMaxSequence(this ISqlOperator sql,
         bool includeMissingJson)
     {
         var builder = new StringBuilder(128);
@@ -297,7 +296,7 @@ internal static class SqlQueries
 
                     connection.Execute(command, json, sequence);
                 });
-                Logger.Log("We reencoded a json to Utf8", LogLevel.Info);
+                Logger.Log("We reencoded a json to Utf8", LogLevel.Information);
             }
             catch (Exception ex)
             {

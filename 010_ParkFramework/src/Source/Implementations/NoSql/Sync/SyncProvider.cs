@@ -81,7 +81,7 @@ namespace ParkFramework.NoSql.Sync {
 			var taskSource = new TaskCompletionSource<object>();
 			options.StatusChanged += sync => {
 				switch (sync.Status) {
-				case SynchronizationStatus.Completed:
+				case SynchronizationStatus.Stopped:
 				case SynchronizationStatus.Dispose:
 				case SynchronizationStatus.Offline:
 					taskSource.TrySetResult(null);

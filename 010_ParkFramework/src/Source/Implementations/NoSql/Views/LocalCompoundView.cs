@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using ParkFramework.Classes;
 using ParkFramework.Wrappers;
 
 namespace ParkFramework.NoSql.Views {

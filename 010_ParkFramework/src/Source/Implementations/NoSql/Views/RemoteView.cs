@@ -1,7 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using ParkFramework.Classes;
-using ParkFramework.CouchDBClients;
 using ParkFramework.Models;
 using ParkFramework.Wrappers;
 

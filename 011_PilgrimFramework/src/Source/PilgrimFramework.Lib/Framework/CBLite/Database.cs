@@ -16,7 +16,6 @@ using LegacyView = PilgrimFramework.Models.LegacyView;
 using Newtonsoft.Json.Serialization;
 using Peak.Tools;
 using Peak.Tools.Http;
-using Peak.Tools.Collections;
 using Peak.Tools.Logger;
 using Peak.Tools.Serialization;
 using SQLite;
@@ -421,7 +420,7 @@ namespace PilgrimFramework
                         oldRev = refHistory.First().Revision;
                         historyLevel = DatabaseHelper.RevisionHelper.GetHistoryLevel(oldRev);
                         hasRev = true;
-                        JsonHelper.InjectProperty(json, "_rev", oldRev);
+                        json = JsonHelper.InjectProperty(json, "_rev", $"\"{oldRev}\"");
                     }
                     else
                     {
@@ -633,7 +632,7 @@ namespace PilgrimFramework
                     throw new DocumentDeletedException("The specified document is already deleted");
                 }
 
-                IReadOnlyCollection<string> heads = SqlQueries.FindHeadsRevision(connection, revToDelete.DocumentId);
+                IReadOnlyCollection<string> heads = SqlQueries.FindHeadsRevision(connection, revToDelete.DocumentId, true, false);
 
                 if (!heads.Any())
                 {
@@ -864,7 +863,7 @@ namespace PilgrimFramework
                 throw new ArgumentException("If skip is greater than 0, limit must be greater than 0 too", nameof(options));
             }
 
-            if (options.Stale == Stale.False)
+            if (options.Stale == QueryViewOptionsStale.None)
             {
                 Views[name].ViewBuilder.WaitUntilReachedCurrentSequence();
             }
@@ -1027,7 +1026,7 @@ namespace PilgrimFramework
 
             ViewBuilderWorkerManager.ThrowIfFailedOrStopped(name);
 
-            if (options.Stale == Stale.False)
+            if (options.Stale == QueryViewOptionsStale.None)
             {
                 Views[name].ViewBuilder.WaitUntilReachedCurrentSequence();
             }
@@ -1294,7 +1293,7 @@ namespace PilgrimFramework
         /// <inheritdoc/>
         public IReplicator Pull(Uri target, IRefreshableCredentials refreshableCredentials)
         {
-            return Pull(target, refreshableCredentials, new ReplicationOptions(null));
+            return Pull(target, refreshableCredentials, new ReplicationOptions(version: null));
         }
 
         /// <inheritdoc/>
@@ -1316,7 +1315,7 @@ namespace PilgrimFramework
         /// <inheritdoc/>
         public IReplicator Push(Uri target, IRefreshableCredentials refreshableCredentials)
         {
-            return Push(target, refreshableCredentials, new ReplicationOptions(null));
+            return Push(target, refreshableCredentials, new ReplicationOptions(version: null));
         }
 
         /// <inheritdoc/>
@@ -1335,7 +1334,7 @@ namespace PilgrimFramework
         /// <inheritdoc/>
         public IReplicator Pull(IDatabase target)
         {
-            return Pull(target, new ReplicationOptions(null));
+            return Pull(target, new ReplicationOptions(version: null));
         }
 
         /// <inheritdoc/>
@@ -1356,7 +1355,7 @@ namespace PilgrimFramework
         /// <inheritdoc/>
         public IReplicator Push(IDatabase target)
         {
-            return Push(target, new ReplicationOptions(null));
+            return Push(target, new ReplicationOptions(version: null));
         }
 
         /// <inheritdoc/>

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using ParkFramework.NoSql;
 using Peak.Tools.Logger.Models;
 using PilgrimFramework;
-using ILogger = Peak.Tools.Logger.ILogger;
 
 namespace ParkFramework.Wrappers.PilgrimWrapper
 {

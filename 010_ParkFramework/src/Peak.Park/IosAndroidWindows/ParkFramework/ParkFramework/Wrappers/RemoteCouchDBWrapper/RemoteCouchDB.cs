@@ -8,7 +8,6 @@ using DatabaseHelper;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using ParkFramework.Exceptions;
-using ParkFramework.Helpers;
 using ParkFramework.Models;
 using ParkFramework.NoSql;
 using ParkFramework.NoSql.CouchEntityCache;
@@ -146,7 +145,7 @@ namespace ParkFramework.Wrappers.RemoteCouchDBWrapper
             IsDeleted = true;
             ParkUtilities.SurroundHttpWithTryCatch(
                 () => { HttpClient.Delete<RequestResponse>(DatabaseUri, RefreshableCredentials); }, DatabaseUri,
-                HttpMethod.Put);
+                HttpMethod.Delete);
         }
 
         public async Task UnloadDatabaseAsync(string name)
@@ -310,12 +309,66 @@ namespace ParkFramework.Wrappers.RemoteCouchDBWrapper
             string[] compoundKey,
             string[] possibleAdditionalKeys)
         {
-            throw new NotImplementedException();
+            var baseKeys = compoundKey ?? Array.Empty<string>();
+            var uri = GetViewUri(designDocumentName, viewName, updateView);
+            if (baseKeys.Length > 0)
+            {
+                var endKeys = new List<object>(baseKeys) { new object() };
+                uri = uri.AppendQuery("startkey", Park.Serialize(baseKeys))
+                    .AppendQuery("endkey", Park.Serialize(endKeys));
+            }
+
+            var rows = QueryViewCountResponse<KeysValueRow<JToken>>(uri, viewName, designDocumentName).Rows ?? Array.Empty<KeysValueRow<JToken>>();
+            if (possibleAdditionalKeys == null || possibleAdditionalKeys.Length == 0)
+            {
+                return rows.Count();
+            }
+
+            // An additional key is one of the key parts after the compound key, followed by at least another part.
+            var firstIndex = Math.Max(baseKeys.Length, 1);
+            return rows.Count(r => r.Key != null && possibleAdditionalKeys.Any(alt =>
+                r.Key.Skip(firstIndex).Take(r.Key.Length - firstIndex - 1).Contains(alt)));
         }
 
         public int QueryViewCount(string designDocumentName, string viewName, bool updateView)
         {
-            throw new NotImplementedException();
+            var uri = GetViewUri(designDocumentName, viewName, updateView).AppendQuery("limit", "0");
+            return QueryViewCountResponse<JToken>(uri, viewName, designDocumentName).TotalRows;
+        }
+
+        private Uri GetViewUri(string designDocumentName, string viewName, bool updateView)
+        {
+            var uri =
+                DatabaseUri
+                    .Append(ViewConstants.DesignDocumentPrefix)
+                    .Append(designDocumentName)
+                    .Append(ViewConstants.ViewUrlPathSuffix)
+                    .Append(viewName);
+
+            return updateView ? uri : uri.AppendQuery("stale", "ok");
+        }
+
+        private ViewRequestResponse<T> QueryViewCountResponse<T>(Uri uri, string viewName, string designDocumentName)
+        {
+            string response;
+            try
+            {
+                response = SendQueryViewRequest(uri, null);
+            }
+            catch (Exception e)
+            {
+                throw new NoSqlException(
+                    "Counting the view " + viewName + " failed in designDocument " + designDocumentName, e);
+            }
+
+            try
+            {
+                return Park.Deserialize<ViewRequestResponse<T>>(response);
+            }
+            catch (JsonException e)
+            {
+                throw new NoSqlException("Getting a view request returned an invalid response.", e);
+            }
         }
 
         #endregion

@@ -1,0 +1,8 @@
+namespace ParkFramework.NoSql.Views {
+	internal partial class RemoteView<TResult> {
+		protected override int GetCount(bool updateView) {
+			Park.InternalLogger.Log("Counting remote view (" + Name + ") at url " + CouchDB.Name);
+			return CouchDB.QueryViewCount(DesignDocumentName, Name, updateView);
+		}
+	}
+}
