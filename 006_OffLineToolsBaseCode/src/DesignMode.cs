@@ -10,6 +10,8 @@ namespace Peak.Tools
         VideoOnly,
 
         MultiPhoto,
-        MultiPhotoOnly
+        MultiPhotoOnly,
+
+        MultiVideo
     }
 }

@@ -51,5 +51,13 @@ namespace Peak.Tools
             return this.PreviousWaitTime;
         }
 
+        /// <summary>
+        /// Next delay to wait: back to the minimum when the previous wait is long past, otherwise doubled (see <see cref="GetSleepTime"/>).
+        /// </summary>
+        public TimeSpan ResetOrGetNextDelay()
+        {
+            return TimeSpan.FromMilliseconds(this.GetSleepTime());
+        }
+
     }
 }

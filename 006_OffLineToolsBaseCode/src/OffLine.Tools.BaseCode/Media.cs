@@ -84,14 +84,14 @@ namespace Peak.Tools
             return fileNameOrExtension.Split('!','?','#')[0];
         }
 
-        public static bool IsVideoEditor(MediaType mediaType)
+        public static bool IsVideoEditor(this MediaType mediaType)
         {
-            return mediaType is MediaType.PhotoVideo or MediaType.PhotoVideoOnly or MediaType.Video or  MediaType.VideoOnly;
+            return mediaType is MediaType.PhotoVideo or MediaType.PhotoVideoOnly or MediaType.Video or  MediaType.VideoOnly or MediaType.MultiVideo;
         }
 
-        public static bool IsImageEditor(MediaType mediaType)
+        public static bool IsImageEditor(this MediaType mediaType)
         {
-            return mediaType is MediaType.PhotoVideo or MediaType.PhotoVideoOnly or MediaType.Photo or 
+            return mediaType is MediaType.PhotoVideo or MediaType.PhotoVideoOnly or MediaType.PhotoOrPhotoOnly or 
                 MediaType.MultiPhoto or MediaType.MultiPhotoOnly;
         }
     }

@@ -13,7 +13,6 @@ using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 using FeatureFlags;
-using Peak.Tools.Extensions;
 using Peak.Tools.Http.PeakHttpClientExtensions;
 using Peak.Tools.Logger;
 using Peak.Tools.Serialization;

@@ -1030,6 +1030,11 @@ namespace Peak.Tools
                           || webException.StatusCode == HttpStatusCode.ProxyAuthenticationRequired);
         }
 
+        public static bool IsDueToOffline(this Exception exception)
+        {
+            return IsDueToOffline(exception, false);
+        }
+
         //Warning, this method is not exactly the opposit of the version which permit to include due to cancel
         //This is pretty basic we want to be sure the internet connection is not working
         //https://docs.microsoft.com/en-us/windows/apps/design/app-settings/guidelines-for-network-connectivity
