@@ -254,7 +254,7 @@ namespace Peak.Tools.Serialization
         /// <param name="valueFound">The value found.</param>
         private TReturn Search<TReturn>(JsonPath path, string json, TReturn defaultValue, Func<JsonTextReader, int, int, TReturn> valueFound)
         {
-            return (TReturn)Search(path, json, defaultValue, (reader, startPropertyNameIndex, startPropertyValueIndex) =>
+            return (TReturn)Search(path, json, (object)defaultValue, (reader, startPropertyNameIndex, startPropertyValueIndex) =>
             {
                 return valueFound(reader, startPropertyNameIndex, startPropertyValueIndex);
             });
@@ -322,7 +322,7 @@ namespace Peak.Tools.Serialization
                             var foundPath = paths.FirstOrDefault(p => p.Path == reader.Path);
                             if (foundPath != null)
                             {
-                                startPropertyNameIndex += reader.Path == "[0]" ? 0 : 1;
+                                startPropertyNameIndex += reader.Path.EndsWith("[0]") ? 0 : 1;
                                 if (valueFound(foundPath, reader, startPropertyNameIndex, startPropertyNameIndex))
                                 {
                                     return;

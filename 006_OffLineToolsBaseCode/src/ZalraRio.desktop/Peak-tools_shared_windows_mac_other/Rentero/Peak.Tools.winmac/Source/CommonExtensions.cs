@@ -165,7 +165,7 @@ namespace Peak.Tools
 
         public static bool ContainsAny(this string str, params string[] values)
         {
-            return string.IsNullOrEmpty(str) == false || values.Length != 0
+            return string.IsNullOrEmpty(str) == false && values.Length != 0
                   ? values.Any(v => str.Contains(v))
                   : false;
         }
@@ -893,8 +893,8 @@ namespace Peak.Tools
                 string[] pairs = uri.Substring(i + 1).Split(new char[] { '&' }, StringSplitOptions.RemoveEmptyEntries);
                 foreach (string pair in pairs)
                 {
-                    string[] keyValue = pair.Split('=');
-                    parameters.Add(keyValue[0], keyValue[1]);
+                    string[] keyValue = pair.Split('=', 2);
+                    parameters[keyValue[0]] = keyValue.Length > 1 ? keyValue[1] : string.Empty;
                 }
             }
 
