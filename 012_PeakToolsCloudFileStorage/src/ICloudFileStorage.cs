@@ -10,17 +10,17 @@ namespace Peak.Tools.CloudFileStorage
     {
         string System { get; }
         string GetSharedLinkForFile(string fullPath, CancellationToken cancellationToken);
-        Task<string> GetSharedLinkForFileAsync(string fullPath, CancellationToken cancellationToken);
+        Task<string> GetSharedLinkForFileAsync(string fullPath, CancellationToken cancellationToken = default);
         string GetDefaultVideosFolderForTemplate(string templatePath, CancellationToken cancellationToken);
         Task<string> GetDefaultVideosFolderForTemplateAsync(string templatePath, CancellationToken cancellationToken);
         public Uri PingUri { get; }
         IMetaData GetMetaData(string fullPath, CancellationToken cancellationToken);
         Task<IMetaData> GetMetaDataAsync(string fullPath, CancellationToken cancellationToken);
-        Task<IMetaData> GetDirectoryMetaDataAsync(string fullPath, CancellationToken cancellationToken);
+        Task<IMetaData> GetDirectoryMetaDataAsync(string fullPath, CancellationToken cancellationToken = default);
         bool FileExists(string path, CancellationToken cancellationToken);
         Task<bool> FileExistsAsync(string path, CancellationToken cancellationToken);
         byte[] GetFile(string path, CancellationToken cancellationToken);
-        Task<byte[]> GetFileAsync(string path, CancellationToken cancellationToken);
+        Task<byte[]> GetFileAsync(string path, CancellationToken cancellationToken = default);
         byte[] GetFile(IMetaData metaData, CancellationToken cancellationToken);
         Task<byte[]> GetFileAsync(IMetaData metaData, CancellationToken cancellationToken);
         IMetaData GetLatestFile(string path, CancellationToken cancellationToken);
@@ -42,10 +42,10 @@ namespace Peak.Tools.CloudFileStorage
         Task RemoveMemberFromShareAsync(CloudFileStorageMember member, string path, CancellationToken cancellationToken);
         bool IsOwner(string email, CancellationToken cancellationToken);
         Task<bool> IsOwnerAsync(string email, CancellationToken cancellationToken);
-        void UploadFile(string directoryName, string fileName, byte[] data, CancellationToken cancellationToken, bool canOverwrite);
+        void UploadFile(string directoryName, string fileName, byte[] data, CancellationToken cancellationToken = default, bool canOverwrite = true);
         Task UploadFileFromStreamAsync(string directoryName, string fileName, Stream data, CancellationToken cancellationToken, bool canOverwrite);
         Task UploadFileAsync(string directoryName, string fileName, byte[] data, CancellationToken cancellationToken, bool canOverwrite);
-        void UploadNewFile(string directoryName, string fileName, byte[] data, CancellationToken cancellationToken);
+        void UploadNewFile(string directoryName, string fileName, byte[] data, CancellationToken cancellationToken = default);
         Task UploadNewFileAsync(string directoryName, string fileName, byte[] data, CancellationToken cancellationToken);
         Task UploadNewFileFromFileAsync(string directoryName, string fileName, string absoluteLocalFilePath, CancellationToken cancellationToken);
         IMetaData CreateFolder(string path, CancellationToken cancellationToken);

@@ -26,7 +26,7 @@ namespace Peak.Tools.CloudFileStorage.Azure
                     var items = new List<BlobHierarchyItem>();
                     do
                     {
-                        foreach (var page in container.GetBlobsByHierarchy(prefix: $"{Path}{CloudPath.DirectorySeparatorChar}", delimiter: "/").AsPages(continuationToken))
+                        foreach (var page in container.GetBlobsByHierarchy(BlobTraits.None, BlobStates.None, delimiter: "/", prefix: $"{Path}{CloudPath.DirectorySeparatorChar}").AsPages(continuationToken))
                         {
                             items.AddRange(page.Values);
                             continuationToken = page.ContinuationToken;

@@ -1,5 +1,4 @@
 using System;
-using Peak.Tools.Network;
 
 namespace Peak.Tools.CloudFileStorage.Exceptions
 {

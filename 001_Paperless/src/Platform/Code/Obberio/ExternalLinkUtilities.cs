@@ -42,7 +42,7 @@ public static class ExternalLinkUtilities
         if (isDefaultImage)
         {
             var folderPath = PeakConstants.CloudFileStorage.GetClientDefaultImagesFolderPath(companyId) ?? "";
-            copyPath = new CloudPath(folderPath).Append(copyFileName).Path;
+            copyPath = CloudPath.Combine(folderPath, copyFileName);
             if (!cloudFileStorageMD5.MD5s.TryGetValue(copyPath, out var existingMD5) || existingMD5 != md5)
             {
                 azureCloudFileStorage.UploadFile(folderPath, copyFileName, fileContent);
@@ -52,7 +52,7 @@ public static class ExternalLinkUtilities
         }
         else if (isDefaultVideo)
         {
-            copyPath = new CloudPath(PeakConstants.CloudFileStorage.GetClientsDefaultVideosFolderPath(companyId)).Append(copyFileName).Path;
+            copyPath = CloudPath.Combine(PeakConstants.CloudFileStorage.GetClientsDefaultVideosFolderPath(companyId), copyFileName);
             return copyPath;
         }
 
@@ -62,7 +62,7 @@ public static class ExternalLinkUtilities
         }
 
         copyFileName = Guid.NewGuid().Normalize() + fileExtension;
-        copyPath = new CloudPath(PeakConstants.CloudFileStorage.GetClientPdfFolderPath(companyId)).Append(copyFileName).Path;
+        copyPath = CloudPath.Combine(PeakConstants.CloudFileStorage.GetClientPdfFolderPath(companyId), copyFileName);
         if (Peak.Tools.Media.IsVideo(copyFileName) == false)
         {
             azureCloudFileStorage.UploadNewFile(PeakConstants.CloudFileStorage.GetClientPdfFolderPath(companyId), copyFileName, fileContent);
