@@ -75,7 +75,7 @@ namespace Obberio
 				RowDefinitions.Add(new RowDefinition() { Height = new GridLength(Constants.CredentialsLinePadding, GridUnitType.Pixel) });
 
 				BottomOverlay = new Rectangle { Fill = new SolidColorBrush { Opacity = 0.4, Color = Colors.Black } };
-				this.AddChild(BottomOverlay, row: 1, col: 0, rows: RowDefinitions.Count, cols: ColumnDefinitions.Count);
+				this.AddChild(BottomOverlay, row: 1, column: 0, rowspan: RowDefinitions.Count, columnspan: ColumnDefinitions.Count);
 
 				UsernameBorderContainer = new Border()
 				{
@@ -85,7 +85,7 @@ namespace Obberio
 					BorderBrush = new SolidColorBrush(Color.FromRgb(128, 128, 128)),
 					CornerRadius = new CornerRadius(Constants.CornerRadius),
 				};
-				this.AddChild(UsernameBorderContainer, row: 2, col: 1);
+				this.AddChild(UsernameBorderContainer, row: 2, column: 1);
 
 				UsernameTextField = new BasicTextBox
 				{
@@ -103,7 +103,7 @@ namespace Obberio
 
 				LastUsedUsernamesController = new TextListController { Width = UsernameBorderContainer.Width };
 				LastUsedUsernamesController.CellSelected += (selectedModel) => HandleLastUsedUsernamesControllerCellSelected(selectedModel);
-				this.AddChild(LastUsedUsernamesController, row: 0, col: 1, rows: RowDefinitions.Count);
+				this.AddChild(LastUsedUsernamesController, row: 0, column: 1, rowspan: RowDefinitions.Count, columnspan: 1);
 
 				PasswordField = new BasicPasswordBox(Properties.Resources.Password)
 				{
@@ -114,7 +114,7 @@ namespace Obberio
 				PasswordField.GotFocus += (sender, args) => HandlePasswordFieldGotFocus();
 				PasswordField.KeyDown += (sender, args) => { if (args.Key == Key.Enter) TryLoginTapped(); };
 				PasswordField.TouchUp += (s, e) => TouchKeyboardManager.ResizeWindowBeforeShowingKeyboard();
-				this.AddChild(PasswordField, row: 2, col: 3);
+				this.AddChild(PasswordField, row: 2, column: 3);
 
 				AppVersion = new TextBlock
 				{
@@ -125,7 +125,7 @@ namespace Obberio
 					VerticalAlignment = VerticalAlignment.Bottom,
 					Margin = new Thickness(0, 0, 5, 5)
 				};
-				this.AddChild(AppVersion, row: 3, col: 1, rows: 1, cols: int.MaxValue);
+				this.AddChild(AppVersion, row: 3, column: 1, rowspan: 1, columnspan: int.MaxValue);
 
 				NewVersion = new BasicButton(Properties.Resources.NewVersionAvailable)
 				{
@@ -140,14 +140,14 @@ namespace Obberio
 				};
 				NewVersion.Element.Cursor = Cursors.Hand;
 				NewVersion.Tapped += _ => NewVersionClicked.Execute();
-				this.AddChild(NewVersion.Element, row: 3, col: 0, rows: 1, cols: int.MaxValue);
+				this.AddChild(NewVersion.Element, row: 3, column: 0, rowspan: 1, columnspan: int.MaxValue);
 
 				LoginButton = new BasicButton();
 				LoginButton.Tapped += _ => HandleLoginButtonTapped();
 				LoginButton.Icon = Fa.Solid.Righttobracket;
 				LoginButton.CornerRadius = new CornerRadius(Constants.CornerRadius);
 				LoginButton.IconSize = 30;
-				this.AddChild(LoginButton.Element, row: 2, col: 5);
+				this.AddChild(LoginButton.Element, row: 2, column: 5);
 
 				ProgressBar = new ProgressBar { Maximum = 1, BorderBrush = new SolidColorBrush(BasicButton.Constants.DefaultBackgroundColor), Foreground = new SolidColorBrush(BasicButton.Constants.DefaultBackgroundColor), Background = new SolidColorBrush(Colors.Transparent) };
 
@@ -255,8 +255,8 @@ namespace Obberio
 						Children.Remove(LoginButton.Element);
 						Children.Remove(AppVersion);
 
-						this.AddChild(ProgressBar, row: 2, col: 1, rows: 1, cols: 5);
-						this.AddChild(LoadingLabel, row: 2, col: 1, rows: 1, cols: 5);
+						this.AddChild(ProgressBar, row: 2, column: 1, rowspan: 1, columnspan: 5);
+						this.AddChild(LoadingLabel, row: 2, column: 1, rowspan: 1, columnspan: 5);
 					}
 					else
 					{
@@ -406,7 +406,7 @@ namespace Obberio
 				UpdateImageLock = new();
 
 				DiaporamaTimer = new PeakTimer(LoginController.Constants.DiaporamaInterval, () => UIThreadHandler.Post(() => LoadCurrentBackgroundImage(animated: true)), true);
-				LoginFlow = new LoginFlow(500f, 600f, allowMultipleCompanyLogin: false);
+				LoginFlow = new LoginFlow(500f, 600f, nestUserSelectsCompany: false);
 				InitLoginController();
 
 				UpdateImages();
@@ -422,7 +422,7 @@ namespace Obberio
 
 				string postLoginImagesFolder = FolderConstants.LoginImages;
 				if (Directory.Exists(postLoginImagesFolder))
-					postLoginImagesPaths = Directory.EnumerateFiles(postLoginImagesFolder).Where(f => f.IsImage() && new FileInfo(f).Length > 0).ToArray();
+					postLoginImagesPaths = Directory.EnumerateFiles(postLoginImagesFolder).Where(f => Media.IsImage(f) && new FileInfo(f).Length > 0).ToArray();
 
 				string commonImagesFolder = FolderConstants.CommonLoginImages;
 				HasCommonLoginImage = false;
@@ -430,7 +430,7 @@ namespace Obberio
 				bool isNewCommonImage = false;
 				if (Directory.Exists(commonImagesFolder))
 				{
-					string firstImage = Directory.EnumerateFiles(commonImagesFolder).FirstOrDefault(f => f.IsImage() && new FileInfo(f).Length > 0);
+					string firstImage = Directory.EnumerateFiles(commonImagesFolder).FirstOrDefault(f => Media.IsImage(f) && new FileInfo(f).Length > 0);
 
 					if (firstImage != null)
 					{

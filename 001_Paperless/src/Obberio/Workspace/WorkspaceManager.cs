@@ -30,6 +30,7 @@ using UIUtilities.Workspace.MenuComponents;
 using UIUtilities.Workspace;
 
 using Action = System.Action;
+using ModalManagement = UIUtilities.ModalManagement;
 using BasicButton = UIUtilities.BasicButton;
 using Constants = UIUtilities.BasicButton.Constants;
 
@@ -143,7 +144,7 @@ public abstract partial class WorkspaceManager : IWorkspaceManager, IDisposable
         mainSection.ClosedItem += ClosedItem;
 
         // Link form card Button
-        LinkFormSliderButton = new MenuItemSlider(maximumWidth: 150)
+        LinkFormSliderButton = new MenuItemSlider(contentHeight: 150)
         {
             Name = BaseConstants.LinkButtonName
         };
@@ -162,7 +163,7 @@ public abstract partial class WorkspaceManager : IWorkspaceManager, IDisposable
             }
         };
 
-        mainSection.FormMenuItemContainer.AddSlider(LinkFormSliderButton);
+        mainSection.FormMenuItemContainer.AddSlider(LinkFormSliderButton, MenuItemContainer.Position.Right);
 
         UsernameLabel = new MenuItemLabel()
         {
@@ -177,7 +178,7 @@ public abstract partial class WorkspaceManager : IWorkspaceManager, IDisposable
         ValidateButton.BasicButton.BackgroundColor = Constants.DefaultBackgroundColor;
         ValidateButton.BasicButton.Tapped += _ => HandleValidateButtonTapped();
         ValidateButton.BasicButton.Element.Width = 28.5;
-        mainSection.FormMenuItemContainer.AddButton(ValidateButton);
+        mainSection.FormMenuItemContainer.AddButton(ValidateButton, MenuItemContainer.Position.Right);
 
         UpdateUserCanCreateDocuments(animated: false);
     }
@@ -374,7 +375,7 @@ public abstract partial class WorkspaceManager : IWorkspaceManager, IDisposable
 
     protected void UpdateUserCanCreateDocuments(bool animated, Action callback)
     {
-        Workspace.CurrentSection.SetAddCardVisibility(User.Permissions[UserPermissions.Create] && !User.IsNestUser, animated, callback);
+        Workspace.CurrentSection.SetAddCardVisibility(User.Permissions[UserPermissions.CanCreateDocuments] && !User.IsNestUser, animated, callback);
     }
 
     private void SetUsernameLabelCaption()
@@ -460,7 +461,7 @@ public abstract partial class WorkspaceManager : IWorkspaceManager, IDisposable
         {
             SyncOptions options = new()
             {
-                RefreshRate = RefreshRate.OneShot
+                RefreshRate = RefreshRate.Instant
             };
             options.DocStringIds.Add(formModelId);
 
@@ -744,7 +745,7 @@ public static class ExternalLinkIconExtensions
     {
         switch (externalLink.Type)
         {
-            case ExternalLink.TypeLink.PDF:
+            case ExternalLink.TypeLink.Pdf:
                 return Fa.Regular.Filepdf;
 
             case ExternalLink.TypeLink.Image:

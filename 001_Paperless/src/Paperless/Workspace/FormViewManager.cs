@@ -135,7 +135,7 @@ namespace Obberio.Workspace
                 if (ParentFormModelId != null)
                 {
                     var additionalData = PeakSerializer.Serialize(new { ParentFormModelId });
-                    AddActionDetail(ActionType.FormCreatedFromParent, additionalData);
+                    AddActionDetail(ActionType.Create, additionalData);
 
                     if (FormModel.ActionDetails.Count == 0)
                     {
@@ -144,7 +144,7 @@ namespace Obberio.Workspace
                 }
                 else
                 {
-                    AddActionDetail(ActionType.FormOpened);
+                    AddActionDetail(ActionType.Open);
                 }
             }
         }
@@ -348,7 +348,7 @@ namespace Obberio.Workspace
                     AddActionsDetailsAndSave();
 
                     var addedTags = DraftController.Draft.DraftChanges
-                        .Where(x => x.ChangeType == ChangeType.TagAdded)
+                        .Where(x => x.ChangeType == ChangeType.AddedTag)
                         .Select(y => y.SerializedValue)
                         .ToList();
 
@@ -393,8 +393,8 @@ namespace Obberio.Workspace
                 switch (change.ChangeType)
                 {
                     case ChangeType.ValueChanged:
-                    case ChangeType.RowAdded:
-                    case ChangeType.SignatureChanged:
+                    case ChangeType.AddedRow:
+                    case ChangeType.UserSignatureChanged:
                     case ChangeType.AiDiscussionsChanged:
                         FormModel.Changes[change.Target] = change.Date;
                         break;
@@ -403,7 +403,7 @@ namespace Obberio.Workspace
                         FormModel.TableFilledChanges[change.Target.TableId] = change.Date;
                         break;
 
-                    case ChangeType.RowRemoved:
+                    case ChangeType.RemovedRow:
                         FormModel.Changes[change.Target] = change.Date;
                         FormModel.Changes.Keys
                             .Where(t => change.Target.ContainsCell(t))
@@ -411,7 +411,7 @@ namespace Obberio.Workspace
                             .ForEach(t => FormModel.Changes.Remove(t));
                         break;
 
-                    case ChangeType.TagAdded:
+                    case ChangeType.AddedTag:
                         var addedTag = change.SerializedValue;
 
                         if (!FormModelLite.Tags.Contains(addedTag))
@@ -426,7 +426,7 @@ namespace Obberio.Workspace
                         }
                         break;
 
-                    case ChangeType.TagRemoved:
+                    case ChangeType.RemovedTag:
                         var removedTag = change.SerializedValue;
 
                         if (FormModelLite.Tags.Contains(removedTag))
@@ -445,7 +445,7 @@ namespace Obberio.Workspace
                         FormModel.FormDateLastChanged = change.Date;
                         break;
 
-                    case ChangeType.CopyExternalLink:
+                    case ChangeType.CopyExternalLinkChanged:
                         FormModel.AddOrUpdateFormLinkChange(change.SerializedValue, change.Date);
                         FormModel.FormModelVersion = Math.Max(FormModel.FormModelVersion, 41);
                         break;
@@ -454,7 +454,7 @@ namespace Obberio.Workspace
                         FormModel.FormModelVersion = Math.Max(FormModel.FormModelVersion, 46);
                         break;
 
-                    case ChangeType.VisualElementShownOrHidden:
+                    case ChangeType.VisualElementWasShownOrHidden:
                         FormModel.AddVisualElementChange(change.Target, change.Date);
                         break;
                 }
@@ -486,7 +486,7 @@ namespace Obberio.Workspace
                 DeviceId = Licensing.DeviceId,
                 DeviceName = DeviceHardware.DeviceName,
                 Date = DateTimeOffset.Now,
-                Type = isFromTableFiller ? ActionType.TableFillerErasedRowsSaved : ActionType.ErasedRowsSaved,
+                Type = isFromTableFiller ? ActionType.FormRowRemoved : ActionType.FormRowRemoved,
                 AdditionalData = PeakSerializer.Serialize(additionalData)
             };
 
@@ -559,7 +559,7 @@ namespace Obberio.Workspace
                         DeviceId = Licensing.DeviceId,
                         DeviceName = DeviceHardware.DeviceName,
                         Date = DateTimeOffset.Now,
-                        Type = ActionType.CopyExternalLinkRemoved
+                        Type = ActionType.UnlockCopyExternalLinkRemoval
                     });
                 }, false, UserPermissions.CanUnlinkDocuments);
             }
@@ -621,7 +621,7 @@ namespace Obberio.Workspace
                         DeviceId = Licensing.DeviceId,
                         DeviceName = DeviceHardware.DeviceName,
                         Date = DateTimeOffset.Now,
-                        Type = ActionType.UserSignatureUnlocked,
+                        Type = ActionType.UnlockSignatureRemoval,
                         AdditionalData = editorCaption
                     });
                 }, false, UserPermissions.CanUnlockUserSignature);
@@ -648,7 +648,7 @@ namespace Obberio.Workspace
                     DeviceId = Licensing.DeviceId,
                     DeviceName = DeviceHardware.DeviceName,
                     Date = DateTimeOffset.Now,
-                    Type = ActionType.TableCleared,
+                    Type = ActionType.AuthorizeClearTable,
                     AdditionalData = Park.Serialize(reason)
                 });
             }, true, UserPermissions.CanClearTableWithTableFiller);
@@ -739,7 +739,7 @@ namespace Obberio.Workspace
 
         private void AddChange(ILinker linker)
         {
-            var changeType = linker is CachedSignatureLinker<SignatureModel> ? ChangeType.SignatureChanged : ChangeType.ValueChanged;
+            var changeType = linker is CachedSignatureLinker<SignatureModel> ? ChangeType.UserSignatureChanged : ChangeType.ValueChanged;
             DraftController.CancelDraftChange(linker.GetTarget(), changeType);
             DraftController.SaveDraftChange(new DraftChange(DateTimeOffset.Now, changeType, linker.GetTarget(), linker.SerializedValue));
 
@@ -753,17 +753,17 @@ namespace Obberio.Workspace
 
         public void AddCopyExternalLinkChange(string externalLinkName)
         {
-            DraftController.SaveDraftChange(new DraftChange(DateTimeOffset.Now, ChangeType.CopyExternalLink, externalLinkName));
+            DraftController.SaveDraftChange(new DraftChange(DateTimeOffset.Now, ChangeType.CopyExternalLinkChanged, externalLinkName));
         }
 
         public void CopyExternalLinkRemoved(string externalLinkName)
         {
-            DraftController.CancelDraftChange(externalLinkName, ChangeType.CopyExternalLink);
+            DraftController.CancelDraftChange(externalLinkName, ChangeType.CopyExternalLinkChanged);
         }
 
         private void RemoveChange(ILinker linker)
         {
-            var changeType = linker is CachedSignatureLinker<SignatureModel> ? ChangeType.SignatureChanged : ChangeType.ValueChanged;
+            var changeType = linker is CachedSignatureLinker<SignatureModel> ? ChangeType.UserSignatureChanged : ChangeType.ValueChanged;
             DraftController.CancelDraftChange(linker.GetTarget(), changeType);
         }
 
@@ -786,19 +786,19 @@ namespace Obberio.Workspace
         private void RowGroupAdded(string tableId, string caption)
         {
             var target = new Target { TableId = tableId };
-            DraftController.SaveDraftChange(new DraftChange(DateTimeOffset.Now, ChangeType.RowGroupAdded, target, caption));
+            DraftController.SaveDraftChange(new DraftChange(DateTimeOffset.Now, ChangeType.AddedRowGroup, target, caption));
         }
 
         private void RowGroupRemoved(string tableId, string caption)
         {
             var target = new Target { TableId = tableId };
-            DraftController.CancelDraftChange(target, caption, ChangeType.RowGroupAdded);
+            DraftController.CancelDraftChange(target, caption, ChangeType.AddedRowGroup);
         }
 
         private void RowAdded(Guid rowId, string tableId, Dictionary<string, string> cells, bool fromTableFiller)
         {
             var targetRow = new Target { RowId = rowId, TableId = tableId };
-            DraftController.SaveDraftChange(new DraftChange(DateTimeOffset.Now, ChangeType.RowAdded, targetRow));
+            DraftController.SaveDraftChange(new DraftChange(DateTimeOffset.Now, ChangeType.AddedRow, targetRow));
 
             foreach (var cell in cells)
             {
@@ -865,12 +865,12 @@ namespace Obberio.Workspace
 
             DraftController.CancelDraftChange(targetRow, ChangeType.ValueChanged);
             DraftController.CancelDraftChange(targetRow, ChangeType.TableFilled);
-            DraftController.CancelDraftChange(targetRow, ChangeType.SignatureChanged);
+            DraftController.CancelDraftChange(targetRow, ChangeType.UserSignatureChanged);
             DraftController.CancelDraftChange(targetRow, ChangeType.AiDiscussionsChanged);
 
-            if (!DraftController.CancelDraftChange(targetRow, ChangeType.RowAdded))
+            if (!DraftController.CancelDraftChange(targetRow, ChangeType.AddedRow))
             {
-                DraftController.SaveDraftChange(new DraftChange(DateTimeOffset.Now, ChangeType.RowRemoved, targetRow));
+                DraftController.SaveDraftChange(new DraftChange(DateTimeOffset.Now, ChangeType.RemovedRow, targetRow));
                 return;
             }
 
@@ -933,9 +933,9 @@ namespace Obberio.Workspace
 
         private void TagAdded(string tag)
         {
-            if (!DraftController.CancelDraftChange(tag, ChangeType.TagRemoved))
+            if (!DraftController.CancelDraftChange(tag, ChangeType.RemovedTag))
             {
-                DraftController.SaveDraftChange(new DraftChange(DateTimeOffset.Now, ChangeType.TagAdded, tag));
+                DraftController.SaveDraftChange(new DraftChange(DateTimeOffset.Now, ChangeType.AddedTag, tag));
             }
 
             UpdateDraftInfo();
@@ -943,9 +943,9 @@ namespace Obberio.Workspace
 
         private void TagRemoved(string tag)
         {
-            if (!DraftController.CancelDraftChange(tag, ChangeType.TagAdded))
+            if (!DraftController.CancelDraftChange(tag, ChangeType.AddedTag))
             {
-                DraftController.SaveDraftChange(new DraftChange(DateTimeOffset.Now, ChangeType.TagRemoved, tag));
+                DraftController.SaveDraftChange(new DraftChange(DateTimeOffset.Now, ChangeType.RemovedTag, tag));
             }
 
             UpdateDraftInfo();
@@ -953,8 +953,8 @@ namespace Obberio.Workspace
 
         private void HandleVisualElementWasShownOrHidden(Target target, bool isHidden)
         {
-            DraftController.CancelDraftChange(target, ChangeType.VisualElementShownOrHidden);
-            DraftController.SaveDraftChange(new DraftChange(DateTimeOffset.Now, ChangeType.VisualElementShownOrHidden, target, PeakSerializer.Serialize(isHidden)));
+            DraftController.CancelDraftChange(target, ChangeType.VisualElementWasShownOrHidden);
+            DraftController.SaveDraftChange(new DraftChange(DateTimeOffset.Now, ChangeType.VisualElementWasShownOrHidden, target, PeakSerializer.Serialize(isHidden)));
         }
 
         #endregion

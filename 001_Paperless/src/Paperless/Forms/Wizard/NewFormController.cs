@@ -108,7 +108,7 @@ public class NewFormController : Grid
         SearchIcon.VerticalAlignment = VerticalAlignment.Center;
         SearchIcon.RenderTransform = new ScaleTransform() { ScaleX = -1, ScaleY = 1, CenterX = 9 };
         SearchIcon.Margin = new(10, 0, 10, 0);
-        SearchTextField.AddChild(SearchIcon, dockMode: Dock.Left);
+        SearchTextField.AddChild(SearchIcon, Dock.Left);
         SuggestedTagContainer = new(large: false, horizontalOffset: true, removable: false) { Panel = { Margin = new(0, 0, 5, 5) } };
         SuggestedTagContainer.TagRemoved += (tagView) =>
         {
@@ -118,7 +118,7 @@ public class NewFormController : Grid
         SuggestedTagContainer.AddTags(SuggestedTags);
         SuggestedTagContainer.Panel.MaxWidth = Constants.MaxTagLabelWidth;
 
-        SearchTextField.AddChild(SuggestedTagContainer.Panel, dockMode: Dock.Right);
+        SearchTextField.AddChild(SuggestedTagContainer.Panel, Dock.Right);
 
         var imageBrush = new ImageBrush();
         var assemblyName = typeof(Popover).Assembly.GetName().Name;
@@ -148,7 +148,7 @@ public class NewFormController : Grid
             Padding = new(4, 3, 4, 3)
         };
         ClearButton.Tapped += ClearButtonTapped;
-        SearchTextField.AddChild(ClearButton.Element, dockMode: Dock.Right);
+        SearchTextField.AddChild(ClearButton.Element, Dock.Right);
 
         SearchTextBox = new BasicTextBox
         {

@@ -54,7 +54,7 @@ namespace Obberio.Workspace
                     SaveLinkedForm();
                 }
 
-                linkManager = new FormViewManager(modelLite, model, draftController, user.Permissions[UserPermissions.Author], true, ReadOnly, false, false, Id, false);
+                linkManager = new FormViewManager(modelLite, model, draftController, user.Permissions[UserPermissions.CanLinkDocuments], true, ReadOnly, false, false, Id, false);
             }
             catch (Exception exception)
             {

@@ -22,6 +22,7 @@ using Peak.Tools.Logger;
 using Peak.Tools.Logger.Models;
 using Peak.Tools.Serialization;
 using UIUtilities;
+using static UIUtilities.BigButton;
 using UIUtilities.Alerts;
 using UIUtilities.Editors;
 using UIUtilities.Limit;
@@ -221,7 +222,7 @@ namespace Obberio.Workspace
                         return CurrentFormView;
                     });
 
-                    View.AddChild(QuickNavigationPanel, row: 0, column: 0, columnSpan: 1);
+                    View.AddChild(QuickNavigationPanel, 0, 0);
                 }
 
                 FormView.HandleVisualElementVisibilityChanged += QuickNavigationPanel.HandleFormViewChanged;
@@ -269,7 +270,7 @@ namespace Obberio.Workspace
 
             CloseButton.BasicButton.Tapped += HandleCloseTapped;
 
-            if (!ReadOnly && (canDiscard || ApplicationProvider.Instance.CurrentWorkspaceManager.User.Permissions[UserPermissions.Delete]))
+            if (!ReadOnly && (canDiscard || ApplicationProvider.Instance.CurrentWorkspaceManager.User.Permissions[UserPermissions.CanSoftDelete]))
             {
                 CloseButton.BasicButton.LongPressed += HandleLongPressCloseButton;
             }
@@ -385,7 +386,7 @@ namespace Obberio.Workspace
             {
                 return new FormViewManager(
                     FormModelLite,
-                    ApplicationProvider.Instance.CurrentWorkspaceManager.User.Permissions[UserPermissions.Author],
+                    ApplicationProvider.Instance.CurrentWorkspaceManager.User.Permissions[UserPermissions.CanLinkDocuments],
                     true,
                     ReadOnly,
                     ValidateRequirementOnOpen,
@@ -421,7 +422,7 @@ namespace Obberio.Workspace
                 FormModelLite,
                 FormModel,
                 DraftController,
-                ApplicationProvider.Instance.CurrentWorkspaceManager.User.Permissions[UserPermissions.Author],
+                ApplicationProvider.Instance.CurrentWorkspaceManager.User.Permissions[UserPermissions.CanLinkDocuments],
                 true,
                 ReadOnly,
                 ValidateRequirementOnOpen,
@@ -510,7 +511,7 @@ namespace Obberio.Workspace
                 var pdfClientPath = PeakConstants.CloudFileStorage.GetClientPdfFilePath(ApplicationProvider.Instance.CurrentWorkspaceManager.CompanyId, fileName);
                 var draftAttachmentPath = FormViewManager.GetDraftAttachmentPath(pdfPathInCloud);
 
-                pdfLink = new CopyExternalLink(pdfClientPath, draftAttachmentPath, pdfName, ExternalLink.TypeLink.PDF, pdfBytes);
+                pdfLink = new CopyExternalLink(pdfClientPath, draftAttachmentPath, pdfName, ExternalLink.TypeLink.Pdf, pdfBytes);
             }
             else
             {
@@ -563,7 +564,7 @@ namespace Obberio.Workspace
                 ShowAddLinkedDocumentModal(target, linkCallback);
             }
             //If user has the permission to consult and edit, propose to edit or consult
-            else if (ApplicationProvider.Instance.CurrentWorkspaceManager.User.Permissions[UserPermissions.Delete])
+            else if (ApplicationProvider.Instance.CurrentWorkspaceManager.User.Permissions[UserPermissions.CanSoftDelete])
             {
                 var bigButtonsController = new BigButtonsController(
                     new BigButtonOption(Resources.UnlinkDocument, Fa.Solid.Circlexmark, BasicButton.Constants.RedBackgroundColor, HandleUnlinkClicked),
@@ -664,7 +665,7 @@ namespace Obberio.Workspace
             //Do not save the alias if it is selected as all form changes will be discarded anyway!
             if (!DiscardOnClose)
             {
-                FormViewManager.AddActionDetail(ActionType.Saved);
+                FormViewManager.AddActionDetail(ActionType.Save);
                 FormViewManager.Save();
                 DraftController = null;
             }
@@ -747,7 +748,7 @@ namespace Obberio.Workspace
                 discardOrDeleteOption = new BigButtonOption(Resources.DiscardChanges, Fa.Solid.Clockrotateleft,
                     HandleDiscardButtonTapped);
             }
-            else if (ApplicationProvider.Instance.CurrentWorkspaceManager.User.Permissions[UserPermissions.Delete])
+            else if (ApplicationProvider.Instance.CurrentWorkspaceManager.User.Permissions[UserPermissions.CanSoftDelete])
             {
                 discardOrDeleteOption = new BigButtonOption(Resources.Delete, Fa.Solid.Trashcan,
                     BasicButton.Constants.RedBackgroundColor, HandleSoftDeleteButtonTapped);
@@ -828,7 +829,7 @@ namespace Obberio.Workspace
                     SoftDeleteOnClose = true;
                     SoftDeleteReason = reason;
                     CloseButton.BasicButton.Tap();
-                }, UserPermissions.Delete);
+                }, UserPermissions.CanSoftDelete);
         }
 
         private void ShowConfirmationWithPasswordAndReasonModal(
@@ -995,8 +996,8 @@ namespace Obberio.Workspace
             return new (FormModel.FormLinks,
                 FormModel.ExternalLinkFolder,
                 PdfManager,
-                ApplicationProvider.Instance.CurrentWorkspaceManager.User.Permissions[UserPermissions.Author],
-                ApplicationProvider.Instance.CurrentWorkspaceManager.User.Permissions[UserPermissions.UnlockExternalLinks]);
+                ApplicationProvider.Instance.CurrentWorkspaceManager.User.Permissions[UserPermissions.CanLinkDocuments],
+                ApplicationProvider.Instance.CurrentWorkspaceManager.User.Permissions[UserPermissions.CanUnlinkDocuments]);
         }
 
         private void HandleLinkedAddCardTapped(FolderCard parentFolderCard)
@@ -1221,7 +1222,7 @@ namespace Obberio.Workspace
                     DeviceId = Licensing.DeviceId,
                     DeviceName = DeviceHardware.DeviceName,
                     Date = DateTimeOffset.Now,
-                    Type = ActionType.Saved,
+                    Type = ActionType.Save,
                     AdditionalData = PeakSerializer.Serialize(new {LinkId = Id})
                 });
                 linkedFormModel.AddOrUpdateFormLinkChange(Id, time).UpdateTargetsLastChanged(time, childTargets);
@@ -1246,7 +1247,7 @@ namespace Obberio.Workspace
 
             FormModel.FormModelVersion = Math.Max(34,
                 FormModel.FormModelVersion);
-            FormViewManager.AddActionDetail(ActionType.Saved,
+            FormViewManager.AddActionDetail(ActionType.Save,
                 PeakSerializer.Serialize(new {LinkId = linkId, Target = target == null ? string.Empty : Target.Convert(target)}));
             FormViewManager.Save();
             FormViewManager.ReinitializeDraft();
@@ -1315,7 +1316,7 @@ namespace Obberio.Workspace
                     DeviceId = Licensing.DeviceId,
                     DeviceName = DeviceHardware.DeviceName,
                     Date = time,
-                    Type = ActionType.Saved,
+                    Type = ActionType.Save,
                     AdditionalData = PeakSerializer.Serialize(new {LinkId = Id})
                 });
 
@@ -1344,7 +1345,7 @@ namespace Obberio.Workspace
                 return;
             }
 
-            CurrentLinkManager.AddActionDetail(ActionType.Opened, PeakSerializer.Serialize(new { DocumentId = FormViewManager.FormModel.Id }));
+            CurrentLinkManager.AddActionDetail(ActionType.Open, PeakSerializer.Serialize(new { DocumentId = FormViewManager.FormModel.Id }));
 
             SaveLinkedForm();
             FormViewManager.PrepareDraftInfo();
@@ -1380,7 +1381,7 @@ namespace Obberio.Workspace
 
         private void SoftDelete(string reason)
         {
-            if (ReadOnly || !ApplicationProvider.Instance.CurrentWorkspaceManager.User.Permissions[UserPermissions.Delete])
+            if (ReadOnly || !ApplicationProvider.Instance.CurrentWorkspaceManager.User.Permissions[UserPermissions.CanSoftDelete])
             {
                 return;
             }
@@ -1394,7 +1395,7 @@ namespace Obberio.Workspace
                 DeviceId = Licensing.DeviceId,
                 DeviceName = DeviceHardware.DeviceName,
                 Date = DateTimeOffset.Now,
-                Type = ActionType.Deleted,
+                Type = ActionType.SoftDelete,
                 AdditionalData = reason
             });
 

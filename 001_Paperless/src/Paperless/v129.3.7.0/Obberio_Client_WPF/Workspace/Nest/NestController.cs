@@ -37,6 +37,7 @@ using Peak.Tools.Logger;
 using Peak.Tools.Logger.Models;
 using Peak.Tools.Serialization;
 using UIUtilities;
+using static UIUtilities.BigButton;
 using UIUtilities.Alerts;
 using UIUtilities.Editors;
 using UIUtilities.ModalManagement;

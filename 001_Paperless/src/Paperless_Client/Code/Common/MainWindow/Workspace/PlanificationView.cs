@@ -194,7 +194,7 @@ namespace Obberio.Workspace
                 Height = 50,
                 Background = new System.Windows.Media.SolidColorBrush(FormCardConstants.HeaderBackgroundColor)
             };
-            this.AddChild(BlueHeader, 0, 0, columnSpan: int.MaxValue);
+            this.AddChild(BlueHeader, 0, 0, 1, int.MaxValue);
 
             DueForLabel = new PeakLabel
             {
@@ -311,7 +311,7 @@ namespace Obberio.Workspace
                 this.AddChild(RemoveRepeatButton.Element, 6, 2);
 
                 DayOfWeekEditor.Margin = new Thickness(0, Constants.EditorMargin * 2, 0, 0);
-                this.AddChild(DayOfWeekEditor, 7, 1, columnSpan: int.MaxValue);
+                this.AddChild(DayOfWeekEditor, 7, 1, 1, int.MaxValue);
 
                 EndOfMonthButton.FontSize = Constants.CaptionFont;
                 EndOfMonthButton.BackgroundColor = Colors.Transparent;
@@ -319,7 +319,7 @@ namespace Obberio.Workspace
                 EndOfMonthButton.HorizontalAlignment = System.Windows.HorizontalAlignment.Left;
                 EndOfMonthButton.IconOffset = new Thickness(0, 0, Constants.EditorMargin - 2, 0);
                 EndOfMonthButton.Margin = new(0, Constants.EditorMargin* 2, 0, 0);
-                this.AddChild(EndOfMonthButton.Element, 7, 1, columnSpan: int.MaxValue);
+                this.AddChild(EndOfMonthButton.Element, 7, 1, 1, int.MaxValue);
             }
         }
 

@@ -91,7 +91,7 @@ public partial class StandardWorkspaceManager : WorkspaceManager, IStandardWorks
     public ActionQueue BlockedArchiveAnimationQueue { get; }
 
     private DateTime LastRefreshUIExecution { get; set; }
-    public ArchivingConfirmation ArchivingConfirmation => Configurations.ArchiveInterfereObsolete && Configurations.ArchivingConfirmation == ArchivingConfirmation.Never ? ArchivingConfirmation.Warning : Configurations.ArchivingConfirmation;
+    public ArchivingConfirmation ArchivingConfirmation => Configurations.ArchiveInterfereObsolete && Configurations.ArchivingConfirmation == ArchivingConfirmation.NoAction ? ArchivingConfirmation.Warning : Configurations.ArchivingConfirmation;
     private IEnumerable<LinkRevision>? PdfsToSign { get; set; }
 
     private bool LastTaskSchedulingFeatureFlagState { get; set; }
@@ -181,7 +181,7 @@ public partial class StandardWorkspaceManager : WorkspaceManager, IStandardWorks
 
     private void ShowSyncStatusModalBeforeSend(StringBuilder body, string subject)
     {
-        Alert.ShowModal(new AlertSettings(Resources.SendSyncStatus, body.ToString())
+        Alert.ShowModal(new AlertSettings(Resources.SendSyncStatus, body.ToString(), Fa.Solid.Envelope)
         {
             LeftButtonText = Resources.Cancel,
             LeftButtonIcon = null,
@@ -241,7 +241,7 @@ public partial class StandardWorkspaceManager : WorkspaceManager, IStandardWorks
 
             if (NewFormController == null)
             {
-                NewFormController = new NavigableController();
+                NewFormController = new NavigableController(true);
                 NewFormController.FormSelectedAndFinished += HandleFormSelectedAndFinished;
                 NewFormController.NestImportTapped += () => HandleNestImportTapped(true, true, false);
                 NewFormController.Height = 500;
@@ -328,11 +328,11 @@ public partial class StandardWorkspaceManager : WorkspaceManager, IStandardWorks
             UIThreadHandler.Post(() => UpdateUserCanCreateDocuments(true, () => WorkspaceBlocked = false));
         }
 
-        if (User.Permissions[UserPermissions.HasAccessToPlanification] != LastCanAccessPlanification
+        if (User.Permissions[UserPermissions.CanAccessPlanification] != LastCanAccessPlanification
             || User.Permissions[UserPermissions.CanApplyNoProduction] != LastCanApplyNoProduction
             || FeatureFlagsManager.Instance.IsFeatureEnabled("TaskScheduling") != LastTaskSchedulingFeatureFlagState)
         {
-            LastCanAccessPlanification = User.Permissions[UserPermissions.HasAccessToPlanification];
+            LastCanAccessPlanification = User.Permissions[UserPermissions.CanAccessPlanification];
             LastCanApplyNoProduction = User.Permissions[UserPermissions.CanApplyNoProduction];
             LastTaskSchedulingFeatureFlagState = FeatureFlagsManager.Instance.IsFeatureEnabled("TaskScheduling");
             GetExistingFormControllers().ForEach(controller =>
@@ -376,7 +376,7 @@ public partial class StandardWorkspaceManager : WorkspaceManager, IStandardWorks
     
     private void AddNewForm(Section<FormController, WorkspaceModel> section)
     {
-        Workspace.CurrentSection.HideSearchPanel();
+        Workspace.CurrentSection.HideSearchPanel(true);
         NewFormController.OnEnter();
         ModalContainer.Instance.ShowModal(NewFormModal);
     }
@@ -388,7 +388,7 @@ public partial class StandardWorkspaceManager : WorkspaceManager, IStandardWorks
         FormController formController = CreateFormController(formModelLite, formModel, false);
 
         ModalContainer.Instance.HideModal();
-        Workspace.CurrentSection.AddAndOpenItem(formController);
+        Workspace.CurrentSection.AddAndOpenItem(formController, null);
     }
 
     private FormController CreateFormController(FormModelLite formModelLite)
@@ -519,7 +519,7 @@ public partial class StandardWorkspaceManager : WorkspaceManager, IStandardWorks
                             DeviceId = Licensing.DeviceId,
                             DeviceName = DeviceHardware.DeviceName,
                             Date = DateTimeOffset.Now,
-                            Type = ActionType.NoProduction,
+                            Type = ActionType.NoProd,
                             AdditionalData = reason
                         });
                         Save(formModel);
@@ -747,7 +747,7 @@ public partial class StandardWorkspaceManager : WorkspaceManager, IStandardWorks
         DisposeNewFormControllerLock = new object();
         ShowSyncStatusLock = new object();
 
-        LastCanAccessPlanification = User.Permissions[UserPermissions.HasAccessToPlanification];
+        LastCanAccessPlanification = User.Permissions[UserPermissions.CanAccessPlanification];
         LastCanApplyNoProduction = User.Permissions[UserPermissions.CanApplyNoProduction];
 
         SyncOfflineLabelTimer = new(30000, UpdateOfflineSyncLabel, true);
@@ -1286,7 +1286,7 @@ public partial class StandardWorkspaceManager : WorkspaceManager, IStandardWorks
 
     protected override IEnumerable<FormModelLite> SeekActiveFormModels()
     {
-        return ViewContainer.FormsLiteByIsArchivedAndTemplateId.Peek(false.ToString()).Where(a => User.HasAccessToTags(a.Tags));
+        return ViewContainer.FormsLiteByIsArchivedAndTemplateId.Peek(new[] { false.ToString() }).Where(a => User.HasAccessToTags(a.Tags));
     }
 
     private FormController[] GetExistingFormControllers()
@@ -1304,7 +1304,7 @@ public partial class StandardWorkspaceManager : WorkspaceManager, IStandardWorks
 
     public override void AfterLogoutCleanup()
     {
-        UIThreadHandler.Post(() => Workspace.CurrentSection.ClearSearch());
+        UIThreadHandler.Post(() => Workspace.CurrentSection.ClearSearch(false));
         AskedUserToLogout = false;
         base.AfterLogoutCleanup();
     }
@@ -1464,7 +1464,7 @@ public partial class StandardWorkspaceManager : WorkspaceManager, IStandardWorks
             formId => Park.Park.Exists(formId, includeStaging: false),
             now,
             timeZoneInfo,
-            cleanupOldOccurrences: true);
+            preventBacklog: true);
 
         if (occurrences.Count == 0)
         {
@@ -1511,7 +1511,7 @@ public partial class StandardWorkspaceManager : WorkspaceManager, IStandardWorks
             DeviceId = Licensing.DeviceId,
             DeviceName = DeviceHardware.DeviceName,
             Date = DateTimeOffset.Now,
-            Type = ActionType.TasksPulled,
+            Type = ActionType.Create,
             AdditionalData = $"TaskSchedule:{schedule.Id}"
         });
 
@@ -1558,7 +1558,7 @@ public partial class StandardWorkspaceManager : WorkspaceManager, IStandardWorks
     {
         string? newText;
 
-        if (!DateHelper.GetLastUpdatedText(SyncManager.LastDateOnline, currentText, out newText))
+        if (!DateHelper.GetLastUpdatedText(SyncManager.LastDateOnline, currentText, out newText, true))
         {
             return CurrentSyncCaption;
         }
@@ -1648,7 +1648,7 @@ public partial class StandardWorkspaceManager : WorkspaceManager, IStandardWorks
         {
             Alert.ShowBlockingOK(Resources.Error, Resources.AutoincrementKeyFieldIsEmpty, cancelled);
         }
-        else if (ArchivingConfirmation == ArchivingConfirmation.Never || Validator.Instance.IsValid(formModel))
+        else if (ArchivingConfirmation == ArchivingConfirmation.NoAction || Validator.Instance.IsValid(formModel))
         {
             archiveOrConfirmLinked();
         }
@@ -1755,7 +1755,7 @@ public partial class StandardWorkspaceManager : WorkspaceManager, IStandardWorks
             using (var formController = CreateFormController(FormModelLite.FromFormModel(formModel), formModel, draftController, false))
             using (var viewManager = formController.GetFormViewManager(draftController.Draft.CanDiscard))
             {
-                viewManager.AddActionDetail(ActionType.UnsentForm);
+                viewManager.AddActionDetail(ActionType.DataRecovery);
                 viewManager.Save();
             }
             callback?.Execute();
@@ -2105,7 +2105,7 @@ public partial class StandardWorkspaceManager : WorkspaceManager, IStandardWorks
                     DeviceId = Licensing.DeviceId,
                     DeviceName = deviceName,
                     Date = archivedDate,
-                    Type = ActionType.Archived,
+                    Type = ActionType.Archive,
                     AdditionalData = ArchivedAdditionalData
                 });
                 if (formModel.Repeat != null && templateModelForRepeat != null && (!formModel.StartDueDate.HasValue || IsOnDeviceTaskGenerationEnabled()))
@@ -2139,7 +2139,7 @@ public partial class StandardWorkspaceManager : WorkspaceManager, IStandardWorks
                         DeviceId = Licensing.DeviceId,
                         DeviceName = DeviceHardware.DeviceName,
                         Date = DateTimeOffset.Now,
-                        Type = ActionType.TasksPulled
+                        Type = ActionType.Create
                     });
 
                     if (newFormModel != null)
