@@ -263,7 +263,7 @@ namespace Obberio.Workspace {
 		public void Select(FormModelLite formModelLite, Obberio.Models.FormModel formModel, DraftController draftController, bool animated, Action<bool> callback, Action exceptionCallback) {
 			var card = FormCards.FirstOrDefault(c => c.Id == formModelLite.Id);
 			if (card is null) {
-				Logger.Log($"The formModelLite {formModelLite.Id} was not present in the FormLinks", LogLevel.Unexpected);
+				Logger.Log($"The formModelLite {formModelLite.Id} was not present in the FormLinks", LogLevel.Error);
 				exceptionCallback.Execute();
 			}
 			else {
@@ -807,7 +807,7 @@ namespace Obberio.Workspace {
         private async Task<(FormModelLite, string)> PullFormModelLiteAsync(string formCardId) {
             FormModelLite modelLite = null;
             var syncOptions = new SyncOptions {
-                RefreshRate = RefreshRate.GreaterThan1Day,
+                RefreshRate = RefreshRate.Slow,
                 Version = DateTimeOffset.Now.ToString(),
                 CustomAffixCheckpointName = Constants.CustomAffixPullFormLite
             };

@@ -17,6 +17,7 @@ using Peak.Tools.Logger.Models;
 using Peak.Tools.Serialization;
 using UIUtilities;
 using UIUtilities.Ai;
+using static UIUtilities.Fa;
 
 namespace Obberio.Workspace
 {
@@ -294,7 +295,7 @@ namespace Obberio.Workspace
 						DeviceId = Licensing.DeviceId,
 						DeviceName = DeviceHardware.DeviceName,
 						Date = DateTimeOffset.Now,
-						Type = ActionType.RecurrentRuleCreated_V29,
+						Type = ActionType.RepeatChanged,
 						AdditionalData = PeakSerializer.Serialize(new
 						{
 							newFormModelId = standalone.Id
@@ -307,7 +308,7 @@ namespace Obberio.Workspace
 						DeviceId = Licensing.DeviceId,
 						DeviceName = DeviceHardware.DeviceName,
 						Date = DateTimeOffset.Now,
-						Type = ActionType.RecurrentRuleCreated_V29,
+						Type = ActionType.RepeatChanged,
 						AdditionalData = PeakSerializer.Serialize(new
 						{
 							oldFormModelId = id
@@ -332,7 +333,7 @@ namespace Obberio.Workspace
 								}
 								catch (NoSqlNotFoundException)
 								{
-									Park.Log("The linked formModel " + formLink.Id + " could not be found", LogLevel.Debug);
+									Park.Log("The linked formModel " + formLink.Id + " could not be found", LogLevel.Stat);
 									continue;
 								}
 								FormLink link;
@@ -352,7 +353,7 @@ namespace Obberio.Workspace
 								}
 								catch (KeyNotFoundException)
 								{
-									Park.Log("The formModel " + formModel.Id + " didn't have bidirectionnal link with the old formModel " + id, LogLevel.Debug);
+									Park.Log("The formModel " + formModel.Id + " didn't have bidirectionnal link with the old formModel " + id, LogLevel.Stat);
 									link = new FormLink
 									{
 										Id = FormModel.Id,
@@ -371,7 +372,7 @@ namespace Obberio.Workspace
 								formModel.AddOrUpdateFormLinkChange(id, now);
 								formModel.FormModelVersion = Math.Max(34, FormModel.FormModelVersion);
 								Park.Save(formModel);
-								Park.Log($"Updated the formLink in {formModel.Id}, old link {id} deleted and new link with id {FormModel.Id} created", LogLevel.Debug);
+								Park.Log($"Updated the formLink in {formModel.Id}, old link {id} deleted and new link with id {FormModel.Id} created", LogLevel.Stat);
 							}
 							catch (Exception)
 							{
@@ -380,7 +381,7 @@ namespace Obberio.Workspace
 						}
 					}
 					Card.FormModelLite.Id = FormModel.Id;
-					Park.Log($"Due date was changed on a form with repeat, current branch of document with id {id} deleted and new branch with id {FormModel.Id} created", LogLevel.Debug);
+					Park.Log($"Due date was changed on a form with repeat, current branch of document with id {id} deleted and new branch with id {FormModel.Id} created", LogLevel.Stat);
 				}
 			}
 			else
@@ -411,7 +412,7 @@ namespace Obberio.Workspace
 				if (FormModel.Repeat is Obberio.Models.Planification.CustomRepeat customRepeat)
 				{
 					FormModel.FormModelVersion = Math.Max(29, FormModel.FormModelVersion);
-					if (customRepeat.Unit == Obberio.Models.Planification.TimeUnit.YEAR && customRepeat.Time == -1)
+					if (customRepeat.Unit == Obberio.Models.Planification.TimeUnit.Year && customRepeat.Time == -1)
 					{
 						FormModel.FormModelVersion = Math.Max(32, FormModel.FormModelVersion);
 					}
@@ -429,7 +430,7 @@ namespace Obberio.Workspace
 					DeviceId = Licensing.DeviceId,
 					DeviceName = DeviceHardware.DeviceName,
 					Date = DateTimeOffset.Now,
-					Type = ActionType.DateChanged
+					Type = ActionType.RepeatChanged
 				});
 				Park.Save(FormModel);
 			}

@@ -104,7 +104,7 @@ public class NewFormController : Grid
         SearchTextFieldWrapper.Child = SearchTextField;
         // Magnify icon
         SearchIcon = new();
-        SearchIcon.SetIcon(Fa.Solid.Magnifyingglass, color: Color.FromRgb(170, 170, 170), size: 18);
+        SearchIcon.SetIcon(Fa.Solid.Magnifyingglass, 18, Color.FromRgb(170, 170, 170));
         SearchIcon.VerticalAlignment = VerticalAlignment.Center;
         SearchIcon.RenderTransform = new ScaleTransform() { ScaleX = -1, ScaleY = 1, CenterX = 9 };
         SearchIcon.Margin = new(10, 0, 10, 0);

@@ -7,6 +7,8 @@ using System.Windows.Input;
 using System.Windows.Media;
 using Peak.Tools;
 using UIUtilities;
+using Alerts = UIUtilities.Alerts;
+using static Obberio.Models.User;
 using UIUtilities.ModalManagement;
 using UIUtilities.Workspace;
 

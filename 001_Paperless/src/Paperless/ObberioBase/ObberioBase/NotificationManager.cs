@@ -50,7 +50,7 @@ namespace Obberio.Notification
 			{
 				DatabaseUri = databaseUri,
 				RefreshableCredentials = ApplicationProvider.Instance.RefreshableCredentials,
-				Reachability = Reachable.ReachabilityPool.Get(databaseUri),
+				Reachability = Peak.Tools.Reachable.ReachabilityPool.Get(databaseUri),
 				DesignDocumentNameAndFilterName = new DesignDocumentNameAndFilterName(designDocumentName, notificationFilter)
 			};
 

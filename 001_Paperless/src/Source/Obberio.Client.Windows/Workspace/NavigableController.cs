@@ -26,7 +26,7 @@ namespace Obberio.Workspace
 
             this.TopBar = new Grid();
             this.TopBar.Background = Brushes.Black;
-            this.AddChild(TopBar, 0);
+            this.AddChild(TopBar, 0, 0);
 
             this.BackButton = new BasicButton();
             this.BackButton.Icon = Fa.Solid.Arrowleft;
@@ -66,7 +66,7 @@ namespace Obberio.Workspace
             this.NewFormController.ConfigureListController();
             this.NewFormController.ElementSelected += this.HandleTemplateSelected;
             this.NewFormController.Height = Constants.ModalHeight;
-            this.AddChild(this.NewFormController, 1);
+            this.AddChild(this.NewFormController, 1, 0);
         }
 
         private void OnLeaveAction()
@@ -107,7 +107,7 @@ namespace Obberio.Workspace
                     FormInstance.CreateNewInstance += this.CreateFormConfirmation;
                     this.FormInstance.Height = Constants.ModalHeight;
                     this.FormInstance.ElementSelected += (string id) => this.FormSelectedAndFinished.Execute(ParkFramework.Park.Get<FormModel>(id));
-                    this.AddChild(this.FormInstance, 1);
+                    this.AddChild(this.FormInstance, 1, 0);
                 }
 
                 this.FormInstance.UpdateForms(template, this.FormInstanceToIgnore);
@@ -283,7 +283,7 @@ namespace Obberio.Workspace
         private void SafeSetNestImportButtonVisibility(bool show)
         {
             if (this.NestImportButton != null)
-                this.NestImportButton.Visibility = show && ApplicationProvider.Instance.CurrentWorkspaceManager.User.Permissions[UserPermissions.AccessClientSettings] ? Visibility.Visible : Visibility.Hidden;
+                this.NestImportButton.Visibility = show && ApplicationProvider.Instance.CurrentWorkspaceManager.User.Permissions[UserPermissions.CanImportDocuments] ? Visibility.Visible : Visibility.Hidden;
         }
         #endregion
 

@@ -32,7 +32,7 @@ namespace Obberio.Workspace
         public FormInstanceController() : base(String.Empty, null, false)
         {
             FrequencyTagsTable = new Dictionary<string, int>();
-            CanCreateDocuments = ApplicationProvider.Instance.CurrentWorkspaceManager.User.Permissions[UserPermissions.CreateDocument];
+            CanCreateDocuments = ApplicationProvider.Instance.CurrentWorkspaceManager.User.Permissions[UserPermissions.CanCreateDocuments];
             if (CanCreateDocuments)
             {
                 AddCell = new StackPanel();
@@ -66,7 +66,7 @@ namespace Obberio.Workspace
                 NoExistingFormLabel.Foreground = Brushes.Black;
                 NoExistingFormLabel.Text = Properties.Resources.NoExistingDocuments;
                 NoExistingFormLabel.TextAlignment = TextAlignment.Center;
-                this.AddChild(NoExistingFormLabel, row: 1);
+                this.AddChild(NoExistingFormLabel, 1, 0);
             }
         }
 

@@ -1,5 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Media;
 using UIUtilities;
 using UIUtilities.Alerts;
 
@@ -26,7 +27,7 @@ namespace Obberio.Notification
             Grid.SetRow(Icon, 0);
             MessageText.VerticalAlignment = VerticalAlignment.Top;
             DesktopIcon = new Decorator();
-            DesktopIcon.SetIcon(Fa.Solid.Desktop,size: Constants.IconHeight);
+            DesktopIcon.SetIcon(Fa.Solid.Desktop, Constants.IconHeight, Colors.Black);
             DesktopIcon.VerticalAlignment = VerticalAlignment.Bottom;
             this.AddChild(DesktopIcon, 1, 0, 2, 1);
         }

@@ -292,7 +292,7 @@ namespace Obberio.Workspace
                 };
                 int iconSize = 8;
                 int maxTextWidth = Constants.RowGroupLinksContainerWidth - iconSize - 10 - Constants.QuickLinkIconRightOffset - 10;
-                widgetRowGroupQuickLink.SetIconAndText(Fa.Solid.Circle, iconSize, rowGroupInfo.Text, 16, Colors.White, maxTextWidth, HorizontalAlignment.Left, TextTrimming.CharacterEllipsis, margin: new Thickness(Constants.QuickLinkIconLeftOffset, 0, Constants.QuickLinkIconRightOffset, 0));
+                widgetRowGroupQuickLink.SetIconAndText(Fa.Solid.Circle, iconSize, rowGroupInfo.Text, 16, Colors.White, maxTextWidth, HorizontalAlignment.Left, TextTrimming.CharacterEllipsis, iconOffset: new Thickness(Constants.QuickLinkIconLeftOffset, 0, Constants.QuickLinkIconRightOffset, 0));
                 rowGroupLinksStackPanel.AddChild(widgetRowGroupQuickLink, Dock.Top);
                 SetBackgroundChangeOnHover(widgetRowGroupQuickLink);
                 widgetRowGroupQuickLink.BindTapEvent(() => ScrollToQuickLinkAction.Execute(rowGroupInfo.VisualElement));
@@ -310,7 +310,7 @@ namespace Obberio.Workspace
             };
             int iconSize = 15;
             int maxTextWidth = Constants.QuickLinkWidth - iconSize - Constants.QuickLinkHeaderIconLeftOffset - Constants.QuickLinkHeaderIconRightOffset - 20;
-            widgetHeaderQuickLink.SetIconAndText(Fa.Solid.Arrowright, iconSize, quickLinkInfo.Text, 16, Color.FromRgb(255, 255, 255), maxTextWidth, HorizontalAlignment.Left, TextTrimming.CharacterEllipsis, margin: new Thickness(Constants.QuickLinkHeaderIconLeftOffset, 0, Constants.QuickLinkHeaderIconRightOffset, 0));
+            widgetHeaderQuickLink.SetIconAndText(Fa.Solid.Arrowright, iconSize, quickLinkInfo.Text, 16, Color.FromRgb(255, 255, 255), maxTextWidth, HorizontalAlignment.Left, TextTrimming.CharacterEllipsis, iconOffset: new Thickness(Constants.QuickLinkHeaderIconLeftOffset, 0, Constants.QuickLinkHeaderIconRightOffset, 0));
             widgetHeaderQuickLink.BindTapEvent(() => ScrollToQuickLinkAction.Execute(quickLinkInfo.VisualElement));
             SetBackgroundChangeOnHover(widgetHeaderQuickLink);
             QuickLinks.AddChild(widgetHeaderQuickLink, Dock.Top);

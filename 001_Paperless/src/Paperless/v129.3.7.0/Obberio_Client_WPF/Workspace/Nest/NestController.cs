@@ -359,7 +359,7 @@ namespace Obberio.Workspace.Nest
 				if (LinkedFileFileDialog.ShowDialog() == true)
 				{
 					const ExternalLink.TypeLink pdf = ExternalLink.TypeLink.Pdf;
-					const ExternalLink.TypeLink other = ExternalLink.TypeLink.Other;
+					const ExternalLink.TypeLink other = ExternalLink.TypeLink.Image;
 
 					var newExternalLinks = new List<CopyExternalLink>();
 					foreach (var path in LinkedFileFileDialog.FileNames)
@@ -1447,10 +1447,10 @@ namespace Obberio.Workspace.Nest
 		{
 			switch (ImportationConfiguration)
 			{
-				case ImportationConfiguration.PickLocalFileOnly:
+				case ImportationConfiguration.OnlyLocalFiles:
 					HandlePickLocalFileSelected();
 					break;
-				case ImportationConfiguration.Both:
+				case ImportationConfiguration.EitherLocalOrRemoteFiles:
 					var buttonOptions = new[]
 					{
 						new BigButtonOption(Obberio.Properties.Resources.PickLocalFile, Fa.Solid.Folderopen, () => HandlePickLocalFileSelected()),
@@ -1580,10 +1580,10 @@ namespace Obberio.Workspace.Nest
 				{
 					switch (ImportationConfiguration)
 					{
-						case ImportationConfiguration.PickLocalFileOnly:
+						case ImportationConfiguration.OnlyLocalFiles:
 							HandlePickLocalFileSelected(templateId);
 							break;
-						case ImportationConfiguration.Both:
+						case ImportationConfiguration.EitherLocalOrRemoteFiles:
 							var buttonOptions = new[]
 							{
 								new BigButtonOption(Obberio.Properties.Resources.PickLocalFile, Fa.Solid.Folderopen, () => HandlePickLocalFileSelected(templateId)),

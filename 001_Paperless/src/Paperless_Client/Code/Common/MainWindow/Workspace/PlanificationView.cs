@@ -98,11 +98,11 @@ namespace Obberio.Workspace
             ReminderTimeEditor.ValueChanged += HandleReminderValueChanged;
 
             ReminderUnitEditor = new ComboEditor();
-            ReminderUnitEditor.AddChoice(TimeUnit.Minutes.ToString(), global::Obberio.Properties.Resources.MinuteBefore, null);
-            ReminderUnitEditor.AddChoice(TimeUnit.Hours.ToString(), global::Obberio.Properties.Resources.HourBefore, null);
-            ReminderUnitEditor.AddChoice(TimeUnit.Days.ToString(), global::Obberio.Properties.Resources.DayBefore, null);
-            ReminderUnitEditor.AddChoice(TimeUnit.Weeks.ToString(), global::Obberio.Properties.Resources.WeekBefore, null);
-            ReminderUnitEditor.AddChoice(TimeUnit.Months.ToString(), global::Obberio.Properties.Resources.MonthBefore, null);
+            ReminderUnitEditor.AddChoice(TimeUnit.Minute.ToString(), global::Obberio.Properties.Resources.MinuteBefore, null);
+            ReminderUnitEditor.AddChoice(TimeUnit.Hour.ToString(), global::Obberio.Properties.Resources.HourBefore, null);
+            ReminderUnitEditor.AddChoice(TimeUnit.Day.ToString(), global::Obberio.Properties.Resources.DayBefore, null);
+            ReminderUnitEditor.AddChoice(TimeUnit.Week.ToString(), global::Obberio.Properties.Resources.WeekBefore, null);
+            ReminderUnitEditor.AddChoice(TimeUnit.Month.ToString(), global::Obberio.Properties.Resources.MonthBefore, null);
             ReminderUnitEditor.HorizontalMargin = Constants.EditorMargin;
             ReminderUnitEditor.Placeholder = Constants.Placeholder;
             ReminderUnitEditor.BackgroundColor = Constants.EditableColor;
@@ -140,12 +140,12 @@ namespace Obberio.Workspace
                 CustomRepeatTimeEditor.MainView.Hidden = true;
 
                 CustomRepeatPeriodicityEditor = new ComboEditor();
-                CustomRepeatPeriodicityEditor.AddChoice(TimeUnit.Minutes.ToString(), global::Obberio.Properties.Resources.MinutePluralizable, null);
-                CustomRepeatPeriodicityEditor.AddChoice(TimeUnit.Hours.ToString(), global::Obberio.Properties.Resources.HourPluralizable, null);
-                CustomRepeatPeriodicityEditor.AddChoice(TimeUnit.Days.ToString(), global::Obberio.Properties.Resources.DayPluralizable, null);
-                CustomRepeatPeriodicityEditor.AddChoice(TimeUnit.Weeks.ToString(), global::Obberio.Properties.Resources.WeekPluralizable, null);
-                CustomRepeatPeriodicityEditor.AddChoice(TimeUnit.Months.ToString(), global::Obberio.Properties.Resources.MonthPluralizable, null);
-                CustomRepeatPeriodicityEditor.AddChoice(TimeUnit.Years.ToString(), global::Obberio.Properties.Resources.YearPluralizable, null);
+                CustomRepeatPeriodicityEditor.AddChoice(TimeUnit.Minute.ToString(), global::Obberio.Properties.Resources.MinutePluralizable, null);
+                CustomRepeatPeriodicityEditor.AddChoice(TimeUnit.Hour.ToString(), global::Obberio.Properties.Resources.HourPluralizable, null);
+                CustomRepeatPeriodicityEditor.AddChoice(TimeUnit.Day.ToString(), global::Obberio.Properties.Resources.DayPluralizable, null);
+                CustomRepeatPeriodicityEditor.AddChoice(TimeUnit.Week.ToString(), global::Obberio.Properties.Resources.WeekPluralizable, null);
+                CustomRepeatPeriodicityEditor.AddChoice(TimeUnit.Month.ToString(), global::Obberio.Properties.Resources.MonthPluralizable, null);
+                CustomRepeatPeriodicityEditor.AddChoice(TimeUnit.Year.ToString(), global::Obberio.Properties.Resources.YearPluralizable, null);
                 CustomRepeatPeriodicityEditor.HorizontalMargin = Constants.EditorMargin;
                 CustomRepeatPeriodicityEditor.Placeholder = Constants.Placeholder;
                 CustomRepeatPeriodicityEditor.BackgroundColor = Constants.EditableColor;
@@ -422,7 +422,7 @@ namespace Obberio.Workspace
                 {
                     if(EndOfMonthEnabled)
                     {
-                        return new CustomRepeat(-1, TimeUnit.Months);
+                        return new CustomRepeat(-1, TimeUnit.Month);
                     }
                     return new Monthly();
                 }
@@ -486,7 +486,7 @@ namespace Obberio.Workspace
                     }
                     else if(value is CustomRepeat custom)
                     {
-                        if (custom.Time == -1 && custom.Unit == TimeUnit.Months)
+                        if (custom.Time == -1 && custom.Unit == TimeUnit.Month)
                         {
                             RepeatEditor.Value = new(new[] { Constants.RepeatMontlyKey });
                             EndOfMonthEnabled = true;
@@ -534,7 +534,7 @@ namespace Obberio.Workspace
                         result = false;
                     }
                 }
-                else if(Repeat is CustomRepeat custom && custom.Unit == TimeUnit.Months && EndOfMonthEnabled)
+                else if(Repeat is CustomRepeat custom && custom.Unit == TimeUnit.Month && EndOfMonthEnabled)
                 {
                     if(!DueDate.HasValue || DueDate != GetLastDateTimeOfTheMonth(DueDate))
                     {

@@ -1,3 +1,4 @@
+using System.Windows;
 using System;
 using System.Linq;
 using System.Windows.Controls;
