@@ -439,14 +439,14 @@ public abstract class SelectByFolderController : Grid
                     {
                         FocusedCell = cellToFocus;
 
-                        CurrentFolderContainer.ContentView.ScrollToItem(cellToFocus);
+                        CurrentFolderContainer.ContentView.ScrollToItem(cellToFocus, 0);
                         CurrentFolderContainer.ContentView.HighlightItem(cellToFocus);
                     }
                 }
             }
         };
         
-        UIThreadHandler.PostAsync(action: action, completion: completion);
+        UIThreadHandler.PostAsync(action, onSuccess: completion);
     }
 
     private void LoadMetaDataAsync(string folderId)
@@ -463,7 +463,7 @@ public abstract class SelectByFolderController : Grid
             {
                 LoadedMetaData = await CloudFileStorage.GetDirectoryMetaDataAsync(folderId).ConfigureAwait(false);
             }
-            catch (System.Exception ex) when (ex.IsOrContainsExceptionOf<CloudFileStorageException>(ref exception))
+            catch (System.Exception ex) when (ex.IsOrContainsExceptionOf<CloudFileStorageException>(out exception))
             {
                 LoadedMetaDataException = exception;
             }

@@ -59,7 +59,7 @@ namespace Obberio.Notification
 
             SignatureCanvas.DrawingEnded += () => ClearSignatureButton.Visibility = Visibility.Visible;
             SignatureCanvas.Background = new SolidColorBrush(Constants.White);
-            SignatureCanvas.Alignment = SignatureCanvas.ContentAlignment.Center;
+            SignatureCanvas.Alignment = SignatureCanvas.ContentAlignment.MiddleCenter;
             SignatureCanvas.Width = Constants.ModalWidth;
             SignatureCanvas.Height = Constants.CanvasHeight;
             this.AddChild(SignatureCanvas, 1, 0);

@@ -25,6 +25,7 @@ using ParkFramework.Exceptions;
 using ParkFramework.Models;
 using DatabaseHelper.Models;
 using Obberio.Nest;
+using Target = Obberio.Models.Target;
 using Obberio.Notification;
 using Obberio.Rendering;
 using Obberio.Workspace.SelectByFolder;
@@ -211,7 +212,7 @@ namespace Obberio.Workspace.Nest
 				LiveFeed.CurrentRender.HandleVisualElementVisibilityChanged += QuickNavigationPanel.HandleFormViewChanged;
 				QuickNavigationPanel.HandleFormViewChanged();
 
-				CanTranslate = Document.Lexicon.CanTranslate(LiveFeed.Template.SupportedLanguages);
+				CanTranslate = Obberio.Models.Document.Lexicon.CanTranslate(LiveFeed.Template.SupportedLanguages);
 				LanguagesButton.BasicButton.IsEnabled = CanTranslate;
 				LanguagesButton.BasicButton.IsFaded = !CanTranslate;
 				LanguagesButton.BasicButton.BackgroundColor = CanTranslate ? UIUtilities.BasicButton.Constants.DefaultBackgroundColor : UIUtilities.BasicButton.Constants.DefaultDisabledCaptionColor;
@@ -303,11 +304,11 @@ namespace Obberio.Workspace.Nest
 			{
 				archiveButton.Visible = true;
 			}
-			ButtonManager.RemoveMenuItemLeft(SaveButton.Name, skipSliderAnimation: true);
-			ButtonManager.RemoveMenuItemLeft(CloudFileStorageListingButton.Name, skipSliderAnimation: true);
-			ButtonManager.RemoveMenuItemLeft(LastRefreshedLabel.Name, skipSliderAnimation: true);
-			ButtonManager.RemoveMenuItemLeft(AfterSaveLabel.Name, skipSliderAnimation: true);
-			ButtonManager.RemoveMenuItemLeft(LanguagesButton.Name, skipSliderAnimation: true);
+			ButtonManager.RemoveMenuItemLeft(SaveButton.Name, false);
+			ButtonManager.RemoveMenuItemLeft(CloudFileStorageListingButton.Name, false);
+			ButtonManager.RemoveMenuItemLeft(LastRefreshedLabel.Name, false);
+			ButtonManager.RemoveMenuItemLeft(AfterSaveLabel.Name, false);
+			ButtonManager.RemoveMenuItemLeft(LanguagesButton.Name, false);
 			Closed.Execute();
 			Logger.LogOptions.HeaderDetails -= AddImportInfoInLogHeader;
 		}
@@ -526,7 +527,7 @@ namespace Obberio.Workspace.Nest
 
 		private void UpdateLabel()
 		{
-			if (!DateHelper.GetLastUpdatedText(LastUpdated, UpdateLabelCaption, out var caption)) return;
+			if (!DateHelper.GetLastUpdatedText(LastUpdated, UpdateLabelCaption, out var caption, true)) return;
 
 			UpdateLabelCaption = caption;
 
@@ -760,7 +761,7 @@ namespace Obberio.Workspace.Nest
 
 			foreach (var target in newTemplate.DefaultImageOrVideoValuesByTarget)
 			{
-				var values = target.Value.SplitValues().ToArray();
+				var values = AttachmentValueHelper.SplitValues(target.Value).ToArray();
 				if (imageAndVideoExternalLinks == null || !imageAndVideoExternalLinks.Any(l => values.Contains(Path.GetFileName(l.Path))))
 				{
 					ApplicationProvider.FileCustomTrackerOutput.Print("True in SaveTemplate ErrorFindingDefaultImage");
@@ -1167,7 +1168,7 @@ namespace Obberio.Workspace.Nest
 			var metadatas = new List<string>();
 			foreach (var value in template.DefaultImageOrVideoValuesByTarget.Values.Where(val => val.IsImage()))
 			{
-				metadatas.AddRange(value.SplitValues());
+				metadatas.AddRange(AttachmentValueHelper.SplitValues(value));
 			}
 
 			var externalImagesFromFolder = GetExternalLinksFromFolder(template, FolderConstants.IsDefaultImagesFolder, ExternalLink.TypeLink.Image);
@@ -1257,7 +1258,7 @@ namespace Obberio.Workspace.Nest
 									await Task.Delay(1000 * 15);
 									while (!operationIsFinished & renewalSucceeded)
 									{
-										renewalSucceeded = await http.PostAsync<bool>(lockRenewalUri, acquisitionAndRenewalJson);
+										renewalSucceeded = await http.PostAsync<bool>(lockRenewalUri, acquisitionAndRenewalJson, CancellationToken.None);
 										await Task.Delay(1000 * 15);
 									}
 								}
@@ -1301,7 +1302,7 @@ namespace Obberio.Workspace.Nest
 						{
 							var errorMesage = Obberio.Properties.Resources.ErrorSavingMessage;
 
-							if (!exception.IsDueToOffline(cloudFileStorageExceptionACloudFileNotFoundDueToOffline: true))
+							if (!exception.IsDueToOffline())
 							{
 								Park.Log("An error occurred while trying to save external link", exception);
 								errorMesage = Obberio.Properties.Resources.ErrorSavingMessageUnexpected;
@@ -1336,7 +1337,7 @@ namespace Obberio.Workspace.Nest
 
 		public void CloudFileStorageSelect()
 		{
-			LinkedMenuItemSlider.Close(skipAnimation: true);
+			LinkedMenuItemSlider.Close(false, null);
 
 			if (string.IsNullOrEmpty(CloudFolderFullPathAsId))
 			{
@@ -1377,7 +1378,7 @@ namespace Obberio.Workspace.Nest
 						if (template != null)
 						{
 							var user = ApplicationProvider.Instance.CurrentWorkspaceManager.User;
-							template.ActionDetails.Add(new ActionDetail() { UserLinkId = user.LinkId, FullName = user.FullName, DeviceId = Licensing.DeviceId, DeviceName = DeviceHardware.DeviceName, Date = DateTimeOffset.Now, Type = ActionType.Decommission });
+							template.ActionDetails.Add(new ActionDetail() { UserLinkId = user.LinkId, FullName = user.FullName, DeviceId = Licensing.DeviceId, DeviceName = DeviceHardware.DeviceName, Date = DateTimeOffset.Now, Type = ActionType.SoftDelete });
 							template.TemplateModelVersion = Math.Max(template.TemplateModelVersion, 25);
 							Park.SoftDelete(template);
 

@@ -731,7 +731,7 @@ namespace Obberio.Workspace
         #region Activity overlay
         public void ShowActivity()
         {
-            ActivityOverlay.Show(this, removeChild: true);
+            ActivityOverlay.Show(this);
             UIThreadHandler.ForceRefresh();
         }
         public void HideActivity()

@@ -1461,7 +1461,7 @@ public partial class StandardWorkspaceManager : WorkspaceManager, IStandardWorks
     {
         var occurrences = TaskScheduleFormGenerator.GetOccurrencesNeedingForms(
             schedule,
-            formId => Park.Park.Exists(formId, includeStaging: false),
+            formId => Park.Park.Exists(formId, ignoreDeleted: false),
             now,
             timeZoneInfo,
             preventBacklog: true);
