@@ -219,4 +219,18 @@ public class UtilityTests
             Directory.Delete(Path.GetDirectoryName(path)!, true);
         }
     }
+
+    [Fact]
+    public void Attachment_values_and_folder_item_names_are_split_and_numbered()
+    {
+        var values = Peak.Tools.Attachments.AttachmentValueHelper.SplitValues("a b.jpg + c.png!form1 + d.mp4");
+        Assert.Equal(new[] { "a b.jpg", "c.png!form1", "d.mp4" }, values);
+        Assert.Equal("a b.jpg + c.png!form1 + d.mp4", Peak.Tools.Attachments.AttachmentValueHelper.JoinValues(values));
+        Assert.Null(Peak.Tools.Attachments.AttachmentValueHelper.JoinValues(Array.Empty<string>()));
+        Assert.Equal(new HashSet<string> { "a b.jpg", "c.png", "d.mp4" }, Peak.Tools.Attachments.AttachmentValueHelper.ExtractFileNamesFromValues(new[] { "a b.jpg + c.png!form1", "d.mp4" }));
+
+        var names = new FolderItemNameHelper();
+        Assert.Equal(new[] { "a.txt", "a (1).txt", "a (2).txt", "b" }, new[] { "a.txt", "a.txt", "a.txt", "b" }.Select(names.GetUniqueName));
+        Assert.Throws<ArgumentException>(() => names.GetUniqueName("dir/a.txt"));
+    }
 }
