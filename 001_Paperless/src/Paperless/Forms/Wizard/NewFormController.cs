@@ -109,7 +109,7 @@ public class NewFormController : Grid
         SearchIcon.RenderTransform = new ScaleTransform() { ScaleX = -1, ScaleY = 1, CenterX = 9 };
         SearchIcon.Margin = new(10, 0, 10, 0);
         SearchTextField.AddChild(SearchIcon, Dock.Left);
-        SuggestedTagContainer = new(large: false, horizontalOffset: true, removable: false) { Panel = { Margin = new(0, 0, 5, 5) } };
+        SuggestedTagContainer = new(false, false, false) { Panel = { Margin = new(0, 0, 5, 5) } };
         SuggestedTagContainer.TagRemoved += (tagView) =>
         {
             FilterFormList();
@@ -159,7 +159,7 @@ public class NewFormController : Grid
             FontSize = 14
         };
         SearchTextBox.TextChanged += HandleTextEditingChanged;
-        SearchTextField.AddChild(SearchTextBox);
+        SearchTextField.Children.Add(SearchTextBox);
 
         UpdateTemplates();
     }
@@ -501,7 +501,7 @@ public class NewFormController : Grid
                         Height = new(60, GridUnitType.Star)
                     });
 
-                    TagsContainer = new(false, false, true, new TagView.TagViewProperties(labelPadding: new(4, 0, 0, 0), height: NewFormController.Constants.CellHeight / 3), true);
+                    TagsContainer = new(false, false, true, new TagView.TagViewProperties(new(0, 0, 5, 0), NewFormController.Constants.CellHeight / 3, 13, new(4, 0, 0, 0)), true);
                     TagsContainer.Panel.VerticalAlignment = VerticalAlignment.Center;
                     TagsContainer.Panel.MaxHeight = 30;
                     TagsContainer.Panel.MaxWidth = NewFormController.Constants.ModalWidth - (2 * Constants.TagContainerHorizontalMargin);

@@ -39,7 +39,7 @@ namespace Obberio.Workspace
                 Element.Height = DayConstants.ButtonSize;
                 HorizontalTextAlignment = HorizontalAlignment.Center;
                 FontSize = 13;
-                Margin = new Thickness(0, 0, Constants.SpaceBetweenButton, 0);
+                Margin = new Thickness(0, 0, SelectableDaysOfWeekView.Constants.SpaceBetweenButton, 0);
             }
 
             public event Action SelectionChanged;
