@@ -94,11 +94,11 @@ namespace Obberio
                 return;
             }
 
-            workspaceManager.LogoutTapped += () => ReturnToLogin(null, null, tryLoginAgain: false);
+            workspaceManager.LogoutTapped += () => ReturnToLogin(null, tryLoginAgain: false);
 
             if (workspaceManager is StandardWorkspaceManager standardWorkspaceManager)
             {
-                standardWorkspaceManager.ChangeCompanyIdTapped += () => ReturnToLogin(null, null, tryLoginAgain: true);
+                standardWorkspaceManager.ChangeCompanyIdTapped += () => ReturnToLogin(null, tryLoginAgain: true);
             }
         }
 
@@ -136,11 +136,11 @@ namespace Obberio
                 }
 
                 ApplicationProvider.Instance.CurrentWorkspaceManager.ExternalForceLogout();
-                ReturnToLogin(showReason, null, tryLoginAgain: false);
+                ReturnToLogin(showReason, tryLoginAgain: false);
             });
         }
 
-        private void ReturnToLogin(Action showReason, Action callback, bool tryLoginAgain)
+        private void ReturnToLogin(Action showReason, bool tryLoginAgain)
         {
             UIThreadHandler.Post(() =>
             {
@@ -157,7 +157,7 @@ namespace Obberio
                 ApplicationProvider.Instance.UnregisterLogUserInfo();
                 workspaceManager?.AfterLogoutCleanup();
 
-                ModalContainer.HideModal(() =>
+                void ShowLogin()
                 {
                     RootView.Children.Clear();
                     RootView.Children.Add(LoginController);
@@ -178,8 +178,16 @@ namespace Obberio
                     IsReturningToLogin = false;
 
                     showReason.Execute();
-                    callback.Execute();
-                });
+                }
+
+                if (ModalContainer.HasVisibleModal && !ModalContainer.IsInAnimation)
+                {
+                    ModalContainer.HideModal(ShowLogin);
+                }
+                else
+                {
+                    ShowLogin();
+                }
             });
         }
 

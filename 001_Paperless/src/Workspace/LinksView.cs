@@ -208,7 +208,7 @@ namespace Obberio.Workspace {
 			queue.Enqueue(() => {
 				foreach (var card in animatedArray) {
 					AnimateVisibility(Constants.CardScaleAnimationDuration, card, Visibility.Visible);
-					ScaleFromTo(Constants.CardScaleAnimationDuration, card, Constants.CardScaleDownValue, 1.0);
+					ScaleFromTo(Constants.CardScaleAnimationDuration, card, Constants.CardScaleDownValue, 1.0, Constants.CardScaleDownValue, 1.0);
 				}
 			});
 			queue.Run();

@@ -209,15 +209,15 @@ namespace Obberio.Workspace.Nest
                         ButtonContainer.RenderTransform = new TranslateTransform(ButtonContainer.ActualWidth, 0);
 
                         WpfAnimation.TranslateToX(
-                            duration: 0.3,
-                            uiElement: ShadowContainer,
-                            toX: -(ButtonContainer.ActualWidth - 1)
+                            seconds: 0.3,
+                            element: ShadowContainer,
+                            x: -(ButtonContainer.ActualWidth - 1)
                         );
                         WpfAnimation.TranslateToX(
-                            duration: 0.3,
-                            uiElement: ButtonContainer,
-                            toX: 0,
-                            completion: null
+                            seconds: 0.3,
+                            element: ButtonContainer,
+                            x: 0,
+                            callback: null
                         );
                     }
 
@@ -237,15 +237,15 @@ namespace Obberio.Workspace.Nest
                     };
 
                     WpfAnimation.TranslateToX(
-                        duration: 0.3,
-                        uiElement: ShadowContainer,
-                        toX: 0
+                        seconds: 0.3,
+                        element: ShadowContainer,
+                        x: 0
                     );
                     WpfAnimation.TranslateToX(
-                        duration: 0.3,
-                        uiElement: ButtonContainer,
-                        toX: ButtonContainer.ActualWidth,
-                        completion: completion
+                        seconds: 0.3,
+                        element: ButtonContainer,
+                        x: ButtonContainer.ActualWidth,
+                        callback: completion
                     );
                 }
 
