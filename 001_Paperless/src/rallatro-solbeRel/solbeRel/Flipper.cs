@@ -205,7 +205,7 @@ namespace Obberio.Workspace
 		public void FlipAnimation(Action callback)
 		{
 			ActionQueue actionQueue = new ActionQueue();
-			actionQueue.Enqueue(delegate
+			actionQueue.Enqueue(delegate ()
 			{
 				ApplicationProvider.FileCustomTrackerOutput.Print("False in FlipAnimation");
 				UIThreadHandler.InteractionEnabled = false;
@@ -220,7 +220,7 @@ namespace Obberio.Workspace
 				WpfAnimation.AnimateDouble(0.25, DarkBackgroundView, UIElement.OpacityProperty, 0.45);
 				WpfAnimation.AnimateDouble(0.25, PlanificationView, FrameworkElement.HeightProperty, Card.Height, EasingFunctions.CosineEaseInOut, next);
 			});
-			actionQueue.Enqueue(delegate
+			actionQueue.Enqueue(delegate ()
 			{
 				Card.HidePlanificationActivity();
 				ApplicationProvider.FileCustomTrackerOutput.Print("True in FlipAnimation");
@@ -233,7 +233,7 @@ namespace Obberio.Workspace
 		public void UnflipAnimation(Action callback)
 		{
 			ActionQueue actionQueue = new ActionQueue();
-			actionQueue.Enqueue(delegate
+			actionQueue.Enqueue(delegate ()
 			{
 				ApplicationProvider.FileCustomTrackerOutput.Print("False in UnflipAnimation");
 				UIThreadHandler.InteractionEnabled = false;
@@ -243,7 +243,7 @@ namespace Obberio.Workspace
 				WpfAnimation.AnimateDouble(0.25, DarkBackgroundView, UIElement.OpacityProperty, 0.0);
 				WpfAnimation.AnimateDouble(0.25, PlanificationView, FrameworkElement.HeightProperty, 0.0, EasingFunctions.CosineEaseInOut, next);
 			});
-			actionQueue.Enqueue(delegate
+			actionQueue.Enqueue(delegate ()
 			{
 				DarkBackgroundView.Visibility = Visibility.Hidden;
 				CustomAdornerDecorator.DefaultDecorator.ModalAdornerContents.Pop();

@@ -1,7 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Peak.Tools.Data.Rows;
-using Peak.Tools.Rules;
 using UIUtilities;
 using UIUtilities.Limit;
 using UIUtilities.ModelLinkers;

@@ -88,7 +88,7 @@ public partial class StandardWorkspaceManager : WorkspaceManager, IStandardWorks
     private bool IsLoggingOut { get; set; }
 
     public FormCard? FlippedCard { get; private set; }
-    public ActionQueue BlockedArchiveAnimationQueue { get; }
+    public Queue<Action> BlockedArchiveAnimationQueue { get; }
 
     private DateTime LastRefreshUIExecution { get; set; }
     public ArchivingConfirmation ArchivingConfirmation => Configurations.ArchiveInterfereObsolete && Configurations.ArchivingConfirmation == ArchivingConfirmation.NoAction ? ArchivingConfirmation.Warning : Configurations.ArchivingConfirmation;
@@ -432,9 +432,9 @@ public partial class StandardWorkspaceManager : WorkspaceManager, IStandardWorks
         formController.FormCard.Unflipped += _ =>
         {
             FlippedCard = null;
-            while (BlockedArchiveAnimationQueue.HasAny())
+            while (BlockedArchiveAnimationQueue.Count > 0)
             {
-                BlockedArchiveAnimationQueue.First()?.Execute();
+                BlockedArchiveAnimationQueue.Dequeue()?.Execute();
             }
         };
     }
@@ -753,7 +753,7 @@ public partial class StandardWorkspaceManager : WorkspaceManager, IStandardWorks
         SyncOfflineLabelTimer = new(30000, UpdateOfflineSyncLabel, true);
         SyncChangeDelayTimer = new(5000, UpdateSyncChangeDelay, false);
 
-        BlockedArchiveAnimationQueue = new ActionQueue();
+        BlockedArchiveAnimationQueue = new Queue<Action>();
 
         ArchiveButton = new MenuItemButton();
         ArchiveButton.Name = Constants.ArchiveButtonName;
