@@ -818,7 +818,7 @@ namespace Obberio.Workspace
                 (user, reason) =>
                 {
                     reasonModalCallback.Execute(reason + " " + string.Format(Resources.ApprovedBy, user.FullName));
-                }, UserPermissions.Supervisor);
+                }, UserPermissions.CanAccessAdminSections);
         }
 
         private void HandleSoftDeleteButtonTapped()
