@@ -540,7 +540,7 @@ namespace Obberio
         PeakTask.Run(() => RefreshWorkspaceManagerAsync(user), ex => ParkFramework.Park.Log(ex));
 
         //In case of force close of the app
-        PeakTask.Run(() => ParkFramework.Park.Compact(), ex => ParkFramework.Park.Log(ex));
+        PeakTask.Run(() => ParkFramework.Park.Compact(PauseRefresh, ResumeRefresh), ex => ParkFramework.Park.Log(ex));
 
         if(!DraftController.IsRecoveringDocuments)
         {
@@ -873,7 +873,7 @@ namespace Obberio
 
       if(placeHandler != null)
       {
-        ResetLocalDatabaseCheckpoint(localCheckpointByCompany, placeHandler, Instance.CurrentWorkspaceManager.CompanyId);
+        ResetLocalDatabaseCheckpoint(localCheckpointByCompany, placeHandler, Instance.CurrentWorkspaceManager.CompanyId, null, null);
 
         PauseRefresh();
         StopAllReplications();
