@@ -216,6 +216,8 @@ namespace Obberio
 
         private void HandleClosing(object sender, CancelEventArgs e)
         {
+            (ApplicationProvider.Instance.CurrentWorkspaceManager as WorkspaceManager)?.HandleShuttingDown();
+
             if (WindowState == WindowState.Maximized)
             {
                 SettingsManager.SetWindowToMaximized();

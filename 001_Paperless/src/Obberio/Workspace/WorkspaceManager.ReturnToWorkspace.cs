@@ -33,4 +33,9 @@ public abstract partial class WorkspaceManager
             queue.Run();
         });
     }
+
+    public void HandleShuttingDown()
+    {
+        OpenedFormController?.HandleShuttingDown();
+    }
 }
