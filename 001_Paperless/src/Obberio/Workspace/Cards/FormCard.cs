@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Input;
 using System.Windows.Media;
 using Obberio.Models;
 using Peak.Tools;
@@ -53,13 +54,13 @@ namespace Obberio.Workspace
             TagsPanel = new WrapPanel { Margin = new Thickness(HeaderPadding) };
             GlobalCardContainer.AddChild(TagsPanel, 1, 0);
 
-            var footer = new Grid { Background = new SolidColorBrush(ButtonPanelBackgroundColor) };
-            footer.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) });
-            footer.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Auto });
-            GlobalCardContainer.AddChild(footer, 2, 0);
+            Footer = new Grid { Background = new SolidColorBrush(ButtonPanelBackgroundColor) };
+            Footer.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) });
+            Footer.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Auto });
+            GlobalCardContainer.AddChild(Footer, 2, 0);
 
             ButtonPanel = new StackPanel { Orientation = Orientation.Horizontal, Visibility = Visibility.Collapsed };
-            footer.AddChild(ButtonPanel, 0, 0);
+            Footer.AddChild(ButtonPanel, 0, 0);
 
             ArchiveButton = CreatePanelButton(Fa.Solid.Boxarchive, () => ArchiveTapped.Execute());
             NoProductionButton = CreatePanelButton(Fa.Solid.Industry, () => NoProductionTapped.Execute());
@@ -76,7 +77,7 @@ namespace Obberio.Workspace
             MoreButton.Element.Width = ButtonSize;
             MoreButton.Element.Height = ButtonSize;
             MoreButton.Tapped += _ => ToggleButtonPanel();
-            footer.AddChild(MoreButton.Element, 0, 1);
+            Footer.AddChild(MoreButton.Element, 0, 1);
         }
 
         public event Action ArchiveTapped;
@@ -100,6 +101,7 @@ namespace Obberio.Workspace
         private TextBlock NameLabel { get; }
         private TextBlock DateLabel { get; }
         private WrapPanel TagsPanel { get; }
+        private Grid Footer { get; }
         private StackPanel ButtonPanel { get; }
         private BasicButton MoreButton { get; }
         private BasicButton ArchiveButton { get; }
@@ -180,6 +182,16 @@ namespace Obberio.Workspace
             }
 
             FlipperManager.Unflip(forceFlip: true, callback);
+        }
+
+        protected override void OnTapped(MouseButtonEventArgs e)
+        {
+            if (FlipperManager != null || Footer.Contains(e))
+            {
+                return;
+            }
+
+            base.OnTapped(e);
         }
 
         private BasicButton CreatePanelButton(FontAwesomeIcon icon, Action tapped)

@@ -76,7 +76,7 @@ namespace Obberio.Workspace
             }
 
             Activity = new ActivityOverlay();
-            this.BindTapEvent(() => Tapped.Execute(this));
+            this.BindTapEvent(_ => Tapped.Execute(this), RemoveButton?.Element);
         }
 
         public event Action<SmallCard> Tapped;
