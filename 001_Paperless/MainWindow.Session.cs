@@ -22,8 +22,8 @@ namespace Obberio
 
         public bool UserInteractionEnabled
         {
-            get => RootView.IsHitTestVisible;
-            set => RootView.IsHitTestVisible = value;
+            get => CustomAdornerDecorator.DefaultDecorator.IsHitTestVisible;
+            set => CustomAdornerDecorator.DefaultDecorator.IsHitTestVisible = value;
         }
 
         partial void InitSession()
