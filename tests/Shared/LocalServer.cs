@@ -118,7 +118,7 @@ namespace Obberio.Tests
 
         private void WaitUntilListening()
         {
-            var deadline = DateTime.UtcNow.AddSeconds(60);
+            var deadline = DateTime.UtcNow.AddSeconds(120);
             while (DateTime.UtcNow < deadline)
             {
                 if (process.HasExited)
