@@ -47,7 +47,6 @@ namespace Obberio.Workspace
                 if (previousLinkManager == null)
                 {
                     FormView.ResignTagContainer();
-                    FormViewManager.PrepareDraftInfo();
                 }
                 else
                 {
