@@ -8,7 +8,7 @@ public class Target
 
     public static Result<Target> Parse(string[] keywords)
     {
-        var targetKeywords = Conditions.TakeUntilStopCondition(keywords, 0, true, out var hasVerbs);
+        var targetKeywords = Conditions.TakeUntilStopCondition(keywords, 0, true, out bool hasVerbs);
 
         Target target = null;
         if (targetKeywords.Any())

@@ -487,17 +487,20 @@ namespace Obberio.Nest
 
         public static bool Between(string keyword) 
         {
+            keyword = keyword.ToLowerInvariant();
             return keyword == "between" || keyword == "entre";
         }
 
         //This one is language-agnostic!
         public static bool And(string keyword) 
         {
+            keyword = keyword.ToLowerInvariant();
             return keyword == "and" || keyword == "et" || keyword == "y" || keyword == "e";
         }
 
         public static bool Or (string keyword) 
         {
+            keyword = keyword.ToLowerInvariant();
             return keyword == "or" || keyword == "ou" || keyword == "o";
         }
 

@@ -78,6 +78,12 @@ namespace Obberio.Models
 			{
 				throw new ArgumentException("The app version is not in the right format. Please send in an X.XXX format", versionSplit1.Length != 2 ? nameof(appVersion1) : nameof(appVersion2));
 			}
+			var major1 = int.Parse(versionSplit1[0]);
+			var major2 = int.Parse(versionSplit2[0]);
+			if (major1 != major2)
+			{
+				return major1.CompareTo(major2);
+			}
 			var decimal1 = int.Parse(versionSplit1[1]);
 			var decimal2 = int.Parse(versionSplit2[1]);
 			return decimal1.CompareTo(decimal2);

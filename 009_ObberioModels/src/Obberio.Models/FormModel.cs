@@ -3,7 +3,6 @@ using Obberio.Models.Document;
 using Obberio.Models.EditorElements;
 using Obberio.Models.Link;
 using Obberio.Models.Planification;
-using Obberio.Models.Serialization;
 using Obberio.Models.VisualElements;
 using Peak.Tools;
 using Peak.Tools.Serialization;
@@ -244,7 +243,7 @@ namespace Obberio.Models
 
         public FormModel CreateStandalone()
 		{
-			var standaloneFormModel = this.Copy();
+			var standaloneFormModel = PeakSerializer.Copy(this);
 			standaloneFormModel.Id = Guid.NewGuid().Normalize();
 			return standaloneFormModel;
 		}

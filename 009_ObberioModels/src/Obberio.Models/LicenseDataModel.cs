@@ -1,4 +1,3 @@
-using Obberio.Models.Licenses;
 
 namespace Obberio.Models
 {

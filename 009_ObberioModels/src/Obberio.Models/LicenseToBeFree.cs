@@ -11,10 +11,10 @@ namespace Obberio.Models
         [JsonProperty(Order = 2)]
         public string Device { get; set; }
 
-        [JsonProperty(Order = 2)]
+        [JsonProperty(Order = 3)]
         public DeviceType DeviceType { get; set; }
 
-        [JsonProperty(Order = 3)]
+        [JsonProperty(Order = 4)]
         public DateTimeOffset ProcessedAllLicencesAt { get; set; }
     }
 }

@@ -61,10 +61,10 @@ namespace Obberio.Models
             [JsonProperty(Order = 10)]
             public DateTime FormDate { get; set; }
 
-            [JsonProperty(Order = 10)]
+            [JsonProperty(Order = 11)]
             public bool FormDateHasTime { get; set; }
 
-            [JsonProperty(Order = 11)]
+            [JsonProperty(Order = 12)]
             public string SpecificComment { get; set; }
         }
     }

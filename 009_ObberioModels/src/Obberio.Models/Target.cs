@@ -144,7 +144,7 @@ namespace Obberio.Models
             if (IsInTable)
                 return Is(target.Id, target.RowId, target.TableId);
 
-            return IsTable ? Is(target.TableId) : Is(target.Id);
+            return IsTable ? target.IsTable && Is(target.TableId) : !target.IsInTable && Is(target.Id);
         }
 
         /// <summary>

@@ -19,7 +19,7 @@ namespace Obberio.Nest
             if (Is.Updated(keywords[0]) && Is.By(keywords[1]))
             {
                 int at = 2;
-                var label = Conditions.TakeUntilStopCondition(keywords, at, true, out var stopIndex);
+                var label = Conditions.TakeUntilStopCondition(keywords, at, true, out int stopIndex);
 
                 var leftover = 
                     keywords.Skip(at + label.Length);

@@ -1,7 +1,7 @@
 using Newtonsoft.Json;
 using System.Collections.Generic;
 
-using Validator;
+using static Obberio.Models.Validator;
 
 namespace Obberio.Models.Conditions
 {

@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 
-using Validator;
+using static Obberio.Models.Validator;
 
 namespace Obberio.Models.Conditions
 {

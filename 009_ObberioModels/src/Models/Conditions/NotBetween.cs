@@ -1,4 +1,4 @@
-using Validator;
+using static Obberio.Models.Validator;
 
 namespace Obberio.Models.Conditions
 {

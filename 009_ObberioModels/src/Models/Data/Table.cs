@@ -73,7 +73,7 @@ namespace Obberio.Models
                         {
                             if (childRowGroup.Id == id)
                                 return rowGroup;
-                            stack.Push(childRowGroup);
+                            stack.Push((RowGroup)childRowGroup);
                         }
                     }
                     else if (rowGroup.Childs.Values.Any(r => r.Id == id))

@@ -1,5 +1,5 @@
 using Newtonsoft.Json;
-using Obberio.Models.Validator;
+using static Obberio.Models.Validator;
 using Peak.Tools;
 using System;
 using System.Collections.Generic;

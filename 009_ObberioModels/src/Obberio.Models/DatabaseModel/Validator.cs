@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using Obberio.Models.Conditions;
-using Obberio.Models.Data;
+using static Obberio.Models.Data;
 using Obberio.Models.EditorElements;
 using Obberio.Models.Link;
 using Obberio.Models.VisualElements;
@@ -28,7 +28,7 @@ namespace Obberio.Models
 
         private class ColumnValueGetter : IValueGetter
         {
-            public ColumnValueGetter(Data.Data data, Target cell)
+            public ColumnValueGetter(Data data, Target cell)
             {
                 Fields = data.Fields;
 

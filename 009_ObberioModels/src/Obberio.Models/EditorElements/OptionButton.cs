@@ -1,5 +1,4 @@
 using Newtonsoft.Json;
-using Obberio.Models.Criteria.DTO;
 
 namespace Obberio.Models.EditorElements
 {

@@ -65,12 +65,12 @@ namespace Obberio.Models.Planification
             {
                 return false;
             }
-            return DaysOfWeek.ScrambledEquals(value.DaysOfWeek);
+            return DaysOfWeek.ScrambledEquals(value.DaysOfWeek, EqualityComparer<DayOfWeek>.Default);
         }
 
         public override int GetHashCode()
         {
-            return (int)(((long)base.GetHashCode() + DaysOfWeek.GetHashCode()) % int.MaxValue);
+            return (int)(((long)base.GetHashCode() + DaysOfWeek.Sum(d => 1 << (int)d)) % int.MaxValue);
         }
 
         public bool ShouldSerializeDaysOfWeek()

@@ -91,12 +91,12 @@ namespace Obberio.Models.Planification
             }
 
             return Interval == value.Interval &&
-                   DaysOfWeek.ScrambledEquals(value.DaysOfWeek);
+                   DaysOfWeek.ScrambledEquals(value.DaysOfWeek, EqualityComparer<DayOfWeek>.Default);
         }
 
         public override int GetHashCode()
         {
-            return (int)(((long)base.GetHashCode() + Interval.GetHashCode() + DaysOfWeek.GetHashCode()) % int.MaxValue);
+            return (int)(((long)base.GetHashCode() + Interval.GetHashCode() + DaysOfWeek.Sum(d => 1 << (int)d)) % int.MaxValue);
         }
 
         public bool ShouldSerializeDaysOfWeek()

@@ -85,7 +85,7 @@ namespace Obberio.Models
         [JsonProperty(Order = 22)]
         public bool CanUseAi { get; set; }
 
-        [JsonProperty(Order = 22)]
+        [JsonProperty(Order = 23)]
         public Guid FileStorageHierarchyId { get; set; }
 
         [JsonIgnore]

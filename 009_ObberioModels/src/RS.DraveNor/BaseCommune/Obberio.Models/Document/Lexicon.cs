@@ -91,12 +91,15 @@ namespace Obberio.Models.Document
             }
             else
             {
-                if (x.SupportedLanguages.Length != y.SupportedLanguages.Length)
+                var xLanguages = x.SupportedLanguages ?? new string[0];
+                var yLanguages = y.SupportedLanguages ?? new string[0];
+
+                if (xLanguages.Length != yLanguages.Length)
                 {
                     return false;
                 }
 
-                if (x.SupportedLanguages.Except(y.SupportedLanguages).Any())
+                if (xLanguages.Except(yLanguages).Any())
                 {
                     return false;
                 }
@@ -137,7 +140,7 @@ namespace Obberio.Models.Document
         {
             if (obj != null)
             {
-                return (int)(((long)obj.SupportedLanguages.GetHashCode() + obj.Content.GetHashCode()) % int.MaxValue);
+                return (int)(((long)(obj.SupportedLanguages?.Length ?? 0) + obj.Content.Count) % int.MaxValue);
             }
             return 0;
         }

@@ -1,0 +1,6 @@
+namespace Obberio.Models.Dynamic
+{
+    public interface IDynamic
+    {
+    }
+}
