@@ -155,7 +155,8 @@ namespace Obberio.Models
 
     public FormModel CreateForm()
     {
-      FormModel form = PeakSerializer.Deserialize<FormModel>(PeakSerializer.Serialize(this));
+      var json = PeakSerializer.GetAndRemoveProperty<string>("$type", PeakSerializer.Serialize(this), out _);
+      FormModel form = PeakSerializer.Deserialize<FormModel>(json);
 
       form.Id = Guid.NewGuid().Normalize();
       form.FormModelVersion = TemplateModelVersion;
