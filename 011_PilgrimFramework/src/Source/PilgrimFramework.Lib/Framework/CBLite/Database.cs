@@ -1097,6 +1097,7 @@ namespace PilgrimFramework
                 if (pair.Value.Length == 0)
                     continue;
 
+                var purged = false;
                 DataSql.Write(connection =>
                 {
                     string command = @"SELECT r.DocumentId, r.Revision, r.Current
@@ -1130,9 +1131,11 @@ namespace PilgrimFramework
                         return;
 
                     connection.ExecuteScalar<int>("DELETE FROM Document WHERE Key = ?", pair.Key);
+                    purged = true;
                 });
 
-                ViewBuilderWorkerManager.PurgeDocument(pair.Key);
+                if (purged)
+                    ViewBuilderWorkerManager.PurgeDocument(pair.Key);
             }
         }
 
