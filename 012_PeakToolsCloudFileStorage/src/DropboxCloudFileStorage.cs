@@ -94,7 +94,7 @@ namespace Peak.Tools.CloudFileStorage.Dropbox
                     }
                     catch (Exception ex)
                     {
-                        if (ex.IsDueToOffline(isDropBox: true))
+                        if (ex.IsDueToOffline())
                         {
                             throw new CloudFileStorageUnreachableException(ex);
                         }
@@ -144,7 +144,7 @@ namespace Peak.Tools.CloudFileStorage.Dropbox
                 });
                 if (DropboxSettings.RefreshToken != null)
                 {
-                    await client.RefreshAccessToken().ConfigureAwait(continueOnCapturedContext: false);
+                    await client.RefreshAccessToken(null).ConfigureAwait(continueOnCapturedContext: false);
                 }
 
                 Volatile.Write(ref _dropbox, client);
@@ -152,7 +152,7 @@ namespace Peak.Tools.CloudFileStorage.Dropbox
             }
             catch (Exception ex)
             {
-                if (ex.IsDueToOffline(isDropBox: true))
+                if (ex.IsDueToOffline())
                 {
                     throw new CloudFileStorageUnreachableException(ex);
                 }
@@ -197,7 +197,7 @@ namespace Peak.Tools.CloudFileStorage.Dropbox
             }
             catch (Exception ex)
             {
-                if (ex.IsDueToOffline(isDropBox: true))
+                if (ex.IsDueToOffline())
                 {
                     throw new CloudFileStorageUnreachableException(ex);
                 }
@@ -816,7 +816,7 @@ namespace Peak.Tools.CloudFileStorage.Dropbox
             }
             catch (Exception ex)
             {
-                if (ex.IsDueToOffline(isDropBox: true))
+                if (ex.IsDueToOffline())
                 {
                     throw new CloudFileStorageUnreachableException(ex);
                 }
@@ -1136,7 +1136,9 @@ namespace Peak.Tools.CloudFileStorage.Dropbox
 
         private Boolean CheckParenthood(String childFullPathAsId, String parentFullPathAsId)
         {
-            return childFullPathAsId.StartsWith(parentFullPathAsId, StringComparison.OrdinalIgnoreCase);
+            var parentPath = parentFullPathAsId.TrimEnd(CloudPath.DirectorySeparatorChar);
+            return childFullPathAsId.StartsWith(parentPath, StringComparison.OrdinalIgnoreCase)
+                && (childFullPathAsId.Length == parentPath.Length || childFullPathAsId[parentPath.Length] == CloudPath.DirectorySeparatorChar);
         }
 
         private String FormatPath(String path)
@@ -1248,7 +1250,7 @@ namespace Peak.Tools.CloudFileStorage.Dropbox
                 }
 
                 // need at the end
-                if (ex.IsDueToOffline(isDropBox: true) || ex.IsOrContainsExceptionOf((HttpRequestStatusCodeException exception) => exception.Message.Contains("CloudFileStorageUnreachableException")))
+                if (ex.IsDueToOffline() || ex.IsOrContainsExceptionOf((HttpRequestStatusCodeException exception) => exception.Message.Contains("CloudFileStorageUnreachableException")))
                 {
                     throw new CloudFileStorageUnreachableException(ex);
                 }
@@ -1475,7 +1477,7 @@ namespace Peak.Tools.CloudFileStorage.Dropbox
                 return Enumerable.Empty<DropboxMetaData>();
             }
 
-            return metadata.Select(m => new DropboxMetaData(m));
+            return metadata.Select(m => new DropboxMetaData(m, null));
         }
 
         public void Dispose()
