@@ -83,7 +83,7 @@ namespace Peak.Tools.CloudFileStorage.Drive
 
         public IEnumerable<IMetaData> Contents { get; }
 
-        public bool IsDeleted => throw new NotImplementedException();
+        public bool IsDeleted => File.Trashed ?? false;
 
         internal string Id => File.Id;
 

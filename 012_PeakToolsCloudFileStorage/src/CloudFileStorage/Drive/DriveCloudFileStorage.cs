@@ -564,7 +564,7 @@ namespace Peak.Tools.CloudFileStorage.Drive
             var metadata = new File()
             {
                 Name = fileName,
-                MimeType = MimeConstants.FromExtension(fileName.GetExtension().Substring(1))
+                MimeType = MimeConstants.FromExtension(fileName.GetExtension().TrimStart('.'))
             };
 
             // We lock, so no one can't create at the same time the same folder
@@ -995,7 +995,7 @@ namespace Peak.Tools.CloudFileStorage.Drive
 
             foreach (var parentId in parentIds)
             {
-                if (childIds.Pop() != parentId)
+                if (childIds.Count == 0 || childIds.Pop() != parentId)
                 {
                     relativeFullPathAsIds = childIds;
                     return false;
@@ -1046,7 +1046,7 @@ namespace Peak.Tools.CloudFileStorage.Drive
             {
                 if (e is CloudFileStorageException)
                     throw;
-                if (e.IsOrContainsExceptionOf<GoogleApiException>(ref googleApiException))
+                if (e.IsOrContainsExceptionOf<GoogleApiException>(out googleApiException))
                 {
                     if (googleApiException.Error.Code == 404)
                         throw new CloudFileNotFoundException(path, e);
