@@ -1,5 +1,3 @@
-using Tools;
-
 namespace UIUtilities
 {
 	public partial class Fa

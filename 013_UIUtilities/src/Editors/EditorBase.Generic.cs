@@ -4,7 +4,6 @@ using Peak.Tools;
 using System;
 using System.Collections.Generic;
 using System.Windows.Input;
-using Tools;
 
 namespace UIUtilities.Editors
 {

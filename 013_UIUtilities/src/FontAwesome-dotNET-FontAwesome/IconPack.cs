@@ -1,5 +1,3 @@
-using System.Windows;
-
 namespace UIUtilities
 {
     public partial class Fa

@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+#if WINDOWS
 using System.Windows.Media;
+#endif
 using Peak.Tools;
 
 namespace UIUtilities
@@ -38,8 +40,11 @@ namespace UIUtilities
 
         public class Constants
         {
+            public const HighlightType MissingTranslationHighlightType = HighlightType.MissingTranslation;
+#if WINDOWS
             public static readonly Color MissingTranslationColor = Color.FromRgb(238, 210, 0);
             public static readonly SolidColorBrush MissingTranslationBrush = new(MissingTranslationColor);
+#endif
         }
 
         private Dictionary<HighlightType, Highlight> Highlights { get; } = new();

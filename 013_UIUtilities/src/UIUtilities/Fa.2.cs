@@ -1,9 +1,5 @@
 using System.Runtime.CompilerServices;
 using System.Security;
-using System.Windows;
-using System.Windows.Documents;
-using System.Windows.Input;
-using System.Windows.Interop;
 
 namespace UIUtilities
 {

@@ -1,5 +1,3 @@
-using FontAwesome.WPF;
-
 namespace UIUtilities
 {
     public partial class Fa

@@ -1,5 +1,13 @@
 namespace UIUtilities;
 
+public enum PopoverPosition
+{
+    Above,
+    Below,
+    Left,
+    Right
+}
+
 public static class PopoverPositionExtensions
 {
     public static bool IsHorizontal(this PopoverPosition position)

@@ -1,5 +1,7 @@
 using Peak.Tools;
+#if WINDOWS
 using System.Windows.Media;
+#endif
 
 namespace UIUtilities.Ai
 {
@@ -27,11 +29,13 @@ namespace UIUtilities.Ai
 			_ => Fa.Solid.Circlexmark
 		};
 
+#if WINDOWS
 		public static Color ColorFor(AiValidationState state) => state switch
 		{
 			AiValidationState.Error or AiValidationState.Flagged => UIConstants.StateConstants.WarningColor,
 			AiValidationState.Valid => UIConstants.StateConstants.ValidColor,
 			_ => UIConstants.StateConstants.InvalidColor
 		};
+#endif
 	}
 }

@@ -1,5 +1,4 @@
 using System.IO;
-using AiDiscussions;
 using Peak.Tools;
 using Obberio.Models.EditorElements;
 using UIUtilities.Alerts;

@@ -5,7 +5,6 @@ using System.Windows.Controls;
 using System.Windows.Media;
 using Peak.Tools;
 using UIUtilities.Alerts;
-using UIUtilities.Popover;
 using UIUtilities.Workspace;
 
 namespace UIUtilities.Editors

@@ -1,6 +1,5 @@
 using AForge.Video;
 using AForge.Video.DirectShow;
-using FontAwesome6;
 using Peak.Tools;
 using System;
 using System.Drawing;
@@ -130,7 +129,7 @@ namespace UIUtilities.Editors
                 BackgroundColor = Color.FromRgb(25, 25, 25),
                 ForegroundColor = Colors.White,
                 IconSize = Constants.IconSize,
-                Icon = EFontAwesomeIcon.Solid_Camera,
+                Icon = Fa.Solid.Camera,
                 Caption = Properties.Resources.TakePicture,
                 CornerRadius = new CornerRadius(0),
                 BorderThickness = new Thickness(0, 1, 1, 0),
@@ -145,7 +144,7 @@ namespace UIUtilities.Editors
                 BackgroundColor = Color.FromRgb(25, 25, 25),
                 ForegroundColor = Colors.White,
                 IconSize = Constants.IconSize,
-                Icon = EFontAwesomeIcon.Solid_Camera,
+                Icon = Fa.Solid.Camera,
                 Caption = Properties.Resources.RetakePicture,
                 CornerRadius = new CornerRadius(0),
                 BorderThickness = new Thickness(0, 1, 1, 0),
@@ -160,7 +159,7 @@ namespace UIUtilities.Editors
                 BackgroundColor = Color.FromRgb(25, 25, 25),
                 ForegroundColor = Colors.White,
                 IconSize = Constants.IconSize,
-                Icon = EFontAwesomeIcon.Solid_Ban,
+                Icon = Fa.Solid.Ban,
                 Caption = Properties.Resources.Cancel,
                 CornerRadius = new CornerRadius(0),
                 BorderThickness = new Thickness(0, 1, 0, 0),
@@ -175,7 +174,7 @@ namespace UIUtilities.Editors
                 BackgroundColor = Color.FromRgb(25, 25, 25),
                 ForegroundColor = Colors.White,
                 IconSize = Constants.IconSize,
-                Icon = EFontAwesomeIcon.Solid_Check,
+                Icon = Fa.Solid.Check,
                 Caption = Properties.Resources.UsePicture,
                 CornerRadius = new CornerRadius(0),
                 BorderThickness = new Thickness(0, 1, 0, 0),
@@ -192,7 +191,7 @@ namespace UIUtilities.Editors
                 BackgroundColor = gray,
                 ForegroundColor = Colors.White,
                 IconSize = Constants.ChangeCameraIconSize,
-                Icon = EFontAwesomeIcon.Solid_CameraRotate,
+                Icon = Fa.Solid.Camerarotate,
                 CornerRadius = new CornerRadius(3),
                 BorderThickness = new Thickness(Constants.ButtonBorder),
                 BorderBrush = new SolidColorBrush(Colors.White),
@@ -224,7 +223,7 @@ namespace UIUtilities.Editors
                 BackgroundColor = gray,
                 ForegroundColor = Colors.White,
                 IconSize = Constants.ZoomIconSize,
-                Icon = EFontAwesomeIcon.Solid_MagnifyingGlassPlus,
+                Icon = Fa.Solid.Magnifyingglassplus,
                 CornerRadius = new CornerRadius(0),
                 Margin = new Thickness(0, 0, 0, Constants.ZoomIconMargin)
             };
@@ -249,7 +248,7 @@ namespace UIUtilities.Editors
                 BackgroundColor = gray,
                 ForegroundColor = Colors.White,
                 IconSize = Constants.ZoomIconSize,
-                Icon = EFontAwesomeIcon.Solid_MagnifyingGlassMinus,
+                Icon = Fa.Solid.Magnifyingglassminus,
                 CornerRadius = new CornerRadius(0),
                 Margin = new Thickness(0, Constants.ZoomIconMargin, 0, 0)
             };

@@ -1,5 +1,4 @@
 using Peak.Tools;
-using UIUtilities.Popover;
 using Point = System.Windows.Point;
 
 namespace UIUtilities.Editors;
@@ -21,7 +20,7 @@ public class SimpleKeypad
         Content.Width = 230;
         Content.Height = 300;
 
-        Popover = new UIUtilities.Popover.Popover(Content);
+        Popover = new UIUtilities.Popover(Content);
         Popover.Dismissed += () => Dismissed?.Invoke();
 
         var templateImage = new BitmapImage(new Uri("Images/KeyBlank_Small.png".ToResourceUri()));
@@ -98,7 +97,7 @@ public class SimpleKeypad
     protected BasicButton Key9 { get; }
     protected BasicButton KeyConfirm { get; }
     protected BasicButton KeyDelete { get; }
-    protected Popover.Popover Popover { get; }
+    protected UIUtilities.Popover Popover { get; }
     protected Grid Content { get; }
 
     protected BasicButton CreateButton(string caption, BitmapImage image, Thickness margin)

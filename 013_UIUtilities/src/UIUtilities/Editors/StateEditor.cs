@@ -1,5 +1,4 @@
 using Obberio.Models.Document;
-using UIUtilities.Editors.UnitChooser;
 
 namespace UIUtilities.Editors;
 

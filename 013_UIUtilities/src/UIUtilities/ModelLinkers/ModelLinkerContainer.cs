@@ -1,6 +1,4 @@
 using System.Collections.Generic;
-using System.Windows.Controls;
-using Obberio.BasicBlocks;
 
 namespace UIUtilities.ModelLinkers
 {

@@ -11,7 +11,6 @@ using Peak.Tools;
 using UIUtilities.Editors;
 using UIUtilities.ModelLinkers;
 using UIUtilities.Optimization;
-using UIUtilities.Translators;
 
 namespace UIUtilities.Table
 {

@@ -1,7 +1,6 @@
 using System;
 using System.Windows.Media;
 using Peak.Tools;
-using UIUtilities.EventHandling;
 using UIUtilities.Titles;
 using UIUtilities.TagComponents.Models;
 using System.Windows.Controls;

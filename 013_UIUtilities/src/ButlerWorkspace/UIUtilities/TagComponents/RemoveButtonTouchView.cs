@@ -2,14 +2,12 @@ using System;
 using Peak.Tools;
 using Obberio.Models;
 using UIUtilities.Titles;
-using UIUtilities.EventHandling;
 using System.Windows.Media;
 using System.Windows.Controls;
 using System.Windows;
 using System.Collections.Generic;
 using UIUtilities.Workspace;
 using System.Linq;
-using ErrorLog;
 using UIUtilities.TagComponents.Models;
 
 namespace UIUtilities.TagComponents

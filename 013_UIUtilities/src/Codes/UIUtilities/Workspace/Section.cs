@@ -7,7 +7,6 @@ using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Media.Effects;
 using System.Windows.Shapes;
-using ActivityProgressBar;
 using UIUtilities;
 using UIUtilities.Alerts;
 using UIUtilities.Containers;

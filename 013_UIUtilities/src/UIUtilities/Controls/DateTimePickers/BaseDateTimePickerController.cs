@@ -4,7 +4,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
-using UIUtilities.Popover;
 using Xceed.Wpf.Toolkit;
 using Color = System.Windows.Media.Color;
 using PopoverConstants = UIUtilities.Popover.Constants;

@@ -133,6 +133,7 @@ namespace UIUtilities.Optimization.CyclingOrientationExtensions
             };
         }
 
+#if WINDOWS
         public static double GetPosition(this System.Windows.Point point, CyclingOrientation orientation)
         {
             return orientation switch
@@ -141,6 +142,7 @@ namespace UIUtilities.Optimization.CyclingOrientationExtensions
                 _ => point.X
             };
         }
+#endif
 
         public static float GetBegin(this RectangleF frame, CyclingOrientation orientation)
         {

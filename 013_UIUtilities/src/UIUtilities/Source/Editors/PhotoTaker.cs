@@ -5,7 +5,6 @@ using System.Windows.Media.Imaging;
 using AForge.Video.DirectShow;
 using Properties = UIUtilities.Properties;
 using System.Threading.Tasks;
-using CloudFileStorage;
 using Environment = System.Environment;
 using ZXing;
 

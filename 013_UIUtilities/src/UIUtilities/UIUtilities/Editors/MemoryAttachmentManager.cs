@@ -40,7 +40,7 @@ namespace UIUtilities.Editors
             error = null;
 
             if (!Attachments.TryGetValue(GetNormalizedFileName(id), out var bytes) &&
-                !(TryLoadAttachment(id) && Attachments.TryGetValue(GetNormalizedFileName(id), out bytes)))
+                !(TryLoadAttachment?.Invoke(id) == true && Attachments.TryGetValue(GetNormalizedFileName(id), out bytes)))
             {
                 error = Resources.NoMatchingImageMessage;
             }
@@ -51,12 +51,13 @@ namespace UIUtilities.Editors
         public string Write(byte[] bytes, string format, IModelLinker modelLinker, string path, string customId = default)
         {
             string id = customId ?? bytes.GetMd5FileName(format);
-            Attachments[id] = bytes;
+            Attachments[GetNormalizedFileName(id)] = bytes;
             return id;
         }
 
         public void Delete(string id)
         {
+            id = GetNormalizedFileName(id);
             if (!DefaultImageNames.Contains(id))
                 Attachments.TryRemove(id, out _);
         }
@@ -89,7 +90,7 @@ namespace UIUtilities.Editors
                     errorMessage = string.Format(Resources.VideoNotFoundInDefaultFolder, id, Path.GetFileName(DefaultVideosFolderPath));
 
                 if (!e.IsDueToOffline(true))
-                    Peak.Tools.Logger.Logger.Log("An unexpected error occured while attempting to get the shared link for file", e, new() { { "filePath", originalAttachmentPath } });
+                    Peak.Tools.Logger.Logger.Log("An unexpected error occured while attempting to get the shared link for file", e, new Dictionary<string, string>() { { "filePath", originalAttachmentPath } });
             }
 
             return (path, errorMessage);

@@ -228,7 +228,7 @@ public class CyclingManager<TItem, TModel> : ICyclingManager<TItem, TModel> wher
 			do
 			{
 				currentModelIndex--;
-				begin -= Models[currentModelIndex].Length;
+				begin -= Models[currentModelIndex].Length + SpaceBetweenItem;
 			} while (begin > contentOffset.GetPosition(Orientation));
 		}
 		else if (lastItem.GetBegin() <= contentOffset.GetPosition(Orientation))
@@ -238,7 +238,7 @@ public class CyclingManager<TItem, TModel> : ICyclingManager<TItem, TModel> wher
 			do
 			{
 				currentModelIndex++;
-				begin += Models[currentModelIndex].Length;
+				begin += Models[currentModelIndex].Length + SpaceBetweenItem;
 			} while (begin <= contentOffset.GetPosition(Orientation));
 		}
 		else

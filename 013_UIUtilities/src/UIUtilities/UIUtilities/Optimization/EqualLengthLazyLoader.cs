@@ -55,11 +55,13 @@ public class EqualLengthLazyLoader<TModel>
 			LoadedModels.RemoveAt(LoadedModels.Count - 1);
 	}
 
+#if WINDOWS
 	public void Scrolled(System.Windows.Point contentOffset, System.Windows.Controls.ScrollViewer scrollViewer)
 	{
 		while (Models.Count > LoadedModels.Count && contentOffset.GetPosition(Orientation) * -1 + LoadedModels.Count * ItemLength <= scrollViewer.ActualHeight)
 			LoadModelByIndex(LoadedModels.Count);
 	}
+#endif
 
 	public void EmulateScrollForTests()
 	{

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Windows.Media;
-using Obberio.Shared.Models;
 using UIUtilities.TagComponents;
 
 namespace UIUtilities.Workspace;

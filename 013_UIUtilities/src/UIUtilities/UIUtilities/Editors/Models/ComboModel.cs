@@ -44,7 +44,7 @@ namespace UIUtilities.Editors.Models
 
         public override int GetHashCode()
         {
-            var total = (long)IsNa.GetHashCode() + (long)Values.GetHashCode();
+            var total = (long)IsNa.GetHashCode() + Values.Sum(v => (long)(v?.GetHashCode() ?? 0));
             if (CustomInput != null) total += CustomInput.GetHashCode();
             return (int)(total % int.MaxValue);
         }

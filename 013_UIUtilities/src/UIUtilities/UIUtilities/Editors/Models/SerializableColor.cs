@@ -1,10 +1,13 @@
 using System;
+#if WINDOWS
 using System.Windows.Media;
+#endif
 
 namespace UIUtilities.Editors.Models
 {
     public class SerializableColor : IEquatable<SerializableColor>
     {
+#if WINDOWS
         public static implicit operator SerializableColor(Color color)
         {
             return new SerializableColor { Alpha = color.A, Red = color.R, Green = color.G, Blue = color.B };
@@ -14,6 +17,7 @@ namespace UIUtilities.Editors.Models
         {
             return Color.FromArgb(color.Alpha, color.Red, color.Green, color.Blue);
         }
+#endif
 
         public byte Red { get; set; }
         public byte Green { get; set; }

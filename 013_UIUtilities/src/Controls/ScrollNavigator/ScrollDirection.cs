@@ -1,0 +1,9 @@
+namespace UIUtilities;
+
+public enum ScrollDirection
+{
+    Up,
+    Down,
+    Left,
+    Right
+}

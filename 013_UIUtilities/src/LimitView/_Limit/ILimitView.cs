@@ -1,0 +1,14 @@
+namespace UIUtilities.Limit
+{
+    public interface ILimitView
+    {
+        void Close();
+    }
+
+    public enum LimitAction
+    {
+        AddLink,
+        NotifyUser,
+        UnlockToLink
+    }
+}

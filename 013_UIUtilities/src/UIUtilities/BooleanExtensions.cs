@@ -1,0 +1,10 @@
+namespace Peak.Tools
+{
+    public static class BooleanExtensions
+    {
+        public static bool Not(this bool value)
+        {
+            return !value;
+        }
+    }
+}
