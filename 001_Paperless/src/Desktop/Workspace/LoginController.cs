@@ -75,7 +75,7 @@ namespace Obberio
 				RowDefinitions.Add(new RowDefinition() { Height = new GridLength(Constants.CredentialsLinePadding, GridUnitType.Pixel) });
 
 				BottomOverlay = new Rectangle { Fill = new SolidColorBrush { Opacity = 0.4, Color = Colors.Black } };
-				this.AddChild(BottomOverlay, row: 1, column: 0, rowspan: RowDefinitions.Count, columnspan: ColumnDefinitions.Count);
+				this.AddChild(BottomOverlay, 1, 0, RowDefinitions.Count, ColumnDefinitions.Count);
 
 				UsernameBorderContainer = new Border()
 				{
@@ -85,7 +85,7 @@ namespace Obberio
 					BorderBrush = new SolidColorBrush(Color.FromRgb(128, 128, 128)),
 					CornerRadius = new CornerRadius(Constants.CornerRadius),
 				};
-				this.AddChild(UsernameBorderContainer, row: 2, column: 1);
+				this.AddChild(UsernameBorderContainer, 2, 1);
 
 				UsernameTextField = new BasicTextBox
 				{
@@ -103,7 +103,7 @@ namespace Obberio
 
 				LastUsedUsernamesController = new TextListController { Width = UsernameBorderContainer.Width };
 				LastUsedUsernamesController.CellSelected += (selectedModel) => HandleLastUsedUsernamesControllerCellSelected(selectedModel);
-				this.AddChild(LastUsedUsernamesController, row: 0, column: 1, rowspan: RowDefinitions.Count, columnspan: 1);
+				this.AddChild(LastUsedUsernamesController, 0, 1, RowDefinitions.Count, 1);
 
 				PasswordField = new BasicPasswordBox(Properties.Resources.Password)
 				{
@@ -114,7 +114,7 @@ namespace Obberio
 				PasswordField.GotFocus += (sender, args) => HandlePasswordFieldGotFocus();
 				PasswordField.KeyDown += (sender, args) => { if (args.Key == Key.Enter) TryLoginTapped(); };
 				PasswordField.TouchUp += (s, e) => TouchKeyboardManager.ResizeWindowBeforeShowingKeyboard();
-				this.AddChild(PasswordField, row: 2, column: 3);
+				this.AddChild(PasswordField, 2, 3);
 
 				AppVersion = new TextBlock
 				{
@@ -125,7 +125,7 @@ namespace Obberio
 					VerticalAlignment = VerticalAlignment.Bottom,
 					Margin = new Thickness(0, 0, 5, 5)
 				};
-				this.AddChild(AppVersion, row: 3, column: 1, rowspan: 1, columnspan: int.MaxValue);
+				this.AddChild(AppVersion, 3, 1, 1, int.MaxValue);
 
 				NewVersion = new BasicButton(Properties.Resources.NewVersionAvailable)
 				{
@@ -140,14 +140,14 @@ namespace Obberio
 				};
 				NewVersion.Element.Cursor = Cursors.Hand;
 				NewVersion.Tapped += _ => NewVersionClicked.Execute();
-				this.AddChild(NewVersion.Element, row: 3, column: 0, rowspan: 1, columnspan: int.MaxValue);
+				this.AddChild(NewVersion.Element, 3, 0, 1, int.MaxValue);
 
 				LoginButton = new BasicButton();
 				LoginButton.Tapped += _ => HandleLoginButtonTapped();
 				LoginButton.Icon = Fa.Solid.Righttobracket;
 				LoginButton.CornerRadius = new CornerRadius(Constants.CornerRadius);
 				LoginButton.IconSize = 30;
-				this.AddChild(LoginButton.Element, row: 2, column: 5);
+				this.AddChild(LoginButton.Element, 2, 5);
 
 				ProgressBar = new ProgressBar { Maximum = 1, BorderBrush = new SolidColorBrush(BasicButton.Constants.DefaultBackgroundColor), Foreground = new SolidColorBrush(BasicButton.Constants.DefaultBackgroundColor), Background = new SolidColorBrush(Colors.Transparent) };
 
@@ -255,8 +255,8 @@ namespace Obberio
 						Children.Remove(LoginButton.Element);
 						Children.Remove(AppVersion);
 
-						this.AddChild(ProgressBar, row: 2, column: 1, rowspan: 1, columnspan: 5);
-						this.AddChild(LoadingLabel, row: 2, column: 1, rowspan: 1, columnspan: 5);
+						this.AddChild(ProgressBar, 2, 1, 1, 5);
+						this.AddChild(LoadingLabel, 2, 1, 1, 5);
 					}
 					else
 					{
@@ -359,7 +359,7 @@ namespace Obberio
 					return;
 
 				lastUsernames.Reverse();
-				LastUsedUsernamesController.Populate(lastUsernames);
+				LastUsedUsernamesController.Populate(lastUsernames.Select(username => new KeyCaptionModel { Key = username, Caption = username }));
 
 				int height = lastUsernames.Count * 45;
 				LastUsedUsernamesController.Height = height;

@@ -594,7 +594,7 @@ public abstract partial class WorkspaceManager : IWorkspaceManager, IDisposable
             queue.Enqueue(next =>
             {
                 Regroupment regroupment = (Regroupment)CommonDatabaseManager.GetCompany(User.DatabaseId);
-                Alert.ShowBlockingOK(Resources.RemoteDisplayReadOnlyTitle, string.Format(Resources.RemoteDisplayReadOnlyMessage, formModelName, regroupment.SiteIds[formModelCompanyId]), regroupment.SiteIds[formModelCompanyId]);
+                Alert.ShowBlockingOK(Resources.RemoteDisplayReadOnlyTitle, string.Format(Resources.RemoteDisplayReadOnlyMessage, formModelName, regroupment.SiteIds[formModelCompanyId]));
                 next.Invoke();
             });
         }

@@ -2113,7 +2113,7 @@ public partial class StandardWorkspaceManager : WorkspaceManager, IStandardWorks
                     int skippedFormCount = 0;
                     List<DateTimeOffset>? skippedDates = null;
                     FormModel? newFormModel = Repeater.GenerateNextForm(templateModelForRepeat, formModel,
-                        WorkspaceManager.Configurations.TimeZoneId.GetTimeZoneInfo(), ref skippedFormCount, ref skippedDates,
+                        WorkspaceManager.Configurations.TimeZoneId.GetTimeZoneInfo(), out skippedFormCount, out skippedDates,
                         scheduleId =>
                         {
                             try
