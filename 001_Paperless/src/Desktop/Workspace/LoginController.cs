@@ -344,9 +344,9 @@ namespace Obberio
 				LoginFlow.TryLogin(username, password);
 			}
 
-			private void HandleLastUsedUsernamesControllerCellSelected(KeyCaptionModel selectedModel)
+			private void HandleLastUsedUsernamesControllerCellSelected(string selectedUsername)
 			{
-				UsernameTextField.Text = selectedModel.Key;
+				UsernameTextField.Text = selectedUsername;
 				PasswordField.Focus();
 			}
 
@@ -359,7 +359,7 @@ namespace Obberio
 					return;
 
 				lastUsernames.Reverse();
-				LastUsedUsernamesController.Populate(lastUsernames.Select(username => new KeyCaptionModel { Key = username, Caption = username }));
+				LastUsedUsernamesController.Populate(lastUsernames);
 
 				int height = lastUsernames.Count * 45;
 				LastUsedUsernamesController.Height = height;
