@@ -124,6 +124,15 @@ namespace Peak.Tools.CloudFileStorage.Tests
             Assert.Empty((await storage.ListFolderContinueAsync(changes.Cursor)).Entries);
         }
 
+        [Fact]
+        public async Task TokenIsValidForItsOwnerOnly()
+        {
+            using var storage = fixture.Owner();
+
+            Assert.True(await storage.CheckTokenValidityAsync("owner@mail.example"));
+            Assert.False(await storage.CheckTokenValidityAsync("bob@mail.example"));
+        }
+
         [Theory]
         [InlineData("/Root/a.txt", "/Root", true, "a.txt")]
         [InlineData("/root/Sub/a.txt", "/Root/", true, "Sub/a.txt")]
