@@ -3,6 +3,9 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using Obberio.Models.EditorElements;
 
+using ChartEditor = Obberio.Models.EditorElements.Chart;
+using ResultEditor = Obberio.Models.EditorElements.Result;
+
 namespace Obberio.Nest;
 
 /// <summary>
@@ -52,7 +55,7 @@ public class Library
         this["texte"] = this["text"];
         this["texto"] = this["text"];
 
-        this["user"] = () => new Text { DefaultValue = Text.DefaultValueType.User };
+        this["user"] = () => new Text { DefaultValue = Text.DefaultValueType.NameOfUser };
         this["utilisateur"] = this["user"];
         this["usuario"] = this["user"];
         this["name"] = this["user"];
@@ -60,19 +63,19 @@ public class Library
         this["nombre"] = this["name"];
         this["nome"] = this["name"];
 
-        this["initials"] = () => new Text { DefaultValue = Text.DefaultValueType.Initials };
+        this["initials"] = () => new Text { DefaultValue = Text.DefaultValueType.InitialsOfUser };
         this["initiales"] = this["initials"];
         this["iniciales"] = this["initials"];
         this["iniciais"] = this["initials"];
 
         //note: "sig" may be more standard but in French it is "sigle" for acronyms, etc. so better to have "sign" for both languages
-        this["signature"] = () => new Signature { Type = SignatureType.Typed };
+        this["signature"] = () => new Signature { Type = SignatureType.CurrentUser };
         this["sign"] = this["signature"];
         this["sig"] = this["signature"];
         this["firma"] = this["signature"];
         this["assinatura"] = this["signature"];
 
-        this["handwrittensignature"] = () => new Signature { Type = SignatureType.Drawn };
+        this["handwrittensignature"] = () => new Signature { Type = SignatureType.Handwritten };
         this["freesign"] = this["handwrittensignature"];
         this["free sign"] = this["handwrittensignature"];
         this["freesig"] = this["handwrittensignature"];
@@ -102,9 +105,9 @@ public class Library
         this["solo foto"] = this["photoonly"];
         this["somentefoto"] = this["photoonly"];
         this["somente foto"] = this["photoonly"];
-        this["multiphoto"] = () => new Image { MediaType = Peak.Tools.MediaType.Photos };
+        this["multiphoto"] = () => new Image { MediaType = Peak.Tools.MediaType.MultiPhoto };
         this["multifoto"] = this["multiphoto"];
-        this["multiphotoonly"] = () => new Image { MediaType = Peak.Tools.MediaType.PhotosOnly };
+        this["multiphotoonly"] = () => new Image { MediaType = Peak.Tools.MediaType.MultiPhotoOnly };
         this["multiphoto only"] = this["multiphotoonly"];
         this["multiphotoseulement"] = this["multiphotoonly"];
         this["multiphoto seulement"] = this["multiphotoonly"];
@@ -112,7 +115,7 @@ public class Library
         this["solo multifoto"] = this["multiphotoonly"];
         this["somentemultifoto"] = this["multiphotoonly"];
         this["somente multifoto"] = this["multiphotoonly"];
-        this["photovideo"] = () => new Image { MediaType = Peak.Tools.MediaType.PhotosVideo };
+        this["photovideo"] = () => new Image { MediaType = Peak.Tools.MediaType.PhotoVideo };
         this["photo video"] = this["photovideo"];
         this["photovidéo"] = this["photovideo"];
         this["photo vidéo"] = this["photovideo"];
@@ -120,7 +123,7 @@ public class Library
         this["fotovideo"] = this["photovideo"];
         this["foto vídeo"] = this["photovideo"];
         this["foto video"] = this["photovideo"];
-        this["photovideoonly"] = () => new Image { MediaType = Peak.Tools.MediaType.PhotosVideoOnly };
+        this["photovideoonly"] = () => new Image { MediaType = Peak.Tools.MediaType.PhotoVideoOnly };
         this["photo video only"] = this["photovideoonly"];
         this["photovideoseulement"] = this["photovideoonly"];
         this["photovidéoseulement"] = this["photovideoonly"];
@@ -150,7 +153,7 @@ public class Library
         this["somentevídeo"] = this["videoonly"];
         this["somente vídeo"] = this["videoonly"];
 
-        this["piechart"] = () => new Chart { ChartType = ChartType.Pie };
+        this["piechart"] = () => new ChartEditor { ChartType = ChartType.PieChart };
         this["pie chart"] = this["piechart"];
         this["diagramme circulaire"] = this["piechart"];
         this["diagrammecirculaire"] = this["piechart"];
@@ -180,7 +183,7 @@ public class Library
         this["grafico de setores"] = this["piechart"];
         this["graficodesetores"] = this["piechart"];
 
-        this["barchart"] = () => new Chart { ChartType = ChartType.Bar };
+        this["barchart"] = () => new ChartEditor { ChartType = ChartType.BarChart };
         this["bar chart"] = this["barchart"];
         this["diagramme à barres"] = this["barchart"];
         this["diagramme a barres"] = this["barchart"];
@@ -236,7 +239,7 @@ public class Library
         this["gráficocolunas"] = this["barchart"];
         this["graficocolunas"] = this["barchart"];
 
-        this["linechart"] = () => new Chart { ChartType = ChartType.Line };
+        this["linechart"] = () => new ChartEditor { ChartType = ChartType.LineChart };
         this["line chart"] = this["linechart"];
         this["graphique linéaire"] = this["linechart"];
         this["graphique lineaire"] = this["linechart"];
@@ -344,7 +347,7 @@ public class Library
         this["intervalo"] = this["timedifference"];
 
 
-        this["result"] = () => new Result();
+        this["result"] = () => new ResultEditor();
         this["résultat"] = this["result"];
         this["resultado"] = this["result"];
 

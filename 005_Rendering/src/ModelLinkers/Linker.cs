@@ -4,7 +4,6 @@ using System.Linq;
 using Peak.Tools;
 using Obberio.Models;
 using Obberio.Models.EditorElements;
-using Obberio.Models.Extensions;
 using Obberio.Rendering.Converters;
 using UIUtilities.Editors.Models;
 using UIUtilities.Limit;

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Peak.Tools;
-using Obberio.Models.Data;
+using static Obberio.Models.Data;
 using Obberio.Models.EditorElements;
 using Obberio.Models.VisualElements;
 using Obberio.Rendering.Properties;
@@ -114,7 +114,7 @@ namespace Obberio.Rendering
                 {
                     flexibleColumn.Add(column);
                     var allLength = GetAllValuesLengthFor(column, dataTable);
-                    editorWidth = GetColumnWidthFrom(column.EditorElement, allLength, textEditor.DefaultValue == Text.DefaultValueType.Long ? Constants.SizeOfBoolEditor : editableMinimumWidth, readOnly);
+                    editorWidth = GetColumnWidthFrom(column.EditorElement, allLength, textEditor.DefaultValue == Text.DefaultValueType.InitialsOfUser ? Constants.SizeOfBoolEditor : editableMinimumWidth, readOnly);
                     editorWidth += padding;
                 }
                 else
@@ -329,7 +329,7 @@ namespace Obberio.Rendering
                     {
                         const int svgWidth = 2000;
                         string signatureSvgData = null;
-                        if (signature.Type == SignatureType.Line)
+                        if (signature.Type == SignatureType.Handwritten)
                         {
                             signatureSvgData = value;
                         }

@@ -1,4 +1,3 @@
-using Obberio.Nest.Representation;
 using System;
 using System.Collections.Generic;
 

@@ -5,7 +5,7 @@ using System.Text.RegularExpressions;
 using DatabaseHelper.Models;
 using Obberio.Models;
 using Obberio.Models.Conditions;
-using Obberio.Models.Data;
+using static Obberio.Models.Data;
 using Obberio.Models.Document;
 using Obberio.Models.Dynamic;
 using Obberio.Models.EditorElements;
@@ -123,7 +123,7 @@ public class Parser
                     }
                     else if (optionButton.HasInvalidRenderingProperties(out var invalidChoice))
                     {
-                        TemplateModel.IgnoredRules.Add(new IgnoredRule(caption, matchingExcelRowNumber, message: invalidChoice));
+                        TemplateModel.IgnoredRules.Add(new IgnoredRule(caption, matchingExcelRowNumber, rule: null, reason: invalidChoice));
                         contains = true;
                     }
 
@@ -857,7 +857,7 @@ public class Parser
 
         var visualField = new VisualField
         {
-            Id = "field" + NEXT_ID++, Caption = caption, EditorElement = editor, TranslatedCaptions = translations, MatchingExcelRowNumber = CurrentRow.Index
+            Id = "field" + NEXT_ID++, Caption = caption, EditorElement = editor, TranslatedCaptions = translations, MatchingExcelRowNumber = CurrentRow.Index, ColumnReference = 2
         };
 
         Fields.Add(visualField);
@@ -1166,7 +1166,7 @@ public class Parser
                 Constants.MaxNumberOfPromptsTextEditor),
             Image image => image.MediaType switch
             {
-                MediaType.Photo =>
+                MediaType.PhotoOrPhotoOnly =>
                     AiPrompt.Parse(
                         leftover.ToArray(),
                         Comments?.FirstOrDefault(c => c.Cell == columnName)?.Text,
@@ -1176,7 +1176,7 @@ public class Parser
             _ => null
         };
 
-        if (editor is not Text && editor is not Image { MediaType: MediaType.Photo })
+        if (editor is not Text && editor is not Image { MediaType: MediaType.PhotoOrPhotoOnly })
         {
             IResult<AiPrompt?> tmpAiPrompt = AiPrompt.Parse(
                 leftover.ToArray(),
@@ -1312,7 +1312,7 @@ public class Parser
                 var configurations = Chart.ParseChart(validation);
                 if (HasChartErrors(configurations.Value, chart.ChartType, out var errorMessage))
                 {
-                    TemplateModel.IgnoredRules.Add(new IgnoredRule(heading, currentExcelLine, ruleSubString: formula, message: errorMessage));
+                    TemplateModel.IgnoredRules.Add(new IgnoredRule(heading, currentExcelLine, rule: formula, reason: errorMessage));
                 }
                 else
                 {
@@ -1413,7 +1413,7 @@ public class Parser
                 else if (resultCopy is not null)
                 {
                     var copy = resultCopy.Value;
-                    editor.CopiedTargetCaption = copy.CopiedTarget;
+                    editor?.CopiedTargetCaption = copy.CopiedTarget;
 
                     if (copy.CopiedTarget == null || copy.CopyTriggerTarget == null)
                     {
@@ -1442,6 +1442,12 @@ public class Parser
                             remoteCondition = parser.ResolveCondition(remoteCondition, currentTableId, currentRowNumber, target);
 
                             var copiedTarget = parser.ResolveEditor(copy.CopiedTarget, currentTableId, currentRowNumber, false);
+                            if (copiedTarget is null)
+                            {
+                                var heading = parser.GetCaptionFromEditorElement(editor, titleId);
+                                TemplateModel.IgnoredRules.Add(new IgnoredRule(heading, currentExcelLine, currentWordsForPostOP.Join(" ")));
+                                return;
+                            }
 
                             var copiedTargetType = copiedTarget.GetType();
                             var destinationType = editor.GetType();
@@ -1494,7 +1500,7 @@ public class Parser
                             var feature = new HiddenChanger();
                             feature.HideFunction = hidden.Hide ? HideFunction.Hide : HideFunction.Unhide;
                             if (modifiers.Hidden && hidden.Unhide)
-                                feature.HideFunction = HideFunction.Hidden;
+                                feature.HideFunction = HideFunction.UnhideWithHiddenModifier;
                             feature.Condition = ResolveCondition(remoteCondition, currentTableId, currentRowNumber, target);
                             feature.TargetId = editor is null ? titleId : parser.ResolveID(editor)!;
                             target.OnEditingEnded.Add(feature);
@@ -1502,6 +1508,10 @@ public class Parser
                     }
                 }
             }
+
+            result = null;
+            resultHidden = null;
+            resultCopy = null;
         }
 
         var keywords = leftover.ToArray();
@@ -1622,7 +1632,7 @@ public class Parser
             var metadataResult = Metadata.Parse(keywords);
             keywords     = metadataResult.Leftover.ToArray();
             var metadata = metadataResult.Value;
-            editor.Metadata   = metadata.Data;
+            editor?.Metadata  = metadata.Data;
             hasAtLeastOneRule = true;
         }
 
@@ -1747,15 +1757,15 @@ public class Parser
 
         switch (chartType)
         {
-            case ChartType.Column:
-            case ChartType.Bar:
+            case ChartType.PieChart:
+            case ChartType.BarChart:
                 if (chart.X.IsNullOrEmpty())
                 {
                     errorMessage = Resources.ChartNeedsAnXParam;
                 }
 
                 break;
-            case ChartType.Scatter:
+            case ChartType.LineChart:
                 if (chart.X.IsNullOrEmpty() || chart.Y.IsNullOrEmpty())
                 {
                     errorMessage = Resources.ChartNeedsAnXAndYParams;
@@ -1877,7 +1887,7 @@ public class Parser
                         if (editor is Image image)
                         {
                             var currentRowIndex = CurrentRow.Index;
-                            if (image.MediaType is MediaType.MultiPhoto or MediaType.MultiImage)
+                            if (image.MediaType is MediaType.MultiPhoto or MediaType.MultiPhotoOnly)
                             {
                                 var invalidFilesNames = new List<string>();
 
@@ -1930,10 +1940,10 @@ public class Parser
                                 var shouldThrowUnexpectedMediaException = false;
                                 switch (image.MediaType)
                                 {
-                                    case MediaType.Photo:
+                                    case MediaType.PhotoOrPhotoOnly:
                                         shouldThrowUnexpectedMediaException = !value.IsImage();
                                         break;
-                                    case MediaType.MultiVideo:
+                                    case MediaType.VideoOnly:
                                     case MediaType.Video:
                                         shouldThrowUnexpectedMediaException = !value.IsVideo();
                                         break;
@@ -2005,7 +2015,8 @@ public class Parser
                 EditorElement         = editors[index],
                 TranslatedCaptions    = translations,
                 TableId               = CurrentTableId,
-                MatchingExcelRowNumber = matchingExcelRowNumber
+                MatchingExcelRowNumber = matchingExcelRowNumber,
+                ColumnReference       = index + 1
             };
 
             Columns.Add(column);

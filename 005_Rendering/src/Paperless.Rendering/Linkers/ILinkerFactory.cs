@@ -1,8 +1,6 @@
 using System;
 using Obberio.Models;
 using Obberio.Models.EditorElements;
-using Tools.Extensions;
-using Tools;
 
 namespace Obberio.Rendering.ModelLinkers;
 

@@ -5,7 +5,6 @@ using Obberio.Models.Dynamic;
 using Obberio.Models.EditorElements;
 using Obberio.Rendering.Converters;
 using Obberio.Rendering.ModelLinkers;
-using UIUtilities.Crossplatform;
 using UIUtilities.Editors.Models;
 
 namespace Obberio.Rendering.Dynamic;
@@ -17,7 +16,7 @@ public class ValueChangerAction : IDynamicMapAction, Obberio.Models.Validator.IV
         Source = source;
         Changer = changer;
 
-        if (Changer.OutputFunction == OutputFunction.NoFunction && Changer.OutputFrom == Source.Id)
+        if (Changer.OutputFunction == OutputFunction.None && Changer.OutputFrom == Source.Id)
         {
             OutputLinker = Source;
         }
@@ -48,13 +47,13 @@ public class ValueChangerAction : IDynamicMapAction, Obberio.Models.Validator.IV
             return;
         }
 
-        if (this.Changer.Condition != null && !Obberio.Models.Validator.Instance.RunCondition(this.Source.Id, this.Changer.Condition, false, this))
+        if (this.Changer.Condition != null && !Obberio.Models.Validator.Instance.RunCondition(this.Source.Id, this.Changer.Condition, false, this, true))
         {
             return;
         }
 
         var output = string.Empty;
-        if (Changer.OutputFunction == OutputFunction.Date)
+        if (Changer.OutputFunction == OutputFunction.Now)
         {
             output = ConverterManager.Convert(new DateTimeNA(DateTimeOffset.Now));
         }
@@ -105,7 +104,7 @@ public class ValueChangerAction : IDynamicMapAction, Obberio.Models.Validator.IV
             this.Target = linker;
         }
 
-        if (Changer.OutputFunction == OutputFunction.NoFunction && OutputLinker == null && Changer.OutputFrom == linker.Id)
+        if (Changer.OutputFunction == OutputFunction.None && OutputLinker == null && Changer.OutputFrom == linker.Id)
         {
             OutputLinker = linker;
             changerDepth = true;

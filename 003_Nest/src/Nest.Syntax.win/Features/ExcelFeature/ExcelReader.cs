@@ -296,21 +296,21 @@ public class ExcelReader
                 string cellPosition = cell.Attributes().First(a => a.Name.LocalName == "r").Value;
 
                 XElement? value = cell.Elements().FirstOrDefault(e => e.Name.LocalName == "v");
+                XElement? formula = cell.Elements().FirstOrDefault(e => e.Name.LocalName == "f");
+                if (formula != null)
+                {
+                    Map(rowID, cellPosition, value?.Value,
+                        ReplaceExcelReferencesWithValues(cellPosition, formula.Value.Replace(Constants.ExcelFormulaCharSpacer, ' '), rows));
+
+                    continue;
+                }
+
                 if (value == null)
                 {
                     Map(rowID, cellPosition, string.Empty);
                 }
                 else
                 {
-                    XElement? formula = cell.Elements().FirstOrDefault(e => e.Name.LocalName == "f");
-                    if (formula != null)
-                    {
-                        Map(rowID, cellPosition, value?.Value,
-                            ReplaceExcelReferencesWithValues(cellPosition, formula.Value.Replace(Constants.ExcelFormulaCharSpacer, ' '), rows));
-
-                        continue;
-                    }
-
                     XAttribute? typeAttr = cell.Attributes().FirstOrDefault(a => a.Name.LocalName == "t");
 
                     if (typeAttr != null && typeAttr.Value == "s")
@@ -426,8 +426,8 @@ public class ExcelReader
 
                     if (value is not null)
                     {
-                        int index = int.Parse(value.Value);
-                        string val = Values[index];
+                        XAttribute? typeAttr = referencedCell.Attributes().FirstOrDefault(a => a.Name.LocalName == "t");
+                        string val = typeAttr != null && typeAttr.Value == "s" ? Values[int.Parse(value.Value)] : value.Value;
 
                         newReferences.Append($"{val}");
 

@@ -1,4 +1,3 @@
-using BackendLogger;
 using DatabaseHelper.Models;
 using Obberio.Nest.Properties;
 using System;

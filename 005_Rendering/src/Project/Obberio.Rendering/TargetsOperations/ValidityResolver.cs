@@ -1,10 +1,8 @@
 using Peak.Tools;
 using Obberio.Models.EditorElements;
 using Obberio.Rendering.Converters;
-using Obberio.Rendering.Loaders;
 using Obberio.Rendering.ModelLinkers;
 using Obberio.Rendering.Properties;
-using Obberio.Rendering.VisualState.Models;
 using System;
 using System.Collections.Generic;
 using System.Linq;

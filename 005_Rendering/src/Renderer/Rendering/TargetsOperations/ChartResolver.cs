@@ -24,6 +24,7 @@ using UIUtilities.Editors.Models;
 using LiveChartsCore.SkiaSharpView.Drawing.Geometries;
 using LiveChartsCore.Measure;
 using LiveChartsCore.SkiaSharpView.Painting.Effects;
+using Chart = Obberio.Models.EditorElements.Chart;
 
 namespace Obberio.Rendering.TargetsOperations
 {
@@ -361,7 +362,7 @@ namespace Obberio.Rendering.TargetsOperations
                 throw new RendererException(Resources.CannotGenerateChartEmptyData);
             }
 
-            InMemorySkiaSharpChart chart = chartEditor.ChartType != ChartType.Pie
+            InMemorySkiaSharpChart chart = chartEditor.ChartType != ChartType.PieChart
                 ? BuildCartesianChart(chartEditor, chartData, totalValidDataCount)
                 : BuildPieChart(chartData);
 
@@ -453,7 +454,7 @@ namespace Obberio.Rendering.TargetsOperations
             double minDataValue = 0;
             double maxDataValue = 0;
             var categoryPadding = 0.5;
-            if (chartEditor.ChartType == ChartType.Column)
+            if (chartEditor.ChartType == ChartType.BarChart)
             {
                 if (totalValidDataCount > 100)
                 {
@@ -589,8 +590,8 @@ namespace Obberio.Rendering.TargetsOperations
                 xAxis.ShowSeparatorLines = false;
             }
 
-            bool hasReferenceLines = chartEditor.ChartType != ChartType.Column || chartData.YData.Count != 0;
-            var xAxisLimit = AddTargetLines(series, sections, chartData, xPositions, validRowIndices, minDataValue, maxDataValue, chartEditor.ChartType == ChartType.Column, categoryPadding, hasReferenceLines);
+            bool hasReferenceLines = chartEditor.ChartType != ChartType.BarChart || chartData.YData.Count != 0;
+            var xAxisLimit = AddTargetLines(series, sections, chartData, xPositions, validRowIndices, minDataValue, maxDataValue, chartEditor.ChartType == ChartType.BarChart, categoryPadding, hasReferenceLines);
 
             if (xAxisLimit.Count > 0 && dataValues.Count > 0)
             {
@@ -613,7 +614,7 @@ namespace Obberio.Rendering.TargetsOperations
 
             // Anchor bar charts at zero, unless all values (reference lines included) sit in a narrow band
             // far away from zero.
-            if (chartEditor.ChartType == ChartType.Column && dataValues.Count > 0)
+            if (chartEditor.ChartType == ChartType.BarChart && dataValues.Count > 0)
             {
                 var yMin = dataValues.Min();
                 var yMax = dataValues.Max();
@@ -633,7 +634,7 @@ namespace Obberio.Rendering.TargetsOperations
                 }
             }
 
-            if (chartEditor.ChartType == ChartType.Line && xAxisLimit.Count > 0 && maxDataValue > minDataValue)
+            if (chartEditor.ChartType == ChartType.LineChart && xAxisLimit.Count > 0 && maxDataValue > minDataValue)
             {
                 xAxis.MaxLimit = maxDataValue + PlotPixelsToAxisUnits(
                     Constants.ReferenceLabelReservePixels,

@@ -3,7 +3,7 @@ using System.Linq;
 using UIUtilities.Editors.Models;
 using UIUtilities.Fields;
 using Obberio.Models;
-using Obberio.Models.Data;
+using static Obberio.Models.Data;
 using Obberio.Models.Document;
 using Obberio.Models.Dynamic;
 using Obberio.Models.EditorElements;
@@ -12,7 +12,6 @@ using Obberio.Rendering.Dynamic;
 using Obberio.Rendering.ModelLinkers;
 using Peak.Tools;
 using Peak.Tools.Attachments;
-using Peak.Tools.Precheck;
 using Obberio.Rendering.TargetsOperations;
 using Text = Obberio.Models.EditorElements.Text;
 using Time = Obberio.Models.EditorElements.Time;
@@ -941,10 +940,10 @@ namespace Obberio.Rendering
 			editor.ShowNA = settings.ShowNA;
 			switch (settings.DefaultValue)
 			{
-				case Text.DefaultValueType.Name: 
+				case Text.DefaultValueType.NameOfUser: 
 					editor.DefaultValue = User.FullName;
 					break;
-				case Text.DefaultValueType.Initials:
+				case Text.DefaultValueType.InitialsOfUser:
 					editor.DefaultValue = User.GetInitials();
 					break;
 			}

@@ -73,7 +73,7 @@ namespace Obberio.Rendering.Dynamic
 
             foreach (AiResponseInvalidatorAction action in linkActions.OfType<AiResponseInvalidatorAction>())
             {
-                action.Apply(new Stack<string>());
+                action.Apply(new Stack<string>(), false);
             }
             FieldMap.Values.ForEach(c => c.OtherActionsToExecute.RemoveRange(linkActions));
             linker.EditingEnded -= HandleCellLinkerEditingEnded;

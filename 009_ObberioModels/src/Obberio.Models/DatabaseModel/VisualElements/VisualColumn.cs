@@ -5,17 +5,17 @@ using Obberio.Models.EditorElements;
 
 namespace Obberio.Models.VisualElements
 {
-    public class VisualColumn : IVisualElement, ILexiconElement
+    public class VisualColumn : VisualElement, IVisualElement, ILexiconElement
     {
         public VisualColumn()
         {
         }
 
         [JsonProperty(Order = 1)]
-        public string Id { get; set; }
+        public override string Id { get; set; }
 
         [JsonProperty(Order = 2)]
-        public string Caption { get; set; }
+        public override string Caption { get; set; }
 
         [JsonIgnore]
         public string CaptionNormalized => Caption.ToLowerInvariant().Replace('\n', ' ');
@@ -36,6 +36,6 @@ namespace Obberio.Models.VisualElements
         public string TableId { get; set; }
 
         [JsonIgnore]
-        public int MatchingExcelRowNumber { get; set; }
+        public override int MatchingExcelRowNumber { get; set; }
     }
 }

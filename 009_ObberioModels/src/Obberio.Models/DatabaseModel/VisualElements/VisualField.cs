@@ -5,17 +5,17 @@ using Obberio.Models.EditorElements;
 
 namespace Obberio.Models.VisualElements
 {
-    public class VisualField : IVisualElement, ILexiconElement
+    public class VisualField : VisualElement, IVisualElement, ILexiconElement
     {
         public VisualField()
         {
         }
 
         [JsonProperty(Order = 1)]
-        public string Id { get; set; }
+        public override string Id { get; set; }
 
         [JsonProperty(Order = 2)]
-        public string Caption { get; set; }
+        public override string Caption { get; set; }
 
         [JsonIgnore]
         public string CaptionNormalized => Caption.ToLowerInvariant().Replace('\n', ' ');
@@ -30,6 +30,6 @@ namespace Obberio.Models.VisualElements
         public bool IsHidden { get; set; }
 
         [JsonIgnore]
-        public int MatchingExcelRowNumber { get; set; }
+        public override int MatchingExcelRowNumber { get; set; }
     }
 }

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using Obberio.Models.Dynamic;
-using Obberio.Models.Validator;
+using Obberio.Models;
+using static Obberio.Models.Validator;
 using Obberio.Rendering.ModelLinkers;
 using System.Linq;
 
@@ -38,9 +39,9 @@ namespace Obberio.Rendering.Dynamic
             if (Target == null)
                 return;
             
-            if (Changer.Condition != null && !Validator.Instance.RunCondition(Source.Id, Changer.Condition, false, this ) )
+            if (Changer.Condition != null && !Validator.Instance.RunCondition(Source.Id, Changer.Condition, false, this, true) )
             {
-                if (Changer.HideFunction == HideFunction.HideUntilValid)
+                if (Changer.HideFunction == HideFunction.UnhideWithHiddenModifier)
                 {
                     DynamicOperator.Hide(Target.GetTarget());
                 }
@@ -48,7 +49,7 @@ namespace Obberio.Rendering.Dynamic
                 return;
             }
             
-            if (Changer.HideFunction == HideFunction.AlwaysHidden)
+            if (Changer.HideFunction == HideFunction.Hide)
             {
                 DynamicOperator.Hide(Target.GetTarget());
 
@@ -57,7 +58,7 @@ namespace Obberio.Rendering.Dynamic
             
             DynamicOperator.Unhide(Target.GetTarget());
             DynamicOperator.Validate(Target.Id);
-            if (Changer.HideFunction == HideFunction.HideUntilValid)
+            if (Changer.HideFunction == HideFunction.UnhideWithHiddenModifier)
             {
                 ShouldStopActionsOfSameType = true;
             }

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Obberio.Models.Dynamic;
-using Obberio.Models.Validator;
+using Obberio.Models;
 using Obberio.Rendering.Converters;
 using Obberio.Rendering.ModelLinkers;
 using UIUtilities.Editors.Models;

@@ -2,7 +2,8 @@ using System;
 using System.Collections.Generic;
 using Obberio.Models.Dynamic;
 using Obberio.Models.EditorElements;
-using Obberio.Models.Validator;
+using Obberio.Models;
+using static Obberio.Models.Validator;
 using Obberio.Rendering.Converters;
 using Obberio.Rendering.ModelLinkers;
 using Peak.Tools;
@@ -42,7 +43,7 @@ namespace Obberio.Rendering.Dynamic
                 return;
             
             if (ValueCopier.Condition != null &&
-                !Validator.Instance.RunCondition(CopyConditionTriggerLinker.Id, ValueCopier.Condition, false, this))
+                !Validator.Instance.RunCondition(CopyConditionTriggerLinker.Id, ValueCopier.Condition, false, this, true))
                 return;
 
             string valueToCopy;

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Obberio.Models;
-using Obberio.Models.Data;
+using static Obberio.Models.Data;
 using Obberio.Models.EditorElements;
 using Obberio.Models.VisualElements;
 using Obberio.Rendering.Converters;
@@ -51,7 +51,7 @@ namespace Obberio.Rendering.ModelLinkers
         {
             Linker<T> linker = new FieldLinker<T>(model, editorElement, fieldId);
 
-            if (editorElement is Signature {Type: SignatureType.Personal} personalSignature)
+            if (editorElement is Signature {Type: SignatureType.CurrentUser} personalSignature)
                 linker = new CachedSignatureLinker<T>(model, personalSignature, linker);
             return linker;
         }
@@ -60,7 +60,7 @@ namespace Obberio.Rendering.ModelLinkers
         {
             Linker<T> linker = new CellLinker<T>(model, editorElement, tableId, rowId, columnId);
 
-            if (editorElement is Signature {Type: SignatureType.Personal} personalSignature)
+            if (editorElement is Signature {Type: SignatureType.CurrentUser} personalSignature)
                 linker = new CachedSignatureLinker<T>(model, personalSignature, linker);
             return linker;
         }

@@ -11,9 +11,8 @@ using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using System.Windows.Threading;
 using Obberio.Models;
-using Obberio.Models.Data;
+using static Obberio.Models.Data;
 using Obberio.Models.Document;
-using Obberio.Models.Stats;
 using Obberio.Models.VisualElements;
 using Obberio.Properties;
 using Obberio.Rendering.ModelLinkers;
@@ -22,7 +21,6 @@ using UIUtilities;
 using UIUtilities.Alerts;
 using UIUtilities.Editors;
 using UIUtilities.Limit;
-using UIUtilities.Loaders;
 using UIUtilities.TagComponents;
 
 namespace Obberio.Rendering;
