@@ -3,7 +3,7 @@ using System.Drawing;
 namespace Obberio.Rendering.TargetsOperations
 {
     /// <summary>
-    /// Colours of the option items used by the charts where the WPF colour constants of UIUtilities are not available.
+    /// Colours of the option items the charts draw with, as System.Drawing colours so that charts draw without WPF.
     /// </summary>
     internal static class ColorConstants
     {
