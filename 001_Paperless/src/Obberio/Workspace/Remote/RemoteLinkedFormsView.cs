@@ -1,11 +1,9 @@
 using Newtonsoft.Json;
-using Park;
 using ParkFramework;
 using Peak.Tools;
 using Obberio.Models;
 using Obberio.Models.Link;
 using Obberio.Workspace.Nest;
-using SmallCard;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -15,12 +13,6 @@ using System.Net.Http.Headers;
 using Newtonsoft.Json.Serialization;
 using Duende.IdentityModel.OidcClient;
 using System.IO;
-using CloudFileStorage.Azure.Cloud.KeyVault;
-using ParkFramework.Converters;
-using Obberio.AttachedFileCache.Models;
-using CloudFileStorage;
-using ParkFramework.Extensions;
-using UIUtilities.Adorners;
 
 namespace Obberio.Workspace.Remote
 {
@@ -53,7 +45,7 @@ namespace Obberio.Workspace.Remote
             }
             return forms;
         }
-        protected override async  Task<string> GetExternalLinkFilePathAsync(ExternalLink externalLinkCard, bool cardIsFromLocalFile)
+        protected override async  Task<string> GetExternalLinkFilePathAsync(SmallCard.ExternalLink externalLinkCard, bool cardIsFromLocalFile)
         {
             string cachePath = FolderConstants.GetExternalLinkLocalFilePath(externalLinkCard.Path);
             if (File.Exists(cachePath))

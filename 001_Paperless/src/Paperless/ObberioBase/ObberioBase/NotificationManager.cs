@@ -9,7 +9,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Threading;
 using Obberio.Models;
-using Obberio.Technical;
 using UIUtilities;
 using UIUtilities.Alerts;
 using UIUtilities.Containers;
@@ -51,7 +50,7 @@ namespace Obberio.Notification
 			{
 				DatabaseUri = databaseUri,
 				RefreshableCredentials = ApplicationProvider.Instance.RefreshableCredentials,
-				Reachability = Reachable.ReachabilityPool.Get(databaseUri),
+				Reachability = Peak.Tools.Reachable.ReachabilityPool.Get(databaseUri),
 				DesignDocumentNameAndFilterName = new DesignDocumentNameAndFilterName(designDocumentName, notificationFilter)
 			};
 
