@@ -6,17 +6,21 @@ using System.Windows.Media.Animation;
 
 namespace UIUtilities
 {
+    /// <summary>
+    /// An easing curve (Cubic, Quadratic, Sine, Circular, Cosine) combined with a mode (EaseIn, EaseOut or both).
+    /// </summary>
+    [Flags]
     public enum EasingFunctions
     {
-        None,
-        Cubic,
-        Quadratic,
-        Sine,
-        EaseIn,
-        EaseOut,
-        EaseInOut,
-        CircularEaseOut,
-        CosineEaseInOut
+        None = 0,
+        Cubic = 1,
+        Quadratic = 2,
+        Sine = 4,
+        EaseIn = 8,
+        EaseOut = 16,
+        EaseInOut = EaseIn | EaseOut,
+        CircularEaseOut = 32 | EaseOut,
+        CosineEaseInOut = 64 | EaseInOut
     }
 
     /// <summary>
@@ -282,18 +286,23 @@ namespace UIUtilities
 
         public static IEasingFunction GetEasing(EasingFunctions easing)
         {
-            return easing switch
+            if (easing == EasingFunctions.None)
             {
-                EasingFunctions.Cubic => new CubicEase { EasingMode = EasingMode.EaseInOut },
-                EasingFunctions.Quadratic => new QuadraticEase { EasingMode = EasingMode.EaseInOut },
-                EasingFunctions.Sine => new SineEase { EasingMode = EasingMode.EaseInOut },
-                EasingFunctions.EaseIn => new CubicEase { EasingMode = EasingMode.EaseIn },
-                EasingFunctions.EaseOut => new CubicEase { EasingMode = EasingMode.EaseOut },
-                EasingFunctions.EaseInOut => new CubicEase { EasingMode = EasingMode.EaseInOut },
-                EasingFunctions.CircularEaseOut => new CircleEase { EasingMode = EasingMode.EaseOut },
-                EasingFunctions.CosineEaseInOut => new SineEase { EasingMode = EasingMode.EaseInOut },
-                _ => null
+                return null;
+            }
+
+            EasingFunctionBase function = (easing & ~EasingFunctions.EaseInOut) switch
+            {
+                var f when f.HasFlag(EasingFunctions.Quadratic) => new QuadraticEase(),
+                var f when f.HasFlag(EasingFunctions.Sine) || f.HasFlag(EasingFunctions.CosineEaseInOut & ~EasingFunctions.EaseInOut) => new SineEase(),
+                var f when f.HasFlag(EasingFunctions.CircularEaseOut & ~EasingFunctions.EaseOut) => new CircleEase(),
+                _ => new CubicEase()
             };
+
+            var easeIn = easing.HasFlag(EasingFunctions.EaseIn);
+            var easeOut = easing.HasFlag(EasingFunctions.EaseOut);
+            function.EasingMode = easeIn && !easeOut ? EasingMode.EaseIn : easeOut && !easeIn ? EasingMode.EaseOut : EasingMode.EaseInOut;
+            return function;
         }
 
         /// <summary>

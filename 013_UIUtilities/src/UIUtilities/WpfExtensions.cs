@@ -133,9 +133,9 @@ namespace UIUtilities
         /// <param name="column">Column number (0-based)</param>  
         /// <param name="rowspan">Row span (1-based)</param>  
         /// <param name="columnspan">Column span (1-based)</param>  
-        public static void AddChild(this Grid grid, UIElement view, int row, int column, int rowspan, int columnspan)
+        public static void AddChild(this Grid grid, UIElement view, int row = 0, int column = 0, int rowSpan = 1, int columnSpan = 1)
         {
-            grid.AddChild(view, row, column, rowspan, columnspan, 0);
+            grid.AddChild(view, row, column, rowSpan, columnSpan, 0);
         }
 
         /// <summary>  

@@ -22,7 +22,7 @@ namespace UIUtilities.Editors
         {
             Choices.ForEach(c => c.Selected = false);
             Value = new ComboModel(true);
-            OnResign();
+            OnResign(true);
         }
 
         protected override void UpdateChoiceSelection()
@@ -63,7 +63,7 @@ namespace UIUtilities.Editors
             }
 
             Value = new ComboModel(Choices.Where(c => c.Selected).Select(c => c.Key).ToArray());
-            OnResign();
+            OnResign(true);
         }
 
         public override void RefreshValueInUI(bool animated = true)

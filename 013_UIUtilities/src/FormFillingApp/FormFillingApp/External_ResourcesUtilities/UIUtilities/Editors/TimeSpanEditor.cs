@@ -3,7 +3,7 @@ using System.Windows.Input;
 using System.Windows.Media;
 using UIUtilities.Editors.Models;
 using UIUtilities.Properties;
-using static Obberio.Models.Document.DateFormatter;
+using static UIUtilities.DateFormatter;
 
 namespace UIUtilities.Editors
 {

@@ -1,0 +1,20 @@
+using System;
+using System.Windows;
+using System.Windows.Input;
+using System.Windows.Media;
+
+namespace UIUtilities.Editors
+{
+    public partial interface IEditor
+    {
+        event Action<ActionQueue> Tapping;
+        double FontSize { get; set; }
+        Color ForegroundColor { get; set; }
+        TextAlignment TextAlignment { get; set; }
+        Func<Rect> CalculatePopoverLocation { get; set; }
+        PeakFrameworkElement MainView { get; }
+        FrameworkElement BorderView { get; }
+        void OnTapped(MouseButtonEventArgs e);
+        void OnTouchUp();
+    }
+}
