@@ -102,7 +102,7 @@ namespace UIUtilities.Alerts
             
             if (settings.BigIcon != null)
             {
-                Icon.SetIcon(settings.BigIcon, settings.BigIconSize, Colors.Black, offset: settings.BigIconOffset);
+                Icon.SetIcon(settings.BigIcon, settings.BigIconSize, Colors.Black, iconOffset: settings.BigIconOffset);
             }
             
             Icon.VerticalAlignment = VerticalAlignment.Center;
@@ -134,8 +134,8 @@ namespace UIUtilities.Alerts
             // Execute action
             _ = UIThreadHandler.PostAsync
             (
-                postAction: async () => RightButtonTapped.Execute(),
-                lastUIAction: lastUIAction
+                action: async () => RightButtonTapped.Execute(),
+                onSuccess: lastUIAction
             );
 
             return true;
@@ -153,8 +153,8 @@ namespace UIUtilities.Alerts
             // Execute action
             _ = UIThreadHandler.PostAsync
             (
-                postAction: async () => LeftButtonTapped.Execute(),
-                lastUIAction: lastUIAction
+                action: async () => LeftButtonTapped.Execute(),
+                onSuccess: lastUIAction
             );
 
             return true;
