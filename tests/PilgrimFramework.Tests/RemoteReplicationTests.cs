@@ -1,0 +1,54 @@
+using Newtonsoft.Json.Linq;
+using Peak.Tools;
+using PilgrimFramework.Models;
+
+namespace PilgrimFramework.Tests;
+
+[Collection(CouchServerCollection.Name)]
+public class RemoteReplicationTests : IDisposable
+{
+    private readonly CouchServer _server;
+    private readonly TempDatabases _temp = new();
+    private readonly IRefreshableCredentials _credentials = new StaticCredentials();
+
+    public RemoteReplicationTests(CouchServer server)
+    {
+        _server = server;
+    }
+
+    public void Dispose() => _temp.Dispose();
+
+    [Fact]
+    public void PushAndPull_MoveDocumentsAndDeletionsThroughTheServer()
+    {
+        var remote = _server.CreateDatabase();
+        var local = _temp.Create();
+        var rev1 = local.Save("{\"_id\":\"a\",\"Value\":1}");
+        var rev2 = local.Save($"{{\"_id\":\"a\",\"_rev\":\"{rev1}\",\"Value\":2}}");
+        var revB = local.Save("{\"_id\":\"b\",\"Value\":1}");
+        local.Delete($"{{\"_id\":\"b\",\"_rev\":\"{revB}\"}}");
+
+        using (var push = local.Push(remote, _credentials).RunOnce())
+        {
+            Assert.Equal(local.GetMaxSequence(), push.LastSequence);
+        }
+
+        Assert.Equal(rev2, (string)_server.Get(remote, "a")["_rev"]);
+        Assert.Equal("not_found", (string)_server.Get(remote, "b")["error"]);
+
+        var rev3 = (string)_server.Put(remote, "a", $"{{\"_rev\":\"{rev2}\",\"Value\":3}}")["rev"];
+        _server.Put(remote, "c", "{\"Value\":1}");
+        var copy = _temp.Create();
+        using (copy.Pull(remote, _credentials).RunOnce())
+        {
+        }
+        using (local.Pull(remote, _credentials).RunOnce())
+        {
+        }
+
+        Assert.Equal(rev3, (string)JObject.Parse(local.Get("a"))["_rev"]);
+        Assert.Equal(3, (int)JObject.Parse(copy.Get("a"))["Value"]);
+        Assert.NotNull(copy.Get("c"));
+        Assert.Null(copy.Get("b"));
+    }
+}
