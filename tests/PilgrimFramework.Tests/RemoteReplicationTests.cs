@@ -51,4 +51,40 @@ public class RemoteReplicationTests : IDisposable
         Assert.NotNull(copy.Get("c"));
         Assert.Null(copy.Get("b"));
     }
+
+    [Fact]
+    public void RevsDiff_ListsTheLocalRevisionsTheServerLacks()
+    {
+        var remote = _server.CreateDatabase();
+        var local = _temp.Create();
+        var revA = local.Save("{\"_id\":\"a\"}");
+        using (local.Push(remote, _credentials).RunOnce())
+        {
+        }
+        var revA2 = local.Save($"{{\"_id\":\"a\",\"_rev\":\"{revA}\",\"Value\":2}}");
+        var revC = local.Save("{\"_id\":\"c\"}");
+
+        var missing = local.GetRevsDiff(remote, _credentials);
+
+        Assert.Equal(new[] { "a", "c" }, missing.Keys.OrderBy(k => k));
+        Assert.Contains(revA2, missing["a"]);
+        Assert.DoesNotContain(revA, missing["a"]);
+        Assert.Equal(new[] { revC }, missing["c"]);
+    }
+
+    [Fact]
+    public void RemoteToRemote_CopiesEveryDocument()
+    {
+        var source = _server.CreateDatabase();
+        var target = _server.CreateDatabase();
+        _server.Put(source, "a", "{\"Value\":1}");
+        var rev = (string)_server.Put(source, "b", "{\"Value\":2}")["rev"];
+
+        using (Pilgrim.ReplicateRemoteToRemote(source, target, _credentials, _credentials).RunOnce())
+        {
+        }
+
+        Assert.Equal(1, (int)_server.Get(target, "a")["Value"]);
+        Assert.Equal(rev, (string)_server.Get(target, "b")["_rev"]);
+    }
 }
