@@ -87,4 +87,23 @@ public class RemoteReplicationTests : IDisposable
         Assert.Equal(1, (int)_server.Get(target, "a")["Value"]);
         Assert.Equal(rev, (string)_server.Get(target, "b")["_rev"]);
     }
+
+    [Fact]
+    public void ContinuousPull_ByDocumentIds_FollowsOnlyThoseDocuments()
+    {
+        var remote = _server.CreateDatabase();
+        var local = _temp.Create();
+        var rev = (string)_server.Put(remote, "a", "{\"Value\":1}")["rev"];
+        _server.Put(remote, "b", "{\"Value\":1}");
+        var options = new ReplicationOptions(true, false, RefreshRate.Instant, null, null, new[] { "a" }, null, null, null, null, null, null, null);
+
+        using var pull = local.Pull(remote, _credentials, options);
+        pull.Start();
+        ReplicationWait.WaitFor(() => local.Get("a") != null);
+        _server.Put(remote, "a", $"{{\"_rev\":\"{rev}\",\"Value\":2}}");
+        ReplicationWait.WaitFor(() => (int)JObject.Parse(local.Get("a"))["Value"] == 2);
+
+        Assert.Null(local.Get("b"));
+        Assert.NotEqual(ReplicationStatus.Failed, pull.Status);
+    }
 }
