@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using Obberio.Constants;
 using Obberio.Models;
 using Obberio.Workspace.Remote;
 using Peak.Tools;
@@ -113,6 +112,11 @@ namespace Obberio.Workspace.Nest
         public override void MonitorSync(Obberio.Synchronization.SyncManager syncManager)
         {
             //Intentionally left blank
+        }
+
+        protected override void RemoteSendSyncStatus(bool isTransparent, Action callback)
+        {
+            callback.Execute();
         }
 
         protected override void NavigateToCompleted()

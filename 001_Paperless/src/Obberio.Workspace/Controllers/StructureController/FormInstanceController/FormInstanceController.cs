@@ -32,7 +32,7 @@ namespace Obberio.Workspace
         public FormInstanceController() : base(String.Empty, null, false)
         {
             FrequencyTagsTable = new Dictionary<string, int>();
-            CanCreateDocuments = ApplicationProvider.Instance.CurrentWorkspaceManager.User.Permissions[UserPermissions.CreateDocument];
+            CanCreateDocuments = ApplicationProvider.Instance.CurrentWorkspaceManager.User.Permissions[UserPermissions.CanCreateDocuments];
             if (CanCreateDocuments)
             {
                 AddCell = new StackPanel();
@@ -64,9 +64,9 @@ namespace Obberio.Workspace
             {
                 NoExistingFormLabel = new TextBlock();
                 NoExistingFormLabel.Foreground = Brushes.Black;
-                NoExistingFormLabel.Text = Resources.NoExistingDocuments;
+                NoExistingFormLabel.Text = Properties.Resources.NoExistingDocuments;
                 NoExistingFormLabel.TextAlignment = TextAlignment.Center;
-                this.AddChild(NoExistingFormLabel, row: 1);
+                this.AddChild(NoExistingFormLabel, 1, 0);
             }
         }
 
@@ -118,7 +118,7 @@ namespace Obberio.Workspace
                 SearchListController.SetTopViewVisibility(allowCreateForms);
                 if (allowCreateForms)
                 {
-                    AddText.Text = string.Format(Resources.CreateNew, ApplicationProvider.Instance.CurrentWorkspaceManager.GetTranslatedName(Model.Name, Model.FormNameTranslations));
+                    AddText.Text = string.Format(Properties.Resources.CreateNew, ApplicationProvider.Instance.CurrentWorkspaceManager.GetTranslatedName(Model.Name, Model.FormNameTranslations));
                 }
             }
             

@@ -1,3 +1,4 @@
+using System.Windows;
 using System;
 using System.Linq;
 using System.Windows.Controls;
@@ -7,7 +8,6 @@ using UIUtilities.Alerts;
 using UIUtilities.Editors;
 using UIUtilities.Editors.Models;
 using UIUtilities.ModelLinkers;
-using Park;
 using Peak.Tools;
 using Obberio.Models;
 using Obberio.Models.Notifications;
