@@ -27,8 +27,12 @@ public sealed class CouchServer : IDisposable
     }
 }
 
-public class RemoteDatabaseTests : IClassFixture<CouchServer>
+public class RemoteDatabaseTests : IClassFixture<CouchServer>, IDisposable
 {
+    private readonly ParkTestDatabases _temp = new();
+
+    public void Dispose() => _temp.Dispose();
+
     private readonly CouchServer _server;
     private readonly IRefreshableCredentials _credentials = new StaticCredentials();
 
@@ -64,5 +68,25 @@ public class RemoteDatabaseTests : IClassFixture<CouchServer>
 
         Park.Databases.Delete(db);
         Assert.False(Park.Databases.ContainsRemoteDatabase(uri, _credentials));
+    }
+
+    [Fact]
+    public async Task OneShotPushAndPull_CompleteAndMoveEntities()
+    {
+        var uri = _server.NewDatabaseUri();
+        var remote = Park.Databases.GetRemoteDatabase(uri, _credentials, GetRemoteDatabaseOptions.CreateIfDoesntExist);
+        remote.Config.MapId<Person>(p => p.Id);
+        var local = _temp.Create();
+        var ada = new Person { Id = Guid.NewGuid(), Name = "Ada", Age = 36 };
+        local.Save(ada);
+
+        await local.Sync.OneShot.PushAsync(uri, _credentials).WaitAsync(TimeSpan.FromSeconds(30));
+        Assert.Equal("Ada", remote.Get<Person>(ada.Id).Name);
+
+        var alan = new Person { Id = Guid.NewGuid(), Name = "Alan", Age = 41 };
+        remote.Save(alan);
+        await local.Sync.OneShot.PullAsync(uri, _credentials).WaitAsync(TimeSpan.FromSeconds(30));
+        Assert.Equal("Alan", local.Get<Person>(alan.Id).Name);
+        Assert.Empty(local.GetDocumentsToPush(uri, _credentials));
     }
 }
