@@ -1,0 +1,109 @@
+using Newtonsoft.Json.Linq;
+using Peak.Tools;
+using PilgrimFramework.Models;
+
+namespace PilgrimFramework.Tests;
+
+[Collection(CouchServerCollection.Name)]
+public class RemoteReplicationTests : IDisposable
+{
+    private readonly CouchServer _server;
+    private readonly TempDatabases _temp = new();
+    private readonly IRefreshableCredentials _credentials = new StaticCredentials();
+
+    public RemoteReplicationTests(CouchServer server)
+    {
+        _server = server;
+    }
+
+    public void Dispose() => _temp.Dispose();
+
+    [Fact]
+    public void PushAndPull_MoveDocumentsAndDeletionsThroughTheServer()
+    {
+        var remote = _server.CreateDatabase();
+        var local = _temp.Create();
+        var rev1 = local.Save("{\"_id\":\"a\",\"Value\":1}");
+        var rev2 = local.Save($"{{\"_id\":\"a\",\"_rev\":\"{rev1}\",\"Value\":2}}");
+        var revB = local.Save("{\"_id\":\"b\",\"Value\":1}");
+        local.Delete($"{{\"_id\":\"b\",\"_rev\":\"{revB}\"}}");
+
+        using (var push = local.Push(remote, _credentials).RunOnce())
+        {
+            Assert.Equal(local.GetMaxSequence(), push.LastSequence);
+        }
+
+        Assert.Equal(rev2, (string)_server.Get(remote, "a")["_rev"]);
+        Assert.Equal("not_found", (string)_server.Get(remote, "b")["error"]);
+
+        var rev3 = (string)_server.Put(remote, "a", $"{{\"_rev\":\"{rev2}\",\"Value\":3}}")["rev"];
+        _server.Put(remote, "c", "{\"Value\":1}");
+        var copy = _temp.Create();
+        using (copy.Pull(remote, _credentials).RunOnce())
+        {
+        }
+        using (local.Pull(remote, _credentials).RunOnce())
+        {
+        }
+
+        Assert.Equal(rev3, (string)JObject.Parse(local.Get("a"))["_rev"]);
+        Assert.Equal(3, (int)JObject.Parse(copy.Get("a"))["Value"]);
+        Assert.NotNull(copy.Get("c"));
+        Assert.Null(copy.Get("b"));
+    }
+
+    [Fact]
+    public void RevsDiff_ListsTheLocalRevisionsTheServerLacks()
+    {
+        var remote = _server.CreateDatabase();
+        var local = _temp.Create();
+        var revA = local.Save("{\"_id\":\"a\"}");
+        using (local.Push(remote, _credentials).RunOnce())
+        {
+        }
+        var revA2 = local.Save($"{{\"_id\":\"a\",\"_rev\":\"{revA}\",\"Value\":2}}");
+        var revC = local.Save("{\"_id\":\"c\"}");
+
+        var missing = local.GetRevsDiff(remote, _credentials);
+
+        Assert.Equal(new[] { "a", "c" }, missing.Keys.OrderBy(k => k));
+        Assert.Contains(revA2, missing["a"]);
+        Assert.DoesNotContain(revA, missing["a"]);
+        Assert.Equal(new[] { revC }, missing["c"]);
+    }
+
+    [Fact]
+    public void RemoteToRemote_CopiesEveryDocument()
+    {
+        var source = _server.CreateDatabase();
+        var target = _server.CreateDatabase();
+        _server.Put(source, "a", "{\"Value\":1}");
+        var rev = (string)_server.Put(source, "b", "{\"Value\":2}")["rev"];
+
+        using (Pilgrim.ReplicateRemoteToRemote(source, target, _credentials, _credentials).RunOnce())
+        {
+        }
+
+        Assert.Equal(1, (int)_server.Get(target, "a")["Value"]);
+        Assert.Equal(rev, (string)_server.Get(target, "b")["_rev"]);
+    }
+
+    [Fact]
+    public void ContinuousPull_ByDocumentIds_FollowsOnlyThoseDocuments()
+    {
+        var remote = _server.CreateDatabase();
+        var local = _temp.Create();
+        var rev = (string)_server.Put(remote, "a", "{\"Value\":1}")["rev"];
+        _server.Put(remote, "b", "{\"Value\":1}");
+        var options = new ReplicationOptions(true, false, RefreshRate.Instant, null, null, new[] { "a" }, null, null, null, null, null, null, null);
+
+        using var pull = local.Pull(remote, _credentials, options);
+        pull.Start();
+        ReplicationWait.WaitFor(() => local.Get("a") != null);
+        _server.Put(remote, "a", $"{{\"_rev\":\"{rev}\",\"Value\":2}}");
+        ReplicationWait.WaitFor(() => (int)JObject.Parse(local.Get("a"))["Value"] == 2);
+
+        Assert.Null(local.Get("b"));
+        Assert.NotEqual(ReplicationStatus.Failed, pull.Status);
+    }
+}
