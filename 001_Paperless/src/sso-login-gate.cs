@@ -1,5 +1,4 @@
 using ParkFramework;
-using Peak.Api.Infrastructure.Authentication;
 using Peak.Tools;
 using Obberio.Models;
 using Obberio.Properties;

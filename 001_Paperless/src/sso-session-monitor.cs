@@ -1,7 +1,6 @@
 using System;
 using System.Threading;
 using System.Threading.Tasks;
-using Peak.Api.Infrastructure.Authentication;
 using Peak.Tools;
 using Peak.Tools.Logger;
 using Peak.Tools.Logger.Models;

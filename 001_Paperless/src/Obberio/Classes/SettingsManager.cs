@@ -1,5 +1,7 @@
 using System.Collections.Specialized;
+#if WINDOWS
 using System.Windows;
+#endif
 
 namespace Obberio;
 
@@ -48,8 +50,9 @@ public static class SettingsManager
 
             if (Properties.Settings.Default.DatabasesContainingUser is not null)
             {
+                var databasesContainingUser = Properties.Settings.Default.DatabasesContainingUser.ToListOrEmpty().Distinct().ToArray();
                 Properties.Settings.Default.DatabasesContainingUser.Clear();
-                Properties.Settings.Default.DatabasesContainingUser.AddRange(Properties.Settings.Default.DatabasesContainingUser.ToListOrEmpty().Distinct().ToArray());
+                Properties.Settings.Default.DatabasesContainingUser.AddRange(databasesContainingUser);
             }
 
             Properties.Settings.Default.Save();
@@ -125,6 +128,7 @@ public static class SettingsManager
 
     public static DateTime GetLastSyncedDate() => DateTime.Now;
 
+#if WINDOWS
     public static void SetWindowRect(Window window)
     {
         Properties.Settings.Default.Top = window.Top;
@@ -154,6 +158,7 @@ public static class SettingsManager
             Properties.Settings.Default.Height
         );
     }
+#endif
 
     public static List<string> FormatLastUsedUsernames(string username)
     {
