@@ -84,6 +84,12 @@ namespace Obberio
       set;
     }
 
+    private CancellationTokenSource SyncCheckersCancellationTokenSource
+    {
+      get;
+      set;
+    }
+
     private ISynchronization FeatureFlagsPull
     {
       get;
@@ -474,7 +480,7 @@ namespace Obberio
       {
         var fileReplicators = new List<FileReplicator>();
 
-        using(var cloudFileStorage = ParkHelper.Instance.GetStorage("azure", RefreshableCredentials, companyId))
+        var cloudFileStorage = ParkHelper.Instance.GetStorage("azure", RefreshableCredentials, companyId);
         {
           var pullExternalLinksFileReplicator = new PullExternalLinksFileReplicator(cloudFileStorage, RefreshableCredentials, companyId, CommonDatabaseManager.AccessibleDatabaseIds);
           pullExternalLinksFileReplicator.MigrateExternalLinkFileName();
@@ -665,13 +671,13 @@ namespace Obberio
         {
           var offlineOutputLogger = new RollbarOfflineOutputLogger(PeakConstants.Rollbar.AccessToken!,
                                                                    FolderConstants.RollbarInternalFolderPath,
-                                                                   limitedLogging: false);
+                                                                   isUsingLimitedToken: false);
 
           ParkFramework.Park.InternalLogOptions.AddCustomOutputLogger(offlineOutputLogger);
 
           var recoveryOutputLogger = new RollbarOfflineOutputLogger(PeakConstants.Rollbar.AccessToken!,
                                                                     FolderConstants.RollbarFolderPath,
-                                                                    limitedLogging: false);
+                                                                    isUsingLimitedToken: false);
 
           Logger.LogOptions.AddCustomOutputLogger(recoveryOutputLogger);
         }
@@ -680,7 +686,7 @@ namespace Obberio
         {
           var limitedLoggingOutputLogger = new RollbarOfflineOutputLogger(PeakConstants.Rollbar.LimitedAccessToken!,
                                                                           FolderConstants.LimitedRollbarFolderPath,
-                                                                          limitedLogging: true);
+                                                                          isUsingLimitedToken: true);
 
           Logger.LogOptions.AddCustomOutputLogger(limitedLoggingOutputLogger);
         }
@@ -845,7 +851,7 @@ namespace Obberio
       };
 
       SsoConfigurationsPull = localCompanyDatabase.Sync.Continuous.Pull(
-        cloudUri: ParkHelper.Instance.GetCloudDatabaseUri(companyDb),
+        target: ParkHelper.Instance.GetCloudDatabaseUri(companyDb),
         refreshableCredentials: RefreshableCredentials,
         options: ssoConfigurationsSyncOptions);
 
@@ -865,6 +871,42 @@ namespace Obberio
       Licensing.ResetRecoverySyncTriggers();
 
       SyncManager.UpdateOverallSyncAfterAddingAllSyncs();
+
+      StartSyncCheckers();
+    }
+
+    private void StartSyncCheckers()
+    {
+      StopSyncCheckers();
+      SyncCheckersCancellationTokenSource = new CancellationTokenSource();
+      var cancellationToken = SyncCheckersCancellationTokenSource.Token;
+
+      foreach(var syncChecker in new SyncChecker[] { new LocalViewSyncChecker(), new WorkspaceSyncChecker() })
+      {
+        PeakTask.Run(() => RunSyncChecker(syncChecker, cancellationToken), ex => ParkFramework.Park.Log(ex));
+      }
+    }
+
+    private static void RunSyncChecker(SyncChecker syncChecker, CancellationToken cancellationToken)
+    {
+      // SleepDelay is read before every wait: a checker shortens it after a failed check (0 = infinite)
+      while(!cancellationToken.WaitHandle.WaitOne(syncChecker.SleepDelay == 0 ? Timeout.Infinite : syncChecker.SleepDelay))
+      {
+        try
+        {
+          syncChecker.Check();
+        }
+        catch(Exception e)
+        {
+          Logger.Log($"{syncChecker.Name} sync check failed", e);
+        }
+      }
+    }
+
+    private void StopSyncCheckers()
+    {
+      SyncCheckersCancellationTokenSource?.Cancel();
+      SyncCheckersCancellationTokenSource = null;
     }
 
     private void HandleLocalCheckpointByCompanyIdChanged(DocumentEntity<LocalCheckpointByCompany> localCheckpointByCompany)
@@ -915,6 +957,8 @@ namespace Obberio
       
 
       RefreshWorkerCancellationPending = true;
+
+      StopSyncCheckers();
 
       LocalCheckpointCouchDbListener?.Stop();
 
@@ -1013,7 +1057,7 @@ namespace Obberio
 
           var licensingResponse = await Licensing.CanUseTheAppAsync(false).ConfigureAwait(false);
 
-          if(licensingResponse != Licensing.Response.Success)
+          if(licensingResponse != Licensing.Response.Valid)
           {
             UIThreadHandler.Post(() => CurrentWorkspaceManager.ExternalForceLogout(), System.Windows.Threading.DispatcherPriority.Background);
             this.ForceLogoutLicensing.Execute(licensingResponse);

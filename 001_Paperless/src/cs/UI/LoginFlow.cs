@@ -548,7 +548,7 @@ namespace Obberio
             var gateResult = await gate.RunAsync(temporaryUser, ssoConfigurations).ConfigureAwait(false);
             switch (gateResult.Outcome)
             {
-                case SsoGateOutcome.Authenticated:
+                case SsoGateOutcome.Proceed:
                     SsoAuthenticatorForMonitor = gateResult.AuthenticatorForMonitor;
                     return true;
                 case SsoGateOutcome.Cancelled:
@@ -564,7 +564,7 @@ namespace Obberio
         {
             Licensing.ChangeUser(user, companyId);
             var result = await Licensing.CanUseTheAppAsync(true).ConfigureAwait(false);
-            if (result != Licensing.Response.Sucess)
+            if (result != Licensing.Response.Valid)
             {
                 try
                 {

@@ -1116,7 +1116,7 @@ namespace Obberio
 			FormLinkChange lastFormLinkChange = default;
 			foreach (FormLinkChange conflictedFormLinkChange in conflictedChanges)
 			{
-				formLinkChanges.TryGetValue(conflictedFormLinkChange.Id, ref lastFormLinkChange);
+				formLinkChanges.TryGetValue(conflictedFormLinkChange.Id, out lastFormLinkChange);
 
 				if (conflictedFormLinkChange.FormLinkLastChanged != lastFormLinkChange?.FormLinkLastChanged)
 				{

@@ -5,7 +5,7 @@ using Obberio.Models;
 using System;
 using System.Linq;
 
-using PeakConstants = Obberio.Core.Constants;
+using PeakConstants = Obberio.PeakConstants;
 
 namespace Obberio.Synchronization
 {

@@ -13,7 +13,7 @@ using System.Net;
 using System.Threading;
 using System.Timers;
 
-using PeakConstants = Obberio.Core.Constants;
+using PeakConstants = Obberio.PeakConstants;
 using Timer = System.Timers.Timer;
 
 namespace Obberio.Synchronization
@@ -187,7 +187,7 @@ namespace Obberio.Synchronization
 				{
 					HandleSyncStarted(syncName);
 				}
-				else if (status == FileReplicatorStatus.UpToDate)
+				else if (status == FileReplicatorStatus.Idle)
 				{
 					HandleSyncCompleted(syncName);
 				}

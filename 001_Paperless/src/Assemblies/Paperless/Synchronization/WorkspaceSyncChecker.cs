@@ -47,7 +47,7 @@ namespace Obberio.Synchronization
         private SyncResult GenerateSyncResult()
         {
             DocumentCounts documentCountsFromUI = ApplicationProvider.Instance.CurrentWorkspaceManager.GetUIDocumentCounts();
-            DocumentCounts documentCountsFromDatabase = DocumentCountsGetter.GetLocalViewDocumentCounts(useCache: true);
+            DocumentCounts documentCountsFromDatabase = DocumentCountsGetter.GetLocalViewDocumentCounts(shouldConsiderPermissions: true);
             bool isAnyUserPasswordForArchiveLoadedInLocalView = ApplicationProvider.Instance.CurrentWorkspaceManager.HasAccessToArchives;
 
             return new SyncResult("LocalView", "UI")

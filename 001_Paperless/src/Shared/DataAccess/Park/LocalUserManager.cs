@@ -11,7 +11,7 @@ using Obberio.Properties;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using PeakConstants = PeakTools.Constants;
+using PeakConstants = Obberio.PeakConstants;
 using Peak.Tools.Data.Rows;
 using Obberio.Managers;
 
@@ -180,12 +180,12 @@ namespace Obberio
             {
                 PullsByCompanyId.ForEach(s =>
                 {
-                    _ = ApplicationProvider.Instance.SyncManager.Unregister(GetSyncMonitoringKey(s.Key, true));
+                    ApplicationProvider.Instance.SyncManager.Unregister(GetSyncMonitoringKey(s.Key, true));
                     s.Value.Stop();
                 });
                 PushesByCompanyId.ForEach(s =>
                 {
-                    _ = ApplicationProvider.Instance.SyncManager.Unregister(GetSyncMonitoringKey(s.Key, false));
+                    ApplicationProvider.Instance.SyncManager.Unregister(GetSyncMonitoringKey(s.Key, false));
                     s.Value.Stop();
                 });
                 PullsByCompanyId.Clear();
@@ -254,7 +254,7 @@ namespace Obberio
                                 pull = ParkHelper.Instance.GetLocalCompanyDatabase(accessibleCompanyId).Sync.Continuous.Pull(ParkHelper.Instance.GetCloudDatabaseUri(accessibleCompanyId),
                                             ApplicationProvider.Instance.RefreshableCredentials, userPullSyncOptions);
                                 PullsByCompanyId.Add(accessibleCompanyId, pull);
-                                _ = ApplicationProvider.Instance.SyncManager.Register(GetSyncMonitoringKey(accessibleCompanyId, true), userPullSyncOptions, pull);
+                                ApplicationProvider.Instance.SyncManager.Register(GetSyncMonitoringKey(accessibleCompanyId, true), userPullSyncOptions, pull);
                             }
 
                             if (!PushesByCompanyId.TryGetValue(accessibleCompanyId, out ISynchronization push))
@@ -267,7 +267,7 @@ namespace Obberio
                                 push = ParkHelper.Instance.GetLocalCompanyDatabase(accessibleCompanyId).Sync.Continuous.Push(ParkHelper.Instance.GetCloudDatabaseUri(accessibleCompanyId),
                                             ApplicationProvider.Instance.RefreshableCredentials, options);
                                 PushesByCompanyId.Add(accessibleCompanyId, push);
-                                _ = ApplicationProvider.Instance.SyncManager.Register(GetSyncMonitoringKey(accessibleCompanyId, false), options, push);
+                                ApplicationProvider.Instance.SyncManager.Register(GetSyncMonitoringKey(accessibleCompanyId, false), options, push);
                             }
                         }
                     }
@@ -294,11 +294,11 @@ namespace Obberio
         {
             if (!pull)
             {
-                return $"{PeakTools.Constants.Sync.UserRelatedSync.UserPush}_{databaseName}";
+                return $"{PeakConstants.Sync.UserRelatedSync.UserPush}_{databaseName}";
             }
             else
             {
-                return $"{PeakTools.Constants.Sync.UserRelatedSync.UserPull}_{databaseName}";
+                return $"{PeakConstants.Sync.UserRelatedSync.UserPull}_{databaseName}";
             }
         }
         #endregion

@@ -1,6 +1,6 @@
 using Obberio.Models;
 using Peak.Tools.Serialization;
-using PeakConstants = PeakTools.Constants;
+using PeakConstants = Obberio.PeakConstants;
 
 namespace Obberio
 {
