@@ -155,7 +155,7 @@ namespace Obberio
                     }
                 }
 
-                if (!e.IsDueToOffline(allowWebSiteMessage: true))
+                if (!e.IsDueToOffline())
                 {
                     if (e.IsDueToAuthentication())
                     {

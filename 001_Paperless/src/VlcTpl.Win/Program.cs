@@ -132,7 +132,7 @@ public class RollbarOfflineOutputLogger : IOutputLogger
             Directory.CreateDirectory(InvalidJsonErrorLogsFolderPath);
         }
 
-        RollbarReachability = ReachabilityPool.Get(new Uri("https://api.rollbar.com/api/1/item/"));
+        RollbarReachability = ReachabilityPool.Get(new Uri(new Uri(RollbarConfig.EndPoint), "item/"));
         RollbarReachability.ReachabilityChanged += (isReachable) =>
         {
             if (isReachable)
@@ -167,7 +167,7 @@ public class RollbarOfflineOutputLogger : IOutputLogger
 
     public void Write(LogEntry entry)
     {
-        if (!entry.Header.Level.IsAtLeastAsImportantAs(LogLevel.Warn) || entry.ShouldBeLoggedUsingLimitedToken != IsUsingLimitedToken)
+        if (!entry.Header.Level.IsAtLeastAsImportantAs(LogLevel.Warning) || entry.ShouldBeLoggedUsingLimitedToken != IsUsingLimitedToken)
             return;
 
         string reportKey = Guid.NewGuid().ToString();
@@ -196,9 +196,9 @@ public class RollbarOfflineOutputLogger : IOutputLogger
         level switch
         {
             LogLevel.Error => ErrorLevel.error,
-            LogLevel.Warn => ErrorLevel.warning,
-            LogLevel.Trace => ErrorLevel.@debug,
-            LogLevel.Fatal => ErrorLevel.critical,
+            LogLevel.Warning => ErrorLevel.warning,
+            LogLevel.Stat => ErrorLevel.@debug,
+            LogLevel.Critical => ErrorLevel.critical,
             _ => ErrorLevel.info,
         };
 

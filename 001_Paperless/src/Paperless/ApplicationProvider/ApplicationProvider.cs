@@ -291,7 +291,7 @@ namespace Obberio
     public void Init()
     {
       Loader.LoadSerializationTools();
-      Logger.LogOptions.Level = LogLevel.Informational;
+      Logger.LogOptions.Level = LogLevel.Information;
       Logger.LogOptions.HeaderDetails += this.AddHeaderHardwareSoftwareInfo;
       
       ParkFramework.Park.InternalLogOptions.Level = LogLevel.Warning;
@@ -665,7 +665,7 @@ namespace Obberio
         Logger.LogOptions.RateLimit =
           ParkFramework.Park.InternalLogOptions.RateLimit = 30;
 
-        Logger.LogOptions.Level = LogLevel.Notice;
+        Logger.LogOptions.Level = LogLevel.Information;
 
         if(hasRollbarToken)
         {

@@ -94,7 +94,7 @@ namespace Obberio
                 {
                     response.Status = ServerAuthResponseStatus.Exception_Authentication;
                 }
-                else if (e.IsDueToOffline(logException: false)) // If there is a problem due to the user's internet
+                else if (e.IsDueToOffline()) // If there is a problem due to the user's internet
                 {
                     response.Status = ServerAuthResponseStatus.Exception_Offline;
                 }
@@ -572,7 +572,7 @@ namespace Obberio
                 }
                 catch (Exception ex)
                 {
-                    if (!ex.IsDueToOffline(logException: false) && !ex.IsDueToAuthentication())
+                    if (!ex.IsDueToOffline() && !ex.IsDueToAuthentication())
                     {
                         Park.Log("An error occurred while trying to push the data after a force logout", ex);
                     }

@@ -113,7 +113,7 @@ namespace Obberio.Synchronization
 
 		private void LogSynchronizationOK()
 		{
-			Logger.Log($"{Name} synchronization no longer failing", LogLevel.Info,
+			Logger.Log($"{Name} synchronization no longer failing", LogLevel.Information,
 				new Dictionary<string, string>
 				{
 					{ "PreviousState", $"{SyncCheckStatus}" },

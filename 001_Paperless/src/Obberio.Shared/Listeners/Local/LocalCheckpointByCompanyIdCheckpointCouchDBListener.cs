@@ -1,5 +1,4 @@
 using Obberio.Models;
-using Obberio.Servers.Messages;
 
 namespace Obberio.Listeners
 {

@@ -66,7 +66,7 @@ namespace Obberio
             {
                 return null;
             }
-            catch (Exception ex) when (ex.IsDueToOffline(logToRollbar: true))
+            catch (Exception ex) when (ex.IsDueToOffline())
             {
                 return null;
             }

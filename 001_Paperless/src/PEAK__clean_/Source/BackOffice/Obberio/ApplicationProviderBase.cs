@@ -318,7 +318,7 @@ namespace Obberio
                     CommonDatabaseManager.SetupSynchronizationCheckpointsReset(newLocalDatabaseUniqueId, remoteDatabaseUri, remoteDatabaseMaxSequence);
                 }
 
-                Logger.Log("The localCheckPointByCompany changed. If no one triggered this change intentionally, this should be looked into", LogLevel.Info, logAttributtes);
+                Logger.Log("The localCheckPointByCompany changed. If no one triggered this change intentionally, this should be looked into", LogLevel.Information, logAttributtes);
             }
             catch (Exception ex)
             {

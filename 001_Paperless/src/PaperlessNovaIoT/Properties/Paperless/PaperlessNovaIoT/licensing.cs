@@ -31,7 +31,7 @@ namespace Obberio
 				dict.Add("DeviceId", DeviceHardware.DeviceId);
 				dict.Add("DeviceName", DeviceHardware.DeviceName);
 
-				Logger.Log("The DeviceHardware.DevicePreferredMacAddress is an empty string, this should be looked into.", LogLevel.VERBOSE, dict);
+				Logger.Log("The DeviceHardware.DevicePreferredMacAddress is an empty string, this should be looked into.", LogLevel.Stat, dict);
 			}
 
 			DeviceId = DeviceHardware.DeviceId;
