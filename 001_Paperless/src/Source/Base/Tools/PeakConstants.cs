@@ -2,8 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
-using Paperless;
 using Peak.Tools;
+using Obberio.Models;
 
 namespace Obberio
 {
@@ -889,6 +889,15 @@ namespace Obberio
             public string UsLimitedRollbarAccessToken => string.Empty;
 
             public string CaLimitedRollbarAccessToken => string.Empty;
+
+            public int CurrentFormModelAndTemplateModelVersion => ModelsVersion.FormModelAndTemplateModelVersion;
+            public int CurrentConfigurationModelVersion => ModelsVersion.ConfigurationModelLegacyVersion;
+            public int CurrentEqualizedListModelVersion => ModelsVersion.EqualizedListModelVersion;
+            public int CurrentLinkRevisionModelVersion => ModelsVersion.LinkRevisionModelVersion;
+            public int CurrentUserModelVersion => ModelsVersion.UserModelVersion;
+            public int CurrentTaskScheduleModelVersion => ModelsVersion.TaskScheduleModelVersion;
+            public int CurrentSiteModelVersion => ModelsVersion.SiteModelVersion;
+            public int CurrentRegroupmentModelVersion => ModelsVersion.RegroupmentModelVersion;
         }
 
         public class Test : Debug
@@ -996,6 +1005,15 @@ namespace Obberio
             public string UsLimitedRollbarAccessToken => "<ROLLBAR_LIMITED_ACCESS_TOKEN_US>";
 
             public string CaLimitedRollbarAccessToken => "<ROLLBAR_LIMITED_ACCESS_TOKEN_CA>";
+
+            public int CurrentFormModelAndTemplateModelVersion => ModelsVersion.FormModelAndTemplateModelVersion;
+            public int CurrentConfigurationModelVersion => ModelsVersion.ConfigurationModelLegacyVersion;
+            public int CurrentEqualizedListModelVersion => ModelsVersion.EqualizedListModelVersion;
+            public int CurrentLinkRevisionModelVersion => ModelsVersion.LinkRevisionModelVersion;
+            public int CurrentUserModelVersion => ModelsVersion.UserModelVersion;
+            public int CurrentTaskScheduleModelVersion => ModelsVersion.TaskScheduleModelVersion;
+            public int CurrentSiteModelVersion => ModelsVersion.SiteModelVersion;
+            public int CurrentRegroupmentModelVersion => ModelsVersion.RegroupmentModelVersion;
         }
 
         #region Sync
@@ -1104,6 +1122,19 @@ namespace Obberio
             string LimitedRollbarAccessToken { get; }
             string UsLimitedRollbarAccessToken { get; }
             string CaLimitedRollbarAccessToken { get; }
+
+            #endregion
+
+            #region Model versions
+
+            int CurrentFormModelAndTemplateModelVersion { get; }
+            int CurrentConfigurationModelVersion { get; }
+            int CurrentEqualizedListModelVersion { get; }
+            int CurrentLinkRevisionModelVersion { get; }
+            int CurrentUserModelVersion { get; }
+            int CurrentTaskScheduleModelVersion { get; }
+            int CurrentSiteModelVersion { get; }
+            int CurrentRegroupmentModelVersion { get; }
 
             #endregion
 
