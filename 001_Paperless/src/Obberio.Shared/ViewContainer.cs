@@ -1,7 +1,5 @@
 using System.Collections.Generic;
-using Park;
 using Obberio.Models;
-using Obberio.Models.AccessRight;
 using ParkFramework;
 using ParkFramework.Models;
 using System.Linq;
@@ -9,7 +7,7 @@ using Peak.Tools;
 using System;
 using Obberio.Models.EditorElements;
 using Obberio.Models.VisualElements;
-using Obberio.Models.Data;
+using static Obberio.Models.Data;
 using System.Collections;
 using Table = Obberio.Models.Data.Table;
 using Peak.Tools.Attachments;

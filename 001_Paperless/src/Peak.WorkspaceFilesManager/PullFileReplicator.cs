@@ -4,7 +4,6 @@ using System.IO;
 using System.Linq;
 using System.Security.Cryptography;
 using System.Threading.Tasks;
-using FFMpegCore;
 using Peak.Tools;
 using Peak.Tools.CloudFileStorage;
 using Peak.Tools.CloudFileStorage.Exceptions;

@@ -1,21 +1,15 @@
 using Peak.Tools;
-using Obberio.Constants;
 using Obberio.Models;
-using Obberio.Models.Boxer;
 using Obberio.Models.Link;
-using Obberio.Models.Sketch;
-using Obberio.Workspace.Remote;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
-using UIUtilities.Messaging;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Threading;
 using ParkFramework;
 using Peak.Tools.CloudFileStorage;
-using UIUtilities.ModalManagement;
 
 namespace Obberio.Workspace.Nest
 {
