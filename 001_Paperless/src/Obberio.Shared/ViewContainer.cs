@@ -235,7 +235,7 @@ namespace Obberio
                         {
                             if (row.Cells.TryGetValue(imageColumnId, out var name) && !string.IsNullOrEmpty(name))
                             {
-                                if (!name.IsVideo())
+                                if (!Media.IsVideo(name))
                                 {  //because the viewer cannot see the video(so we dont have to back it up in the cloud).
                                     emit(GetArchivedWithDateViewKey(model), name);
                                 }
@@ -250,7 +250,7 @@ namespace Obberio
             {
                 if (model.Data.Fields.TryGetValue(imageFieldId, out var name) && !string.IsNullOrEmpty(name))
                 {
-                    if (!name.IsVideo())
+                    if (!Media.IsVideo(name))
                     {  //because the viewer cannot see the video(so we dont have to back it up in the cloud).
                         emit(GetArchivedWithDateViewKey(model), name);
                     }
@@ -269,9 +269,9 @@ namespace Obberio
 
             void emitAllImagesWithoutTargetSuffix(string value, DateTime archivedDate)
             {
-                foreach (var imageName in value.SplitValues())
+                foreach (var imageName in AttachmentValueHelper.SplitValues(value))
                 {
-                    var nameWithoutTargetSuffix = imageName.RemoveTargetSuffix();
+                    var nameWithoutTargetSuffix = AttachmentValueHelper.RemoveTargetSuffix(imageName);
                     emit(nameWithoutTargetSuffix, new KeyValuePair<string, DateTime>(nameWithoutTargetSuffix, archivedDate));
                 }
             }
@@ -316,7 +316,7 @@ namespace Obberio
             {
                 LinksEmitRecursive(subFolder, emit);
             }
-            foreach (var link in externalLinkFolder.AllLinksOfCurrentFolder.Where(l => !l.Path.IsVideo()))//because the viewer cannot see the video(so we dont have to back it up in the cloud)
+            foreach (var link in externalLinkFolder.AllLinksOfCurrentFolder.Where(l => !Media.IsVideo(l.Path)))//because the viewer cannot see the video(so we dont have to back it up in the cloud)
             {
                 emit(AttachmentType.ExternalLink, link.Path);
             }

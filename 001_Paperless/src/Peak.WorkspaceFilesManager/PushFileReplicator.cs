@@ -37,7 +37,7 @@ namespace Obberio.FileReplication
             using (await ReplicationAsyncMutex.LockAsync().ConfigureAwait(false))
             {
 
-                if (Reachability == null || !Reachability.GetIsReachable(fireReachabilityRefresh: true))
+                if (Reachability == null || !Reachability.GetIsReachable(forceRefresh: true))
                 {
                     Status = FileReplicatorStatus.Disconnected;
                     return;

@@ -230,7 +230,7 @@ namespace Obberio
             try
             {
                 var remoteUri = cloudDataUri.Append(companyId);
-                GetRemoteDatabaseOptions remoteOptions = validateIfExists ? GetRemoteDatabaseOptions.Default : GetRemoteDatabaseOptions.MissingAsEmpty;
+                GetRemoteDatabaseOptions remoteOptions = validateIfExists ? GetRemoteDatabaseOptions.ThrowIfDoesntExist : GetRemoteDatabaseOptions.DontCheckIfExists;
                 db = Park.Databases.GetRemoteDatabase(remoteUri, refreshableCredentials, remoteOptions, canResolveConflicts);
             }
             catch (NoSqlNotFoundException)
@@ -315,6 +315,7 @@ namespace Obberio
             usersDatabase.Conflicts.Resolvers.Setup<User>(ConflictManager.HandleConflictUser);
         }
 
+#if WINDOWS
         /// <summary>
         /// Gets match existing tags from the database
         /// </summary>
@@ -334,6 +335,7 @@ namespace Obberio
             var userNames = LocalUserManager.PeekUserLites().Select(u => u.FullName).Where(name => name.Contains(text, StringComparison.InvariantCultureIgnoreCase));
             return userNames.Union(existingTags).ToArray();
         }
+#endif
 
         /// <summary>
         /// Adds tags in database

@@ -1,4 +1,5 @@
 using System;
+using Peak.Tools;
 
 namespace Obberio
 {

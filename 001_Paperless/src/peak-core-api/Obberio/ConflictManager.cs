@@ -1352,7 +1352,7 @@ namespace Obberio
 						else
 						{
 							Row rowToRestore = default;
-							if (!conflictedFormWithChanges.Entity.Data.Tables[target.TableId].TryGetRow(target.RowId, ref rowToRestore))
+							if (!conflictedFormWithChanges.Entity.Data.Tables[target.TableId].TryGetRow(target.RowId, out rowToRestore))
 							{
 								return;
 							}

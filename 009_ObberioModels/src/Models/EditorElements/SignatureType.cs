@@ -3,6 +3,7 @@ namespace Obberio.Models.EditorElements
     public enum SignatureType
     {
         CurrentUser, 
-        Handwritten
+        Handwritten,
+        TextField
     }
 }

@@ -138,12 +138,12 @@ namespace Obberio.Workspace.Nest
             {
                 externalLinks.Add(new ExternalLink(content.FullPathAsId, Path.GetFileNameWithoutExtension(fileName), ExternalLink.TypeLink.Pdf));
             }
-            else if (content.Extension.IsImage())
+            else if (Media.IsImage(content.Extension))
             {
-                externalLinks.Add(new ExternalLink(content.FullPathAsId, Path.GetFileNameWithoutExtension(fileName), ExternalLink.TypeLink.SingleImage));
+                externalLinks.Add(new ExternalLink(content.FullPathAsId, Path.GetFileNameWithoutExtension(fileName), ExternalLink.TypeLink.Image));
                 linkAttachmentPathToId.Execute(fileName, content.FullPathAsId);
             }
-            else if (content.Extension.IsVideo())
+            else if (Media.IsVideo(content.Extension))
             {
                 externalLinks.Add(new ExternalLink(content.FullPathAsId, Path.GetFileNameWithoutExtension(fileName), ExternalLink.TypeLink.Video));
             }

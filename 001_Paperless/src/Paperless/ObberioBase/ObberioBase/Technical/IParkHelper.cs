@@ -28,7 +28,9 @@ namespace Obberio
 		IRemoteParkDB GetRemoteCompanyDatabase(string companyId, IRefreshableCredentials refreshableCredentials, bool validateIfExists);
 		IRemoteParkDB GetRemoteCompanyDatabase(string companyId, IRefreshableCredentials refreshableCredentials, bool validateIfExists, Uri cloudDataUri);
 		IRemoteParkDB GetRemoteCompanyDatabase(string companyId, IRefreshableCredentials refreshableCredentials, bool validateIfExists, Uri cloudDataUri, bool canResolveConflicts);
+#if WINDOWS
 		IReadOnlyCollection<string> GetTagSuggestions(string text);
+#endif
 		void AddTagsInDatabase(IEnumerable<string> names);
 		ICloudFileStorage GetStorage(string system, IRefreshableCredentials refreshableCredentials, string companyId);
 		ICloudFileStorage GetStorage(string system, IRefreshableCredentials refreshableCredentials, string companyId, string userId);
