@@ -104,12 +104,12 @@ public class NewFormController : Grid
         SearchTextFieldWrapper.Child = SearchTextField;
         // Magnify icon
         SearchIcon = new();
-        SearchIcon.SetIcon(Fa.Solid.Magnifyingglass, color: Color.FromRgb(170, 170, 170), size: 18);
+        SearchIcon.SetIcon(Fa.Solid.Magnifyingglass, 18, Color.FromRgb(170, 170, 170));
         SearchIcon.VerticalAlignment = VerticalAlignment.Center;
         SearchIcon.RenderTransform = new ScaleTransform() { ScaleX = -1, ScaleY = 1, CenterX = 9 };
         SearchIcon.Margin = new(10, 0, 10, 0);
-        SearchTextField.AddChild(SearchIcon, dockMode: Dock.Left);
-        SuggestedTagContainer = new(large: false, horizontalOffset: true, removable: false) { Panel = { Margin = new(0, 0, 5, 5) } };
+        SearchTextField.AddChild(SearchIcon, Dock.Left);
+        SuggestedTagContainer = new(false, false, false) { Panel = { Margin = new(0, 0, 5, 5) } };
         SuggestedTagContainer.TagRemoved += (tagView) =>
         {
             FilterFormList();
@@ -118,7 +118,7 @@ public class NewFormController : Grid
         SuggestedTagContainer.AddTags(SuggestedTags);
         SuggestedTagContainer.Panel.MaxWidth = Constants.MaxTagLabelWidth;
 
-        SearchTextField.AddChild(SuggestedTagContainer.Panel, dockMode: Dock.Right);
+        SearchTextField.AddChild(SuggestedTagContainer.Panel, Dock.Right);
 
         var imageBrush = new ImageBrush();
         var assemblyName = typeof(Popover).Assembly.GetName().Name;
@@ -148,7 +148,7 @@ public class NewFormController : Grid
             Padding = new(4, 3, 4, 3)
         };
         ClearButton.Tapped += ClearButtonTapped;
-        SearchTextField.AddChild(ClearButton.Element, dockMode: Dock.Right);
+        SearchTextField.AddChild(ClearButton.Element, Dock.Right);
 
         SearchTextBox = new BasicTextBox
         {
@@ -159,7 +159,7 @@ public class NewFormController : Grid
             FontSize = 14
         };
         SearchTextBox.TextChanged += HandleTextEditingChanged;
-        SearchTextField.AddChild(SearchTextBox);
+        SearchTextField.Children.Add(SearchTextBox);
 
         UpdateTemplates();
     }
@@ -501,7 +501,7 @@ public class NewFormController : Grid
                         Height = new(60, GridUnitType.Star)
                     });
 
-                    TagsContainer = new(false, false, true, new TagView.TagViewProperties(labelPadding: new(4, 0, 0, 0), height: NewFormController.Constants.CellHeight / 3), true);
+                    TagsContainer = new(false, false, true, new TagView.TagViewProperties(new(0, 0, 5, 0), NewFormController.Constants.CellHeight / 3, 13, new(4, 0, 0, 0)), true);
                     TagsContainer.Panel.VerticalAlignment = VerticalAlignment.Center;
                     TagsContainer.Panel.MaxHeight = 30;
                     TagsContainer.Panel.MaxWidth = NewFormController.Constants.ModalWidth - (2 * Constants.TagContainerHorizontalMargin);

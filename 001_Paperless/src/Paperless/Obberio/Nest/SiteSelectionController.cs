@@ -6,8 +6,9 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
 using Peak.Tools;
-using Obberio.Models.User;
 using UIUtilities;
+using Alerts = UIUtilities.Alerts;
+using static Obberio.Models.User;
 using UIUtilities.ModalManagement;
 using UIUtilities.Workspace;
 

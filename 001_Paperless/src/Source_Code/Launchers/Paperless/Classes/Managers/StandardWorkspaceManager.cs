@@ -24,27 +24,16 @@ using UIUtilities.Alerts;
 using UIUtilities.Containers;
 using UIUtilities.ModalManagement;
 using UIUtilities.Workspace.MenuComponents;
-using UIUtilities.Workspace.Themes.Default.Components.ColumnBar;
-using UIUtilities.Workspace.Themes.Default.Components.Main;
-using UIUtilities.Workspace.Themes.Default.Components.PanelContainers;
-using UIUtilities.Workspace.Themes.Default.Section.Menu.Buttons;
-using UIUtilities.Workspace.Themes.Default.Section.Menu.Label;
-using UIUtilities.Workspace.Themes.Default.Section.Menu.MenuContainer;
 using ParkFramework;
 using ParkFramework.Exceptions;
 using Park = ParkFramework;
 using static ParkFramework.Park;
-using Paperless.Rendering;
-using Document = Obberio.Models.Document.Document;
 using Peak.Tools;
 using Peak.Tools.Attachments;
 using Peak.Tools.Logger;
 using Peak.Tools.Logger.Models;
-using Peak.Tools.MandrillMail.Model;
-using Peak.Tools.MandrillMail;
 using Peak.Tools.Reachable;
 using Peak.Tools.Serialization;
-using Tools;
 using UIUtilities.Workspace;
 
 namespace Obberio.Workspace;
@@ -99,10 +88,10 @@ public partial class StandardWorkspaceManager : WorkspaceManager, IStandardWorks
     private bool IsLoggingOut { get; set; }
 
     public FormCard? FlippedCard { get; private set; }
-    public ActionQueue BlockedArchiveAnimationQueue { get; }
+    public Queue<Action> BlockedArchiveAnimationQueue { get; }
 
     private DateTime LastRefreshUIExecution { get; set; }
-    public ArchivingConfirmation ArchivingConfirmation => Configurations.ArchiveInterfereObsolete && Configurations.ArchivingConfirmation == ArchivingConfirmation.Never ? ArchivingConfirmation.Warning : Configurations.ArchivingConfirmation;
+    public ArchivingConfirmation ArchivingConfirmation => Configurations.ArchiveInterfereObsolete && Configurations.ArchivingConfirmation == ArchivingConfirmation.NoAction ? ArchivingConfirmation.Warning : Configurations.ArchivingConfirmation;
     private IEnumerable<LinkRevision>? PdfsToSign { get; set; }
 
     private bool LastTaskSchedulingFeatureFlagState { get; set; }
@@ -192,7 +181,7 @@ public partial class StandardWorkspaceManager : WorkspaceManager, IStandardWorks
 
     private void ShowSyncStatusModalBeforeSend(StringBuilder body, string subject)
     {
-        Alert.ShowModal(new AlertSettings(Resources.SendSyncStatus, body.ToString())
+        Alert.ShowModal(new AlertSettings(Resources.SendSyncStatus, body.ToString(), Fa.Solid.Envelope)
         {
             LeftButtonText = Resources.Cancel,
             LeftButtonIcon = null,
@@ -252,9 +241,9 @@ public partial class StandardWorkspaceManager : WorkspaceManager, IStandardWorks
 
             if (NewFormController == null)
             {
-                NewFormController = new NavigableController();
+                NewFormController = new NavigableController(true);
                 NewFormController.FormSelectedAndFinished += HandleFormSelectedAndFinished;
-                NewFormController.NestImportTapped += () => HandleNestImportTapped(true, true);
+                NewFormController.NestImportTapped += () => HandleNestImportTapped(true, true, false);
                 NewFormController.Height = 500;
                 NewFormModal = new Modal(NewFormController);
                 NewFormModal.AnimationScale = 1.1;
@@ -339,11 +328,11 @@ public partial class StandardWorkspaceManager : WorkspaceManager, IStandardWorks
             UIThreadHandler.Post(() => UpdateUserCanCreateDocuments(true, () => WorkspaceBlocked = false));
         }
 
-        if (User.Permissions[UserPermissions.HasAccessToPlanification] != LastCanAccessPlanification
+        if (User.Permissions[UserPermissions.CanAccessPlanification] != LastCanAccessPlanification
             || User.Permissions[UserPermissions.CanApplyNoProduction] != LastCanApplyNoProduction
             || FeatureFlagsManager.Instance.IsFeatureEnabled("TaskScheduling") != LastTaskSchedulingFeatureFlagState)
         {
-            LastCanAccessPlanification = User.Permissions[UserPermissions.HasAccessToPlanification];
+            LastCanAccessPlanification = User.Permissions[UserPermissions.CanAccessPlanification];
             LastCanApplyNoProduction = User.Permissions[UserPermissions.CanApplyNoProduction];
             LastTaskSchedulingFeatureFlagState = FeatureFlagsManager.Instance.IsFeatureEnabled("TaskScheduling");
             GetExistingFormControllers().ForEach(controller =>
@@ -387,7 +376,7 @@ public partial class StandardWorkspaceManager : WorkspaceManager, IStandardWorks
     
     private void AddNewForm(Section<FormController, WorkspaceModel> section)
     {
-        Workspace.CurrentSection.HideSearchPanel();
+        Workspace.CurrentSection.HideSearchPanel(true);
         NewFormController.OnEnter();
         ModalContainer.Instance.ShowModal(NewFormModal);
     }
@@ -399,7 +388,7 @@ public partial class StandardWorkspaceManager : WorkspaceManager, IStandardWorks
         FormController formController = CreateFormController(formModelLite, formModel, false);
 
         ModalContainer.Instance.HideModal();
-        Workspace.CurrentSection.AddAndOpenItem(formController);
+        Workspace.CurrentSection.AddAndOpenItem(formController, null);
     }
 
     private FormController CreateFormController(FormModelLite formModelLite)
@@ -443,9 +432,9 @@ public partial class StandardWorkspaceManager : WorkspaceManager, IStandardWorks
         formController.FormCard.Unflipped += _ =>
         {
             FlippedCard = null;
-            while (BlockedArchiveAnimationQueue.HasAny())
+            while (BlockedArchiveAnimationQueue.Count > 0)
             {
-                BlockedArchiveAnimationQueue.First()?.Execute();
+                BlockedArchiveAnimationQueue.Dequeue()?.Execute();
             }
         };
     }
@@ -530,7 +519,7 @@ public partial class StandardWorkspaceManager : WorkspaceManager, IStandardWorks
                             DeviceId = Licensing.DeviceId,
                             DeviceName = DeviceHardware.DeviceName,
                             Date = DateTimeOffset.Now,
-                            Type = ActionType.NoProduction,
+                            Type = ActionType.NoProd,
                             AdditionalData = reason
                         });
                         Save(formModel);
@@ -758,13 +747,13 @@ public partial class StandardWorkspaceManager : WorkspaceManager, IStandardWorks
         DisposeNewFormControllerLock = new object();
         ShowSyncStatusLock = new object();
 
-        LastCanAccessPlanification = User.Permissions[UserPermissions.HasAccessToPlanification];
+        LastCanAccessPlanification = User.Permissions[UserPermissions.CanAccessPlanification];
         LastCanApplyNoProduction = User.Permissions[UserPermissions.CanApplyNoProduction];
 
         SyncOfflineLabelTimer = new(30000, UpdateOfflineSyncLabel, true);
         SyncChangeDelayTimer = new(5000, UpdateSyncChangeDelay, false);
 
-        BlockedArchiveAnimationQueue = new ActionQueue();
+        BlockedArchiveAnimationQueue = new Queue<Action>();
 
         ArchiveButton = new MenuItemButton();
         ArchiveButton.Name = Constants.ArchiveButtonName;
@@ -1297,7 +1286,7 @@ public partial class StandardWorkspaceManager : WorkspaceManager, IStandardWorks
 
     protected override IEnumerable<FormModelLite> SeekActiveFormModels()
     {
-        return ViewContainer.FormsLiteByIsArchivedAndTemplateId.Peek(false.ToString()).Where(a => User.HasAccessToTags(a.Tags));
+        return ViewContainer.FormsLiteByIsArchivedAndTemplateId.Peek(new[] { false.ToString() }).Where(a => User.HasAccessToTags(a.Tags));
     }
 
     private FormController[] GetExistingFormControllers()
@@ -1315,7 +1304,7 @@ public partial class StandardWorkspaceManager : WorkspaceManager, IStandardWorks
 
     public override void AfterLogoutCleanup()
     {
-        UIThreadHandler.Post(() => Workspace.CurrentSection.ClearSearch());
+        UIThreadHandler.Post(() => Workspace.CurrentSection.ClearSearch(false));
         AskedUserToLogout = false;
         base.AfterLogoutCleanup();
     }
@@ -1472,10 +1461,10 @@ public partial class StandardWorkspaceManager : WorkspaceManager, IStandardWorks
     {
         var occurrences = TaskScheduleFormGenerator.GetOccurrencesNeedingForms(
             schedule,
-            formId => Park.Park.Exists(formId, includeStaging: false),
+            formId => Park.Park.Exists(formId, ignoreDeleted: false),
             now,
             timeZoneInfo,
-            cleanupOldOccurrences: true);
+            preventBacklog: true);
 
         if (occurrences.Count == 0)
         {
@@ -1522,7 +1511,7 @@ public partial class StandardWorkspaceManager : WorkspaceManager, IStandardWorks
             DeviceId = Licensing.DeviceId,
             DeviceName = DeviceHardware.DeviceName,
             Date = DateTimeOffset.Now,
-            Type = ActionType.TasksPulled,
+            Type = ActionType.Create,
             AdditionalData = $"TaskSchedule:{schedule.Id}"
         });
 
@@ -1569,7 +1558,7 @@ public partial class StandardWorkspaceManager : WorkspaceManager, IStandardWorks
     {
         string? newText;
 
-        if (!DateHelper.GetLastUpdatedText(SyncManager.LastDateOnline, currentText, out newText))
+        if (!DateHelper.GetLastUpdatedText(SyncManager.LastDateOnline, currentText, out newText, true))
         {
             return CurrentSyncCaption;
         }
@@ -1659,7 +1648,7 @@ public partial class StandardWorkspaceManager : WorkspaceManager, IStandardWorks
         {
             Alert.ShowBlockingOK(Resources.Error, Resources.AutoincrementKeyFieldIsEmpty, cancelled);
         }
-        else if (ArchivingConfirmation == ArchivingConfirmation.Never || Validator.Instance.IsValid(formModel))
+        else if (ArchivingConfirmation == ArchivingConfirmation.NoAction || Validator.Instance.IsValid(formModel))
         {
             archiveOrConfirmLinked();
         }
@@ -1764,9 +1753,9 @@ public partial class StandardWorkspaceManager : WorkspaceManager, IStandardWorks
             //This is a draft (unsent form) so we need to save the document as is
             formModel = draftController.LoadFormModelFromDraft();
             using (var formController = CreateFormController(FormModelLite.FromFormModel(formModel), formModel, draftController, false))
-            using (var viewManager = formController.GetFormViewManager())
+            using (var viewManager = formController.GetFormViewManager(draftController.Draft.CanDiscard))
             {
-                viewManager.AddActionDetail(ActionType.UnsentForm);
+                viewManager.AddActionDetail(ActionType.DataRecovery);
                 viewManager.Save();
             }
             callback?.Execute();
@@ -2116,7 +2105,7 @@ public partial class StandardWorkspaceManager : WorkspaceManager, IStandardWorks
                     DeviceId = Licensing.DeviceId,
                     DeviceName = deviceName,
                     Date = archivedDate,
-                    Type = ActionType.Archived,
+                    Type = ActionType.Archive,
                     AdditionalData = ArchivedAdditionalData
                 });
                 if (formModel.Repeat != null && templateModelForRepeat != null && (!formModel.StartDueDate.HasValue || IsOnDeviceTaskGenerationEnabled()))
@@ -2124,7 +2113,7 @@ public partial class StandardWorkspaceManager : WorkspaceManager, IStandardWorks
                     int skippedFormCount = 0;
                     List<DateTimeOffset>? skippedDates = null;
                     FormModel? newFormModel = Repeater.GenerateNextForm(templateModelForRepeat, formModel,
-                        WorkspaceManager.Configurations.TimeZoneId.GetTimeZoneInfo(), ref skippedFormCount, ref skippedDates,
+                        WorkspaceManager.Configurations.TimeZoneId.GetTimeZoneInfo(), out skippedFormCount, out skippedDates,
                         scheduleId =>
                         {
                             try
@@ -2150,7 +2139,7 @@ public partial class StandardWorkspaceManager : WorkspaceManager, IStandardWorks
                         DeviceId = Licensing.DeviceId,
                         DeviceName = DeviceHardware.DeviceName,
                         Date = DateTimeOffset.Now,
-                        Type = ActionType.TasksPulled
+                        Type = ActionType.Create
                     });
 
                     if (newFormModel != null)
