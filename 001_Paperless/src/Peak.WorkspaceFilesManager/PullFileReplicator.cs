@@ -4,7 +4,6 @@ using System.IO;
 using System.Linq;
 using System.Security.Cryptography;
 using System.Threading.Tasks;
-using FFMpegCore;
 using Peak.Tools;
 using Peak.Tools.CloudFileStorage;
 using Peak.Tools.CloudFileStorage.Exceptions;
@@ -37,7 +36,7 @@ namespace Obberio.FileReplication
         {
             using (await ReplicationAsyncMutex.LockAsync().ConfigureAwait(false))
             {
-                if (Reachability == null || !Reachability.GetIsReachable(fireReachabilityRefresh: true))
+                if (Reachability == null || !Reachability.GetIsReachable(forceRefresh: true))
                 {
                     Status = FileReplicatorStatus.Disconnected;
                     return;

@@ -6,12 +6,11 @@ using Obberio.Models.Link;
 using ParkFramework;
 using ParkFramework.Models;
 using Obberio.Models.Document;
-using Peak.Tools.CSV;
 using Peak.Tools;
 using Peak.Tools.Logger;
 using Peak.Tools.Logger.Models;
 using Newtonsoft.Json.Linq;
-using Obberio.Models.Data;
+using static Obberio.Models.Data;
 using Peak.Tools.Serialization;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Serialization;
@@ -1116,7 +1115,7 @@ namespace Obberio
 			FormLinkChange lastFormLinkChange = default;
 			foreach (FormLinkChange conflictedFormLinkChange in conflictedChanges)
 			{
-				formLinkChanges.TryGetValue(conflictedFormLinkChange.Id, ref lastFormLinkChange);
+				formLinkChanges.TryGetValue(conflictedFormLinkChange.Id, out lastFormLinkChange);
 
 				if (conflictedFormLinkChange.FormLinkLastChanged != lastFormLinkChange?.FormLinkLastChanged)
 				{
@@ -1353,7 +1352,7 @@ namespace Obberio
 						else
 						{
 							Row rowToRestore = default;
-							if (!conflictedFormWithChanges.Entity.Data.Tables[target.TableId].TryGetRow(target.RowId, ref rowToRestore))
+							if (!conflictedFormWithChanges.Entity.Data.Tables[target.TableId].TryGetRow(target.RowId, out rowToRestore))
 							{
 								return;
 							}

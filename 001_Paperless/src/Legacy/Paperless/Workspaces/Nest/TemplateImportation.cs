@@ -1,21 +1,15 @@
 using Peak.Tools;
-using Obberio.Constants;
 using Obberio.Models;
-using Obberio.Models.Boxer;
 using Obberio.Models.Link;
-using Obberio.Models.Sketch;
-using Obberio.Workspace.Remote;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
-using UIUtilities.Messaging;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Threading;
 using ParkFramework;
 using Peak.Tools.CloudFileStorage;
-using UIUtilities.ModalManagement;
 
 namespace Obberio.Workspace.Nest
 {
@@ -144,12 +138,12 @@ namespace Obberio.Workspace.Nest
             {
                 externalLinks.Add(new ExternalLink(content.FullPathAsId, Path.GetFileNameWithoutExtension(fileName), ExternalLink.TypeLink.Pdf));
             }
-            else if (content.Extension.IsImage())
+            else if (Media.IsImage(content.Extension))
             {
-                externalLinks.Add(new ExternalLink(content.FullPathAsId, Path.GetFileNameWithoutExtension(fileName), ExternalLink.TypeLink.SingleImage));
+                externalLinks.Add(new ExternalLink(content.FullPathAsId, Path.GetFileNameWithoutExtension(fileName), ExternalLink.TypeLink.Image));
                 linkAttachmentPathToId.Execute(fileName, content.FullPathAsId);
             }
-            else if (content.Extension.IsVideo())
+            else if (Media.IsVideo(content.Extension))
             {
                 externalLinks.Add(new ExternalLink(content.FullPathAsId, Path.GetFileNameWithoutExtension(fileName), ExternalLink.TypeLink.Video));
             }
