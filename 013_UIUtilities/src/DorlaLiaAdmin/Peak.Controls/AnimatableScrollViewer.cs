@@ -16,6 +16,18 @@ public class AnimatableScrollViewer : ScrollViewer
     public static readonly DependencyProperty AnimatableHorizontalOffsetProperty =
         DependencyProperty.Register(nameof(AnimatableHorizontalOffset), typeof(double), typeof(AnimatableScrollViewer), 
             new PropertyMetadata(AnimatableHorizontalOffsetChanged));
+
+    public double AnimatableVerticalOffset
+    {
+        get => (double)GetValue(AnimatableVerticalOffsetProperty);
+        set => SetValue(AnimatableVerticalOffsetProperty, value);
+    }
+
+    public double AnimatableHorizontalOffset
+    {
+        get => (double)GetValue(AnimatableHorizontalOffsetProperty);
+        set => SetValue(AnimatableHorizontalOffsetProperty, value);
+    }
     
     private static void AnimatableVerticalOffsetChanged(DependencyObject sender, DependencyPropertyChangedEventArgs e)
     {

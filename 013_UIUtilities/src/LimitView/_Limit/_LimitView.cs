@@ -82,10 +82,10 @@ namespace UIUtilities.Limit
             LinkButton.CornerRadius = new CornerRadius(0);
             LinkButton.IconOffset = new Thickness(Constants.LinkButtonMargin, 0, Constants.LinkButtonMargin, 0);
             LinkButton.Icon = Fa.Regular.File;
-            LinkButton.Element.BindTapEvent(press: () =>
+            LinkButton.Element.BindTapEvent(tapped: null, mouseDown: () =>
             {
                 AddLinkIcon.Background = new SolidColorBrush(Constants.BackgroundColor.Darken(0.2f));
-            }, release: () =>
+            }, mouseLeave: () =>
             {
                 AddLinkIcon.Background = new SolidColorBrush(Constants.BackgroundColor);
             });
@@ -93,7 +93,7 @@ namespace UIUtilities.Limit
             this.AddChild(LinkButton.Element, 0, 2);
 
             AddLinkIcon = new Border();
-            AddLinkIcon.SetIcon(Fa.Solid.Circleplus, 20);
+            AddLinkIcon.SetIcon(Fa.Solid.Circleplus, 20, Constants.TextColor);
             AddLinkIcon.Background = new SolidColorBrush(Constants.BackgroundColor);
             AddLinkIcon.Margin = new Thickness(10, 0, 0, 6);
             AddLinkIcon.VerticalAlignment = VerticalAlignment.Bottom;
@@ -205,7 +205,7 @@ namespace UIUtilities.Limit
             }
 
             RenderTransform = new TranslateTransform(Math.Min(Math.Max(RenderTransform.Value.OffsetX + offset, -Constants.LimitWidthWithoutArrow), 0), 0);
-            Shadow.UpdateShadowsAlpha(-(RenderTransform.Value.OffsetX + offset), 5);
+            ShadowHelper.UpdateShadowsAlpha(Shadow, -(RenderTransform.Value.OffsetX + offset), 0, 5);
         }
 
         private void OnPreviewMouseLeftButtonUp(object sender, MouseButtonEventArgs e)

@@ -36,7 +36,7 @@ namespace UIUtilities
         }
 
         public void OnSaveOtherAxisOffset(System.Windows.Point point) {
-            var ancestor = this.FindParent<DraggableScrollViewer>();
+            var ancestor = WpfExtensions.FindParent<DraggableScrollViewer>(this);
             if (ancestor == null) {
                 throw new InvalidOperationException("This class requires an ancestor of type DraggableScrollViewer");
             }
