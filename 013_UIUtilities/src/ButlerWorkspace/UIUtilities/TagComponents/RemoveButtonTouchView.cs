@@ -96,7 +96,7 @@ namespace UIUtilities.TagComponents
                 Popover.ShowRelativeTo(NameText, PopoverPosition.Above, PopoverPosition.Left);
                 return;
             }
-            Popover.Dismiss();
+            Popover.Dismiss(true);
         }
 
         private void SuggestionsCellSelected(KeyCaptionModel model)
