@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Obberio.Models;
+using Obberio.Models.Dynamic;
+using Obberio.Rendering.Dynamic;
 using Obberio.Models.EditorElements;
 using Obberio.Models.VisualElements;
 using Obberio.Rendering.ModelLinkers;
@@ -11,6 +13,70 @@ namespace Obberio.Rendering.Tests;
 
 public class RenderingFunctionsTests
 {
+    private sealed class ListProvider : IEqualizedListProvider
+    {
+        public Dictionary<string, EqualizedList> Lists { get; } = new();
+        public EqualizedList GetList(string id) => Lists.GetValueOrDefault(id);
+        public EqualizedList GetListRemote(string id) => null;
+        public void ResetCache() { }
+    }
+
+    private sealed class TableOperator : IDynamicOperator
+    {
+        public List<string> Calls { get; } = new();
+        public void ClearTable(string tableId, string reason = null) => Calls.Add($"clear {tableId}");
+        public void SetTableFilled(string tableId) => Calls.Add($"filled {tableId}");
+        public bool HasTableChanges(string tableId) => false;
+        public void AddRow(string tableId, Dictionary<string, string> cells, Dictionary<string, Dictionary<string, string>> cellsTranslations = null) => Calls.Add($"row {tableId} {string.Join(",", cells.Select(c => c.Key + "=" + c.Value))}");
+        public void AddRowGroup(string tableId, string rowGroupCaption, IList<Dictionary<string, string>> rows, int depth, Dictionary<string, Dictionary<string, string>> translationsFromList, Dictionary<string, string> translatedCaptions = null) => Calls.Add($"group {tableId}");
+        public void Hide(Target target) { }
+        public void Unhide(Target target) { }
+        public void Validate(string targetId) { }
+        public void SetListIdTo(string targetId, string listId) => Calls.Add($"list {targetId} {listId}");
+        public string GetListKeyIdOf(string targetId) => "code";
+        public void ShowConfirm(string message, Action confirmAction) => confirmAction();
+        public void UpgradeFormModelVersion(string formModelVersionToSave) { }
+    }
+
+    private static (TableOperator, ILinker) EditTrigger(IDynamic action, string value, ListProvider provider = null)
+    {
+        var model = new FormModel();
+        var trigger = new Text();
+        trigger.OnEditingEnded.Add(action);
+        model.VisualElements.Add(new VisualField { Id = "field1", Caption = "field1", EditorElement = trigger });
+        var dynamicOperator = new TableOperator();
+        var map = new CompositeMap(new TargetsOperationsMap(), new DynamicMap(new DynamicMapActionFactory(dynamicOperator, provider ?? new ListProvider())));
+        var linker = new LinkerFactory().CreateAllLinkers(model).Single();
+        map.AddField(linker);
+        linker.SerializedValue = value;
+        linker.OnEditingEnded(false);
+        return (dynamicOperator, linker);
+    }
+
+    [Fact]
+    public void TableIsFilledFromTheEqualizedListNamedByTheValue()
+    {
+        var list = new EqualizedList { Id = "fruits-red" };
+        list.Content.Add(new Dictionary<string, string> { ["name"] = "apple", ["other"] = "x" });
+        list.Content.Add(new Dictionary<string, string> { ["name"] = "cherry" });
+        var provider = new ListProvider();
+        provider.Lists[list.Id] = list;
+        var filler = new TableFiller { TableId = "table1", ListIdPrefix = "fruits-" };
+        filler.Maps.AddMap("name", "col1");
+
+        var (dynamicOperator, _) = EditTrigger(filler, "red", provider);
+
+        Assert.Equal(new[] { "clear table1", "row table1 col1=apple", "row table1 col1=cherry", "filled table1" }, dynamicOperator.Calls);
+    }
+
+    [Fact]
+    public void ListIdOfTheTargetFollowsTheValue()
+    {
+        var (dynamicOperator, _) = EditTrigger(new ListIdChanger { TargetId = "field2", ListPrefix = "cities-" }, "fr");
+
+        Assert.Equal(new[] { "list field2 cities-fr" }, dynamicOperator.Calls);
+    }
+
     private static List<ILinker> LinkTable(FormModel model, params string[] cells)
     {
         var visualTable = new VisualTable { Id = "table1" };
