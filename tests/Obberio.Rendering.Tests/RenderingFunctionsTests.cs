@@ -38,16 +38,17 @@ public class RenderingFunctionsTests
         public void UpgradeFormModelVersion(string formModelVersionToSave) { }
     }
 
-    private static (TableOperator, ILinker) EditTrigger(IDynamic action, string value, ListProvider provider = null)
+    private static (TableOperator, ILinker) EditTrigger(IDynamic action, string value, ListProvider provider = null, FormModel model = null)
     {
-        var model = new FormModel();
+        model ??= new FormModel();
         var trigger = new Text();
         trigger.OnEditingEnded.Add(action);
         model.VisualElements.Add(new VisualField { Id = "field1", Caption = "field1", EditorElement = trigger });
         var dynamicOperator = new TableOperator();
         var map = new CompositeMap(new TargetsOperationsMap(), new DynamicMap(new DynamicMapActionFactory(dynamicOperator, provider ?? new ListProvider())));
-        var linker = new LinkerFactory().CreateAllLinkers(model).Single();
-        map.AddField(linker);
+        var linkers = new LinkerFactory().CreateAllLinkers(model);
+        linkers.ForEach(map.AddField);
+        var linker = linkers.First(l => l.Id == "field1");
         linker.SerializedValue = value;
         linker.OnEditingEnded(false);
         return (dynamicOperator, linker);
@@ -75,6 +76,19 @@ public class RenderingFunctionsTests
         var (dynamicOperator, _) = EditTrigger(new ListIdChanger { TargetId = "field2", ListPrefix = "cities-" }, "fr");
 
         Assert.Equal(new[] { "list field2 cities-fr" }, dynamicOperator.Calls);
+    }
+
+    [Fact]
+    public void AiResponseOfTheTargetIsInvalidatedWhenTheSourceChanges()
+    {
+        var model = new FormModel();
+        model.VisualElements.Add(new VisualField { Id = "field2", Caption = "field2", EditorElement = new Text() });
+        var discussion = new AiDiscussion { DisplayQuestion = "Summary?" };
+        model.Data.AiDiscussionsByFieldId["field2"] = new List<AiDiscussion> { discussion };
+
+        EditTrigger(new AiResponseInvalidator { TargetId = "field2", DisplayQuestion = "Summary?", Caption = "field1" }, "changed", null, model);
+
+        Assert.Equal(new[] { "field1" }, discussion.InvalidatedTargets);
     }
 
     private static List<ILinker> LinkTable(FormModel model, params string[] cells)
