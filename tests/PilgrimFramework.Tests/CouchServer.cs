@@ -7,10 +7,23 @@ namespace PilgrimFramework.Tests;
 
 public sealed class CouchServer : IDisposable
 {
-    private readonly LocalServer _server = LocalServer.StartCouchDb();
+    private readonly LocalServer _server;
     private readonly HttpClient _client = new();
 
+    public CouchServer() : this(LocalServer.StartCouchDb())
+    {
+    }
+
+    internal CouchServer(LocalServer server)
+    {
+        _server = server;
+    }
+
     public Uri Uri => _server.Uri;
+
+    public int Port => _server.Port;
+
+    public AuthenticationHeaderValue Authorization { get; set; }
 
     public Uri CreateDatabase()
     {
@@ -19,15 +32,26 @@ public sealed class CouchServer : IDisposable
         return uri;
     }
 
+    public Uri CreateDatabaseWithFilters()
+    {
+        var uri = CreateDatabase();
+        Put(uri, "_design/Filters", """
+            {"filters":{"ByType":"function(doc, req) { return doc.Type === req.query.Type; }"},
+             "views":{"TypeA":{"map":"function(doc) { if (doc.Type === 'A') { emit(doc._id, null); } }"}}}
+            """);
+        return uri;
+    }
+
     public JObject Send(HttpMethod method, Uri uri, string json)
     {
         using var request = new HttpRequestMessage(method, uri);
         request.Headers.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
+        request.Headers.Authorization = Authorization;
         if (json != null)
             request.Content = new StringContent(json, Encoding.UTF8, "application/json");
         using var response = _client.Send(request);
         var body = response.Content.ReadAsStringAsync().Result;
-        return JObject.Parse(body);
+        return body.StartsWith('{') ? JObject.Parse(body) : new JObject { ["value"] = body };
     }
 
     public JObject Get(Uri database, string path) => Send(HttpMethod.Get, new Uri(database, path), null);

@@ -325,7 +325,8 @@ namespace PilgrimFramework.Replication
                                 () => HttpClient.Get<OpenRevResponse[]>(
                                     uriPrefix.AppendQuery("open_revs", Uri.EscapeDataString(PeakSerializer.Serialize(revisions))),
                                     RefreshableCredentials,
-                                    CancellationTokenSource.Token),
+                                    CancellationTokenSource.Token,
+                                    headerAcceptJson: true),
                                 // Try/Catch for specific exceptions but retry only for the Timeout WebException exception.
                                 // This is looking for a Timeout error on a big document, different then the read operation timeout (which is the default IPeakHttpClient.Timeout).
                                 exception => exception.Status == WebExceptionStatus.Timeout,
