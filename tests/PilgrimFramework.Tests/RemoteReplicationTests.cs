@@ -106,4 +106,23 @@ public class RemoteReplicationTests : IDisposable
         Assert.Null(local.Get("b"));
         Assert.NotEqual(ReplicationStatus.Failed, pull.Status);
     }
+
+    [Fact]
+    public void Pull_BringsEveryConflictingRevisionOfADocument()
+    {
+        var remote = _server.CreateDatabase();
+        var losing = "1-" + new string('a', 32);
+        var winning = "1-" + new string('b', 32);
+        _server.Send(HttpMethod.Post, new Uri(remote, "_bulk_docs"),
+            $"{{\"new_edits\":false,\"docs\":[{{\"_id\":\"c\",\"_rev\":\"{losing}\",\"Value\":1}},{{\"_id\":\"c\",\"_rev\":\"{winning}\",\"Value\":2}}]}}");
+        var local = _temp.Create();
+
+        using (local.Pull(remote, _credentials).RunOnce())
+        {
+        }
+
+        var document = JObject.Parse(local.Get("c", GetOptions.GetConflicts()));
+        Assert.Equal(winning, (string)document["_rev"]);
+        Assert.Equal(new[] { losing }, document["_conflicts"].Values<string>());
+    }
 }

@@ -323,7 +323,7 @@ namespace PilgrimFramework.Replication
 
                             var responses = RetryIfThrownWithCheckOnConfig<WebException, OpenRevResponse[]>(
                                 () => HttpClient.Get<OpenRevResponse[]>(
-                                    uriPrefix.AppendQuery("open_revs", Uri.EscapeDataString(PeakSerializer.Serialize(revisions))),
+                                    uriPrefix.AppendQuery("open_revs", Uri.EscapeDataString(Serializer.Serialize(revisions))),
                                     RefreshableCredentials,
                                     CancellationTokenSource.Token,
                                     headerAcceptJson: true),
