@@ -135,4 +135,45 @@ public class CheckpointRecoveryTests : IDisposable
 
         Assert.NotEqual(ReplicationStatus.Offline, pull.Status);
     }
+
+    [Fact]
+    public void ContinuousPullByIds_RetriesByItselfWhileTheServerIsAway()
+    {
+        var database = _server.CreateDatabase();
+        using var proxy = new TcpProxy(_server.Port);
+        var remote = new Uri($"http://127.0.0.1:{proxy.Port}{database.AbsolutePath}");
+        var local = _temp.Create();
+        var rev = (string)_server.Put(database, "a", "{\"Value\":1}")["rev"];
+        var statuses = new List<ReplicationStatus>();
+        var options = new ReplicationOptions(true, false, RefreshRate.Instant, null, null, new[] { "a" }, null, (status, _) => statuses.Add(status), null, null, null, null, null);
+
+        using var pull = local.Pull(remote, _credentials, options);
+        ReplicationWait.WaitFor(() => local.Get("a") != null);
+        proxy.Close();
+        _server.Put(database, "a", $"{{\"_rev\":\"{rev}\",\"Value\":2}}");
+        Thread.Sleep(1500);
+        proxy.Open();
+        ReplicationWait.WaitFor(() => (int)Newtonsoft.Json.Linq.JObject.Parse(local.Get("a"))["Value"] == 2);
+
+        Assert.DoesNotContain(ReplicationStatus.Offline, statuses);
+        Assert.DoesNotContain(ReplicationStatus.Failed, statuses);
+    }
+
+    [Theory]
+    [InlineData(true, ReplicationStatus.Offline)]
+    [InlineData(false, ReplicationStatus.Failed)]
+    public void OneShot_WithTheServerAway_EndsOfflineOrFailed(bool push, ReplicationStatus expected)
+    {
+        var database = _server.CreateDatabase();
+        using var proxy = new TcpProxy(_server.Port);
+        proxy.Close();
+        var remote = new Uri($"http://127.0.0.1:{proxy.Port}{database.AbsolutePath}");
+        var local = _temp.Create();
+        local.Save("{\"_id\":\"a\"}");
+
+        using var replicator = push ? local.Push(remote, _credentials) : local.Pull(remote, _credentials);
+        ReplicationWait.WaitFor(() => replicator.Status == expected);
+
+        Assert.Equal(!push, replicator.Error?.IsDueToOffline() == true);
+    }
 }
