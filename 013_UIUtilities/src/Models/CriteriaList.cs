@@ -8,6 +8,13 @@ namespace UIUtilities.TagComponents
 {
     public class CriteriaList : ICriteriaList
     {
+        public CriteriaList(Workspace.SearchResultsController controller, List<EscapedCriteria> criterias)
+        {
+            Controller = controller;
+            Criterias = criterias;
+            Controller.CellSelected += HandleItemSelected;
+        }
+
         public event Action<IEnumerable<EscapedCriteria>> CriteriaSelected;
 
         public string MatchTerm { get; private set; }

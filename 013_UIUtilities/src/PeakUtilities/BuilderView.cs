@@ -14,7 +14,7 @@ namespace UIUtilities
     {
         public BuilderView()
         {
-            AutoWidthHandler = this.BindAutoMaxWidth();
+            AutoWidthHandler = this.BindAutoMaxWidth(0);
             Orientation = Orientation.Vertical;
             BuilderViewChildren = new List<IChildBuilderView>();
         }

@@ -145,6 +145,67 @@ namespace UIUtilities.TagComponents
             RefreshSizeAndPositioning(width, height, !IsOpen, () => IsAnimating = false);
         }
 
+        public void Open(bool animated)
+        {
+            if (IsOpen)
+            {
+                return;
+            }
+
+            IsOpen = true;
+            IsAnimating = true;
+            CriteriaContainer.Visibility = Visibility.Visible;
+            CriteriaContainer.BeginEditing();
+            double width = Math.Max(Constants.SearchFieldMinExpandedWidth, Constants.WidthWithoutCriteriaContainer + CriteriaContainer.ContentWidth);
+            RefreshSizeAndPositioning(width, CriteriaContainer.ContentHeight + 2 * Constants.CriteriaContainerMargins, animated, () =>
+            {
+                IsAnimating = false;
+                HandleCriteriaContainerSizeChanged();
+            });
+        }
+
+        public void Close(bool animated, Action callback)
+        {
+            if (!IsOpen)
+            {
+                callback?.Execute();
+                return;
+            }
+
+            IsOpen = false;
+            IsAnimating = true;
+            CriteriaContainer.EndEditing();
+            if (CriteriaContainer.Empty)
+            {
+                CriteriaContainer.Visibility = Visibility.Collapsed;
+            }
+
+            double width = Constants.WidthWithoutCriteriaContainer + (CriteriaContainer.Empty ? 0 : CriteriaContainer.ContentWidth);
+            RefreshSizeAndPositioning(width, CriteriaContainer.ContentHeight + 2 * Constants.CriteriaContainerMargins, animated, () =>
+            {
+                IsAnimating = false;
+                callback?.Execute();
+            });
+        }
+
+        private void RefreshSizeAndPositioning(double width, double height, bool animated, Action callback)
+        {
+            CriteriaContainer.Width = Math.Max(0, width - Constants.WidthWithoutCriteriaContainer);
+            CriteriaContainer.Height = Math.Max(0, height - 2 * Constants.CriteriaContainerMargins);
+            if (!animated)
+            {
+                BeginAnimation(WidthProperty, null);
+                BeginAnimation(HeightProperty, null);
+                Width = width;
+                Height = height;
+                callback?.Execute();
+                return;
+            }
+
+            WpfAnimation.AnimateDouble(Constants.StretchAnimationTime, this, WidthProperty, width, EasingFunctions.Cubic);
+            WpfAnimation.AnimateDouble(Constants.StretchAnimationTime, this, HeightProperty, height, EasingFunctions.Cubic, callback);
+        }
+
         public void UpdateMatchTerm()
         {
             CriteriaList.UpdateMatchTerm(CurrentSearchTerm, Criterias);

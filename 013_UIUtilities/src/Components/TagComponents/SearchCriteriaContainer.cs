@@ -212,6 +212,15 @@ namespace UIUtilities.TagComponents
             });
         }
 
+        private void RemoveCriteriaFromRow(CriteriaRow row, CriteriaLayout criteria, bool animated, Action callback = null)
+        {
+            row.Remove(criteria, animated, () =>
+            {
+                RepositionElements(animated);
+                callback?.Execute();
+            });
+        }
+
         public void Clear()
         {
             AllCriterias.ForEach(c => c.CriteriaView.RemoveTapped -= c.ViewRemoveTapped);

@@ -91,8 +91,8 @@ namespace UIUtilities.Fields
                 (CaptionLabel?.Content as TextBlock).Text = Caption;
                 if (!Lexicon.IsNullOrDefaultLanguage(language) && shouldValidateMissingTranslation)
                     HighlightManager.TryAdd(new Highlight(
-                        action: () => { CaptionLabel.Foreground = HighlightManager.Constants.MissingTranslationBrush; },
-                        unAction: () => { CaptionLabel.Foreground = new SolidColorBrush(UIConstants.FieldsCaption.TextColor); },
+                        show: () => { CaptionLabel.Foreground = HighlightManager.Constants.MissingTranslationBrush; },
+                        hide: () => { CaptionLabel.Foreground = new SolidColorBrush(UIConstants.FieldsCaption.TextColor); },
                         type: HighlightType.MissingTranslation
                     ));
                 else

@@ -252,7 +252,7 @@ public class TableContainer
 
     public virtual void ExpandAddNewRowVisual(double height)
     {
-        ((AnimatableRowDefinition)Table.RowDefinitions.Last()).AnimateHeightTo(height, 250);
+        ((AnimatableRowDefinition)Table.RowDefinitions.Last()).AnimateHeightTo(height, 250, null);
     }
 
     public virtual void CollapseAddNewRowVisual()

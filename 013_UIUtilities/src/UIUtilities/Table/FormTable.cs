@@ -211,7 +211,7 @@ namespace UIUtilities.Table
         private void HandleLoaded(int indexInGrid)
         {
             var row = new FormRow(this, Columns, TableContentContainer, DeleteButtonContainer, FormRows.Count, indexInGrid, OnCellFocusing);
-            row.Editors.Where(e => e is ListComboEditor).ForEach(e => ModelLinkerContainer.GetModelLinker(row.Index, e.Id).OnEditingEnded(includeDependents: true));
+            row.Editors.Where(e => e is ListComboEditor).ForEach(e => ModelLinkerContainer.GetModelLinker(row.Index, e.Id).OnEditingEnded(shouldOnlyTriggerRowDependentLinkers: true));
             row.Deleted += OnFormRowDeleted;
             row.AskForDeleteRowConfirmation += (reasonModalCallback, displaySimpleYesNoModal) => AskForDeleteRowConfirmation?.Invoke(reasonModalCallback, displaySimpleYesNoModal);
             FormRows.Add(row);
@@ -281,7 +281,7 @@ namespace UIUtilities.Table
             var prevMaxScrollOffset = LastAddedRowGroupCell?.MaxTableScrollOffset ?? 68;
 
             var addLeftCell = TableContentContainer.StickyColumnsCount != 0;
-            var rowGroupCells = new RowGroupCell(caption, translatedCaptions, prevMaxScrollOffset, addStickyClone: addLeftCell);
+            var rowGroupCells = new RowGroupCell(caption, translatedCaptions, prevMaxScrollOffset, isSticky: addLeftCell);
             LastAddedRowGroupCell = rowGroupCells;
 
             var indexInGrid = RowDefinitions.Count;
@@ -335,11 +335,11 @@ namespace UIUtilities.Table
         {
             if (index < FormRows.Count)
             {
-                FormRows[index].DeleteRow();
+                FormRows[index].DeleteRow(false);
                 return;
             }
             RemoveRowDefinitionFromTables(RowDefinitions.Count - 1);
-            LazyLoader.RemoveLastModel();
+            LazyLoader.RemoveLastModel(false);
 
             RowDeleted?.Invoke(index, string.Empty, false, false);
         }
@@ -391,7 +391,7 @@ namespace UIUtilities.Table
                 var modelsPendingToDelete = LazyLoader.ModelsCount - FormRows.Count;
                 for (var row = FormRows.FirstOrDefault(); row != null; row = FormRows.FirstOrDefault())
                 {
-                    row.DeleteRow(hadChanges: hadChanges, reason: reason, fromTableFiller: true);
+                    row.DeleteRow(animated: false, hadChanges: hadChanges, reason: reason, fromTableFiller: true);
                 }
 
                 var indexInGrid = RowDefinitions.Count - 1;

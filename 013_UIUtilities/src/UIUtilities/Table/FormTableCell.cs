@@ -55,7 +55,7 @@ namespace UIUtilities.Table
 
         public void HideHighlight()
         {
-            Editor.RefreshUI(noLanguageChange: true);
+            Editor.RefreshUI(true);
         }
 
         public void Dispose()

@@ -87,11 +87,11 @@ namespace UIUtilities.Table
                 if (!Obberio.Models.Document.Lexicon.IsNullOrDefaultLanguage(language) && shouldValidateMissingTranslation)
                 {
                     HighlightManager.TryAdd(new Highlight(
-                    onHighlighted: () =>
+                    show: () =>
                     {
                         Caption.Foreground = HighlightManager.Constants.MissingTranslationBrush;
                     },
-                    onUnhighlighted: () =>
+                    hide: () =>
                     {
                         Caption.Foreground = new SolidColorBrush(Colors.Black);
                     }
@@ -113,7 +113,7 @@ namespace UIUtilities.Table
                     PopupBox.ShowModal();
                 });
                 Caption.Cursor = Cursors.Hand;
-                PopupBox = new MemoPopupBox(Caption, borderHeight: 68, borderWidth: UIConstants.GetFormViewWidth() - 99);
+                PopupBox = new MemoPopupBox(Caption, height: 68, width: UIConstants.GetFormViewWidth() - 99);
                 PopupBox.Text = Text;
                 PopupBox.Confirm += () => PopupBox.HideModal();
                 PopupBox.DarkForegroundPressed += () => PopupBox.HideModal();

@@ -5,7 +5,7 @@ namespace UIUtilities.TagComponents
 {
     public class CriteriaTextBox : CriteriaView
     {
-        public CriteriaTextBox() : base(CriteriaType.TextBox)
+        public CriteriaTextBox() : base(CriteriaType.Name)
         {
             // CriteriaView's style
             Background = Brushes.Transparent;

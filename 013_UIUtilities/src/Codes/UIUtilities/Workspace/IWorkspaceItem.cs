@@ -37,7 +37,7 @@ namespace UIUtilities.Workspace
         void OnClosed();
     }
 
-    public interface IWorkspaceItem<TModel> : IWorkspaceItem
+    public interface IWorkspaceItem<TModel> : IWorkspaceItem, IComparable<IWorkspaceItem<TModel>>
     {
         TModel Model { get; set; }
     }

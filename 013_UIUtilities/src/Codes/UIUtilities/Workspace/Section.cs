@@ -220,7 +220,7 @@ namespace UIUtilities.Workspace
                 if (e.Key == Key.Escape || e.Key == Key.Enter) CloseSearch(true, null);
             };
             this.AddChild(SearchController, rowSpan: RowDefinitions.Count);
-            SearchController.SetZIndex(6);
+            SetZIndex(SearchController, 6);
 
             KeyboardCatcher = new Border
             {
@@ -408,6 +408,35 @@ namespace UIUtilities.Workspace
             CloseSearch(true, callback);
         }
 
+        private void OpenSearch(Action callback, bool animated)
+        {
+            if (SearchOpened)
+            {
+                callback.Execute();
+                return;
+            }
+            SearchOpened = true;
+            SearchModeBeginning.Execute();
+            SearchController.OpenSearch(animated, callback);
+        }
+
+        public void CloseSearch(bool animated, Action callback)
+        {
+            if (!SearchOpened)
+            {
+                callback.Execute();
+                return;
+            }
+            SearchController.CloseSearch(animated, delegate
+            {
+                SearchOpened = false;
+                FilterItems(SearchController.Criterias);
+                ListenToKeyboardInputs();
+                SearchModeEnded.Execute();
+                callback.Execute();
+            });
+        }
+
         public void ClearSearch(bool animated)
         {
             SearchController.Clear(animated);
@@ -547,7 +576,7 @@ namespace UIUtilities.Workspace
                         RefreshPositioning();
                     }
                 }
-                NeedToSwitchMenu.Execute(arg1: true, arg2: true);
+                NeedToSwitchMenu.Execute(value1: true, value2: true);
                 if (showCloseActivity == true) CloseButton.BasicButton.HideActivity();
             });
 
@@ -787,7 +816,7 @@ namespace UIUtilities.Workspace
             {
                 SearchWasShownBeforeOpen = this.SearchController.Visibility == Visibility.Visible ? true : false;
                 if (SearchWasShownBeforeOpen) HideSearchPanel(animated);
-                this.NeedToSwitchMenu.Execute(arg1: true, arg2: true);
+                this.NeedToSwitchMenu.Execute(value1: true, value2: true);
             });
 
             queue.EnqueueTranslateToY(0.35, CurrentOpenedItem.CardView, ActualHeight, EasingFunctions.Cubic | EasingFunctions.EaseIn);

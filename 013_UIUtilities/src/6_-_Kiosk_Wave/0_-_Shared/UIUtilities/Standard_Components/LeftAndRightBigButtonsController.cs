@@ -10,13 +10,11 @@ public class LeftAndRightBigButtonsController : StackPanel
     {
         Orientation = Orientation.Horizontal;
 
-        LeftButton = new BigButton(leftButtonOption.Caption, leftButtonOption.Icon, leftButtonOption.BackgroundColor);
-        LeftButton.Tapped += () => LeftTapped.Execute();
+        LeftButton = new BigButton(leftButtonOption.Caption, leftButtonOption.Icon, leftButtonOption.BackgroundColor, _ => LeftTapped.Execute());
         LeftButton.Margin = new Thickness(0, 0, 50, 0);
         Children.Add(LeftButton);
 
-        RightButton = new BigButton(rightButtonOption.Caption, rightButtonOption.Icon, rightButtonOption.BackgroundColor);
-        RightButton.Tapped += () => RightTapped.Execute();
+        RightButton = new BigButton(rightButtonOption.Caption, rightButtonOption.Icon, rightButtonOption.BackgroundColor, _ => RightTapped.Execute());
         Children.Add(RightButton);
     }
     public event Action LeftTapped;

@@ -10,19 +10,16 @@ public class ThreeBigButtonsController : StackPanel
     {
         Orientation = Orientation.Horizontal;
 
-        LeftButton = new BigButton(leftButtonOption.Caption, leftButtonOption.Icon, leftButtonOption.BackgroundColor);
-        LeftButton.Tapped += () => LeftTapped.Execute();
+        LeftButton = new BigButton(leftButtonOption.Caption, leftButtonOption.Icon, leftButtonOption.BackgroundColor, _ => LeftTapped.Execute());
         LeftButton.Margin = new Thickness(0, 0, 50, 0);
         Children.Add(LeftButton);
 
-        MiddleButton = new BigButton(middleButtonOption.Caption, middleButtonOption.Icon, middleButtonOption.BackgroundColor);
-        MiddleButton.Tapped += () => MiddleTapped.Execute();
+        MiddleButton = new BigButton(middleButtonOption.Caption, middleButtonOption.Icon, middleButtonOption.BackgroundColor, _ => MiddleTapped.Execute());
         MiddleButton.Margin = new Thickness(0, 0, 50, 0);
         Children.Add(MiddleButton);
 
 
-        RightButton = new BigButton(rightButtonOption.Caption, rightButtonOption.Icon, rightButtonOption.BackgroundColor);
-        RightButton.Tapped += () => RightTapped.Execute();
+        RightButton = new BigButton(rightButtonOption.Caption, rightButtonOption.Icon, rightButtonOption.BackgroundColor, _ => RightTapped.Execute());
         Children.Add(RightButton);
     }
     public event Action LeftTapped;
