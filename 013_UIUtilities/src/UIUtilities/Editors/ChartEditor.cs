@@ -113,8 +113,8 @@ public class ChartEditor : EditorBase<string>
     public ChartType ChartType { get; set; }
     protected FontAwesomeIcon ChartIcon => ChartType switch
     {
-        ChartType.Pie => Fa.Solid.Chartpie,
-        ChartType.Bar => Fa.Solid.Chartcolumn,
+        ChartType.PieChart => Fa.Solid.Chartpie,
+        ChartType.BarChart => Fa.Solid.Chartcolumn,
         _ => Fa.Solid.Chartline
     };
     private ImageViewer Viewer { get; set; }

@@ -139,12 +139,12 @@ namespace UIUtilities.Editors
             Content.Children.Add(ListController.MainElement);
         }
 
-        public void SetCustomInputPlaceholderIcon(FontAwesomeIcon icon, Color placeholderColor, Thickness iconOffset)
+        public void SetCustomInputPlaceholderIcon(FontAwesomeIcon icon, Color placeholderColor, Thickness iconOffset = new Thickness())
         {
             if (icon == null)
                 return;
 
-            CustomInputIcon.SetIcon(icon, fontSize: ComboPopover.Constants.ChoiceCellFontSize, color: placeholderColor, offset: iconOffset);
+            CustomInputIcon.SetIcon(icon, iconSize: ComboPopover.Constants.ChoiceCellFontSize, foregroundColor: placeholderColor, iconOffset: iconOffset);
         }
 
         protected void OnCustomInputChanged(string text) => CustomInputChanged.Execute(text);

@@ -84,21 +84,21 @@ namespace UIUtilities.Editors
                 _mediaType = value;
                 switch (_mediaType)
                 {
-                    case MediaType.Image:
-                    case MediaType.GalleryOfImages:
+                    case MediaType.MultiPhotoOnly:
+                    case MediaType.MultiPhoto:
                         InitPhotoTaker();
                         Viewer.CanContainMultipleMedias = true;
                         break;
-                    case MediaType.SingleImage:
+                    case MediaType.PhotoOrPhotoOnly:
                         InitPhotoTaker();
                         break;
-                    case MediaType.ImageOrVideo: 
-                    case MediaType.SingleImageOrVideo:
+                    case MediaType.PhotoVideo: 
+                    case MediaType.PhotoVideoOnly:
                         InitPhotoTaker();
                         InitVideoTaker();
                         break;
                     case MediaType.Video:
-                    case MediaType.SingleVideo:
+                    case MediaType.VideoOnly:
                         InitVideoTaker();
                         break;
                     default:
@@ -266,7 +266,7 @@ namespace UIUtilities.Editors
         private void ChooseLocalPicture()
         {
             OpenFileDialog.Filter = "Image Files |*." + string.Join("; *.", Media.Constants.ImageExtensions);
-            OpenFileDialog.Multiselect = MediaType == MediaType.GalleryOfImages && ValueToOverwrite == null;
+            OpenFileDialog.Multiselect = MediaType == MediaType.MultiPhoto && ValueToOverwrite == null;
             if (OpenFileDialog.ShowDialog() == true)
             {
                 var actionQueue = new ActionQueue();
@@ -396,7 +396,7 @@ namespace UIUtilities.Editors
             {
                 if (ReadOnly)
                 {
-                    ImageIcon.SetText(Placeholder, 20,UIConstants.PlaceholderColor);
+                    ImageIcon.SetText(Placeholder, 20,UIConstants.PlaceholderColor, TextAlignment.ToHorizontalAlignment());
                 }
                 else
                 {
@@ -502,10 +502,10 @@ namespace UIUtilities.Editors
 
             switch (MediaType)
             {
-                case MediaType.Image:
-                case MediaType.SingleImage:
-                case MediaType.GalleryOfImages:
-                if (PhotoOnly || MediaType == MediaType.Image) {LaunchPhotoTaker(); break;}
+                case MediaType.MultiPhotoOnly:
+                case MediaType.PhotoOrPhotoOnly:
+                case MediaType.MultiPhoto:
+                if (PhotoOnly || MediaType == MediaType.MultiPhotoOnly) {LaunchPhotoTaker(); break;}
                     var imageController = new BigButtonsController(imageTaker, imageChooser);
                     if (cameraDevices.Count > 0)
                     {
@@ -513,11 +513,11 @@ namespace UIUtilities.Editors
                     }
                     else ChooseLocalPicture();
                     break;
-                case MediaType.ImageOrVideo:
+                case MediaType.PhotoVideo:
                     var bothController = new BigButtonsController(cameraDevices.Count > 0 ? new[] { imageTaker, imageChooser, videoTaker, videoChooser } : new[] { imageChooser, videoChooser });
                     ModalContainer.Instance.ShowModal(new Modal(bothController));
                     break;
-                case MediaType.SingleImageOrVideo:
+                case MediaType.PhotoVideoOnly:
                     var twoOptionsController = new BigButtonsController(imageTaker, videoTaker);
                     ModalContainer.Instance.ShowModal(new Modal(twoOptionsController));
                     break;
@@ -530,7 +530,7 @@ namespace UIUtilities.Editors
                     else ChooseLocalVideo();
                     
                     break;
-                case MediaType.SingleVideo:
+                case MediaType.VideoOnly:
                     LaunchVideoTaker();
                     break;
                 default:
@@ -569,17 +569,17 @@ namespace UIUtilities.Editors
         {
             switch (MediaType)
             {
-                case MediaType.SingleImage:
-                case MediaType.ImageOrVideo:
-                case MediaType.SingleImageOrVideo:
+                case MediaType.PhotoOrPhotoOnly:
+                case MediaType.PhotoVideo:
+                case MediaType.PhotoVideoOnly:
                 case MediaType.Video:
-                case MediaType.SingleVideo:
+                case MediaType.VideoOnly:
                     if (Value != null) DeleteAttachment();
                     Value = ImageManager.Write(imageBytes, "jpeg", ModelLinker, null, customId);
                     callback.Execute();
                     break;
-                case MediaType.Image:
-                case MediaType.GalleryOfImages:
+                case MediaType.MultiPhotoOnly:
+                case MediaType.MultiPhoto:
                     var attachments = Values.ToList();
                     var newAttachmentId = imageBytes.GetMd5FileName("jpeg");
                     if (attachments.Any(v => GetAttachmentWithoutTarget(v) == newAttachmentId))
@@ -661,7 +661,7 @@ namespace UIUtilities.Editors
                        HideActivityOverlay();
                    });
             }
-            else if(MediaType != MediaType.GalleryOfImages && MediaType != MediaType.Image)
+            else if(MediaType != MediaType.MultiPhoto && MediaType != MediaType.MultiPhotoOnly)
             {
                 ImageData image = null;
                 actionQueue.EnqueueAsync(async () =>
@@ -698,7 +698,7 @@ namespace UIUtilities.Editors
             HideActivityIndicatorCalled = false;
             ShowActivityOverlay();
             
-            if (MediaType == MediaType.SingleImage && PromptAndDisplayQuestions?.Any()==true)
+            if (MediaType == MediaType.PhotoOrPhotoOnly && PromptAndDisplayQuestions?.Any()==true)
             {
                 Viewer?.ShowDiscussionsViewer();
             }
@@ -706,7 +706,7 @@ namespace UIUtilities.Editors
             {
                 Viewer?.HideDiscussionsViewer();
             }
-            if (MediaType == MediaType.SingleImage)
+            if (MediaType == MediaType.PhotoOrPhotoOnly)
             {
                 Task.Run(() =>
                 {

@@ -273,7 +273,7 @@ namespace UIUtilities.Editors
 
         public void LaunchCamera()
         {
-            UIThreadHandler.Sync(() =>
+            UIThreadHandler.Post(() =>
             {
                 Show();
             });
@@ -326,7 +326,7 @@ namespace UIUtilities.Editors
 
         private void ProcessNewVideoFrame(object sender, NewFrameEventArgs eventArgs)
         {
-            UIThreadHandler.Sync(() =>
+            UIThreadHandler.Post(() =>
             {
                 ScanFrameCounter++;
                 SetSliderThumbSize();
@@ -546,7 +546,7 @@ namespace UIUtilities.Editors
             StoppingCamera = true;
             Camera.SignalToStop();
 
-            UIThreadHandler.Sync(() =>
+            UIThreadHandler.Post(() =>
             {
                 VideoCaptureRunning = false;
                 callback.Execute();

@@ -302,7 +302,7 @@ namespace UIUtilities.Editors
 
         protected override string TranslatePlaceholders(string formLanguage)
         {
-            return formLanguage.IsNullOrDefaultLanguage()
+            return Lexicon.IsNullOrDefaultLanguage(formLanguage)
                 ? Resources.Sign
                 : Resources.ResourceManager.GetString(nameof(Resources.Sign), CultureInfo.GetCultureInfo(formLanguage));
         }

@@ -31,7 +31,7 @@ namespace UIUtilities.Editors
 
         protected override void UseCapture(BasicButton button)
         {
-            Hide(animated: false);
+            Hide();
 
             float ratio = 800f / CurrentPicture.PixelHeight;
 

@@ -95,7 +95,7 @@ namespace UIUtilities.Editors
             Panel.Children.Add(grid);
             Child = Panel;
 
-            Modal = new ModalManagement.Modal(boundView: this);
+            Modal = new ModalManagement.Modal(this);
             Modal.IsRelativePosition = true;
             Modal.FinishedShowing += ShowingEnded;
             Modal.OnDarkForegroundTapped += () => DarkForegroundPressed.Execute();

@@ -122,7 +122,7 @@ namespace UIUtilities.Editors
                                .FromPipeInput(new RawVideoPipeSource(CurrentFrames))
                                .OutputToFile(Path.Combine(DraftAttachmentFolderPath, Id), false, options => options
                                    .WithVideoCodec(VideoCodec.LibX264)
-                                   .ForcePixelFormat("yuv420p")
+                                   .WithCustomArgument("-pix_fmt yuv420p")
                                    .WithFastStart()
                                    .ForceFormat("mp4"))
                                .ProcessAsynchronously();
