@@ -6,8 +6,10 @@ using Obberio.Models.Dynamic;
 using Obberio.Rendering.Dynamic;
 using Obberio.Models.EditorElements;
 using Obberio.Models.VisualElements;
+using Obberio.Rendering.Converters;
 using Obberio.Rendering.ModelLinkers;
 using Obberio.Rendering.TargetsOperations;
+using UIUtilities.Editors.Models;
 
 namespace Obberio.Rendering.Tests;
 
@@ -38,10 +40,10 @@ public class RenderingFunctionsTests
         public void UpgradeFormModelVersion(string formModelVersionToSave) { }
     }
 
-    private static (TableOperator, ILinker) EditTrigger(IDynamic action, string value, ListProvider provider = null, FormModel model = null)
+    private static (TableOperator, ILinker) EditTrigger(IDynamic action, string value, ListProvider provider = null, FormModel model = null, IEditorElement trigger = null)
     {
         model ??= new FormModel();
-        var trigger = new Text();
+        trigger ??= new Text();
         trigger.OnEditingEnded.Add(action);
         model.VisualElements.Add(new VisualField { Id = "field1", Caption = "field1", EditorElement = trigger });
         var dynamicOperator = new TableOperator();
@@ -89,6 +91,37 @@ public class RenderingFunctionsTests
         EditTrigger(new AiResponseInvalidator { TargetId = "field2", DisplayQuestion = "Summary?", Caption = "field1" }, "changed", null, model);
 
         Assert.Equal(new[] { "field1" }, discussion.InvalidatedTargets);
+    }
+
+    [Fact]
+    public void ValueOfTheChosenListRowIsSetIntoTheTarget()
+    {
+        var list = new EqualizedList { Id = "cities" };
+        list.Content.Add(new Dictionary<string, string> { ["code"] = "par", ["country"] = "France" });
+        list.Content.Add(new Dictionary<string, string> { ["code"] = "mad", ["country"] = "Spain" });
+        var provider = new ListProvider();
+        provider.Lists[list.Id] = list;
+        var model = new FormModel();
+        model.VisualElements.Add(new VisualField { Id = "field2", Caption = "field2", EditorElement = new Text() });
+        var choice = ConverterManager.Convert(new ListComboModel { ListId = "cities", Key = "mad", Display = "Madrid" });
+
+        EditTrigger(new ValueChangerFromList { ListTargetId = "country", FormTargetId = "field2" }, choice, provider, model, new ListCombo());
+
+        Assert.Equal("Spain", model.Data.Fields["field2"]);
+    }
+
+    [Fact]
+    public void ComboChoiceSetsTheListOfTheTargetAndClearsItsOldValue()
+    {
+        var model = new FormModel();
+        model.VisualElements.Add(new VisualField { Id = "field2", Caption = "field2", EditorElement = new ListCombo() });
+        model.Data.Fields["field2"] = ConverterManager.Convert(new ListComboModel { ListId = "paris", Key = "louvre", Display = "Louvre" });
+        var choice = ConverterManager.Convert(new ListComboModel { ListId = "regions", Key = "Ile de France", Display = "Ile de France" });
+
+        var (dynamicOperator, _) = EditTrigger(new ValueChangerFromCombo { FormTargetId = "field2" }, choice, null, model, new ListCombo());
+
+        Assert.Equal(new[] { "list field2 ile_de_france" }, dynamicOperator.Calls);
+        Assert.False(model.Data.Fields.ContainsKey("field2"));
     }
 
     private static List<ILinker> LinkTable(FormModel model, params string[] cells)

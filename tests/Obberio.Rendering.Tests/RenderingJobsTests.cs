@@ -87,6 +87,12 @@ public class RenderingJobsTests
         var combo = new ComboModel(new[] { "A", "B" });
         Assert.Equal(combo, ConverterManager.Convert<ComboModel>(ConverterManager.Convert(combo)));
 
+        var listChoice = new ListComboModel { ListId = "cities", Key = "par", Display = "Paris" };
+        Assert.Equal(listChoice, ConverterManager.Convert<ListComboModel>(ConverterManager.Convert(listChoice)));
+        Assert.Equal(12.5m, ConverterManager.Convert<decimal?>(ConverterManager.Convert<decimal?>(12.5m)));
+        var signature = new SignatureModel { UserLinkId = "user1" };
+        Assert.Equal(signature, ConverterManager.Convert<SignatureModel>(ConverterManager.Convert(signature)));
+
         Assert.Throws<ConverterNotFoundException>(() => ConverterManager.Convert<int>("1"));
     }
 
@@ -136,6 +142,39 @@ public class RenderingJobsTests
         form.Edit("field2", b);
 
         Assert.Equal(expected, form["field3"]);
+    }
+
+    [Theory]
+    [InlineData("( field1 +d field2 )", "10", "2024-03-11")]
+    [InlineData("( field1 -M field2 )", "2", "2024-01-01")]
+    [InlineData("( field1 +y field2 * 2 )", "1", "2026-03-01")]
+    public void DurationIsAddedToADate(string formula, string amount, string expected)
+    {
+        var start = ConverterManager.Convert(new DateTimeNA(new DateTimeOffset(2024, 3, 1, 0, 0, 0, TimeSpan.Zero)));
+        var form = new Form()
+            .Field("field1", new Date(), start)
+            .Field("field2", new Numeric())
+            .Field("field3", new Date { Arithmetic = formula })
+            .Link();
+
+        form.Edit("field2", amount);
+
+        Assert.Equal(DateTimeOffset.Parse(expected + "T00:00:00Z"), ConverterManager.Convert<DateTimeNA>(form["field3"]).Date);
+    }
+
+    [Fact]
+    public void DifferenceOfTwoDatesIsADuration()
+    {
+        var start = ConverterManager.Convert(new DateTimeNA(new DateTimeOffset(2024, 3, 1, 0, 0, 0, TimeSpan.Zero)));
+        var form = new Form()
+            .Field("field1", new Date(), start)
+            .Field("field2", new Date())
+            .Field("field3", new TimeDifference { Arithmetic = "( field2 - field1 )" })
+            .Link();
+
+        form.Edit("field2", ConverterManager.Convert(new DateTimeNA(new DateTimeOffset(2024, 3, 11, 0, 0, 0, TimeSpan.Zero))));
+
+        Assert.Equal(TimeSpan.FromDays(10), ConverterManager.Convert<TimeSpanNA>(form["field3"]).Span);
     }
 
     [Theory]
@@ -222,5 +261,19 @@ public class RenderingJobsTests
     public void DisplayTextOfANumericValue(string value, string expected)
     {
         Assert.Equal(expected, RendererDisplay.GetDisplayValueAsString(new Numeric(), value, "en", null));
+    }
+
+    [Theory]
+    [InlineData("en", "Apple")]
+    [InlineData("fr", "Pomme")]
+    [InlineData("es", "Manzana")]
+    [InlineData("pt", "Maçã")]
+    public void DisplayTextOfAComboChoiceInEveryLanguage(string language, string expected)
+    {
+        var combo = new Combo();
+        combo.Choices.Add("k1", "Apple");
+        combo.ChoicesTranslations["k1"] = new Dictionary<string, string> { ["fr"] = "Pomme", ["es"] = "Manzana", ["pt"] = "Maçã" };
+
+        Assert.Equal(expected, RendererDisplay.GetDisplayValueAsString(combo, ConverterManager.Convert(new ComboModel(new[] { "k1" })), language, null));
     }
 }
