@@ -73,4 +73,17 @@ public class TypedStoreTests : IDisposable
         Assert.False(db.Exists("rex", false));
         Assert.False(db.TryGet<Pet>("rex", true, out _));
     }
+
+    [Fact]
+    public void Replace_BreakingTheRules_Throws()
+    {
+        var db = _temp.Create();
+        var person = new Person { Id = Guid.NewGuid(), Name = "Ada" };
+        db.Save(person);
+
+        Assert.Throws<IdChangedException>(() => db.Replace(person, new Person { Id = Guid.NewGuid(), Name = "Ada" }));
+        Assert.Throws<InvalidOperationException>(() => db.Replace(new Person { Id = Guid.NewGuid() }, new Person()));
+        Assert.Throws<InvalidOperationException>(() => db.Replace<object>(person, new Pet { Code = "rex" }));
+        Assert.Equal("Ada", db.Get<Person>(person.Id).Name);
+    }
 }

@@ -19,7 +19,7 @@ public abstract class PilgrimViewMapBase<TEntity, TResult, TEmit>
         OnlyNeedEntity = onlyNeedEntity;
         StageAction = stageAction;
         IncludeSoftDeletedDocument = includeSoftDeletedDocument;
-        CanKeepOriginalJson = typeof(TEntity) == typeof(TResult);
+        CanKeepOriginalJson = onlyNeedEntity && typeof(TEntity) == typeof(TResult);
         LegacyNames = LegacyNameAttribute.GetAllNameOf<TEntity>().ToHashSetPeak();
         Serializer = Park.IoC.Resolve<ISerializeProvider>();
     }
@@ -83,7 +83,7 @@ public abstract class PilgrimViewMapBase<TEntity, TResult, TEmit>
         }
         else
         {
-            entity = Serializer.Deserialize<TEntity>(json);
+            entity = Park.DefaultSerializer.Deserialize<TEntity>(json);
             if (CanKeepOriginalJson)
             {
                 jsonEntity = json;

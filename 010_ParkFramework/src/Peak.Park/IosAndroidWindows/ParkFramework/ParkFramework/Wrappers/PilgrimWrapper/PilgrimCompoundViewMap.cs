@@ -26,7 +26,7 @@ namespace ParkFramework.Wrappers.PilgrimWrapper
                         entry.Entity = value;
                     }
                     entry.Rev = revision;
-                    emit.Invoke(Park.Serialize(id), Park.Serialize(entry));
+                    emit.Invoke(Park.DefaultSerializer.Serialize(id), Park.Serialize(entry));
                 });
         }
     }

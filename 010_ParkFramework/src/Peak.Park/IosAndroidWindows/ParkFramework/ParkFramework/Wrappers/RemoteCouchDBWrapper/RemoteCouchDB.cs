@@ -69,7 +69,7 @@ namespace ParkFramework.Wrappers.RemoteCouchDBWrapper
             ParkUtilities.SurroundHttpWithTryCatch(() =>
             {
                 bulkResponse =
-                    HttpClient.Post<BulkResponse>(requestUrl, RefreshableCredentials, Serializer.Serialize(body));
+                    HttpClient.Post<BulkResponse>(requestUrl, RefreshableCredentials, Park.DefaultSerializer.Serialize(body));
             }, requestUrl, HttpMethod.Post);
             return bulkResponse;
         }
@@ -196,8 +196,8 @@ namespace ParkFramework.Wrappers.RemoteCouchDBWrapper
                     endKeysList.Add(new object());
                 }
 
-                uri = uri.AppendQuery("startkey", Park.Serialize(endKeysList));
-                uri = uri.AppendQuery("endkey", Park.Serialize(startKeysList));
+                uri = uri.AppendQuery("startkey", Park.DefaultSerializer.Serialize(endKeysList));
+                uri = uri.AppendQuery("endkey", Park.DefaultSerializer.Serialize(startKeysList));
             }
 
             if (limit >= 0)
@@ -276,7 +276,7 @@ namespace ParkFramework.Wrappers.RemoteCouchDBWrapper
                 {
                     keys = parkOptions.Keys.ToArray()
                 };
-                body = Serializer.Serialize(keyWrapper);
+                body = Park.DefaultSerializer.Serialize(keyWrapper);
             }
             else if (parkOptions.MinKey != null && parkOptions.MaxKey != null)
             {
@@ -314,8 +314,8 @@ namespace ParkFramework.Wrappers.RemoteCouchDBWrapper
             if (baseKeys.Length > 0)
             {
                 var endKeys = new List<object>(baseKeys) { new object() };
-                uri = uri.AppendQuery("startkey", Park.Serialize(baseKeys))
-                    .AppendQuery("endkey", Park.Serialize(endKeys));
+                uri = uri.AppendQuery("startkey", Park.DefaultSerializer.Serialize(baseKeys))
+                    .AppendQuery("endkey", Park.DefaultSerializer.Serialize(endKeys));
             }
 
             var rows = QueryViewCountResponse<KeysValueRow<JToken>>(uri, viewName, designDocumentName).Rows ?? Array.Empty<KeysValueRow<JToken>>();
@@ -413,7 +413,7 @@ namespace ParkFramework.Wrappers.RemoteCouchDBWrapper
                 {
                     keys = keys.Select(k => k.Normalize()).ToArray()
                 };
-                body = Serializer.Serialize(keyWrapper);
+                body = Park.DefaultSerializer.Serialize(keyWrapper);
             }
 
             try
