@@ -1,21 +1,27 @@
+using System.Collections.Concurrent;
 using System.Net;
+using System.Net.Sockets;
 using Newtonsoft.Json.Linq;
+using Peak.Tools.Http;
 using Peak.Tools.Logger.Models;
+using Peak.Tools.Reachable;
 
 namespace Obberio.Tests
 {
     public class RollbarOfflineOutputLoggerTests
     {
         [Theory]
-        [InlineData("The SSL/TLS secure channel could not be created", "SingleSslError")]
-        [InlineData("The remote server returned an error: (407) Proxy Authentication Required.", "Single407Error")]
-        public void ErrorLoggedWhileOfflineIsKeptOnDiskWithItsKind(string message, string kind)
+        [InlineData("SingleSslError")]
+        [InlineData("Single407Error")]
+        [InlineData("SingleOutOfMemoryError")]
+        [InlineData("SingleInvalidJson")]
+        public void ErrorLoggedWhileOfflineIsKeptOnDiskWithItsKind(string kind)
         {
             var folder = Directory.CreateTempSubdirectory("rollbar-").FullName;
             var logger = new OfflineRollbarLogger(folder);
             try
             {
-                logger.Write(LogEntry.Create("Sync failed", new WebException(message), LogLevel.Error, null));
+                logger.Write(LogEntry.Create("Sync failed", ErrorOfKind(kind), LogLevel.Error, null));
                 logger.Write(LogEntry.Create("Just information", null, LogLevel.Information, null));
 
                 var payload = Assert.Single(Directory.GetFiles(folder, "*.log"));
@@ -28,6 +34,82 @@ namespace Obberio.Tests
                 logger.Dispose();
                 Directory.Delete(folder, true);
             }
+        }
+
+        [Fact]
+        public async Task KeptErrorsAreSentOrFiledByKindWhenTheEndpointComesBack()
+        {
+            var port = GetFreePort();
+            var endPoint = $"http://127.0.0.1:{port}/api/1/";
+            Environment.SetEnvironmentVariable("ROLLBAR_ENDPOINT", endPoint);
+            var folder = Directory.CreateTempSubdirectory("rollbar-").FullName;
+            var logger = new RollbarOfflineOutputLogger("test-token", folder, false);
+            using var server = new HttpListener();
+            try
+            {
+                logger.Write(LogEntry.Create("Sync failed", new InvalidOperationException("no sync"), LogLevel.Error, null));
+                logger.Write(LogEntry.Create("Secure channel", ErrorOfKind("SingleSslError"), LogLevel.Error, null));
+                await Task.Delay(500);
+                Assert.Equal(2, Directory.GetFiles(folder, "*.log").Length);
+
+                var received = new ConcurrentQueue<string>();
+                server.Prefixes.Add($"http://127.0.0.1:{port}/");
+                server.Start();
+                _ = Task.Run(async () =>
+                {
+                    while (server.IsListening)
+                    {
+                        var context = await server.GetContextAsync();
+                        using (var reader = new StreamReader(context.Request.InputStream))
+                        {
+                            received.Enqueue($"{context.Request.Url.AbsolutePath} {await reader.ReadToEndAsync()}");
+                        }
+                        context.Response.StatusCode = 200;
+                        context.Response.Close();
+                    }
+                });
+                using (var reachability = ReachabilityPool.Get(new Uri(new Uri(endPoint), "item/")))
+                {
+                    Assert.True(reachability.GetIsReachable(true));
+                }
+
+                var deadline = DateTime.UtcNow.AddSeconds(30);
+                while (Directory.GetFiles(folder, "*.log").Length > 0 && DateTime.UtcNow < deadline)
+                {
+                    await Task.Delay(100);
+                }
+
+                var sent = Assert.Single(received);
+                Assert.StartsWith("/api/1/item/ ", sent);
+                Assert.Equal("Sync failed", JObject.Parse(sent.Substring(sent.IndexOf(' ') + 1))["data"].Value<string>("title"));
+                Assert.Single(Directory.GetFiles(Path.Combine(folder, "SslErrorLogs")));
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("ROLLBAR_ENDPOINT", null);
+                logger.Dispose();
+                Directory.Delete(folder, true);
+            }
+        }
+
+        private static Exception ErrorOfKind(string kind)
+        {
+            return kind switch
+            {
+                "SingleSslError" => new WebException("The SSL/TLS secure channel could not be created"),
+                "Single407Error" => new WebException("The remote server returned an error: (407) Proxy Authentication Required."),
+                "SingleOutOfMemoryError" => new InvalidOperationException("Rendering failed", new OutOfMemoryException()),
+                _ => new HttpRequestStatusCodeException("https://127.0.0.1/Forms/Save", HttpStatusCode.BadRequest, "invalid_json")
+            };
+        }
+
+        private static int GetFreePort()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
         }
 
         private sealed class OfflineRollbarLogger : RollbarOfflineOutputLogger

@@ -86,21 +86,22 @@ namespace Obberio.Synchronization
 
 			syncOptions.StatusChanged += synchronization =>
 			{
-				if (synchronization.Status == ParkFramework.Models.SynchronizationStatus.Started)
+				if (synchronization.Status == ParkFramework.Models.SynchronizationStatus.Active)
 				{
 					HandleSyncStarted(syncName);
 				}
-				else if (synchronization.Status == ParkFramework.Models.SynchronizationStatus.Stopped)
+				else if (synchronization.Status == ParkFramework.Models.SynchronizationStatus.Idle)
 				{
 					HandleSyncCompleted(syncName);
 				}
-				else if (synchronization.Status == ParkFramework.Models.SynchronizationStatus.Error)
+				else if (synchronization.Status == ParkFramework.Models.SynchronizationStatus.Failed)
 				{
 					HandleSyncDisconnected(syncName);
 
 					bool shouldLogError = true;
 					bool shouldRestartSynchronization = true;
 
+#if WINDOWS
 					if (synchronization.Error.IsOrContainsExceptionOf(
 						    (HttpRequestStatusCodeException requestStatusCodeException) =>
 							    requestStatusCodeException.StatusCode == HttpStatusCode.Unauthorized ||
@@ -123,7 +124,9 @@ namespace Obberio.Synchronization
 							shouldRestartSynchronization = false;
 						}
 					}
-					else if (synchronization.Error.IsDueToOffline(true))
+					else
+#endif
+					if (synchronization.Error.IsDueToOffline(true))
 					{
 						// Objectif: Ne pas spammer les logs lorsqu'il n'y a plus de connexion
 						shouldLogError = false;
@@ -150,7 +153,7 @@ namespace Obberio.Synchronization
 						synchronization.Start();
 					}
 				}
-				else if (synchronization.Status == ParkFramework.Models.SynchronizationStatus.Retrying || synchronization.Status == ParkFramework.Models.SynchronizationStatus.Failed)
+				else if (synchronization.Status == ParkFramework.Models.SynchronizationStatus.Offline || synchronization.Status == ParkFramework.Models.SynchronizationStatus.Failed)
 				{
 					HandleSyncDisconnected(syncName);
 
@@ -272,11 +275,11 @@ namespace Obberio.Synchronization
 
 		private void HandleViewStatusChanged(string syncName, ParkFramework.Models.ViewStatus status)
 		{
-			if (status == ParkFramework.Models.ViewStatus.Sync)
+			if (status == ParkFramework.Models.ViewStatus.Processing)
 			{
 				HandleSyncStarted(syncName);
 			}
-			else if (status == ParkFramework.Models.ViewStatus.Uptodate)
+			else if (status == ParkFramework.Models.ViewStatus.Completed)
 			{
 				HandleSyncCompleted(syncName);
 			}
@@ -290,8 +293,8 @@ namespace Obberio.Synchronization
 		{
 			var viewStatus = status switch
 			{
-				ParkFramework.Models.ViewStatus.Uptodate => SyncStatus.UpToDate,
-				ParkFramework.Models.ViewStatus.Sync => SyncStatus.Syncing,
+				ParkFramework.Models.ViewStatus.Completed => SyncStatus.UpToDate,
+				ParkFramework.Models.ViewStatus.Processing => SyncStatus.Syncing,
 				_ => SyncStatus.Offline,
 			};
 			AddSyncToSyncStatuses(syncName, viewStatus);
