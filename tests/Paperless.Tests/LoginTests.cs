@@ -1,5 +1,7 @@
 using Obberio.Models;
 using Obberio.Sso;
+using ParkFramework;
+using Peak.Tools;
 
 namespace Obberio.Tests
 {
@@ -15,6 +17,57 @@ namespace Obberio.Tests
         public void LoginDecisionFollowsServerAnswersAndTheLocalUser(ServerAuthResponseStatus first, ServerAuthResponseStatus last, bool localUserExists, bool passwordMatches, LoginDecisionOutcome expected)
         {
             Assert.Equal(expected, LoginDecision.Decide(first, last, localUserExists, passwordMatches));
+        }
+
+        [Theory]
+        [InlineData("secret", LoginDecisionOutcome.ProceedWithLocalUser)]
+        [InlineData("Secret", LoginDecisionOutcome.FailBadCredentials)]
+        public void OfflineLoginChecksThePasswordAgainstTheLocalUser(string password, LoginDecisionOutcome expected)
+        {
+            var localUser = new User { Username = "jane", Password = PasswordHash.CreateHash("secret") };
+
+            var outcome = LoginDecision.Decide(ServerAuthResponseStatus.Exception_Offline, ServerAuthResponseStatus.Exception_Offline,
+                localUser != null, PasswordHash.ValidatePassword(password, localUser.Password));
+
+            Assert.Equal(expected, outcome);
+        }
+
+        [Theory]
+        [InlineData(true, false, false, SsoGateOutcome.Proceed)]
+        [InlineData(false, true, false, SsoGateOutcome.Cancelled)]
+        [InlineData(false, false, true, SsoGateOutcome.Failed)]
+        [InlineData(false, false, false, SsoGateOutcome.Failed)]
+        public async Task SsoGateFollowsTheAuthentication(bool success, bool cancelled, bool offline, SsoGateOutcome expected)
+        {
+            var authenticator = new ScriptedAuthenticator(new SsoResult { IsSuccess = success, IsUserCancel = cancelled, IsOfflineError = offline, ErrorMessage = "refused" });
+            var configurationPulls = 0;
+            var gate = new SsoLoginGate((user, database) => authenticator, companyId =>
+            {
+                configurationPulls++;
+                return Task.CompletedTask;
+            }, user => Task.CompletedTask);
+
+            var result = await gate.RunAsync(NewUser(false), new SsoConfigurations { SsoEnabled = true, Provider = SsoProvider.Okta });
+
+            Assert.Equal(expected, result.Outcome);
+            Assert.Equal(1, authenticator.Calls);
+            Assert.Same(success ? authenticator : null, result.AuthenticatorForMonitor);
+            Assert.Equal(success ? 1 : 0, configurationPulls);
+            Assert.Equal(expected != SsoGateOutcome.Failed ? null : offline ? Properties.Resources.SsoTokenExpiredOffline : "refused", result.ErrorMessage);
+        }
+
+        [Theory]
+        [InlineData(true, true)]
+        [InlineData(false, false)]
+        public async Task SsoGateLetsExemptUsersAndCompaniesWithoutSsoThrough(bool exempt, bool ssoEnabled)
+        {
+            var authenticator = new ScriptedAuthenticator(new SsoResult { IsSuccess = false });
+            var gate = new SsoLoginGate((user, database) => authenticator, companyId => Task.CompletedTask, user => Task.CompletedTask);
+
+            var result = await gate.RunAsync(NewUser(exempt), new SsoConfigurations { SsoEnabled = ssoEnabled, Provider = SsoProvider.Okta });
+
+            Assert.Equal(SsoGateOutcome.Proceed, result.Outcome);
+            Assert.Equal(0, authenticator.Calls);
         }
 
         [Fact]
@@ -52,6 +105,16 @@ namespace Obberio.Tests
             Assert.True(authenticator.Calls > 1);
             await monitor.StopAsync();
         }
+
+        private static User NewUser(bool ssoExempt)
+        {
+            Park.Databases.DatabaseFolderName = LocalDatabaseFolder;
+            var user = new User { Id = "user-jane", Username = "jane@example.com", IsSsoExempt = ssoExempt };
+            user.Companies.Add(new User.Company { Id = "company1", Name = "Company 1" });
+            return user;
+        }
+
+        private static readonly string LocalDatabaseFolder = Directory.CreateTempSubdirectory("paperless-login-").FullName;
 
         private sealed class ScriptedAuthenticator : ISsoAuthenticator
         {

@@ -40,7 +40,11 @@ namespace Obberio.Sso
         public async Task<SsoResult> AuthenticateAsync(CancellationToken cancellationToken = default,
             SsoConfigurations ssoConfigurations = null, bool fromLogin = false, bool allowInteractive = true)
         {
+#if WINDOWS
             var availableUser = ApplicationProvider.Instance?.CurrentWorkspaceManager?.User;
+#else
+            User availableUser = null;
+#endif
 
             if (!fromLogin && availableUser != null)
             {
@@ -309,7 +313,7 @@ namespace Obberio.Sso
             {
                 var linkSsoQueryParams = Park.Serialize(new { User.Id, User.DatabaseId, idToken });
                 
-                await RetryUtils.RetryIfThrownAsync(
+                await RetryUtils.RetryIfThrownAsync<Exception, string>(
                     () => PeakHttpClient.Global.PostAsync(PeakConstants.WebSiteUri.LinkSsoToUserUri, linkSsoQueryParams, cancellationToken),
                     e => e.IsDueToOffline(), 3, 1000, cancellationToken).ConfigureAwait(false);
             }
