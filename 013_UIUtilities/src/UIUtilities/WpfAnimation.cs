@@ -48,7 +48,7 @@ namespace UIUtilities
         public static void AnimateDouble(double seconds, double delay, IAnimatable receiver, DependencyProperty property, double to, EasingFunctions easing, Action callback = null)
         {
             var animation = new DoubleAnimation(to, Duration(seconds)) { EasingFunction = GetEasing(easing) };
-            Begin(receiver, property, animation, delay, callback);
+            Begin(receiver, property, animation, to, delay, callback);
         }
 
         #endregion
@@ -73,7 +73,7 @@ namespace UIUtilities
                 return;
             }
             var animation = new ColorAnimation(to, Duration(seconds)) { EasingFunction = GetEasing(easing) };
-            Begin(receiver, property, animation, delay, callback);
+            Begin(receiver, property, animation, to, delay, callback);
         }
 
         public static void AnimateThickness(double seconds, IAnimatable receiver, DependencyProperty property, Thickness to, Action callback = null)
@@ -84,7 +84,7 @@ namespace UIUtilities
         public static void AnimateThickness(double seconds, double delay, IAnimatable receiver, DependencyProperty property, Thickness to, EasingFunctions easing, Action callback = null)
         {
             var animation = new ThicknessAnimation(to, Duration(seconds)) { EasingFunction = GetEasing(easing) };
-            Begin(receiver, property, animation, delay, callback);
+            Begin(receiver, property, animation, to, delay, callback);
         }
 
         #endregion
@@ -273,14 +273,22 @@ namespace UIUtilities
             return new Duration(TimeSpan.FromSeconds(Math.Max(0, seconds)));
         }
 
-        private static void Begin(IAnimatable receiver, DependencyProperty property, AnimationTimeline animation, double delay, Action callback)
+        /// <summary>
+        /// Once the animation ends, its end value becomes the property's own value so that later direct sets take effect.
+        /// </summary>
+        private static void Begin(IAnimatable receiver, DependencyProperty property, AnimationTimeline animation, object to, double delay, Action callback)
         {
             animation.BeginTime = TimeSpan.FromSeconds(Math.Max(0, delay));
             animation.FillBehavior = FillBehavior.HoldEnd;
-            if (callback != null)
+            animation.Completed += (sender, e) =>
             {
-                animation.Completed += (sender, e) => callback();
-            }
+                if (receiver is DependencyObject target && Equals(target.GetValue(property), to))
+                {
+                    receiver.BeginAnimation(property, null);
+                    target.SetValue(property, to);
+                }
+                callback?.Invoke();
+            };
             receiver.BeginAnimation(property, animation);
         }
 
