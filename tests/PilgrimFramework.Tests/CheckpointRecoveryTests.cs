@@ -17,9 +17,9 @@ public class CheckpointRecoveryTests : IDisposable
 
     public void Dispose() => _temp.Dispose();
 
-    private static ReplicationOptions Options(bool continuous = false, bool failSafe = false, int formModelVersion = 4, int? previousVersion = null, string previousCheckpointId = null) =>
+    private static ReplicationOptions Options(bool continuous = false, bool failSafe = false, int formModelVersion = 4, int? previousVersion = null, string previousCheckpointId = null, bool fromZero = false) =>
         new(continuous, false, RefreshRate.Instant, "Filters/ByType", new Dictionary<string, string> { { "FormModelVersion", formModelVersion.ToString() } },
-            null, null, null, null, null, null, null, null, shouldStartFailSafe: failSafe,
+            null, null, null, null, null, null, null, null, shouldStartFailSafe: failSafe, shouldRecoverFromZero: fromZero,
             previousFormModelAndTemplateModelVersion: previousVersion, currentFormModelAndTemplateModelVersion: 4, previousCheckpointId: previousCheckpointId);
 
     private string RunFirstPush(IDatabase local, Uri remote, ReplicationOptions options)
@@ -175,5 +175,31 @@ public class CheckpointRecoveryTests : IDisposable
         ReplicationWait.WaitFor(() => replicator.Status == expected);
 
         Assert.Equal(!push, replicator.Error?.IsDueToOffline() == true);
+    }
+
+    [Theory]
+    [InlineData(false)]
+    [InlineData(true)]
+    public void FailSafePass_StartsAgainFromZeroOnlyWhenAskedTo(bool fromZero)
+    {
+        var remote = _server.CreateDatabase();
+        var local = _temp.Create();
+        var checkpointId = RunFirstPush(local, remote, Options(failSafe: true, fromZero: fromZero));
+        SaveThreeDocuments(local);
+        ClaimCheckpoint(remote, checkpointId, 3, true);
+        ClaimCheckpoint(remote, checkpointId + "_recovering", 3, false);
+
+        using var push = local.Push(remote, _credentials, Options(failSafe: true, fromZero: fromZero));
+        if (fromZero)
+        {
+            ReplicationWait.WaitFor(() => _server.Get(remote, "a")["_rev"] != null, 10);
+        }
+        else
+        {
+            ReplicationWait.WaitFor(() => push.Status == ReplicationStatus.Stopped);
+            Thread.Sleep(1000);
+        }
+
+        Assert.Equal(fromZero, _server.Get(remote, "c")["_rev"] != null);
     }
 }
