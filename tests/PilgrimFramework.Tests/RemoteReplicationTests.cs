@@ -125,4 +125,48 @@ public class RemoteReplicationTests : IDisposable
         Assert.Equal(winning, (string)document["_rev"]);
         Assert.Equal(new[] { losing }, document["_conflicts"].Values<string>());
     }
+
+    [Fact]
+    public void ContinuousPush_SendsEachNewDocument()
+    {
+        var remote = _server.CreateDatabase();
+        var local = _temp.Create();
+        local.Save("{\"_id\":\"a\"}");
+        var options = new ReplicationOptions(true, false, RefreshRate.Instant, null, null, null, null, null, null, null, null, null, null);
+
+        using var push = local.Push(remote, _credentials, options);
+        ReplicationWait.WaitFor(() => _server.Get(remote, "a")["_rev"] != null);
+        local.Save("{\"_id\":\"b\"}");
+        ReplicationWait.WaitFor(() => _server.Get(remote, "b")["_rev"] != null);
+        ReplicationWait.WaitFor(() => push.GetCheckpointSequences(false).Single() == 2);
+
+        Assert.Equal(2, push.GetTargetMaxSequence());
+        Assert.NotEqual(ReplicationStatus.Failed, push.Status);
+    }
+
+    [Theory]
+    [InlineData(false)]
+    [InlineData(true)]
+    public void ReversePull_TakesTheNewestChangesFirstAndEndsWithAll(bool continuous)
+    {
+        var remote = _server.CreateDatabase();
+        for (var i = 1; i <= 5; i++)
+        {
+            _server.Put(remote, "d" + i, "{}");
+        }
+        var local = _temp.Create();
+        var options = new ReplicationOptions(continuous, true, RefreshRate.Instant, null, null, null, null, null, null, null, null, null, null, chunkSize: 2);
+
+        using var pull = local.Pull(remote, _credentials, options);
+        ReplicationWait.WaitFor(() => Enumerable.Range(1, 5).All(i => local.Get("d" + i) != null));
+
+        var copy = _server.CreateDatabase();
+        using (local.Push(copy, _credentials, new ReplicationOptions(false, false, RefreshRate.Instant, null, null, null, null, null, null, null, null, null, null, chunkSize: 1)).RunOnce())
+        {
+        }
+        var localOrder = _server.Get(copy, "_changes")["results"].Select(r => (string)r["id"]).ToArray();
+        Assert.Equal(new[] { "d4", "d5" }, localOrder.Take(2).Order());
+        Assert.Equal("d1", localOrder.Last());
+        Assert.NotEqual(ReplicationStatus.Failed, pull.Status);
+    }
 }
