@@ -169,4 +169,26 @@ public class RemoteReplicationTests : IDisposable
         Assert.Equal("d1", localOrder.Last());
         Assert.NotEqual(ReplicationStatus.Failed, pull.Status);
     }
+
+    [Fact]
+    public void PushAndPull_CarryIdsThatNeedEscaping()
+    {
+        var ids = new[] { "a/b", "c d", "e+f", "g?h&i", "été" };
+        var remote = _server.CreateDatabase();
+        var local = _temp.Create();
+        foreach (var id in ids)
+        {
+            local.Save(new JObject { ["_id"] = id, ["Value"] = 1 }.ToString());
+        }
+
+        using (local.Push(remote, _credentials).RunOnce())
+        {
+        }
+        var copy = _temp.Create();
+        using (copy.Pull(remote, _credentials).RunOnce())
+        {
+        }
+
+        Assert.All(ids, id => Assert.Equal(1, (int)JObject.Parse(copy.Get(id))["Value"]));
+    }
 }
