@@ -193,6 +193,15 @@ public class RemoteDatabaseTests : IClassFixture<CouchServer>, IDisposable
     }
 
     [Fact]
+    public void GetRemoteDatabase_OfAMissingDatabase_ThrowsUnlessAskedToCreate()
+    {
+        var uri = _server.NewDatabaseUri();
+
+        Assert.Throws<NoSqlNotFoundException>(() => Park.Databases.GetRemoteDatabase(uri, _credentials));
+        Assert.False(Park.Databases.ContainsRemoteDatabase(uri, _credentials));
+    }
+
+    [Fact]
     public void BasicAuthentication_RefusesWrongPasswordsAndUsesRefreshedOnes()
     {
         var uri = _server.NewDatabaseUri();

@@ -86,4 +86,14 @@ public class TypedStoreTests : IDisposable
         Assert.Throws<InvalidOperationException>(() => db.Replace<object>(person, new Pet { Code = "rex" }));
         Assert.Equal("Ada", db.Get<Person>(person.Id).Name);
     }
+
+    [Fact]
+    public void SaveAndDelete_OfUnsavableOrUnknownEntities_AreRefused()
+    {
+        var db = _temp.Create();
+
+        Assert.Throws<ArgumentException>(() => db.Save("text"));
+        Assert.Throws<ArgumentNullException>(() => db.BulkSave(new Person[] { null }));
+        Assert.False(db.Delete(new Person { Id = Guid.NewGuid() }));
+    }
 }
