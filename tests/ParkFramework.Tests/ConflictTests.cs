@@ -72,4 +72,52 @@ public class ConflictTests : IDisposable
         Assert.Equal("Merged", merged.Name);
         Assert.Equal(5, merged.Age);
     }
+
+    private static bool HasConflicts(IParkDB db, Guid id) =>
+        Newtonsoft.Json.Linq.JObject.Parse(Store(db).Get(id.ToString("N"), GetOptions.GetConflicts()))["_conflicts"] != null;
+
+    [Fact]
+    public void TypeResolver_ReturningDeleted_DeletesEveryVersion()
+    {
+        var (db, id) = CreateConflict(d => d.Conflicts.Resolvers.Setup<Person>(_ => ResolvedDocument<Person>.Deleted));
+
+        db.ConflictManager.ResolveAll();
+
+        Assert.False(db.TryGet<Person>(id, out _));
+        Assert.True(db.Exists(id.ToString("N"), false));
+    }
+
+    [Fact]
+    public void TypeResolver_ReturningNothing_LeavesTheConflictForLater()
+    {
+        var (db, id) = CreateConflict(d => d.Conflicts.Resolvers.Setup<Person>(_ => null));
+
+        db.ConflictManager.ResolveAll();
+
+        Assert.True(HasConflicts(db, id));
+    }
+
+    [Fact]
+    public void ContinuousResolveAll_ResolvesInTheBackground()
+    {
+        var (db, id) = CreateConflict(d => d.Conflicts.Resolvers.UseDefaultFor<Person>());
+
+        db.ConflictManager.StartContinuousResolveAll();
+        try
+        {
+            var deadline = DateTime.UtcNow.AddSeconds(20);
+            while (HasConflicts(db, id) && DateTime.UtcNow < deadline)
+            {
+                Thread.Sleep(100);
+            }
+        }
+        finally
+        {
+            db.ConflictManager.StopContinuousResolveAll();
+        }
+
+        Assert.False(HasConflicts(db, id));
+        Assert.Equal("Right", db.Get<Person>(id).Name);
+    }
 }
+
