@@ -193,6 +193,43 @@ public class RemoteDatabaseTests : IClassFixture<CouchServer>, IDisposable
     }
 
     [Fact]
+    public async Task RemoteToRemotePush_CopiesTheEntities()
+    {
+        var source = CreatePeople(("Ada", 36));
+        var ada = source.Views.Remote<Person>("people", "byName").Get().Single();
+        var targetUri = _server.NewDatabaseUri();
+        var target = Park.Databases.GetRemoteDatabase(targetUri, _credentials, GetRemoteDatabaseOptions.CreateIfDoesntExist);
+        target.Config.MapId<Person>(p => p.Id);
+
+        await source.Sync.OneShot.PushAsync(targetUri, _credentials).WaitAsync(TimeSpan.FromSeconds(30));
+
+        Assert.Equal("Ada", target.Get<Person>(ada.Id).Name);
+    }
+
+    [Fact]
+    public void ContinuousPush_KeepsTheServerUpToDate()
+    {
+        var uri = _server.NewDatabaseUri();
+        var remote = Park.Databases.GetRemoteDatabase(uri, _credentials, GetRemoteDatabaseOptions.CreateIfDoesntExist);
+        remote.Config.MapId<Person>(p => p.Id);
+        var local = _temp.Create();
+
+        using var sync = local.Sync.Continuous.Push(uri, _credentials);
+        var ada = new Person { Id = Guid.NewGuid(), Name = "Ada", Age = 36 };
+        local.Save(ada);
+
+        var deadline = DateTime.UtcNow.AddSeconds(30);
+        Person pushed = null;
+        while (!remote.TryGet(ada.Id, out pushed) && DateTime.UtcNow < deadline)
+        {
+            Thread.Sleep(200);
+        }
+        Assert.Equal("Ada", pushed?.Name);
+        Assert.NotEqual(SynchronizationStatus.Failed, sync.Status);
+        sync.Stop();
+    }
+
+    [Fact]
     public void GetRemoteDatabase_OfAMissingDatabase_ThrowsUnlessAskedToCreate()
     {
         var uri = _server.NewDatabaseUri();
