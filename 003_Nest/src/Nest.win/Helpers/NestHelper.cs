@@ -46,7 +46,7 @@ namespace Obberio.Nest
             return Encoding.ASCII;
         }
 
-        public static string SaveFile(string databaseId, byte[] xlsx)
+        public static string SaveFile(this string databaseId, byte[] xlsx)
         {
             var uploadId = Guid.NewGuid().ToString() + ".xlsx";
             var path = CloudPath.Combine(Paths.Nest, databaseId, CloudPath.GetFileNameWithoutExtension(uploadId), uploadId);

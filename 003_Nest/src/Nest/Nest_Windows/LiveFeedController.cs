@@ -268,7 +268,7 @@ namespace Obberio.Nest
                         parser = new Parser(extractedExcel.Lines, lexicon, reader.Comments);
                         Template = parser.GetTemplate(LocalizationSystem.Culture);
 
-                        Template.VisualElements.Values.FixWithTime();
+                        ModelsHelper.FixWithTime(Template.VisualElements.Values);
                     }
 
                     var localDefaultVideosFolderPath = await CloudFileStorage

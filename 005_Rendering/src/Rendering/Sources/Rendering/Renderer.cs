@@ -739,7 +739,7 @@ namespace Obberio.Rendering
 						foreach (var fileName in values.SelectMany(AttachmentValueHelper.SplitValues).Distinct().Where(s => !s.IsNullOrEmpty()))
 						{
 							string exception = null;
-							var imageContentStream = AttachmentManager.Get(fileName, ref exception);
+							var imageContentStream = AttachmentManager.Get(fileName, out exception);
 							if (imageContentStream != null)
 							{
 								processedAiResponse.ExtractedImages.Add(imageContentStream);

@@ -14,7 +14,6 @@ using Obberio.Models;
 using static Obberio.Models.Data;
 using Obberio.Models.Document;
 using Obberio.Models.VisualElements;
-using Obberio.Properties;
 using Obberio.Rendering.ModelLinkers;
 using Peak.Tools;
 using UIUtilities;
