@@ -820,7 +820,7 @@ namespace Obberio.Rendering
 			{
 				try
 				{
-					LinkerMap.SelfResolve(editor.ModelLinker);
+					LinkerMap.SelfResolve((ILinker)editor.ModelLinker);
 					return true;
 				}
 				catch (RendererException e)
