@@ -14,6 +14,10 @@ namespace UIUtilities.Editors
         Func<Rect> CalculatePopoverLocation { get; set; }
         PeakFrameworkElement MainView { get; }
         FrameworkElement BorderView { get; }
+        bool CanAddLink { get; set; }
+        bool CanSeeLinkedDocument { get; set; }
+        System.Threading.CancellationToken ClosingFormCancellationToken { get; set; }
+        Action HandleIsReadOnly { get; set; }
         void OnTapped(MouseButtonEventArgs e);
         void OnTouchUp();
     }
