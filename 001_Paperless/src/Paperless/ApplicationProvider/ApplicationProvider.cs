@@ -33,6 +33,8 @@ using ParkFramework;
 using ParkFramework.Models;
 using ParkFramework.NoSql;
 using Obberio.Sso;
+using LogLevel = Peak.Tools.Logger.Models.LogLevel;
+using Media = Peak.Tools.Media;
 
 namespace Obberio
 {

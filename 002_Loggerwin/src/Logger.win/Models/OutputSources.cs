@@ -7,6 +7,7 @@ namespace Peak.Tools.Logger.Models
     {
         Console = 1,
         File = 2,
-        Diagnostic = 4
+        Diagnostic = 4,
+        Custom = 8
     }
 }

@@ -7,7 +7,6 @@ using System.Linq;
 using ParkFramework;
 using Peak.Tools;
 using Peak.Tools.Logger;
-using Peak.Tools.Logger.Extensions;
 using Peak.Tools.Logger.Models;
 using Obberio.Models;
 using Obberio.Models.Document;
@@ -101,7 +100,7 @@ public class DraftController
                 return false;
 
             if (d.IsArchived &&
-                !ApplicationProvider.Instance.CurrentWorkspaceManager.User.Permissions[UserPermissions.SEE_ARCHIVE_FILES])
+                !ApplicationProvider.Instance.CurrentWorkspaceManager.User.Permissions[UserPermissions.CanEditArchivedForm])
                 return false;
 
             return !DraftFormModelIdsToIgnore.Contains(d.FormModelId);
@@ -386,7 +385,7 @@ public class DraftController
 
         foreach (var file in directoryInfo.GetFiles())
         {
-            if (file.Name.IsVideo())
+            if (Media.IsVideo(file.Name))
             {
                 attachmentWithTargetInfos.Add(file.Name, new());
                 continue;
@@ -515,17 +514,17 @@ public class DraftController
 
         foreach (var change in draft.DraftChanges.ToList())
         {
-            if (change.ChangeType is ChangeType.SimpleFill or ChangeType.FormulaFill)
+            if (change.ChangeType is ChangeType.ValueChanged or ChangeType.TableFilled)
             {
                 if (!change.Target!.IsTable)
                 {
                     if (change.Target.IsInTable)
                     {
                         var lastDeletedTableChange = draft.DraftChanges.OrderBy(c => c.Date).LastOrDefault(c =>
-                            c.ChangeType == ChangeType.FormulaFill && c.Target.IsTable &&
+                            c.ChangeType == ChangeType.TableFilled && c.Target.IsTable &&
                             c.Target.TableId == change.Target.TableId);
 
-                        if (change.ChangeType == ChangeType.FormulaFill)
+                        if (change.ChangeType == ChangeType.TableFilled)
                         {
                             if (lastDeletedTableChange == null ||
                                 (change.Target.TableId == lastDeletedTableChange.Target.TableId &&
@@ -546,15 +545,15 @@ public class DraftController
                     draftFormModel.TableFilledChanges[change.Target.TableId] = change.Date;
                 }
             }
-            else if (change.ChangeType == ChangeType.Signature)
+            else if (change.ChangeType == ChangeType.UserSignatureChanged)
             {
                 draftFormModel.Changes[change.Target!] = change.Date;
                 CachedSignatureLinker<object>.SetSerializedValueToModel(draftFormModel, change.Target!, change.SerializedValue);
             }
-            else if (change.ChangeType is ChangeType.TableAddRow or ChangeType.TableAddRowGroup)
+            else if (change.ChangeType is ChangeType.AddedRow or ChangeType.AddedRowGroup)
             {
                 var changesOnTable = draft.DraftChanges.Where(c =>
-                    c.ChangeType == ChangeType.FormulaFill &&
+                    c.ChangeType == ChangeType.TableFilled &&
                     c.Target.TableId == change.Target.TableId);
 
                 if (changesOnTable.LastOrDefault(c => c.Target.IsTable) == null &&
@@ -571,7 +570,7 @@ public class DraftController
                 }
 
                 // When the change group has a caption
-                if (change.ChangeType == ChangeType.TableAddRowGroup)
+                if (change.ChangeType == ChangeType.AddedRowGroup)
                 {
                     tableCaptionRow = new RowGroup
                     {
@@ -597,41 +596,41 @@ public class DraftController
                     }
                 }
             }
-            else if (change.ChangeType == ChangeType.TableDelete)
+            else if (change.ChangeType == ChangeType.RemovedRow)
             {
                 draftFormModel.Changes[change.Target] = change.Date;
 
                 if (draftFormModel.Data.Tables.TryGetValue(change.Target.TableId, out var table))
                     table.Remove(change.Target.RowId);
             }
-            else if (change.ChangeType == ChangeType.TagAdd)
+            else if (change.ChangeType == ChangeType.AddedTag)
             {
                 draftFormModel.Tags.Remove(change.SerializedValue);
                 draftFormModel.Tags.Insert(0, change.SerializedValue);
                 draftFormModel.TagsChanges[change.SerializedValue] = change.Date;
             }
-            else if (change.ChangeType == ChangeType.TagRemove)
+            else if (change.ChangeType == ChangeType.RemovedTag)
             {
                 draftFormModel.Tags.Remove(change.SerializedValue);
                 draftFormModel.TagsChanges[change.SerializedValue] = change.Date;
             }
-            else if (change.ChangeType == ChangeType.FormDate)
+            else if (change.ChangeType == ChangeType.FormDateChanged)
             {
                 draftFormModel.FormDate = draft.FormModelDate;
                 draftFormModel.FormDateLastChanged = change.Date;
             }
-            else if (change.ChangeType == ChangeType.FormModelVersion)
+            else if (change.ChangeType == ChangeType.FormModelVersionUpgraded)
             {
                 draftFormModel.FormModelVersion = Math.Max(draftFormModel.FormModelVersion, int.Parse(change.SerializedValue));
             }
-            else if (change.ChangeType == ChangeType.AiDiscussion)
+            else if (change.ChangeType == ChangeType.AiDiscussionsChanged)
             {
                 draftFormModel.Changes[change.Target] = change.Date;
                 draftFormModel.Data.SetAiDiscussionsByTarget(
                     change.Target,
                     Park.Deserialize<List<AiDiscussion>>(change.SerializedValue));
             }
-            else if (change.ChangeType == ChangeType.VisualElementIsHiddenState)
+            else if (change.ChangeType == ChangeType.VisualElementWasShownOrHidden)
             {
                 var isHidden = Park.Deserialize<bool>(change.SerializedValue);
                 var visualElement = draftFormModel.VisualElements.VisualElementOf(change.Target);
@@ -676,7 +675,7 @@ public class DraftController
         }
         else
 
-            if (type == ChangeType.FormDate)
+            if (type == ChangeType.FormDateChanged)
                 foreach (var draftChange in draft.DraftChanges.Where(d => d.ChangeType == type))
                     yield return draftChange;
     }

@@ -1101,7 +1101,7 @@ namespace Obberio.Workspace.Nest
 				{
 					var imageValuesInTable = content.Keys.Where(caption => imageIds.Contains(caption)).Select(caption => content[caption]).Where(value => !value.IsNullOrEmpty());
 					
-					foreach (var singularValue in imageValuesInTable.SelectMany(value => value.SplitValues()))
+					foreach (var singularValue in imageValuesInTable.SelectMany(value => AttachmentValueHelper.SplitValues(value)))
 					{
 						if (template.ExternalLinkFolder != null && template.ExternalLinkFolder.AllNearLinks.Union(template.ExternalLinkFolder.AllCopyLinks).Where(e => e.Type == ExternalLink.TypeLink.Image || e.Type == ExternalLink.TypeLink.Video).All(link => Path.GetFileName(link.Path) != singularValue))
 						{
@@ -1289,7 +1289,7 @@ namespace Obberio.Workspace.Nest
 									{
 										return Obberio.Properties.Resources.ErrorSavingMessage;
 									}
-									copyExternalLink.Path = ExternalLinkUtilities.CopyCloudFileStorageLink(copyExternalLink.Path, copyExternalLink.Name, copyExternalLink.FileBytes, cloudFileStorage, md5Data, userDb, ignoreSize: true, compressFormat: false);
+									copyExternalLink.Path = ExternalLinkUtilities.CopyCloudFileStorageLink(copyExternalLink.Path, copyExternalLink.Name, copyExternalLink.FileBytes, cloudFileStorage, md5Data, userDb, isDefaultImage: true, isDefaultVideo: false);
 								}
 							}
 
