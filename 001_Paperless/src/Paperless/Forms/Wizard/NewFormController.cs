@@ -501,7 +501,7 @@ public class NewFormController : Grid
                         Height = new(60, GridUnitType.Star)
                     });
 
-                    TagsContainer = new(false, false, true, new TagView.TagViewProperties(new(0, 0, 5, 0), NewFormController.Constants.CellHeight / 3, 13, new(4, 0, 0, 0)), true);
+                    TagsContainer = new(false, false, true, new TagView.TagViewProperties(CriteriaView.Constants.DefaultMargin, NewFormController.Constants.CellHeight / 3, CriteriaView.Constants.FontSize, new(4, 0, 0, 0)), true);
                     TagsContainer.Panel.VerticalAlignment = VerticalAlignment.Center;
                     TagsContainer.Panel.MaxHeight = 30;
                     TagsContainer.Panel.MaxWidth = NewFormController.Constants.ModalWidth - (2 * Constants.TagContainerHorizontalMargin);
