@@ -18,7 +18,7 @@ namespace Obberio.Tests
             using var http = new HttpClient();
             var remote = new Uri(couch.Uri, "syncstatus");
             (await http.PutAsync(remote, null)).EnsureSuccessStatusCode();
-            Park.Databases.DatabaseFolderName = Directory.CreateTempSubdirectory("park-").FullName;
+            Park.Databases.DatabaseFolderName = Path.Combine(Path.GetTempPath(), $"paperless-tests-{Environment.ProcessId}");
             var local = Park.Databases.Get("syncstatus");
 
             using var syncManager = new SyncManager();

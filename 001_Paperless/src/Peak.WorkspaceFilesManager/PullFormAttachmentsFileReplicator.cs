@@ -23,7 +23,11 @@ namespace Obberio.FileReplication
 
         protected override IEnumerable<string> GetAllFilesToDownload()
         {
+#if WINDOWS
             double employeeLimit = ApplicationProvider.Instance.CurrentWorkspaceManager.HasAccessToArchives ? -ApplicationProvider.Instance.CurrentWorkspaceManager.Configurations.DaysBeforeArchivedFormImagesRemoval : 1;
+#else
+            double employeeLimit = 1;
+#endif
             return ViewContainer.PeekFormImageIds(DateTimeOffset.Now.AddDays(employeeLimit), true).SelectMany(AttachmentValueHelper.SplitValues)
                 .Select(fileName => CloudPath.Combine(CloudFolderPath, fileName));
 

@@ -26,9 +26,13 @@ namespace Obberio.FileReplication
 
 		protected override async Task ReplicateAsync()
         {
+#if WINDOWS
             double dayMargin = ApplicationProvider.Instance.CurrentWorkspaceManager.HasAccessToArchives
 				? -ApplicationProvider.Instance.CurrentWorkspaceManager.Configurations.DaysBeforeArchivedFormImagesRemoval
                 : 1;
+#else
+            double dayMargin = 1;
+#endif
             DateTimeOffset dateBeforeDeletion = DateTimeOffset.Now.AddDays(dayMargin);
 
             var formAttachementsToPush = DatabaseInformations.GetFormAttachementsToPush();

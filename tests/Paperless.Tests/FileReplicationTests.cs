@@ -1,0 +1,91 @@
+using Obberio.FileReplication;
+using Obberio.Models;
+using Obberio.Models.EditorElements;
+using Obberio.Models.VisualElements;
+using ParkFramework;
+using Peak.Tools;
+using Peak.Tools.CloudFileStorage.Azure;
+
+namespace Obberio.Tests
+{
+    public class FileReplicationTests
+    {
+        [Fact]
+        public async Task FormAttachmentIsPushedPulledBackAndCleanedOnceItsFormIsArchived()
+        {
+            using var azurite = LocalServer.StartAzurite();
+            Park.Databases.DatabaseFolderName = Path.Combine(Path.GetTempPath(), $"paperless-tests-{Environment.ProcessId}");
+            var companyId = "company-" + Guid.NewGuid().ToString("N")[..8];
+            var database = ParkHelper.Instance.GetLocalCompanyDatabase(companyId);
+            ViewContainer.ChangeCurrentDatabaseTo(database);
+            DatabaseInformations.ChangeCompanyId(companyId);
+            database.Save(FormWithImage("active", "active.jpg", null));
+            database.Save(FormWithImage("archived", "archived.jpg", DateTimeOffset.Now.AddDays(-10)));
+            var localFolder = FolderConstants.GetFormAttachmentsFor(companyId);
+            var (containerUri, _) = BlobStorageHelper.CreateContainerSharedUri(companyId, azurite.AzuriteConnectionString);
+            try
+            {
+                File.WriteAllText(Path.Combine(localFolder, "active.jpg"), "active image");
+                File.WriteAllText(Path.Combine(localFolder, "archived.jpg"), "archived image");
+                DatabaseInformations.AddFormAttachmentsToPush(new[] { "active.jpg", "archived.jpg" });
+
+                using (var push = new PushFormAttachmentsFileReplicator(Storage(containerUri), companyId))
+                {
+                    await push.ReplicateOneShotAsync();
+                    Assert.Equal(FileReplicatorStatus.Idle, push.Status);
+                }
+                Assert.Empty(DatabaseInformations.GetFormAttachementsToPush());
+
+                File.Delete(Path.Combine(localFolder, "active.jpg"));
+                using (var pull = new PullFormAttachmentsFileReplicator(Storage(containerUri), new StaticCredentials(), companyId))
+                {
+                    await pull.ReplicateOneShotAsync();
+                    Assert.Equal(FileReplicatorStatus.Idle, pull.Status);
+                }
+                Assert.Equal("active image", File.ReadAllText(Path.Combine(localFolder, "active.jpg")));
+
+                using (var clean = new CleanFormAttachmentsFileReplicator(companyId))
+                {
+                    await clean.ReplicateOneShotAsync();
+                }
+                Assert.Equal(new[] { "active.jpg" }, Directory.GetFiles(localFolder).Select(Path.GetFileName));
+            }
+            finally
+            {
+                Directory.Delete(localFolder, true);
+            }
+        }
+
+        private static FormModel FormWithImage(string id, string image, DateTimeOffset? archivedDate)
+        {
+            var form = new FormModel { Id = id, IsArchived = archivedDate.HasValue, ArchivedDate = archivedDate };
+            var photos = new VisualTable { Id = "photos" };
+            photos.Columns.Add(new VisualColumn { Id = "photo", Caption = "photo", TableId = "photos", EditorElement = new Image() });
+            form.VisualElements.Add(photos);
+            var table = new Data.Table();
+            table.Add(Data.Row.Create(new[] { new KeyValuePair<string, string>("photo", image) }));
+            form.Data.Tables["photos"] = table;
+            return form;
+        }
+
+        private static AzureCloudFileStorage Storage(string containerUri)
+        {
+            return new AzureCloudFileStorage(new AzureSettingsGetter(new AzureSettings { ContainerUri = new Uri(containerUri), IsDefaultVideosFolder = _ => false }));
+        }
+
+        private sealed class AzureSettingsGetter : IAzureSettingsGetter
+        {
+            private readonly AzureSettings settings;
+
+            public AzureSettingsGetter(AzureSettings settings)
+            {
+                this.settings = settings;
+            }
+
+            public AzureSettings GetAzureSettings()
+            {
+                return settings;
+            }
+        }
+    }
+}
