@@ -8,13 +8,14 @@ using Peak.Tools.CloudFileStorage.Azure;
 
 namespace Obberio.Tests
 {
+    [Collection(LocalDatabasesCollection.Name)]
     public class FileReplicationTests
     {
         [Fact]
         public async Task FormAttachmentIsPushedPulledBackAndCleanedOnceItsFormIsArchived()
         {
             using var azurite = LocalServer.StartAzurite();
-            Park.Databases.DatabaseFolderName = Path.Combine(Path.GetTempPath(), $"paperless-tests-{Environment.ProcessId}");
+            LocalDatabasesCollection.UseTestFolder();
             var companyId = "company-" + Guid.NewGuid().ToString("N")[..8];
             var database = ParkHelper.Instance.GetLocalCompanyDatabase(companyId);
             ViewContainer.ChangeCurrentDatabaseTo(database);
@@ -68,7 +69,7 @@ namespace Obberio.Tests
             return form;
         }
 
-        private static AzureCloudFileStorage Storage(string containerUri)
+        internal static AzureCloudFileStorage Storage(string containerUri)
         {
             return new AzureCloudFileStorage(new AzureSettingsGetter(new AzureSettings { ContainerUri = new Uri(containerUri), IsDefaultVideosFolder = _ => false }));
         }

@@ -1,12 +1,15 @@
 using System.Collections.Concurrent;
+using Obberio.FileReplication;
 using Obberio.Synchronization;
 using ParkFramework;
 using ParkFramework.Models;
 using Peak.Tools;
+using Peak.Tools.CloudFileStorage.Azure;
 using SyncStatus = Obberio.Synchronization.SyncManager.SyncStatus;
 
 namespace Obberio.Tests
 {
+    [Collection(LocalDatabasesCollection.Name)]
     public class SyncManagerTests
     {
         private static readonly TimeSpan Timeout = TimeSpan.FromSeconds(60);
@@ -18,7 +21,7 @@ namespace Obberio.Tests
             using var http = new HttpClient();
             var remote = new Uri(couch.Uri, "syncstatus");
             (await http.PutAsync(remote, null)).EnsureSuccessStatusCode();
-            Park.Databases.DatabaseFolderName = Path.Combine(Path.GetTempPath(), $"paperless-tests-{Environment.ProcessId}");
+            LocalDatabasesCollection.UseTestFolder();
             var local = Park.Databases.Get("syncstatus");
 
             using var syncManager = new SyncManager();
@@ -33,6 +36,8 @@ namespace Obberio.Tests
                 (await http.PutAsync(new Uri(remote, "syncstatus/form1"), document)).EnsureSuccessStatusCode();
                 await WaitForAsync(() => statuses.SkipWhile(s => s != SyncStatus.Syncing).Contains(SyncStatus.UpToDate), statuses);
                 Assert.Equal(SyncStatus.UpToDate, syncManager.OverallStatus);
+                Assert.Equal(new[] { PeakConstants.Sync.CompanySync.WorkspacePull }, syncManager.GetCompanySyncInfo().Keys);
+                Assert.Empty(syncManager.GetUserRelatedSyncInfo());
 
                 couch.Dispose();
                 await WaitForAsync(() => syncManager.OverallStatus == SyncStatus.Offline, statuses);
@@ -41,6 +46,44 @@ namespace Obberio.Tests
             finally
             {
                 couch.Dispose();
+            }
+        }
+
+        [Fact]
+        public async Task FinishedFileSyncShowsUpToDateAndUnreachableStorageOffline()
+        {
+            var azurite = LocalServer.StartAzurite();
+            LocalDatabasesCollection.UseTestFolder();
+            var companyId = "company-" + Guid.NewGuid().ToString("N")[..8];
+            DatabaseInformations.ChangeCompanyId(companyId);
+            var localFolder = FolderConstants.GetFormAttachmentsFor(companyId);
+            var (containerUri, _) = BlobStorageHelper.CreateContainerSharedUri(companyId, azurite.AzuriteConnectionString);
+            try
+            {
+                File.WriteAllText(Path.Combine(localFolder, "photo.jpg"), "image");
+                DatabaseInformations.AddFormAttachmentsToPush(new[] { "photo.jpg" });
+                using var syncManager = new SyncManager();
+                var statuses = new ConcurrentQueue<SyncStatus>();
+                syncManager.StatusChanged += statuses.Enqueue;
+                using var push = new PushFormAttachmentsFileReplicator(FileReplicationTests.Storage(containerUri), companyId);
+                syncManager.Register("FormImagesPush", push);
+
+                await push.ReplicateOneShotAsync();
+                Assert.Equal(new[] { SyncStatus.Syncing, SyncStatus.UpToDate }, statuses);
+
+                azurite.Dispose();
+                var deadline = DateTime.UtcNow + Timeout;
+                while (syncManager.OverallStatus != SyncStatus.Offline && DateTime.UtcNow < deadline)
+                {
+                    await push.ReplicateOneShotAsync();
+                }
+                Assert.Equal(FileReplicatorStatus.Disconnected, push.Status);
+                Assert.Equal(SyncStatus.Offline, syncManager.OverallStatus);
+            }
+            finally
+            {
+                azurite.Dispose();
+                Directory.Delete(localFolder, true);
             }
         }
 
