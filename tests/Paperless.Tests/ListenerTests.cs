@@ -44,14 +44,42 @@ namespace Obberio.Tests
             Assert.DoesNotContain(seenAfterRestart, s => s.StartsWith("form1"));
         }
 
-        private static CheckpointCouchDBListener<JObject> CreateListener(Uri database, ConcurrentQueue<string> seen)
+        [Theory]
+        [InlineData(true)]
+        [InlineData(false)]
+        public async Task NewListenerReplaysEarlierDocumentsOnlyFromZero(bool fromZero)
+        {
+            using var couch = LocalServer.StartCouchDb();
+            using var http = new HttpClient();
+            var database = new Uri(couch.Uri, "listener");
+            (await http.PutAsync(database, null)).EnsureSuccessStatusCode();
+            await PutAsync(http, database, "earlier", null, "created");
+
+            var seen = new ConcurrentQueue<string>();
+            var listener = CreateListener(database, seen, fromZero);
+            await listener.StartAsync();
+            var deadline = DateTime.UtcNow + Timeout;
+            while (!fromZero && !(await http.GetAsync(new Uri(database, "listener/_local/notificationlistener_tests"))).IsSuccessStatusCode)
+            {
+                Assert.True(DateTime.UtcNow < deadline, "A new listener saves the sequence it starts from");
+                await Task.Delay(100);
+            }
+            await PutAsync(http, database, "later", null, "created");
+            await WaitForAsync(seen, "later:created");
+            await listener.StopAsync();
+            listener.Dispose();
+
+            Assert.Equal(fromZero, seen.Contains("earlier:created"));
+        }
+
+        private static CheckpointCouchDBListener<JObject> CreateListener(Uri database, ConcurrentQueue<string> seen, bool fromZero = true)
         {
             var listener = new CheckpointCouchDBListener<JObject>(new CheckpointCouchDBListenerOptions
             {
                 DatabaseUri = database,
                 RefreshableCredentials = new StaticCredentials(),
                 CheckpointId = "tests",
-                FromZero = true
+                FromZero = fromZero
             });
             listener.DocumentWithoutEntityChanged += document => seen.Enqueue($"{document.Value<string>("_id")}:{document.Value<string>("State")}");
             listener.DocumentIdDeleted += id => seen.Enqueue($"{id}:deleted");
