@@ -16,10 +16,7 @@ namespace Obberio.Tests
         {
             using var azurite = LocalServer.StartAzurite();
             LocalDatabasesCollection.UseTestFolder();
-            var companyId = "company-" + Guid.NewGuid().ToString("N")[..8];
-            var database = ParkHelper.Instance.GetLocalCompanyDatabase(companyId);
-            ViewContainer.ChangeCurrentDatabaseTo(database);
-            DatabaseInformations.ChangeCompanyId(companyId);
+            var (companyId, database) = OpenCompany();
             database.Save(FormWithImage("active", "active.jpg", null));
             database.Save(FormWithImage("archived", "archived.jpg", DateTimeOffset.Now.AddDays(-10)));
             var localFolder = FolderConstants.GetFormAttachmentsFor(companyId);
@@ -55,6 +52,42 @@ namespace Obberio.Tests
             {
                 Directory.Delete(localFolder, true);
             }
+        }
+
+        [Fact]
+        public async Task CleaningKeepsAnArchivedFormImageStillWaitingToBePushed()
+        {
+            LocalDatabasesCollection.UseTestFolder();
+            var (companyId, database) = OpenCompany();
+            database.Save(FormWithImage("pushed", "pushed.jpg", DateTimeOffset.Now.AddDays(-10)));
+            database.Save(FormWithImage("waiting", "waiting.jpg", DateTimeOffset.Now.AddDays(-10)));
+            var localFolder = FolderConstants.GetFormAttachmentsFor(companyId);
+            try
+            {
+                File.WriteAllText(Path.Combine(localFolder, "pushed.jpg"), "pushed image");
+                File.WriteAllText(Path.Combine(localFolder, "waiting.jpg"), "waiting image");
+                DatabaseInformations.AddFormAttachmentsToPush(new[] { "waiting.jpg" });
+
+                using (var clean = new CleanFormAttachmentsFileReplicator(companyId))
+                {
+                    await clean.ReplicateOneShotAsync();
+                }
+
+                Assert.Equal(new[] { "waiting.jpg" }, Directory.GetFiles(localFolder).Select(Path.GetFileName));
+            }
+            finally
+            {
+                Directory.Delete(localFolder, true);
+            }
+        }
+
+        private static (string CompanyId, ILocalParkDB Database) OpenCompany()
+        {
+            var companyId = "company-" + Guid.NewGuid().ToString("N")[..8];
+            var database = ParkHelper.Instance.GetLocalCompanyDatabase(companyId);
+            ViewContainer.ChangeCurrentDatabaseTo(database);
+            DatabaseInformations.ChangeCompanyId(companyId);
+            return (companyId, database);
         }
 
         private static FormModel FormWithImage(string id, string image, DateTimeOffset? archivedDate)
