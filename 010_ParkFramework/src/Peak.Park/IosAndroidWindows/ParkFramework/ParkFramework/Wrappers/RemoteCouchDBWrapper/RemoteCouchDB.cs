@@ -276,7 +276,7 @@ namespace ParkFramework.Wrappers.RemoteCouchDBWrapper
                 {
                     keys = parkOptions.Keys.ToArray()
                 };
-                body = Serializer.Serialize(keyWrapper);
+                body = JsonConvert.SerializeObject(keyWrapper);
             }
             else if (parkOptions.MinKey != null && parkOptions.MaxKey != null)
             {
@@ -413,7 +413,7 @@ namespace ParkFramework.Wrappers.RemoteCouchDBWrapper
                 {
                     keys = keys.Select(k => k.Normalize()).ToArray()
                 };
-                body = Serializer.Serialize(keyWrapper);
+                body = JsonConvert.SerializeObject(keyWrapper);
             }
 
             try
