@@ -1,3 +1,5 @@
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace Obberio.Tests
 {
     /// <summary>
@@ -30,7 +32,7 @@ namespace Obberio.Tests
     }
 
     /// <summary>
-    /// Tests that set the program's current configuration run one at a time.
+    /// Tests that set the program's current configuration (tests of this assembly run one at a time: they share it and Park's local database folder).
     /// </summary>
     [CollectionDefinition(Name)]
     public sealed class ConfigurationCollection

@@ -47,7 +47,7 @@ namespace Obberio.Tests
                 return Task.CompletedTask;
             }, user => Task.CompletedTask);
 
-            var result = await gate.RunAsync(NewUser(false), new SsoConfigurations { SsoEnabled = true, Provider = SsoProvider.Okta });
+            var result = await RunGateAsync(gate, NewUser(false), new SsoConfigurations { SsoEnabled = true, Provider = SsoProvider.Okta });
 
             Assert.Equal(expected, result.Outcome);
             Assert.Equal(1, authenticator.Calls);
@@ -64,7 +64,7 @@ namespace Obberio.Tests
             var authenticator = new ScriptedAuthenticator(new SsoResult { IsSuccess = false });
             var gate = new SsoLoginGate((user, database) => authenticator, companyId => Task.CompletedTask, user => Task.CompletedTask);
 
-            var result = await gate.RunAsync(NewUser(exempt), new SsoConfigurations { SsoEnabled = ssoEnabled, Provider = SsoProvider.Okta });
+            var result = await RunGateAsync(gate, NewUser(exempt), new SsoConfigurations { SsoEnabled = ssoEnabled, Provider = SsoProvider.Okta });
 
             Assert.Equal(SsoGateOutcome.Proceed, result.Outcome);
             Assert.Equal(0, authenticator.Calls);
@@ -106,15 +106,32 @@ namespace Obberio.Tests
             await monitor.StopAsync();
         }
 
+        /// <summary>
+        /// Runs the gate on a local company database that is deleted afterwards, in the folder other tests may already have chosen.
+        /// </summary>
+        private static async Task<SsoGateResult> RunGateAsync(SsoLoginGate gate, User user, SsoConfigurations configurations)
+        {
+            if (string.IsNullOrEmpty(Park.Databases.DatabaseFolderName))
+            {
+                Park.Databases.DatabaseFolderName = Directory.CreateTempSubdirectory("paperless-login-").FullName;
+            }
+
+            try
+            {
+                return await gate.RunAsync(user, configurations);
+            }
+            finally
+            {
+                Park.Databases.Delete(ParkHelper.Instance.GetLocalCompanyDatabase(user.DatabaseId));
+            }
+        }
+
         private static User NewUser(bool ssoExempt)
         {
-            Park.Databases.DatabaseFolderName = LocalDatabaseFolder;
             var user = new User { Id = "user-jane", Username = "jane@example.com", IsSsoExempt = ssoExempt };
             user.Companies.Add(new User.Company { Id = "company1", Name = "Company 1" });
             return user;
         }
-
-        private static readonly string LocalDatabaseFolder = Directory.CreateTempSubdirectory("paperless-login-").FullName;
 
         private sealed class ScriptedAuthenticator : ISsoAuthenticator
         {
