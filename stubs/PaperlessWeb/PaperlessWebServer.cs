@@ -11,7 +11,7 @@ using Azure.Storage.Sas;
 
 namespace PaperlessWeb
 {
-    public sealed class PaperlessWebServer : IDisposable
+    public sealed partial class PaperlessWebServer : IDisposable
     {
         private readonly HttpListener listener = new HttpListener();
         private readonly ConcurrentDictionary<string, WebUser> users = new ConcurrentDictionary<string, WebUser>(StringComparer.OrdinalIgnoreCase);
@@ -122,6 +122,11 @@ namespace PaperlessWeb
             }
 
             var text = Encoding.UTF8.GetString(await ReadBytesAsync(request).ConfigureAwait(false));
+            if (path.StartsWith("Dropbox/", StringComparison.Ordinal))
+            {
+                return await ProxyDropboxAsync(path.Substring("Dropbox/".Length), text).ConfigureAwait(false);
+            }
+
             var json = text.Length > 0 && (text[0] == '{' || text[0] == '[') ? JsonNode.Parse(text) as JsonObject : null;
 
             return path switch
