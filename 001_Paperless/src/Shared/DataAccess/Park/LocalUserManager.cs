@@ -1,19 +1,14 @@
 using Newtonsoft.Json;
-using Peak.Tools.Enums;
 using ParkFramework.Models;
-using Park;
 using ParkFramework;
 using Peak.Tools;
 using Peak.Tools.Serialization;
-using Obberio.Helpers;
 using Obberio.Models;
 using Obberio.Properties;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using PeakConstants = Obberio.PeakConstants;
-using Peak.Tools.Data.Rows;
-using Obberio.Managers;
 
 namespace Obberio
 {

@@ -5,7 +5,7 @@ using System.Threading.Tasks;
 using Obberio.Models;
 using ParkFramework.Models;
 using static ParkFramework.Park;
-using ParkFramework.Permissions;
+using ParkFramework;
 using Peak.Tools.Logger;
 using Peak.Tools;
 

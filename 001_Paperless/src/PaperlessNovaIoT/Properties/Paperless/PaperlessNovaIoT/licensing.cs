@@ -349,7 +349,7 @@ namespace Obberio
 					refreshableCredentials.LoginPassword,
 					CompanyId,
 					LicenseId = DeviceId,
-					DeviceType = DeviceType.Desktop });
+					DeviceType = DeviceType.Windows });
 
 				using (var httpClient = new PeakHttpClient())
 				{
