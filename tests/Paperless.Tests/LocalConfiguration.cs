@@ -1,3 +1,5 @@
+using ParkFramework;
+
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace Obberio.Tests
@@ -38,5 +40,21 @@ namespace Obberio.Tests
     public sealed class ConfigurationCollection
     {
         public const string Name = "Current configuration";
+    }
+
+    internal static class LocalCompanyDatabases
+    {
+        /// <summary>
+        /// The program's local company database, in the Park folder another test may already have chosen.
+        /// </summary>
+        public static ILocalParkDB Open(string companyId)
+        {
+            if (string.IsNullOrEmpty(Park.Databases.DatabaseFolderName))
+            {
+                Park.Databases.DatabaseFolderName = Directory.CreateTempSubdirectory("paperless-local-").FullName;
+            }
+
+            return ParkHelper.Instance.GetLocalCompanyDatabase(companyId);
+        }
     }
 }

@@ -106,23 +106,16 @@ namespace Obberio.Tests
             await monitor.StopAsync();
         }
 
-        /// <summary>
-        /// Runs the gate on a local company database that is deleted afterwards, in the folder other tests may already have chosen.
-        /// </summary>
         private static async Task<SsoGateResult> RunGateAsync(SsoLoginGate gate, User user, SsoConfigurations configurations)
         {
-            if (string.IsNullOrEmpty(Park.Databases.DatabaseFolderName))
-            {
-                Park.Databases.DatabaseFolderName = Directory.CreateTempSubdirectory("paperless-login-").FullName;
-            }
-
+            var database = LocalCompanyDatabases.Open(user.DatabaseId);
             try
             {
                 return await gate.RunAsync(user, configurations);
             }
             finally
             {
-                Park.Databases.Delete(ParkHelper.Instance.GetLocalCompanyDatabase(user.DatabaseId));
+                Park.Databases.Delete(database);
             }
         }
 

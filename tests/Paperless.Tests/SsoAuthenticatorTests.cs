@@ -102,6 +102,34 @@ namespace Obberio.Tests
             Assert.Null(tokenStore.LoadTokens("user-bob"));
         }
 
+        [Fact]
+        public async Task SessionMonitorAsksForReAuthenticationOnceTheProviderEndsTheSession()
+        {
+            identityProvider.AccessTokenLifetime = TimeSpan.FromSeconds(5);
+            var database = LocalCompanyDatabases.Open("company1");
+            try
+            {
+                database.Save(Configurations);
+                var authenticator = new SsoAuthenticator(NewUser("user-jane", "jane@example.com"), tokenStore, browser, database);
+                Assert.True((await authenticator.AuthenticateAsync(CancellationToken.None, null, true)).IsSuccess);
+                identityProvider.RevokeSessions("jane@example.com");
+                var monitor = new SsoSessionMonitor(authenticator);
+                var reAuthenticationRequired = new TaskCompletionSource();
+                monitor.SsoReAuthFailed += () => reAuthenticationRequired.TrySetResult();
+
+                monitor.Start();
+                monitor.CheckNow();
+
+                await reAuthenticationRequired.Task.WaitAsync(TimeSpan.FromSeconds(30));
+                await monitor.StopAsync();
+                Assert.Equal(1, browser.Logins);
+            }
+            finally
+            {
+                ParkFramework.Park.Databases.Delete(database);
+            }
+        }
+
         public void Dispose()
         {
             web.Dispose();
