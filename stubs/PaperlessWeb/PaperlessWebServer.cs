@@ -47,8 +47,6 @@ namespace PaperlessWeb
         /// <summary>Templates saved through TemplateImportation/SaveTemplate, by template id.</summary>
         public ConcurrentDictionary<string, string> SavedTemplates { get; } = new ConcurrentDictionary<string, string>();
 
-        public ConcurrentQueue<string> LicenseRequests { get; } = new ConcurrentQueue<string>();
-
         /// <summary>A user the site knows: <paramref name="userJson"/> is the GetUser answer (the user document with its SSO configurations).</summary>
         public void AddUser(string username, string password, string userJson)
         {
@@ -175,7 +173,6 @@ namespace PaperlessWeb
         /// <summary>The licence server here never grants a licence: a known user gets a refusal, others a 401.</summary>
         private (HttpStatusCode, string) AcquireLicense(JsonObject json)
         {
-            LicenseRequests.Enqueue(Value(json, "LicenseId"));
             if (!IsKnown(Value(json, "LoginUsername"), Value(json, "LoginPassword")))
             {
                 return (HttpStatusCode.Unauthorized, null);
