@@ -45,15 +45,11 @@ namespace Obberio.Tests
     internal static class LocalCompanyDatabases
     {
         /// <summary>
-        /// The program's local company database, in the Park folder another test may already have chosen.
+        /// The program's local company database, in the tests' Park folder.
         /// </summary>
         public static ILocalParkDB Open(string companyId)
         {
-            if (string.IsNullOrEmpty(Park.Databases.DatabaseFolderName))
-            {
-                Park.Databases.DatabaseFolderName = Directory.CreateTempSubdirectory("paperless-local-").FullName;
-            }
-
+            LocalDatabasesCollection.UseTestFolder();
             return ParkHelper.Instance.GetLocalCompanyDatabase(companyId);
         }
     }
