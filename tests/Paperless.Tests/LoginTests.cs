@@ -33,6 +33,19 @@ namespace Obberio.Tests
         }
 
         [Theory]
+        [InlineData("https://sso.example/a", "https://sso.example/a", false)]
+        [InlineData("https://sso.example/a", "https://sso.example/b", true)]
+        [InlineData(null, "https://sso.example/a", false)]
+        [InlineData("https://sso.example/a", null, false)]
+        public void SsoConfigurationsCacheIsRefreshedOnlyWhenTheSiteSentOtherOnes(string fetchedAuthority, string cachedAuthority, bool expected)
+        {
+            var fetched = fetchedAuthority == null ? null : new SsoConfigurations { SsoEnabled = true, Provider = SsoProvider.Okta, Authority = fetchedAuthority };
+            var cached = cachedAuthority == null ? null : new SsoConfigurations { SsoEnabled = true, Provider = SsoProvider.Okta, Authority = cachedAuthority };
+
+            Assert.Equal(expected, LoginDecision.ShouldRefreshSsoConfigurationsCache(fetched, cached));
+        }
+
+        [Theory]
         [InlineData(true, false, false, SsoGateOutcome.Proceed)]
         [InlineData(false, true, false, SsoGateOutcome.Cancelled)]
         [InlineData(false, false, true, SsoGateOutcome.Failed)]
