@@ -1,11 +1,50 @@
+using System.Collections.Concurrent;
 using System.Net;
+using System.Net.Sockets;
+using System.Text;
 using Obberio.Models;
+using PaperlessWeb;
 using Peak.Tools.Http;
 
 namespace Obberio.Tests
 {
+    [Collection(ConfigurationCollection.Name)]
     public class RefreshableCredentialsTests
     {
+        [Fact]
+        public async Task CouchRequestAnswered401GetsNewCredentialsFromTheWebSiteAndSucceeds()
+        {
+            using var web = new PaperlessWebServer();
+            web.AddUser("jane", "secret", "{}");
+            PeakConstants.CurrentConfiguration = new LocalConfiguration(web.Uri);
+            var credentials = new RefreshableCredentials("jane", "secret", "company1");
+            credentials.Init();
+            var stalePassword = credentials.Password;
+
+            var port = GetFreePort();
+            var passwordsSeen = new ConcurrentQueue<string>();
+            using var couch = new HttpListener();
+            couch.Prefixes.Add($"http://127.0.0.1:{port}/");
+            couch.Start();
+            _ = Task.Run(async () =>
+            {
+                while (couch.IsListening)
+                {
+                    var context = await couch.GetContextAsync();
+                    var password = Encoding.UTF8.GetString(Convert.FromBase64String(context.Request.Headers["Authorization"].Substring("Basic ".Length))).Split(':')[1];
+                    passwordsSeen.Enqueue(password);
+                    context.Response.StatusCode = password == stalePassword ? 401 : 200;
+                    context.Response.Close(Encoding.UTF8.GetBytes("{\"ok\":true}"), false);
+                }
+            });
+
+            await PeakHttpClient.Global.GetAsync(new Uri($"http://127.0.0.1:{port}/company1"), credentials, CancellationToken.None);
+
+            Assert.Equal("couch.jane", credentials.Username);
+            Assert.Equal(new[] { stalePassword, credentials.Password }, passwordsSeen);
+            Assert.NotEqual(stalePassword, credentials.Password);
+        }
+
         [Fact]
         public void CredentialsAreRefreshedAfterA401AndOnlyOnceForTheSameStaleCredentials()
         {
@@ -69,6 +108,15 @@ namespace Obberio.Tests
             now += 60000;
             Assert.False(credentials.RefreshUsernamePassword(null, null));
             Assert.Equal(3, requests);
+        }
+
+        private static int GetFreePort()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
         }
     }
 }
