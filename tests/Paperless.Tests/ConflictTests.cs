@@ -1,10 +1,15 @@
 using System.Reflection;
 using Obberio.Models;
 using Obberio.Models.Link;
+using ParkFramework;
 using ParkFramework.Models;
+using PilgrimFramework;
+using PilgrimFramework.Replication;
+using ReplicationStatus = PilgrimFramework.Models.ReplicationStatus;
 
 namespace Obberio.Tests
 {
+    [Collection(LocalDatabasesCollection.Name)]
     public class ConflictTests
     {
         private static readonly DateTimeOffset Start = new(2026, 1, 1, 0, 0, 0, TimeSpan.Zero);
@@ -113,6 +118,50 @@ namespace Obberio.Tests
             var resolved = ConflictManager.HandleConflictLinkRevisions(new[] { Conflicted(savedFirst, Start.AddMinutes(2)), Conflicted(savedLast, Start.AddMinutes(4)) });
 
             Assert.Equal(new[] { ("jane", Start.AddMinutes(1)), ("john", Start.AddMinutes(2)) }, resolved.Entity.Signatures.Select(s => (s.UserLinkId, s.Date)));
+        }
+
+        [Fact]
+        public void ConflictInACompanyDatabaseIsMergedByTheProgramsRules()
+        {
+            LocalDatabasesCollection.UseTestFolder();
+            var device = ParkHelper.Instance.GetLocalCompanyDatabase("company-" + Guid.NewGuid().ToString("N")[..8]);
+            var otherDevice = ParkHelper.Instance.GetLocalCompanyDatabase("company-" + Guid.NewGuid().ToString("N")[..8]);
+            device.Save(Tags("KITCHEN"));
+            Replicate(Store(device).Push(Store(otherDevice)));
+
+            device.Replace(device.Get<ExistingTags>(ExistingTags.UniqueId), Tags("KITCHEN", "SAFETY"));
+            otherDevice.Replace(otherDevice.Get<ExistingTags>(ExistingTags.UniqueId), Tags("KITCHEN", "TRUCKS"));
+            Replicate(Store(device).Pull(Store(otherDevice)));
+            device.ConflictManager.ResolveAll();
+
+            Assert.Equal(new[] { "KITCHEN", "SAFETY", "TRUCKS" }, device.Get<ExistingTags>(ExistingTags.UniqueId).Names);
+        }
+
+        private static ExistingTags Tags(params string[] names)
+        {
+            var tags = new ExistingTags();
+            tags.AddOrUpdateTags(names);
+            return tags;
+        }
+
+        private static IDatabase Store(IParkDB database)
+        {
+            return Pilgrim.GetDatabase(database.Name, Park.Databases.GetDatabaseFolderPath());
+        }
+
+        private static void Replicate(IReplicator replicator)
+        {
+            using (replicator)
+            {
+                replicator.Start();
+                var deadline = DateTime.UtcNow.AddSeconds(30);
+                Thread.Sleep(50);
+                while (replicator.Status is ReplicationStatus.Idle or ReplicationStatus.Active)
+                {
+                    Assert.True(DateTime.UtcNow < deadline);
+                    Thread.Sleep(50);
+                }
+            }
         }
 
         private static ConflictedDocument<T> Conflicted<T>(T entity, DateTimeOffset savedDate) where T : class
