@@ -1,3 +1,7 @@
+using ParkFramework;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace Obberio.Tests
 {
     /// <summary>
@@ -30,11 +34,27 @@ namespace Obberio.Tests
     }
 
     /// <summary>
-    /// Tests that set the program's current configuration run one at a time.
+    /// Tests that set the program's current configuration (tests of this assembly run one at a time: they share it and Park's local database folder).
     /// </summary>
     [CollectionDefinition(Name)]
     public sealed class ConfigurationCollection
     {
         public const string Name = "Current configuration";
+    }
+
+    internal static class LocalCompanyDatabases
+    {
+        /// <summary>
+        /// The program's local company database, in the Park folder another test may already have chosen.
+        /// </summary>
+        public static ILocalParkDB Open(string companyId)
+        {
+            if (string.IsNullOrEmpty(Park.Databases.DatabaseFolderName))
+            {
+                Park.Databases.DatabaseFolderName = Directory.CreateTempSubdirectory("paperless-local-").FullName;
+            }
+
+            return ParkHelper.Instance.GetLocalCompanyDatabase(companyId);
+        }
     }
 }
