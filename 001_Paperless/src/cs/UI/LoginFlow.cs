@@ -145,7 +145,7 @@ namespace Obberio
             ILocalParkDB userDatabase = ParkHelper.Instance.GetLocalCompanyDatabase(databaseId);
             SyncOptions options = new SyncOptions();
             options.DocStringIds.Add(documentId);
-            options.RefreshRate = RefreshRate.Rare;
+            options.RefreshRate = RefreshRate.Slow;
             await userDatabase.Sync.OneShot.PullAsync(ParkHelper.Instance.GetCloudDatabaseUri(databaseId),
                 ApplicationProvider.Instance.RefreshableCredentials, options).ConfigureAwait(false);
         }
@@ -333,7 +333,7 @@ namespace Obberio
         {
             UIThreadHandler.Post(() =>
             {
-                var companyListController = new TextListController();
+                var companyListController = new TextListController<TextCell<KeyCaptionModel>, KeyCaptionModel>();
                 companyListController.Populate(user.Companies.Select(u => new KeyCaptionModel
                 {
                     Key = u.Id,

@@ -36,7 +36,7 @@ namespace Obberio
         {
             var options = new SyncOptions
             {
-                RefreshRate = RefreshRate.ContinuousNoQueryTriggering,
+                RefreshRate = RefreshRate.Slow,
                 Filter = PeakConstants.Filter.WorkspaceModels.Name,
                 DesignDocument = PeakConstants.Filter.WorkspaceModels.DesignDocumentName,
                 ChunkSize = Constants.SmallChunkSize,
@@ -80,7 +80,7 @@ namespace Obberio
         {
             var options = new SyncOptions
             {
-                RefreshRate = RefreshRate.ContinuousWithQueryTriggering,
+                RefreshRate = RefreshRate.Normal,
                 Filter = PeakConstants.Filter.NormalModels.Name,
                 DesignDocument = PeakConstants.Filter.NormalModels.DesignDocumentName,
                 ChunkSize = Constants.SmallChunkSize,
@@ -117,7 +117,7 @@ namespace Obberio
 
             var options = new SyncOptions
             {
-                RefreshRate = RefreshRate.ContinuousNoBackgroundQuerying,
+                RefreshRate = RefreshRate.Slow,
                 Reverse = companyHasAccessToArchives,
                 Filter = PeakConstants.Filter.FormModelArchivedByVersion.Name,
                 DesignDocument = PeakConstants.Filter.FormModelArchivedByVersion.DesignDocumentName,
@@ -168,7 +168,7 @@ namespace Obberio
 
             var options = new SyncOptions
             {
-                RefreshRate = RefreshRate.ContinuousWithQueryTriggering,
+                RefreshRate = RefreshRate.Normal,
                 Filter = PeakConstants.Filter.DeletedModels.Name,
                 DesignDocument = PeakConstants.Filter.DeletedModels.DesignDocumentName,
                 Excludes = excludesDeletedForms,
