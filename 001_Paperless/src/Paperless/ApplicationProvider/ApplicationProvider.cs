@@ -524,6 +524,8 @@ namespace Obberio
           companyId);
 
         this.LogoPull.ReplicateOneShotAsync();
+        _ = new LoginImagesFileReplicator(ParkHelper.Instance.GetStorage(this.CloudFileStorageSystem, this.RefreshableCredentials, companyId)).ReplicateOneShotAsync();
+        _ = new CommonLoginImagesFileReplicator(ParkHelper.Instance.GetCommonAzureStorage(this.RefreshableCredentials)).ReplicateOneShotAsync();
 
         SyncManager.Register(ViewContainer.FormsLite.Name, ViewContainer.FormsLite);
         SyncManager.Register(ViewContainer.FormsLiteByIsArchivedAndTemplateId.Name, ViewContainer.FormsLiteByIsArchivedAndTemplateId);
