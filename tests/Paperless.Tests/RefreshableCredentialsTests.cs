@@ -1,6 +1,5 @@
 using System.Collections.Concurrent;
 using System.Net;
-using System.Net.Sockets;
 using System.Text;
 using Obberio.Models;
 using PaperlessWeb;
@@ -21,7 +20,7 @@ namespace Obberio.Tests
             credentials.Init();
             var stalePassword = credentials.Password;
 
-            var port = GetFreePort();
+            var port = LocalServer.GetFreePort();
             var passwordsSeen = new ConcurrentQueue<string>();
             using var couch = new HttpListener();
             couch.Prefixes.Add($"http://127.0.0.1:{port}/");
@@ -108,15 +107,6 @@ namespace Obberio.Tests
             now += 60000;
             Assert.False(credentials.RefreshUsernamePassword(null, null));
             Assert.Equal(3, requests);
-        }
-
-        private static int GetFreePort()
-        {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return port;
         }
     }
 }

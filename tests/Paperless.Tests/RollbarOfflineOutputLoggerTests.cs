@@ -1,6 +1,5 @@
 using System.Collections.Concurrent;
 using System.Net;
-using System.Net.Sockets;
 using Newtonsoft.Json.Linq;
 using Peak.Tools.Http;
 using Peak.Tools.Logger.Models;
@@ -39,7 +38,7 @@ namespace Obberio.Tests
         [Fact]
         public async Task KeptErrorsAreSentOrFiledByKindWhenTheEndpointComesBack()
         {
-            var port = GetFreePort();
+            var port = LocalServer.GetFreePort();
             var endPoint = $"http://127.0.0.1:{port}/api/1/";
             Environment.SetEnvironmentVariable("ROLLBAR_ENDPOINT", endPoint);
             var folder = Directory.CreateTempSubdirectory("rollbar-").FullName;
@@ -101,15 +100,6 @@ namespace Obberio.Tests
                 "SingleOutOfMemoryError" => new InvalidOperationException("Rendering failed", new OutOfMemoryException()),
                 _ => new HttpRequestStatusCodeException("https://127.0.0.1/Forms/Save", HttpStatusCode.BadRequest, "invalid_json")
             };
-        }
-
-        private static int GetFreePort()
-        {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return port;
         }
 
         private sealed class OfflineRollbarLogger : RollbarOfflineOutputLogger

@@ -107,7 +107,7 @@ namespace Obberio.Tests
             }
         }
 
-        private static int GetFreePort()
+        internal static int GetFreePort()
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
