@@ -373,7 +373,7 @@ namespace Obberio.Workspace.Nest
 								throw new IOException();
 							}
 
-							var fileType = path.Contains(".pdf") ? pdf : other;
+							var fileType = path.Contains(".pdf") ? pdf : Media.IsVideo(path) ? ExternalLink.TypeLink.Video : other;
 
 							var pathComponents = path.Split('/', '\\', '.');
 							var actualFileName = pathComponents[pathComponents.Length - 2];
