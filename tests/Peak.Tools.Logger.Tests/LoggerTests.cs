@@ -124,6 +124,40 @@ namespace Peak.Tools.Logger.Tests
             Assert.Contains(" - to file and trace", File.ReadAllText(LogFile));
         }
 
+        [Fact]
+        public void CustomSourcesWriteOnlyTheCustomOutputs()
+        {
+            Logger.LogOptions = new LogOptions { FilePath = LogFile, Level = LogLevel.Information };
+            Logger.LogOptions.OutputSources = OutputSources.Custom;
+            Logger.Log("before any custom output", LogLevel.Warning);
+
+            var custom = new RecordingOutput();
+            Logger.LogOptions.AddCustomOutputLogger(custom);
+            Logger.Log("to the custom output", LogLevel.Warning);
+
+            Assert.Equal(new[] { "to the custom output" }, custom.Messages);
+            Assert.False(File.Exists(LogFile));
+            Assert.DoesNotContain("custom output", console.ToString());
+        }
+
+        private sealed class RecordingOutput : IOutputLogger
+        {
+            public List<string> Messages { get; } = new List<string>();
+
+            public LogOptions Options { get; set; }
+
+            public string Name => nameof(RecordingOutput);
+
+            public void Write(LogEntry entry)
+            {
+                Messages.Add(entry.Message);
+            }
+
+            public void Dispose()
+            {
+            }
+        }
+
         private sealed class FailingOutput : IOutputLogger
         {
             public LogOptions Options { get; set; }

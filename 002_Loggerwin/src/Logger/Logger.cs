@@ -138,6 +138,7 @@ namespace Peak.Tools.Logger
             IoC.Register<IOutputLogger, ConsoleOutputLogger>(OutputSources.Console.ToString()).AsMultiInstance();
             IoC.Register<IOutputLogger, FileOutputLogger>(OutputSources.File.ToString()).AsMultiInstance();
             IoC.Register<IOutputLogger, MultipleOutputLogger>(Constants.MultipleOutputLoggerRegisterName).AsMultiInstance();
+            IoC.Register<IOutputLogger, MultipleOutputLogger>(OutputSources.Custom.ToString()).AsMultiInstance();
             IoC.Register<IOutputLogger, DiagnosticOutputLogger>(OutputSources.Diagnostic.ToString()).AsMultiInstance();
             IoC.Register<IFileWrapper, FileWrapper>().AsSingleton();
             IoC.Register<IDirectoryWrapper, DirectoryWrapper>().AsSingleton();

@@ -486,7 +486,7 @@ namespace Obberio.Workspace
                 DeviceId = Licensing.DeviceId,
                 DeviceName = DeviceHardware.DeviceName,
                 Date = DateTimeOffset.Now,
-                Type = isFromTableFiller ? ActionType.FormRowRemoved : ActionType.FormRowRemoved,
+                Type = ActionType.FormRowRemoved,
                 AdditionalData = PeakSerializer.Serialize(additionalData)
             };
 

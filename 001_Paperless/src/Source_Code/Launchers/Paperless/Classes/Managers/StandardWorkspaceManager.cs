@@ -241,7 +241,7 @@ public partial class StandardWorkspaceManager : WorkspaceManager, IStandardWorks
 
             if (NewFormController == null)
             {
-                NewFormController = new NavigableController(true);
+                NewFormController = new NavigableController(false);
                 NewFormController.FormSelectedAndFinished += HandleFormSelectedAndFinished;
                 NewFormController.NestImportTapped += () => HandleNestImportTapped(true, true, false);
                 NewFormController.Height = 500;
