@@ -10,8 +10,6 @@ namespace Peak.Tools
         VideoOnly,
 
         MultiPhoto,
-        MultiPhotoOnly,
-
-        MultiVideo
+        MultiPhotoOnly
     }
 }

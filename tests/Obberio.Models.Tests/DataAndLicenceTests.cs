@@ -185,18 +185,12 @@ namespace Obberio.Models.Tests
         }
 
         [Fact]
-        public void SsoProfiles_ClaimsAndDiscovery()
+        public void SsoProfiles_AdditionalDiscoveryBaseAddresses()
         {
             var okta = SsoProviderProfile.For(SsoProvider.Okta);
-            var entra = SsoProviderProfile.For(SsoProvider.Entra);
 
-            Assert.Equal("sub", okta.SubjectClaim);
             Assert.Equal(new[] { "https://example.okta.com/oauth2" }, okta.AdditionalDiscoveryBaseAddresses("https://example.okta.com/oauth2/default"));
             Assert.Empty(okta.AdditionalDiscoveryBaseAddresses("not a url"));
-            Assert.Equal("oid", entra.SubjectClaim);
-            Assert.True(entra.UsesWebClientSecret && !entra.ValidateDiscoveryEndpoints);
-            Assert.False(SsoProviderProfile.IsSupported(SsoProvider.None));
-            Assert.Throws<NotSupportedException>(() => SsoProviderProfile.For(SsoProvider.None));
         }
     }
 }

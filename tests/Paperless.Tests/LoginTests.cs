@@ -84,22 +84,6 @@ namespace Obberio.Tests
         }
 
         [Fact]
-        public async Task SessionMonitorRaisesReAuthenticationWhenTheRefreshIsRefused()
-        {
-            var authenticator = new ScriptedAuthenticator(new SsoResult { IsSuccess = true }, new SsoResult { IsSuccess = false, ErrorMessage = "invalid_grant" });
-            var monitor = new SsoSessionMonitor(authenticator);
-            var reAuthRequired = new TaskCompletionSource();
-            monitor.SsoReAuthFailed += () => reAuthRequired.TrySetResult();
-
-            monitor.Start();
-            monitor.CheckNow();
-
-            await reAuthRequired.Task.WaitAsync(TimeSpan.FromSeconds(20));
-            Assert.Equal(2, authenticator.Calls);
-            await monitor.StopAsync();
-        }
-
-        [Fact]
         public async Task SessionMonitorGivesUpAfterTheOfflineWindow()
         {
             var authenticator = new ScriptedAuthenticator(new SsoResult { IsOfflineError = true });

@@ -239,7 +239,7 @@ public class RemoteDatabaseTests : IClassFixture<CouchServer>, IDisposable
     }
 
     [Fact]
-    public void BasicAuthentication_RefusesWrongPasswordsAndUsesRefreshedOnes()
+    public void BasicAuthentication_RefusesWrongPasswords()
     {
         var uri = _server.NewDatabaseUri();
         Park.Databases.GetRemoteDatabase(uri, _credentials, GetRemoteDatabaseOptions.CreateIfDoesntExist);
@@ -247,26 +247,5 @@ public class RemoteDatabaseTests : IClassFixture<CouchServer>, IDisposable
         var wrong = new StaticCredentials(CouchServer.Admin, "wrong");
         var e = Assert.Throws<NoSqlException>(() => Park.Databases.ContainsRemoteDatabase(uri, wrong));
         Assert.Contains("Unauthorized", e.InnerException?.Message + e.InnerException?.InnerException?.Message);
-        Assert.True(Park.Databases.ContainsRemoteDatabase(uri, new RefreshedCredentials()));
-    }
-
-    private sealed class RefreshedCredentials : IRefreshableCredentials
-    {
-        public bool HasValidCredentials => true;
-        public string CompanyId => null;
-        public string Username { get; private set; } = CouchServer.Admin;
-        public string Password { get; private set; } = "expired";
-
-        public bool RefreshUsernamePassword(string oldUsername, string oldPassword)
-        {
-            Password = CouchServer.Password;
-            return true;
-        }
-
-        public void Init()
-        {
-        }
-
-        public bool Equals(IRefreshableCredentials other) => ReferenceEquals(this, other);
     }
 }

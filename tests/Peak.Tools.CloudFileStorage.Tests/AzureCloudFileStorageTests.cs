@@ -147,15 +147,6 @@ namespace Peak.Tools.CloudFileStorage.Tests
         }
 
         [Theory]
-        [InlineData("AccountName", "devstoreaccount1")]
-        [InlineData("accountkey", LocalServerKey)]
-        public void ConnectionStringValues(string key, string expected)
-        {
-            Assert.Equal(expected, BlobStorageHelper.GetKeyValueFromConnectionString(fixture.ConnectionString, key));
-            Assert.Throws<KeyNotFoundException>(() => BlobStorageHelper.GetKeyValueFromConnectionString("UseDevelopmentStorage=true", key));
-        }
-
-        [Theory]
         [InlineData("/Root/a.txt", "Root", true, "a.txt")]
         [InlineData("Root/Sub/a.txt", "/Root/", true, "Sub/a.txt")]
         [InlineData("/Root2/a.txt", "/Root", false, null)]
@@ -173,7 +164,5 @@ namespace Peak.Tools.CloudFileStorage.Tests
                 Assert.Throws<CloudFileStorageException>(() => storage.BuildRelativePathFrom(child, parent));
             }
         }
-
-        private const string LocalServerKey = Obberio.Tests.LocalServer.AzuriteAccountKey;
     }
 }

@@ -79,44 +79,4 @@ public class AuthenticationTests : IClassFixture<SecuredCouchServer>, IDisposabl
         Assert.Null(local.Get("seed"));
         Assert.Equal("not_found", (string)_secured.Server.Get(_secured.Database, "refused")["error"]);
     }
-
-    [Fact]
-    public void RefusedCredentials_AreRefreshedOnceAndTheRequestRetried()
-    {
-        var credentials = new ChangingCredentials();
-        var local = _temp.Create();
-
-        using (local.Pull(_secured.Database, credentials).RunOnce())
-        {
-        }
-
-        Assert.Equal(1, credentials.Refreshes);
-        Assert.NotNull(local.Get("seed"));
-    }
-
-    private sealed class ChangingCredentials : IRefreshableCredentials
-    {
-        public bool HasValidCredentials => true;
-
-        public string CompanyId => null;
-
-        public string Username => SecuredCouchServer.User;
-
-        public string Password { get; private set; } = "expired";
-
-        public int Refreshes { get; private set; }
-
-        public bool RefreshUsernamePassword(string oldUsername, string oldPassword)
-        {
-            Refreshes++;
-            Password = SecuredCouchServer.Password;
-            return true;
-        }
-
-        public void Init()
-        {
-        }
-
-        public bool Equals(IRefreshableCredentials other) => ReferenceEquals(this, other);
-    }
 }

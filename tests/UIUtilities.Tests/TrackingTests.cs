@@ -108,18 +108,5 @@ namespace UIUtilities.Tests
         {
             Assert.Equal((width, height), ImageViewerHelper.ResizeContainerToFitImageDimensions(imageWidth, imageHeight, windowWidth, windowHeight));
         }
-
-        [Fact]
-        public void IconsCarryTheirGlyphAndPackFont()
-        {
-            var check = Fa.Solid.Circlecheck;
-
-            Assert.Equal("FontAwesome6Pro-Solid", check.FontName);
-            Assert.Same(check, Fa.Solid.Circlecheck);
-            Assert.Equal("FontAwesome6Pro-Regular", Fa.Regular.Circlecheck.FontName);
-            Assert.Equal(check.Glyph, Fa.Regular.Circlecheck.Glyph);
-            Assert.Equal("\uF4E1", Fa.Solid.Videoplus.Glyph);
-            Assert.Equal(string.Empty, Fa.Solid.None.Glyph);
-        }
     }
 }

@@ -86,7 +86,7 @@ namespace Peak.Tools
 
         public static bool IsVideoEditor(this MediaType mediaType)
         {
-            return mediaType is MediaType.PhotoVideo or MediaType.PhotoVideoOnly or MediaType.Video or  MediaType.VideoOnly or MediaType.MultiVideo;
+            return mediaType is MediaType.PhotoVideo or MediaType.PhotoVideoOnly or MediaType.Video or  MediaType.VideoOnly;
         }
 
         public static bool IsImageEditor(this MediaType mediaType)
