@@ -15,6 +15,7 @@ namespace Google.Apis.Drive.v3.Data
         public string Md5Checksum { get; set; }
         public bool? Shared { get; set; }
         public bool? OwnedByMe { get; set; }
+        public string WebContentLink { get; set; }
     }
 
     public class FileList

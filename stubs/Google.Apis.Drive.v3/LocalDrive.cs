@@ -159,6 +159,7 @@ namespace Google.Apis.Drive.v3
                 Md5Checksum = file.Md5,
                 OwnedByMe = file.Owner == Email,
                 Shared = file.Owner != Email || file.Permissions.Count > 1,
+                WebContentLink = file.MimeType.StartsWith("application/vnd.google-apps.", StringComparison.Ordinal) ? null : new Uri(ContentPath(file.Id)).AbsoluteUri,
             };
         }
 

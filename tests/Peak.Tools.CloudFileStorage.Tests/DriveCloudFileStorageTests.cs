@@ -74,6 +74,45 @@ namespace Peak.Tools.CloudFileStorage.Tests
         }
 
         [Fact]
+        public async Task DefaultVideosFolderIsTheTemplateFoldersSubfolder()
+        {
+            using var storage = fixture.Create("owner-refresh");
+            await storage.CreateFolderAsync(root + "/Templates/Videos", default);
+
+            Assert.Equal(root + "/Templates/Videos", await storage.GetDefaultVideosFolderForTemplateAsync(root + "/Templates/form.xlsx", default));
+        }
+
+        [Fact]
+        public async Task NoDefaultVideosFolderGivesNull()
+        {
+            using var storage = fixture.Create("owner-refresh");
+            await storage.UploadNewFileAsync(root + "/Templates", "Videos", new byte[] { 1 }, default);
+
+            Assert.Null(await storage.GetDefaultVideosFolderForTemplateAsync(root + "/Templates/form.xlsx", default));
+            await Assert.ThrowsAsync<CloudFileNotFoundException>(() => storage.GetDefaultVideosFolderForTemplateAsync(root + "/None/form.xlsx", default));
+            await Assert.ThrowsAsync<ArgumentNullException>(() => storage.GetDefaultVideosFolderForTemplateAsync(string.Empty, default));
+        }
+
+        [Fact]
+        public async Task SharedLinkReadsTheFile()
+        {
+            using var storage = fixture.Create("owner-refresh");
+            await storage.UploadNewFileAsync(root + "/FormAttachments", "photo.jpg", new byte[] { 9 }, default);
+
+            var link = await storage.GetSharedLinkForFileAsync(root + "/FormAttachments/photo.jpg", default);
+            Assert.Equal(new byte[] { 9 }, File.ReadAllBytes(new Uri(link).LocalPath));
+        }
+
+        [Fact]
+        public async Task SharedLinkOfAMissingFileOrAnEmptyPathThrows()
+        {
+            using var storage = fixture.Create("owner-refresh");
+
+            await Assert.ThrowsAsync<CloudFileNotFoundException>(() => storage.GetSharedLinkForFileAsync(root + "/none.jpg", default));
+            await Assert.ThrowsAsync<ArgumentNullException>(() => storage.GetSharedLinkForFileAsync(string.Empty, default));
+        }
+
+        [Fact]
         public async Task ShareAFolderAndManageItsMembers()
         {
             using var owner = fixture.Create("owner-refresh");

@@ -3,6 +3,8 @@ using Google.Apis.Auth.OAuth2.Flows;
 using Google.Apis.Auth.OAuth2.Responses;
 using Google.Apis.Drive.v3;
 using Google.Apis.Services;
+using Peak.Tools.CloudFileStorage.Azure;
+using Peak.Tools.CloudFileStorage.Dropbox;
 using Peak.Tools.CloudFileStorage.Drive;
 
 namespace Peak.Tools.CloudFileStorage.Tests
@@ -26,9 +28,9 @@ namespace Peak.Tools.CloudFileStorage.Tests
 
         public string Root { get; }
 
-        public DriveCloudFileStorage Create(string refreshToken)
+        public ICloudFileStorage Create(string refreshToken)
         {
-            return new DriveCloudFileStorage(new DriveSettingsGetter
+            return CloudFileStorageFactory.CreateCloudFileStorage(CloudFileStorageSystem.Drive, new DriveSettingsGetter
             {
                 Settings = new DriveSettings
                 {
@@ -39,8 +41,9 @@ namespace Peak.Tools.CloudFileStorage.Tests
                     ApplicationName = "Paperless Forms",
                     FileStorageFolders = new[] { "/ClientsShare" },
                     UserId = refreshToken,
+                    IsDefaultVideosFolder = name => name == "Videos",
                 },
-            }, new HashSet<string>());
+            });
         }
 
         public DriveService Service(string refreshToken)
@@ -60,10 +63,14 @@ namespace Peak.Tools.CloudFileStorage.Tests
     {
     }
 
-    public class DriveSettingsGetter : IDriveSettingsGetter
+    public class DriveSettingsGetter : ISettingsGetter
     {
         public DriveSettings Settings { get; set; }
 
         public DriveSettings GetDriveSettings() => Settings;
+
+        public DropboxSettings GetDropboxSettings() => null;
+
+        public AzureSettings GetAzureSettings() => null;
     }
 }

@@ -1,3 +1,5 @@
+using System;
+
 namespace Peak.Tools.CloudFileStorage.Drive
 {
     public class DriveSettings
@@ -9,5 +11,6 @@ namespace Peak.Tools.CloudFileStorage.Drive
         public string  ApplicationName { get; set; }
         public string[] FileStorageFolders { get; set; }
         public string UserId { get; set; }
+        public Predicate<string> IsDefaultVideosFolder { get; set; }
     }
 }

@@ -445,7 +445,8 @@ namespace Obberio
                     "/" + PeakConstants.CloudFileStorage.ClientsPdf,
                     "/" + PeakConstants.CloudFileStorage.ClientsFormAttachments
                 },
-                UserId = UserId ?? CompanyId
+                UserId = UserId ?? CompanyId,
+                IsDefaultVideosFolder = FolderConstants.IsDefaultVideosFolder
             };
             return settings;
         }

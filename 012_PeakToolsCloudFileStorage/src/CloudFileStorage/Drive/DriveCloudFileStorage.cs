@@ -221,24 +221,47 @@ namespace Peak.Tools.CloudFileStorage.Drive
 
         public Uri PingUri => new Uri("http://drive.google.com");
 
-        public string GetSharedLinkForFile(string fullPath, CancellationToken cancellationToken)
+        public string GetSharedLinkForFile(string fullPath, CancellationToken cancellationToken) => GetSharedLinkForFileAsync(fullPath, cancellationToken).Result;
+
+        public async Task<string> GetSharedLinkForFileAsync(string fullPath, CancellationToken cancellationToken)
         {
-            throw new NotImplementedException();
+            if (fullPath.IsNullOrEmpty())
+                throw new ArgumentNullException(nameof(fullPath));
+
+            var normalizedPath = fullPath.Normalize();
+            var file = await GetDriveFileAsync(normalizedPath, cancellationToken).ConfigureAwait(false);
+            if (file == null || file.IsDirectory())
+                throw new CloudFileNotFoundException(normalizedPath);
+
+            return (await GetDriveFileFromIdAsync(file.Id, normalizedPath, cancellationToken, "webContentLink").ConfigureAwait(false)).WebContentLink;
         }
 
-        public Task<string> GetSharedLinkForFileAsync(string fullPath, CancellationToken cancellationToken)
-        {
-            throw new NotImplementedException();
-        }
+        public string GetDefaultVideosFolderForTemplate(string templatePath, CancellationToken cancellationToken) => GetDefaultVideosFolderForTemplateAsync(templatePath, cancellationToken).Result;
 
-        public string GetDefaultVideosFolderForTemplate(string templatePath, CancellationToken cancellationToken)
+        public async Task<string> GetDefaultVideosFolderForTemplateAsync(string templatePath, CancellationToken cancellationToken)
         {
-            throw new NotImplementedException();
-        }
+            if (templatePath.IsNullOrEmpty())
+                throw new ArgumentNullException(nameof(templatePath));
 
-        public Task<string> GetDefaultVideosFolderForTemplateAsync(string templatePath, CancellationToken cancellationToken)
-        {
-            throw new NotImplementedException();
+            var templateFolderPath = templatePath.Normalize().GetDirectoryName();
+            var folder = await GetDriveFileAsync(templateFolderPath, cancellationToken).ConfigureAwait(false);
+            if (folder == null)
+                throw new CloudFileNotFoundException(templateFolderPath);
+
+            var isDefaultVideosFolder = DriveSettingsGetter.GetDriveSettings().IsDefaultVideosFolder;
+            var listRequest = Service.Files.List();
+            listRequest.Q = $"'{folder.Id}' in parents and not trashed";
+            listRequest.Fields = "files/mimeType,files/name,nextPageToken";
+            do
+            {
+                var result = await SurroundWithDriveTryCatchAsync(async () => await listRequest.ExecuteAsync(cancellationToken).ConfigureAwait(false), templateFolderPath, cancellationToken).ConfigureAwait(false);
+                var videosFolder = result.Files.FirstOrDefault(f => f.IsDirectory() && isDefaultVideosFolder(f.Name));
+                if (videosFolder != null)
+                    return CloudPath.Combine(templateFolderPath, videosFolder.Name);
+                listRequest.PageToken = result.NextPageToken;
+            } while (listRequest.PageToken != null);
+
+            return null;
         }
 
         public bool FileExists(string path, CancellationToken cancellationToken) => FileExistsAsync(path, cancellationToken).Result;
