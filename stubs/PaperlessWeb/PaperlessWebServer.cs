@@ -337,7 +337,7 @@ namespace PaperlessWeb
             }
 
             templateIdsByName.TryGetValue(Value(json, "CompanyId") + "/" + Value(json, "FormName"), out var templateId);
-            return (HttpStatusCode.OK, JsonSerializer.Serialize(templateId ?? string.Empty));
+            return (HttpStatusCode.OK, JsonSerializer.Serialize(templateId));
         }
 
         private (HttpStatusCode, string) SaveTemplate(JsonObject json)
@@ -351,7 +351,7 @@ namespace PaperlessWeb
             var templateId = Value(json, "TemplateId") ?? Value(template, "_id") ?? Guid.NewGuid().ToString();
             SavedTemplates[templateId] = template.ToJsonString();
             templateIdsByName[Value(json, "CompanyId") + "/" + Value(template, "Name")] = templateId;
-            return (HttpStatusCode.OK, JsonSerializer.Serialize(templateId));
+            return (HttpStatusCode.OK, new JsonObject { ["Data"] = new JsonObject { ["TemplateId"] = templateId }.ToJsonString() }.ToJsonString());
         }
 
         private (HttpStatusCode, string) DecommissionTemplate(JsonObject json)

@@ -3,9 +3,13 @@ using Newtonsoft.Json.Linq;
 using Obberio.Models;
 using Obberio.Models.Link;
 using Obberio.Workspace.Nest;
+using PaperlessWeb;
+using ParkFramework;
 using Peak.Tools;
 using Peak.Tools.CloudFileStorage;
 using Peak.Tools.CloudFileStorage.Dropbox;
+using Peak.Tools.Http;
+using Peak.Tools.Serialization;
 
 namespace Obberio.Tests
 {
@@ -107,6 +111,28 @@ namespace Obberio.Tests
             Assert.Equal("photos", photos.Name);
             Assert.Equal(("pump", ExternalLink.TypeLink.Image), photos.ExternalLinks.Select(l => (l.Name, l.Type)).Single());
             Assert.Equal("/nest/photos/pump.jpg", images["pump.jpg"]);
+        }
+
+        [Fact]
+        public void SavedTemplateIsFoundByItsNameUntilDecommissioned()
+        {
+            using var web = new PaperlessWebServer();
+            web.AddUser("jane", "secret", "{}");
+            PeakConstants.CurrentConfiguration = new LocalConfiguration(web.Uri);
+            var verificationData = new { Username = "jane", Password = "secret", CompanyId = "company1", FormName = "Pump check" };
+            using var httpClient = new PeakHttpClient();
+            string IdenticallyNamed() => httpClient.Post(PeakConstants.WebSiteUri.CheckForIdenticallyNamedTemplateUri, Park.Serialize(verificationData)).Replace("\"", string.Empty);
+
+            Assert.Equal("null", IdenticallyNamed());
+            var response = httpClient.Post(PeakConstants.WebSiteUri.SaveTemplateUri, Park.Serialize(new { verificationData.Username, verificationData.Password, verificationData.CompanyId,
+                TemplateId = (string)null, SerializedTemplate = Park.Serialize(new TemplateModel { Name = "Pump check" }) }));
+            var templateId = PeakSerializer.GetValue<string>("TemplateId", PeakSerializer.GetValue<string>("Data", response));
+            Assert.Contains(templateId, web.SavedTemplates.Keys);
+            Assert.Equal(templateId, IdenticallyNamed());
+
+            httpClient.Post(PeakConstants.WebSiteUri.DecommissionNestUserTemplateUri, Park.Serialize(new { verificationData.Username, verificationData.Password, verificationData.CompanyId, TemplateId = templateId }));
+            Assert.Empty(web.SavedTemplates);
+            Assert.Equal("null", IdenticallyNamed());
         }
 
         public void Dispose()
