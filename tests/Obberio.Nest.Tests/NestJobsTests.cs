@@ -123,6 +123,15 @@ public class NestJobsTests
         Assert.Contains(template.IgnoredRules, r => r.Caption == "Copy");
     }
 
+    [Fact]
+    public void ComboNamingAMissingListIsReportedWithItsLine()
+    {
+        var error = Assert.Throws<NestParsingException>(() => Compile(new[] { "Weight", "num" }, new[] { "Colour", "combo" }));
+
+        Assert.StartsWith("Error on line 5: ", error.ExceptionDetailsMessage);
+        Assert.Contains("'Colour'", error.ExceptionDetailsMessage);
+    }
+
     [Theory]
     [InlineData("piechart", ChartType.PieChart)]
     [InlineData("linechart", ChartType.LineChart)]

@@ -178,7 +178,7 @@ namespace Obberio.Nest.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Error on line {0}: {1}.
+        ///   Looks up a localized string similar to Error on line {0}: .
         /// </summary>
         internal static string ErrorOnLine {
             get {
