@@ -5,7 +5,7 @@ using ParkFramework;
 using ParkFramework.Models;
 using PilgrimFramework;
 using PilgrimFramework.Replication;
-using ReplicationStatus = PilgrimFramework.Models.ReplicationStatus;
+using PilgrimFramework.Tests;
 
 namespace Obberio.Tests
 {
@@ -153,14 +153,7 @@ namespace Obberio.Tests
         {
             using (replicator)
             {
-                replicator.Start();
-                var deadline = DateTime.UtcNow.AddSeconds(30);
-                Thread.Sleep(50);
-                while (replicator.Status is ReplicationStatus.Idle or ReplicationStatus.Active)
-                {
-                    Assert.True(DateTime.UtcNow < deadline);
-                    Thread.Sleep(50);
-                }
+                replicator.RunOnce();
             }
         }
 

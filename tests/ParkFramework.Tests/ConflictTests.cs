@@ -1,8 +1,8 @@
 using ParkFramework.Models;
 using PilgrimFramework;
 using GetOptions = PilgrimFramework.Models.GetOptions;
-using ReplicationStatus = PilgrimFramework.Models.ReplicationStatus;
 using PilgrimFramework.Replication;
+using PilgrimFramework.Tests;
 
 namespace ParkFramework.Tests;
 
@@ -18,14 +18,7 @@ public class ConflictTests : IDisposable
     {
         using (replicator)
         {
-            replicator.Start();
-            var deadline = DateTime.UtcNow.AddSeconds(30);
-            Thread.Sleep(50);
-            while (replicator.Status is ReplicationStatus.Idle or ReplicationStatus.Active)
-            {
-                Assert.True(DateTime.UtcNow < deadline);
-                Thread.Sleep(50);
-            }
+            replicator.RunOnce();
         }
     }
 
