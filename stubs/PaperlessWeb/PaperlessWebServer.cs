@@ -333,7 +333,7 @@ namespace PaperlessWeb
         {
             if (!IsKnown(Value(json, "Username"), Value(json, "Password")))
             {
-                return (HttpStatusCode.Unauthorized, null);
+                return TemplateError(HttpStatusCode.Unauthorized, "Unknown user or wrong password");
             }
 
             templateIdsByName.TryGetValue(Value(json, "CompanyId") + "/" + Value(json, "FormName"), out var templateId);
@@ -344,7 +344,7 @@ namespace PaperlessWeb
         {
             if (!IsKnown(Value(json, "Username"), Value(json, "Password")))
             {
-                return (HttpStatusCode.Unauthorized, null);
+                return TemplateError(HttpStatusCode.Unauthorized, "Unknown user or wrong password");
             }
 
             var template = JsonNode.Parse(Value(json, "SerializedTemplate")) as JsonObject;
@@ -358,13 +358,13 @@ namespace PaperlessWeb
         {
             if (!IsKnown(Value(json, "Username"), Value(json, "Password")))
             {
-                return (HttpStatusCode.Unauthorized, null);
+                return TemplateError(HttpStatusCode.Unauthorized, "Unknown user or wrong password");
             }
 
             var templateId = Value(json, "TemplateId");
             if (templateId == null || !SavedTemplates.TryRemove(templateId, out _))
             {
-                return (HttpStatusCode.NotFound, null);
+                return TemplateError(HttpStatusCode.NotFound, $"No template with the id {templateId}");
             }
 
             foreach (var name in templateIdsByName.Where(t => t.Value == templateId).Select(t => t.Key).ToList())
@@ -374,6 +374,10 @@ namespace PaperlessWeb
 
             return (HttpStatusCode.OK, "true");
         }
+
+        /// <summary>A template-importation error answer, with the ExceptionMessage that NestController shows.</summary>
+        private static (HttpStatusCode, string) TemplateError(HttpStatusCode status, string message) =>
+            (status, new JsonObject { ["ExceptionMessage"] = message }.ToJsonString());
 
         #endregion
 

@@ -130,9 +130,13 @@ namespace Obberio.Tests
             Assert.Contains(templateId, web.SavedTemplates.Keys);
             Assert.Equal(templateId, IdenticallyNamed());
 
-            httpClient.Post(PeakConstants.WebSiteUri.DecommissionNestUserTemplateUri, Park.Serialize(new { verificationData.Username, verificationData.Password, verificationData.CompanyId, TemplateId = templateId }));
+            string Decommission() => httpClient.Post(PeakConstants.WebSiteUri.DecommissionNestUserTemplateUri, Park.Serialize(new { verificationData.Username, verificationData.Password, verificationData.CompanyId, TemplateId = templateId }));
+            Decommission();
             Assert.Empty(web.SavedTemplates);
             Assert.Equal("null", IdenticallyNamed());
+
+            var httpException = Assert.Throws<HttpRequestStatusCodeException>(Decommission);
+            Assert.Contains(templateId, JObject.Parse(httpException.RequestMessage)["ExceptionMessage"].ToString());
         }
 
         public void Dispose()
