@@ -19,6 +19,7 @@ namespace Obberio.Tests
             var (companyId, database) = OpenCompany();
             database.Save(FormWithImage("active", "active.jpg", null));
             database.Save(FormWithImage("archived", "archived.jpg", DateTimeOffset.Now.AddDays(-10)));
+            UpdateFormImageViews();
             var localFolder = FolderConstants.GetFormAttachmentsFor(companyId);
             var (containerUri, _) = BlobStorageHelper.CreateContainerSharedUri(companyId, azurite.AzuriteConnectionString);
             try
@@ -61,6 +62,7 @@ namespace Obberio.Tests
             var (companyId, database) = OpenCompany();
             database.Save(FormWithImage("pushed", "pushed.jpg", DateTimeOffset.Now.AddDays(-10)));
             database.Save(FormWithImage("waiting", "waiting.jpg", DateTimeOffset.Now.AddDays(-10)));
+            UpdateFormImageViews();
             var localFolder = FolderConstants.GetFormAttachmentsFor(companyId);
             try
             {
@@ -88,6 +90,13 @@ namespace Obberio.Tests
             ViewContainer.ChangeCurrentDatabaseTo(database);
             DatabaseInformations.ChangeCompanyId(companyId);
             return (companyId, database);
+        }
+
+        // The replicators peek at these views (Stale = UpdateAfter); an updating read waits until their builder has caught up.
+        private static void UpdateFormImageViews()
+        {
+            ViewContainer.FormImagesToDeleteCandidates.GetCount();
+            ViewContainer.FormsImagesPathByIsArchivedAndArchivedDate.GetCount();
         }
 
         private static FormModel FormWithImage(string id, string image, DateTimeOffset? archivedDate)
