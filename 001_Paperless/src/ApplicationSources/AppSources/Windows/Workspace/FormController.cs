@@ -48,6 +48,7 @@ namespace Obberio.Workspace
 
         private NotifyUserController NotifyUserController { get; set; }
         private Modal NotifyModal { get; set; }
+        private Action<bool> NotifyUserCallback { get; set; }
         public UndoCard UndoCard { get; private set; }
 
         private WorkspaceModel _model;
@@ -942,10 +943,11 @@ namespace Obberio.Workspace
                 NotifyModal.AnimationScale = 1.1;
                 NotifyModal.RightButton = NotifyUserController.SendButton;
                 NotifyModal.FinishedShowing += NotifyUserController.OnOpen;
-                NotifyModal.FinishedHiding += () => callback.Execute(notificationSent);
+                NotifyModal.FinishedHiding += () => NotifyUserCallback.Execute(notificationSent);
                 NotifyUserLastTarget = target;
             }
 
+            NotifyUserCallback = callback;
             ModalContainer.Instance.ShowModal(NotifyModal);
         }
 
