@@ -16,6 +16,7 @@ namespace Obberio.Synchronization
 		public bool IsValid()
 		{
 			return WorkspaceDocumentCounts.ActualCount == WorkspaceDocumentCounts.ExpectedCount &&
+			       ArchivedDocumentCounts.ActualCount == ArchivedDocumentCounts.ExpectedCount &&
 			       TemplateCounts.ActualCount == TemplateCounts.ExpectedCount;
 		}
 
