@@ -493,6 +493,7 @@ namespace Obberio.Listeners
                     {
                         Logger.Log("An deserialization error occurred while listening in CouchDBListener", e, new Dictionary<string, string> { { "databaseName", DatabaseName },
                                 { "documentId", result.Id } });
+                        return;
                     }
                     throw;
                 }
