@@ -88,7 +88,8 @@ public static class SettingsManager
 
     public static string? GetPassword()
     {
-        throw new NotImplementedException("Never implement this, the settings manager in win is not secure enough to keep a password");
+        // Never implement this, the settings manager in win is not secure enough to keep a password
+        return null;
     }
 
     public static bool IsCompanyLocalDatabaseMigrated(string companyId)
