@@ -674,6 +674,7 @@ public abstract partial class WorkspaceManager : IWorkspaceManager, IDisposable
         User = user;
         CompanyId = companyId;
         IsLoggedIn = true;
+        RegroupmentRefreshableCredentials = null;
 
         UIThreadHandler.Post(() =>
         {
