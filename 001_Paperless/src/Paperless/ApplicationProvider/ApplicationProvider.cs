@@ -1095,11 +1095,16 @@ namespace Obberio
             IsRefreshingWorkspace = true;
           }
 
-          UnblockRefreshOnExpired();
+          try
+          {
+            UnblockRefreshOnExpired();
 
-          CurrentWorkspaceManager.Refresh(() => RefreshWorkerCancellationPending);
-
-          IsRefreshingWorkspace = false;
+            CurrentWorkspaceManager.Refresh(() => RefreshWorkerCancellationPending);
+          }
+          finally
+          {
+            IsRefreshingWorkspace = false;
+          }
 
           if(RefreshWorkerCancellationPending)
           {
