@@ -586,6 +586,7 @@ public class NewFormController : Grid
         {
             Name = name;
             NameEscaped = Name.ToLower().RemoveAccents();
+            Update(Name + (Tags.Any() ? " " : string.Empty) + string.Join(" ", Tags));
         }
     }
 }
