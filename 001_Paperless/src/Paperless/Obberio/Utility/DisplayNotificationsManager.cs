@@ -46,6 +46,8 @@ namespace Obberio.Notification
 
             if (DatabaseId == "appstore")
             {
+                RemoteDisplayActivity?.Hide();
+                Mutex.Set();
                 return;
             }
 
