@@ -406,7 +406,7 @@ public class DraftController
             {
                 pathChar = file.Name.LastIndexOf(Constants.PathNameSeparationChar);
 
-                var path = file.Name.Substring(0, pathChar);
+                var path = pathChar == -1 ? null : file.Name.Substring(0, pathChar);
                 attachmentAsExternalLinkInfos.Add(file.Name, new() { Data = data, Path = path });
             }
         }
