@@ -1187,7 +1187,7 @@ namespace Obberio.Workspace
                     {
                         try
                         {
-                            if (await cloudFileStorage.FileExistsAsync(attachmentPath, CancellationToken.None).ConfigureAwait(false))
+                            if (await cloudFileStorage.FileExistsAsync(id, CancellationToken.None).ConfigureAwait(false))
                             {
                                 return (await cloudFileStorage.GetSharedLinkForFileAsync(id, CancellationToken.None).ConfigureAwait(false), errorMessage);
                             }
