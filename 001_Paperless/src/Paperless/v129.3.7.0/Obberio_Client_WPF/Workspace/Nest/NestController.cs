@@ -375,8 +375,8 @@ namespace Obberio.Workspace.Nest
 
 							var fileType = path.Contains(".pdf") ? pdf : Media.IsVideo(path) ? ExternalLink.TypeLink.Video : other;
 
-							var pathComponents = path.Split('/', '\\', '.');
-							var actualFileName = pathComponents[pathComponents.Length - 2];
+							var pathComponents = path.Split('/', '\\');
+							var actualFileName = Path.GetFileNameWithoutExtension(pathComponents[pathComponents.Length - 1]);
 
 							var alreadyLinkedExternalLink = parentFolderCard.CopyExternalLinks.FirstOrDefault(m => m.Name == actualFileName);
 
@@ -1192,7 +1192,7 @@ namespace Obberio.Workspace.Nest
 		{
 			if (template.ExternalLinkFolder == null) return true;
 
-			var metadatas = template.DefaultImageOrVideoValuesByTarget.Values.Where(val => val.IsVideo()).ToArray();
+			var metadatas = template.DefaultImageOrVideoValuesByTarget.Values.Where(val => val.IsVideo()).SelectMany(val => AttachmentValueHelper.SplitValues(val)).ToArray();
 
 			var externalVideosFromFolder = GetExternalLinksFromFolder(template, FolderConstants.IsDefaultVideosFolder, ExternalLink.TypeLink.Video);
 
@@ -1408,7 +1408,7 @@ namespace Obberio.Workspace.Nest
 									UIThreadHandler.InteractionEnabled = true;
 									UIThreadHandler.Post(() =>
 									{
-										ModalContainer.Instance.HideModal(() => Alert.ShowOk(Obberio.Properties.Resources.Error, ex is HttpRequestStatusCodeException httpException ? JObject.Parse(httpException.RequestMessage)["ExceptionMessage"].ToString() : Obberio.Properties.Resources.ErrorSavingMessageUnexpected, true));
+										ModalContainer.Instance.HideModal(() => Alert.ShowOk(Obberio.Properties.Resources.Error, ExtractSavingErrorMessage(ex), true));
 										Logger.Log("An error occurred while trying to decommission a Nest user template", ex);
 									});
 								}
