@@ -392,12 +392,12 @@ namespace Obberio.Workspace
                 {
                     ReminderTimeEditor.Value = null;
                     ReminderUnitEditor.Value = null;
-                    RemoveAllButton.View.Hidden = true;
+                    RemoveReminderButton.View.Hidden = true;
                     return;
                 }
                 ReminderTimeEditor.Value = value.Time;
                 ReminderUnitEditor.Value = new(new[] { value.Unit.ToString() });
-                RemoveAllButton.View.Hidden = false;
+                RemoveReminderButton.View.Hidden = false;
             }
         }
         
