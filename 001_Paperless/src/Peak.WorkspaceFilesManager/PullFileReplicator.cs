@@ -68,7 +68,10 @@ namespace Obberio.FileReplication
                         {
                             filesToDownload.Add(fileNameWithMd5.Key);
                         }
-                        LocalFileNamesWithMD5[fileNameWithMd5.Key] = fileNameWithMd5.Value;
+                        if (!filesToDownload.Contains(fileNameWithMd5.Key))
+                        {
+                            LocalFileNamesWithMD5[fileNameWithMd5.Key] = fileNameWithMd5.Value;
+                        }
                     }
 
 
