@@ -1,9 +1,11 @@
+using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using Peak.Tools;
 using Peak.Tools.CloudFileStorage;
+using Peak.Tools.CloudFileStorage.Exceptions;
 
 namespace Obberio.FileReplication
 {
@@ -37,18 +39,25 @@ namespace Obberio.FileReplication
             {
                 HashSet<string> localFilesToIgnore = DatabaseInformations.GetFormAttachementsToPush().ToHashSetPeak();
                 var currentLocalFiles = Directory.GetFiles(GetLocalFilesPath());
-                if (currentLocalFiles.Any(f => localFilesToIgnore.Contains(f)))
+                if (currentLocalFiles.Any(f => !localFilesToIgnore.Contains(Path.GetFileName(f))))
                 {
                     //Might have some new files that were not pushed   
-                    IMetaData directoryMetaData = await CurrentCloudFileStorage.GetMetaDataAsync(GetCloudFileStoragePath(), ReplicatorCancellationTokenSource.Token)
-                        .ConfigureAwait(false);
-                    if (!directoryMetaData.IsDirectory)
+                    IMetaData directoryMetaData = null;
+                    try
+                    {
+                        directoryMetaData = await CurrentCloudFileStorage.GetMetaDataAsync(GetCloudFileStoragePath(), ReplicatorCancellationTokenSource.Token)
+                            .ConfigureAwait(false);
+                    }
+                    catch (Exception e) when (e.IsOrContainsExceptionOf<CloudFileNotFoundException>())//No file pushed yet, the folder does not exist
+                    {
+                    }
+                    if (directoryMetaData is { IsDirectory: false })
                     {
                         Status = FileReplicatorStatus.Error;
                         return;
                     }
-                    HashSet<string> filesOnCloud = directoryMetaData.Contents.Select(c => c.Name).ToHashSetPeak();
-                    DatabaseInformations.AddFormAttachmentsToPush(currentLocalFiles.Where(f => !filesOnCloud.Contains(Path.GetFileName(f))));
+                    HashSet<string> filesOnCloud = directoryMetaData?.Contents.Select(c => c.Name).ToHashSetPeak() ?? new HashSet<string>();
+                    DatabaseInformations.AddFormAttachmentsToPush(currentLocalFiles.Select(f => Path.GetFileName(f)).Where(f => !filesOnCloud.Contains(f)));
 
                 }
                 DatabaseInformations.IsFormAttachmentsToPushListConstructed = true;
