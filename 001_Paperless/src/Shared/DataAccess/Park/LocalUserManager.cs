@@ -268,6 +268,8 @@ namespace Obberio
                     }
                 }
 
+                lock (PullsPushesByCompanyIdLock)
+                lock (AllUserForCompanyByCompanyIdLock)
                 lock (AccessibleUserForCompanyViewsLock)
                 {
                     foreach (string accessibleDatabaseNameToUnload in AccessibleUserForCompanyViews.Keys.Except(entries.Select(v => v.CompanyId)).ToArray())
