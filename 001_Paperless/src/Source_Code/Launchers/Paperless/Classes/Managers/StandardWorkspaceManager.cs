@@ -510,6 +510,7 @@ public partial class StandardWorkspaceManager : WorkspaceManager, IStandardWorks
                             UserFullName = User.FullName,
                             UserLinkId = User.LinkId
                         };
+                        formModel = Get<FormModel>(formModelId);
                         formModel.NoProductions.Add(noProdDetails);
                         formModel.NoProductionsChanges.Add(noProdDetails.Id, DateTimeOffset.Now);
                         formModel.ActionDetails.Add(new()
@@ -1803,6 +1804,7 @@ public partial class StandardWorkspaceManager : WorkspaceManager, IStandardWorks
         if (formModel == null)
         {
             SaveRecoveryDraft(draftController);
+            OpenNextDraft(isInLoading, callback);
             return;
         }
 
@@ -2092,6 +2094,7 @@ public partial class StandardWorkspaceManager : WorkspaceManager, IStandardWorks
 
         private void ArchiveFormModel(FormModel formModel, TemplateModel? templateModelForRepeat, string deviceName, User user)
         {
+            var archiveSaved = false;
             PeakTask.Run(() =>
             {
                 formModel.IsArchived = true;
@@ -2198,9 +2201,23 @@ public partial class StandardWorkspaceManager : WorkspaceManager, IStandardWorks
                     Log($"Saved and archived the model name :[{formModel.Name}], id :[{formModel.Id}]");
                 }
 
+                archiveSaved = true;
                 ApplicationProvider.Instance.ResumeRefresh();
                 AnimationCompletedCallback?.Execute();
-            }, exception => { Log("An error occured during the archive", exception); });
+            }, exception =>
+            {
+                Log("An error occured during the archive", exception);
+                if (archiveSaved)
+                {
+                    return;
+                }
+                lock (ApplicationProvider.Instance.BlockRefreshFormModelLock)
+                {
+                    ApplicationProvider.Instance.BlockRefreshFormModels.Remove(formModel.Id);
+                }
+                ApplicationProvider.Instance.ResumeRefresh();
+                AnimationCancelledCallback?.Execute();
+            });
         }
 
         private bool TryGetTemplateModelToRepeat(FormModel formModel, string alertTitle, Action? failedToRepeat, out TemplateModel? templateModelForRepeat)
