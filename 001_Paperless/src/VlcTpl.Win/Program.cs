@@ -307,6 +307,13 @@ public class RollbarOfflineOutputLogger : IOutputLogger
                 TrySendLog.Set();
             }
         }
+        else
+        {
+            lock (FilesSentLock)
+            {
+                FilesSent.Remove(payloadIndex);
+            }
+        }
 
         TrySendSimultaneousLog.Release();
     }
@@ -374,6 +381,8 @@ public class RollbarOfflineOutputLogger : IOutputLogger
 
             if (!String.IsNullOrEmpty(payloadIndex))
             {
+                try
+                {
                 string task = await File.ReadAllTextAsync(payloadFile!).ConfigureAwait(continueOnCapturedContext: false);
                 string filename = $"{payloadIndex}.log";
                 JToken? obj = null;
@@ -420,6 +429,11 @@ public class RollbarOfflineOutputLogger : IOutputLogger
                 else
                 {
                     await Client.ReportSerializedAsync(task, new Guid(payloadIndex)).ConfigureAwait(false);
+                }
+                }
+                catch (Exception)
+                {
+                    TrySendSimultaneousLog.Release();
                 }
                 TrySendLog.Set();
             }
