@@ -652,7 +652,7 @@ namespace Obberio.Workspace {
 				FormCards.Remove(card);
 
 				if (ModelsToUpdate.Contains(c => c.Id == card.Id)) {
-					ModelsToUpdate.Remove(card.Model);
+					ModelsToUpdate.RemoveAll(m => m.Id == card.Id);
 				}
 				queue = RemoveCardAnimationQueue(card);
 			}
