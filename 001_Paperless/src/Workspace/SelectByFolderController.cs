@@ -243,7 +243,19 @@ public abstract class SelectByFolderController : Grid
                 {
                     queue.Cancel();
 
-                    UIThreadHandler.Post(() => CurrentFolderContainer.ClickedCellView.HideActivityOverlay());
+                    UIThreadHandler.Post(() =>
+                    {
+                        CurrentFolderContainer.ClickedCellView.HideActivityOverlay();
+
+                        ParentFolderContainers.Pop();
+                        Children.Remove(CurrentFolderContainer.ClickedCellView);
+                        CurrentFolderContainer.TopFolderCellView.Visibility = Visibility.Visible;
+
+                        foreach (var item in CurrentFolderContainer.ContentView.VisualChildren)
+                        {
+                            item.Visibility = Visibility.Visible;
+                        }
+                    });
 
                     return;
                 }
@@ -467,8 +479,10 @@ public abstract class SelectByFolderController : Grid
             {
                 LoadedMetaDataException = exception;
             }
-
-            LoadMetaDataMutex.Set();
+            finally
+            {
+                LoadMetaDataMutex.Set();
+            }
         }, ex => Park.Log(ex));
     }
 
@@ -483,6 +497,11 @@ public abstract class SelectByFolderController : Grid
         {
             LoadFailed?.Execute(LoadedMetaDataException);
 
+            return false;
+        }
+
+        if (LoadedMetaData == null)
+        {
             return false;
         }
 
