@@ -162,7 +162,7 @@ namespace Obberio.Workspace
 			Card = card;
 			FormModel = Park.Get<Obberio.Models.FormModel>(Card.FormModelLite.Id);
 			PlanificationView = new PlanificationView(!string.IsNullOrEmpty(FormModel.TemplateId));
-			PlanificationView.DueDate = FormModel.DueDate?.DateTime;
+			PlanificationView.DueDate = FormModel.DueDate?.LocalDateTime;
 			PlanificationView.Repeat = FormModel.Repeat;
 			if (FormModel.Reminder != null)
 			{
@@ -370,7 +370,7 @@ namespace Obberio.Workspace
 									newFormLinkChange.Changes.Add(t, now);
 								});
 								formModel.AddOrUpdateFormLinkChange(id, now);
-								formModel.FormModelVersion = Math.Max(34, FormModel.FormModelVersion);
+								formModel.FormModelVersion = Math.Max(34, formModel.FormModelVersion);
 								Park.Save(formModel);
 								Park.Log($"Updated the formLink in {formModel.Id}, old link {id} deleted and new link with id {FormModel.Id} created", LogLevel.Stat);
 							}
