@@ -73,7 +73,7 @@ public class SsoSessionMonitor
     /// </summary>
     public void Start()
     {
-        if (SsoSessionValidationLoopTask is not null)
+        if (IsRunning)
             return;
 
         // Reset the wake flag — any stale CheckNow() signal from before shouldn't cut the first
