@@ -101,7 +101,7 @@ namespace Peak.Tools.Logger.Models
 
         private static void CleanUpException(Exception exception)
         {
-            ExceptionMessageField.SetValue(exception, RemoveUrlCredentials(exception.Message));
+            ExceptionMessageField.SetValue(exception, RemoveUrlCredentials(ExceptionMessageField.GetValue(exception) as string));
             exception.RemoveAsyncNoise();
 
             if (exception is AggregateException aggregateEx)
