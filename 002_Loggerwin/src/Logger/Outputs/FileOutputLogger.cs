@@ -42,7 +42,7 @@ namespace Peak.Tools.Logger.Outputs
             lock (LockWrite)
             {
                 var directoryName = PathWrapper.GetDirectoryName(Options.FilePath);
-                if (!DirectoryWrapper.Exists(directoryName))
+                if (!string.IsNullOrEmpty(directoryName) && !DirectoryWrapper.Exists(directoryName))
                 {
                     DirectoryWrapper.CreateDirectory(directoryName);
                 }
