@@ -509,7 +509,8 @@ public class ExcelReader
                 else
                 {
                     List<RowContentWithIndex.CellContent>? result = new();
-                    for (int cellIndex = 1; cellIndex <= Content.Values.Max(v => v.Values.Count); cellIndex++)
+                    int maxColumnIndex = Content.Values.SelectMany(v => v.Keys).Max(GetExcelColumnIndex);
+                    for (int cellIndex = 1; cellIndex <= maxColumnIndex; cellIndex++)
                     {
                         Dictionary<string, RowContentWithIndex.CellContent>? cells = Content[$"{rowID}"];
 
@@ -555,6 +556,22 @@ public class ExcelReader
         dividend.Append(rowId);
 
         return dividend.ToString();
+    }
+
+    private static int GetExcelColumnIndex(string cellPosition)
+    {
+        int index = 0;
+        foreach (char c in cellPosition)
+        {
+            if (c < 'A' || c > 'Z')
+            {
+                break;
+            }
+
+            index = index * 26 + (c - 'A' + 1);
+        }
+
+        return index;
     }
 
     protected internal void ReadValuesWrapper(XDocument sharedStrings)
