@@ -1271,12 +1271,13 @@ public class Parser
                                 var concreteTarget = parser.Fields.FirstOrDefault(f => f.EditorElement == evaluatedTargetEditor) as Obberio.Models.VisualElement ??
                                                      parser.Columns.FirstOrDefault(c => c.EditorElement == evaluatedTargetEditor);
 
-                                SwapSourceAndTargetIfPromptBelongsToPreceedingColumn(ref concreteSource, ref concreteTarget);
+                                var swappedSource = concreteSource;
+                                SwapSourceAndTargetIfPromptBelongsToPreceedingColumn(ref swappedSource, ref concreteTarget);
 
                                 AiResponseInvalidator aiResponseInvalidator = new()
                                 {
                                     SourceId = parser.ResolveID(evaluatedTargetEditor)!,
-                                    TargetId = concreteSource?.Id ?? target,
+                                    TargetId = swappedSource?.Id ?? target,
                                     DisplayQuestion = displayQuestion.DisplayQuestion,
                                     Caption = concreteTarget?.Caption ?? target
                                 };
