@@ -244,7 +244,14 @@ namespace Obberio.Rendering.TargetsOperations
 
             decimal power = Convert.ToDecimal(Math.Pow(10, Convert.ToDouble(decimals)));
 
-            return new FloatOperand((float)(Math.Floor((decimal)f.RealValue * power) / power));
+            try
+            {
+                return new FloatOperand((float)(Math.Floor((decimal)f.RealValue * power) / power));
+            }
+            catch (OverflowException)
+            {
+                return f;
+            }
         }
 
         /// <summary>
@@ -265,7 +272,14 @@ namespace Obberio.Rendering.TargetsOperations
 
             decimal power = Convert.ToDecimal(Math.Pow(10, Convert.ToDouble(decimals)));
 
-            return new FloatOperand((float)(Math.Ceiling((decimal)f.RealValue * power) / power));
+            try
+            {
+                return new FloatOperand((float)(Math.Ceiling((decimal)f.RealValue * power) / power));
+            }
+            catch (OverflowException)
+            {
+                return f;
+            }
         }
 
         private static double? SumWithoutNullOrNaN(IEnumerable<FloatOperand> floatOperands, out int numberOfFloats)
@@ -300,7 +314,15 @@ namespace Obberio.Rendering.TargetsOperations
                 return result;
             }
 
-            decimal result1 = (decimal)result.RealValue;
+            decimal result1;
+            try
+            {
+                result1 = (decimal)result.RealValue;
+            }
+            catch (OverflowException)
+            {
+                return result;
+            }
             int length = result1.ToString(CultureInfo.InvariantCulture).Split('.')[0].TrimStart('-').Length;
             int maxDecimals = 7 - length;
             decimal rounded = Math.Round(result1, Math.Max(0, maxDecimals), MidpointRounding.AwayFromZero);
