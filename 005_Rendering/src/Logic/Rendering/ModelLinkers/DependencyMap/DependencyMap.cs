@@ -75,6 +75,9 @@ namespace Obberio.Rendering {
                     SetupUnidirectional(m, newDependency, data.Key, data.Value);
                     SetupDependencyFromCell(data.Key, data.Value, m, newDependency);
                 }
+                foreach (var data in EmptyTargetMap) {
+                    SetupUnidirectional(m, newDependency, data.Key, data.Value);
+                }
                 tmpCells.Add(m, newDependency);
                 CellMap.Add(m, newDependency);
                 ListenEventOnCell(m);
