@@ -755,7 +755,7 @@ namespace Obberio.Rendering.TargetsOperations
 
                     if (!isNullOrNa)
                     {
-                        string label = ((State)linker.EditorElement).Choices.Values.First(c => c.Key == linker.SerializedValue).Value;
+                        string label = ((State)linker.EditorElement).Choices.Values.Where(c => object.Equals(c.Key, linker.SerializedValue)).Select(c => c.Value).FirstOrDefault();
                         isNullOrNa = IsNullOrNaString(label);
                     }
 
