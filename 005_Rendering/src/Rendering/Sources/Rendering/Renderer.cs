@@ -131,6 +131,11 @@ namespace Obberio.Rendering
 				return RootView;
 			}
 
+			AllFormTables.Clear();
+			AllFormLabels.Clear();
+			AllFormHeaders.Clear();
+			AllFormFields.Clear();
+			CurrentFormFields = null;
 			RootView = CurrentContainerView = new BuilderView();
 
 			foreach (IVisualElement visualElem in FormModel.VisualElements.Values)
