@@ -90,7 +90,7 @@ namespace Peak.Tools.Serialization
                     reader.Skip();
                 }
 
-                var endPropertyValueIndex = reader.LinePosition;
+                var endPropertyValueIndex = GetIndex(json, reader);
                 return json.Substring(startPropertyValueIndex, endPropertyValueIndex - startPropertyValueIndex);
             });
         }
@@ -105,7 +105,7 @@ namespace Peak.Tools.Serialization
                     reader.Skip();
                 }
 
-                var endPropertyValueIndex = reader.LinePosition;
+                var endPropertyValueIndex = GetIndex(json, reader);
                 return json.Substring(startPropertyValueIndex, endPropertyValueIndex - startPropertyValueIndex);
             });
         }
@@ -167,7 +167,7 @@ namespace Peak.Tools.Serialization
                     reader.Skip();
                 }
 
-                var endPropertyValueIndex = reader.LinePosition;
+                var endPropertyValueIndex = GetIndex(json, reader);
                 return json.ReplaceAt(startPropertyValueIndex, endPropertyValueIndex - startPropertyValueIndex, Serialize(value));
             });
         }
@@ -182,7 +182,7 @@ namespace Peak.Tools.Serialization
                     reader.Skip();
                 }
 
-                var endPropertyValueIndex = reader.LinePosition;
+                var endPropertyValueIndex = GetIndex(json, reader);
                 return json.ReplaceAt(startPropertyValueIndex, endPropertyValueIndex - startPropertyValueIndex, Serialize(value));
             });
         }
@@ -194,10 +194,10 @@ namespace Peak.Tools.Serialization
             {
                 var serializer = JsonSerializer.Create(Settings);
                 tempValue = serializer.Deserialize<TValue>(reader);
-                int removeLength = reader.LinePosition - startPropertyNameIndex;
+                int removeLength = GetIndex(json, reader) - startPropertyNameIndex;
 
                 // Also remove the separating comma that follows the property
-                if (json[reader.LinePosition] == ',' && json[startPropertyNameIndex] != ',')
+                if (json[GetIndex(json, reader)] == ',' && json[startPropertyNameIndex] != ',')
                 {
                     removeLength += 1;
                 }
@@ -310,7 +310,7 @@ namespace Peak.Tools.Serialization
                         return;
                     }
 
-                    int startPropertyNameIndex = reader.LinePosition;
+                    int startPropertyNameIndex = GetIndex(json, reader);
                     while (reader.Read())
                     {
                         if (reader.TokenType == JsonToken.EndArray)
@@ -348,7 +348,7 @@ namespace Peak.Tools.Serialization
                         {
                             if (reader.TokenType == JsonToken.PropertyName)
                             {
-                                int startPropertyValueIndex = reader.LinePosition;
+                                int startPropertyValueIndex = GetIndex(json, reader);
                                 reader.Read();
                                 var foundPath = paths.FirstOrDefault(p => p.Path == reader.Path);
                                 if (foundPath != null)
@@ -374,7 +374,7 @@ namespace Peak.Tools.Serialization
                                 }
                             }
                         }
-                        startPropertyNameIndex = reader.LinePosition;
+                        startPropertyNameIndex = GetIndex(json, reader);
                     } // End while (reader.Read())
                 }
             }
@@ -486,7 +486,7 @@ namespace Peak.Tools.Serialization
                             return false;
                         }
 
-                        if (!reader1.Read() || !reader2.Read() || !CompareJsonTokens())
+                        if (!reader1.Read() || !reader2.Read() || reader1.TokenType != reader2.TokenType && !(IsNumberType(reader1.TokenType) && IsNumberType(reader2.TokenType)) || !CompareJsonTokens())
                         {
                             GetPath(out diffAtPath);
                             return false;
@@ -555,6 +555,21 @@ namespace Peak.Tools.Serialization
             reader.MaxDepth = Settings.MaxDepth;
             reader.SupportMultipleContent = false;
             return reader;
+        }
+
+        private static int GetIndex(string json, JsonTextReader reader)
+        {
+            int index = 0;
+            for (int line = 1; line < reader.LineNumber; line++)
+            {
+                index = json.IndexOf('\n', index) + 1;
+            }
+            return index + reader.LinePosition;
+        }
+
+        private bool IsNumberType(JsonToken jsonToken)
+        {
+            return jsonToken == JsonToken.Integer || jsonToken == JsonToken.Float;
         }
 
         private bool IsValueType(JsonToken jsonToken)
