@@ -122,7 +122,13 @@ namespace Peak.Tools.Http
             set
             {
                 _timeout = value;
-                HttpClient.Timeout = value;
+                lock (DisposeLock)
+                {
+                    if (!IsDisposed)
+                    {
+                        HttpClient = CreateHttpClient();
+                    }
+                }
             }
         }
 
