@@ -30,14 +30,14 @@ namespace DatabaseHelper.Models
                 return false;
             }
 
-            return this.Address.Equals(that.Address) && this.ServerName.Equals(that.ServerName) && this.Port.Equals(that.Port);
+            return string.Equals(this.Address, that.Address) && string.Equals(this.ServerName, that.ServerName) && this.Port.Equals(that.Port);
         }
 
         public override int GetHashCode()
         {
             const int primeNumber = 2147483647;
 
-            return (int)(((long)Address.GetHashCode() + ServerName.GetHashCode() + Port.GetHashCode()) % primeNumber);
+            return (int)(((long)(Address?.GetHashCode() ?? 0) + (ServerName?.GetHashCode() ?? 0) + Port.GetHashCode()) % primeNumber);
         }
 
         public override string ToString()
