@@ -34,7 +34,7 @@ namespace Obberio.Nest
                     {
                         var target = Obberio.Nest.Target.Parse(
                             keywords.Skip(stopIndex + 1).ToArray());
-                        update.Target = target.Value.Caption;
+                        update.Target = target.Value?.Caption;
 
                         leftover = target.Leftover;
                     }
