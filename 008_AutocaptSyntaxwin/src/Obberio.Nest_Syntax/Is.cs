@@ -268,7 +268,8 @@ namespace Obberio.Nest
                 if(keywords.Length > 5 + additionalIndex
                     && keywords[2 + additionalIndex].ToLowerInvariant() == "ou"
                     && keywords[3 + additionalIndex].ToLowerInvariant() == "égal"
-                    && keywords[4 + additionalIndex].ToLowerInvariant() == "à")
+                    && (keywords[4 + additionalIndex].ToLowerInvariant() == "à"
+                        || keywords[4 + additionalIndex].ToLowerInvariant() == "a"))
                 {
                     orEqual = true;
                     nextIndex = 5 + additionalIndex;
@@ -426,7 +427,8 @@ namespace Obberio.Nest
                 if (keywords.Length > 5 + additionalIndex
                     && keywords[2 + additionalIndex].ToLowerInvariant() == "ou"
                     && keywords[3 + additionalIndex].ToLowerInvariant() == "égal"
-                    && keywords[4 + additionalIndex].ToLowerInvariant() == "à")
+                    && (keywords[4 + additionalIndex].ToLowerInvariant() == "à"
+                        || keywords[4 + additionalIndex].ToLowerInvariant() == "a"))
                 {
                     orEqual = true;
                     nextIndex = 5 + additionalIndex;
