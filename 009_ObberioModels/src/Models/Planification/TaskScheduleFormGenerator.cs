@@ -215,9 +215,9 @@ namespace Obberio.Models.Planification
                 return null;
 
             double ratio = (double)schedule.TimeToComplete.Value.Ticks / repeatInterval.Value.Ticks;
-            if (ratio > Constants.MaxConcurrentOccurrences)
+            if (ratio > 1)
             {
-                return (int)ratio;
+                return Math.Min((int)Math.Ceiling(ratio), Constants.MaxConcurrentOccurrences);
             }
 
             return null;
@@ -410,6 +410,11 @@ namespace Obberio.Models.Planification
                 DateTimeOffset skipTarget = schedule.TimeToComplete.HasValue
                     ? now - schedule.TimeToComplete.Value
                     : now;
+                // End-of-week and end-of-month due dates lie up to a week or a month after the occurrence.
+                if (schedule.DueDateType == DueDateType.EndOfWeek)
+                    skipTarget = now.AddDays(-7);
+                else if (schedule.DueDateType == DueDateType.EndOfMonth)
+                    skipTarget = now.AddMonths(-1);
                 occurrenceDate = SkipToNearNow(occurrenceDate, schedule.Repeat, skipTarget);
             }
 
