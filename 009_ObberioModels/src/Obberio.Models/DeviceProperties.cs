@@ -100,9 +100,17 @@ namespace Obberio.Models
 			{
 				throw new ArgumentException("The model version is not in the right format. Please send in an iPadXX,XX format", !modelVersion1.StartsWith("iPad")?nameof(modelVersion1):nameof(modelVersion2));
 			}
-			var double1 = double.Parse(modelVersion1.Substring(4).Replace(',', '.'), CultureInfo.InvariantCulture);
-			var double2 = double.Parse(modelVersion2.Substring(4).Replace(',', '.'), CultureInfo.InvariantCulture);
-			return double1.CompareTo(double2);
+			var modelSplit1 = modelVersion1.Substring(4).Split(',');
+			var modelSplit2 = modelVersion2.Substring(4).Split(',');
+			var modelMajor1 = int.Parse(modelSplit1[0], CultureInfo.InvariantCulture);
+			var modelMajor2 = int.Parse(modelSplit2[0], CultureInfo.InvariantCulture);
+			if (modelMajor1 != modelMajor2)
+			{
+				return modelMajor1.CompareTo(modelMajor2);
+			}
+			var modelMinor1 = modelSplit1.Length > 1 ? int.Parse(modelSplit1[1], CultureInfo.InvariantCulture) : 0;
+			var modelMinor2 = modelSplit2.Length > 1 ? int.Parse(modelSplit2[1], CultureInfo.InvariantCulture) : 0;
+			return modelMinor1.CompareTo(modelMinor2);
         }
 	}
 }
