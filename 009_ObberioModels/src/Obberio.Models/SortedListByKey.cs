@@ -77,7 +77,10 @@ namespace Obberio.Models
 
         public bool ContainsKey(TSort key)
         {
-            return InternalList.ContainsKey(key);
+            lock (InternalListLock)
+            {
+                return InternalList.ContainsKey(key);
+            }
         }
 
         public void CopyTo(T[] array, int arrayIndex)
