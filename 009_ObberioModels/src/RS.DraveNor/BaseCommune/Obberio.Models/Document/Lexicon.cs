@@ -119,13 +119,19 @@ namespace Obberio.Models.Document
                     return false;
                 }
 
-                foreach (var xDictionary in x.Content.Values)
+                foreach (var xContentPair in x.Content)
                 {
+                    var xDictionary = xContentPair.Value;
+                    if (!y.Content.TryGetValue(xContentPair.Key, out var yDictionary) ||
+                        xDictionary.Count != yDictionary.Count)
+                    {
+                        return false;
+                    }
+
                     foreach (var xDictionaryKeyValuePair in xDictionary)
                     {
-                        if (y.Content.Values.FirstOrDefault(
-                                d2 => d2.TryGetValue(xDictionaryKeyValuePair.Key, out var xValue) &&
-                                      xDictionaryKeyValuePair.Value == xValue) == null)
+                        if (!yDictionary.TryGetValue(xDictionaryKeyValuePair.Key, out var yValue) ||
+                            xDictionaryKeyValuePair.Value != yValue)
                         {
                             return false;
                         }
