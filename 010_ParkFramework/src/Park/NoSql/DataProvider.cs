@@ -399,7 +399,8 @@ namespace ParkFramework.NoSql
             }
 
             this.CouchDB.Cache.Add(new CouchWeakEntity(
-                documentEntity.Id, documentEntity.Rev, documentEntity.Entity));
+                documentEntity.Id, documentEntity.Rev, documentEntity.Entity, documentEntity.IsSoftDeleted,
+                documentEntity.SoftDeleteDate));
             return documentEntity;
         }
 
@@ -442,14 +443,15 @@ namespace ParkFramework.NoSql
                 return null;
             }
 
-            if (DocumentEntity.TypeToFullNameType(typeof(T)) != documentEntity.EntityType ||
+            if (!LegacyNameAttribute.IsEquals<T>(documentEntity.EntityType) ||
                 (documentEntity.IsSoftDeleted && !includeSoftDeleted))
             {
                 return null;
             }
 
             this.CouchDB.Cache.Add(new CouchWeakEntity(
-                documentEntity.Id, documentEntity.Rev, documentEntity.Entity));
+                documentEntity.Id, documentEntity.Rev, documentEntity.Entity, documentEntity.IsSoftDeleted,
+                documentEntity.SoftDeleteDate));
             return documentEntity.Entity;
         }
 
@@ -832,7 +834,7 @@ namespace ParkFramework.NoSql
             List<T> entities = new List<T>();
             foreach (var document in documents.Rows)
             {
-                if (document.Error == "not_found")
+                if (document.Error == "not_found" || document.Doc == null)
                 {
                     throw new NoSqlNotFoundException("Document with id " + document.Id + " not found");
                 }
