@@ -86,7 +86,7 @@ namespace ParkFramework.NoSql
 			}
 			lock (ResolveAllTaskLock)
 			{
-				if (ResolveAllContinouslyRunning)
+				if (ResolveAllContinouslyRunning && !ResolveAllTask!.IsCompleted)
 					return;
 				ResolveAllStopRequested = false;
 				ResolveAllTask = PeakTask.RunLong(ResolveAllContinuously, exception => Park.Log("Resolve all continuously threw an exception", exception));
