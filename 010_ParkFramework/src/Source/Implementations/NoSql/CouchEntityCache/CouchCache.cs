@@ -117,7 +117,12 @@ namespace ParkFramework.NoSql.CouchEntityCache {
 				}
 
 				foreach (var type in types) {
-					List<CouchWeakEntity> entities = CacheDictionary[type];
+					List<CouchWeakEntity> entities;
+					lock (OperationLocker) {
+						if (!CacheDictionary.TryGetValue(type, out entities)) {
+							continue;
+						}
+					}
 					for (int i = 0; i < entities.Count; i++) {
 						var entity = entities[i];
 						if (!entity.WeakReference.IsAlive) {
