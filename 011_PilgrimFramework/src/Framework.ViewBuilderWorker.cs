@@ -80,6 +80,7 @@ namespace PilgrimFramework.Views
                 if (!WorkerIsBusy && Builders.Count >= 1)
                 {
                     WorkerIsBusy = true;
+                    _workerCancellationPending = false;
                     _ = PeakTask.RunLong(DoWork, ex => Pilgrim.Log(ex.Message, ex));
                 }
 
