@@ -534,6 +534,7 @@ namespace PilgrimFramework.Replication
                 else if (!this.WorkerCancellationPending && !IsDisposed && !ex.IsDueToCancel())
                 {
                     Pilgrim.Log("Recovering missing changes crashed", ex);
+                    this.MainCheckpointAwaiter.WaitOne(1000); // Avoid retrying immediately after a crash
                 }
             }
 
