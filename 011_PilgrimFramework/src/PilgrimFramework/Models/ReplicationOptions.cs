@@ -179,6 +179,7 @@ namespace PilgrimFramework.Models
         {
             Reverse = reverse;
             Continuous = continuous;
+            ProcessChunkSize = Constants.DefaultReplicationChunk;
             ShouldStartFromLastSequenceOnColdstart = shouldStartFromLastSequenceOnColdstart;
         }
         
@@ -302,6 +303,9 @@ namespace PilgrimFramework.Models
             PreviousFormModelAndTemplateModelVersion = options.PreviousFormModelAndTemplateModelVersion;
             CurrentFormModelAndTemplateModelVersion = options.CurrentFormModelAndTemplateModelVersion;
             ShouldStartFromLastSequenceOnColdstart = options.ShouldStartFromLastSequenceOnColdstart;
+            CustomAffixCheckpointName = options.CustomAffixCheckpointName;
+            PreviousCheckpointId = options.PreviousCheckpointId;
+            HandleDocumentReplicated = options.HandleDocumentReplicated;
         }
 
         /// <summary>
