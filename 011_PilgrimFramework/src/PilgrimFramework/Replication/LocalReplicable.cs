@@ -167,6 +167,8 @@ namespace PilgrimFramework.Replication
                                 revDiff.Add(new IdRev(document.Id, document.Rev, document.SourceSequence));
                         }
                     }
+                    else if (!hasLocalRevision)
+                        revDiff.Add(new IdRev(document.Id, document.Rev, document.SourceSequence));
                 }
                 else
                 {
