@@ -1,6 +1,7 @@
 using Dropbox.Api;
 using Dropbox.Api.Files;
 using Newtonsoft.Json;
+using Newtonsoft.Json.Serialization;
 using Peak.Tools.Http;
 using Peak.Tools.Serialization;
 using System;
@@ -34,6 +35,7 @@ namespace Peak.Tools.CloudFileStorage.Dropbox
                         ReferenceLoopHandling = ReferenceLoopHandling.Serialize,
                         PreserveReferencesHandling = PreserveReferencesHandling.Objects,
                         TypeNameHandling = TypeNameHandling.Auto,
+                        SerializationBinder = new LocalTypesBinder(),
                         MetadataPropertyHandling = MetadataPropertyHandling.ReadAhead,
                         ConstructorHandling = ConstructorHandling.AllowNonPublicDefaultConstructor,
                         ContractResolver = new ContractResolverWithPrivates(),
@@ -43,6 +45,45 @@ namespace Peak.Tools.CloudFileStorage.Dropbox
             },
                     },
                 };
+            }
+        }
+
+        private sealed class LocalTypesBinder : ISerializationBinder
+        {
+            private static readonly DefaultSerializationBinder Default = new DefaultSerializationBinder();
+
+            public Type BindToType(string assemblyName, string typeName)
+            {
+                var type = Default.BindToType(assemblyName, typeName);
+                if (!IsAllowed(type))
+                {
+                    throw new JsonSerializationException($"Type '{typeName}' is not permitted.");
+                }
+                return type;
+            }
+
+            public void BindToName(Type serializedType, out string assemblyName, out string typeName)
+            {
+                Default.BindToName(serializedType, out assemblyName, out typeName);
+            }
+
+            private static bool IsAllowed(Type type)
+            {
+                if (type.IsArray)
+                {
+                    return IsAllowed(type.GetElementType());
+                }
+                if (type.IsPrimitive || type == typeof(string))
+                {
+                    return true;
+                }
+                var assembly = type.Assembly;
+                if (assembly != typeof(DropboxProxyClient).Assembly && assembly != typeof(IMetaData).Assembly && assembly != typeof(Metadata).Assembly
+                    && type.Namespace != "System.Collections.Generic" && type.Namespace != "System.Collections.ObjectModel")
+                {
+                    return false;
+                }
+                return type.GetGenericArguments().All(IsAllowed);
             }
         }
 
