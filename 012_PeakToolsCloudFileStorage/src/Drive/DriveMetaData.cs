@@ -90,7 +90,7 @@ namespace Peak.Tools.CloudFileStorage.Drive
         public static class Constants
         {
             public const string DefaultFields =
-                "fileExtension,id,mimeType,modifiedTime,name,version,trashed";
+                "fileExtension,id,mimeType,modifiedTime,name,version,trashed,md5Checksum";
 
             public const string DefaultListFields =
                 "files/fileExtension,"+
@@ -100,6 +100,7 @@ namespace Peak.Tools.CloudFileStorage.Drive
                 "files/name," +
                 "files/version," +
                 "files/trashed," +
+                "files/md5Checksum," +
                 "nextPageToken";
 
             public const string ParentsField = "parents";
