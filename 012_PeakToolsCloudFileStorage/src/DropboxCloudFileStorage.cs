@@ -1287,8 +1287,9 @@ namespace Peak.Tools.CloudFileStorage.Dropbox
                                                                                                           body: Stream.Null)
                                                                                             .ContinueWith(async task =>
                                                                                                           {
+                                                                                                              await task.ConfigureAwait(continueOnCapturedContext: false);
                                                                                                               await dropbox.Files.DeleteAsync(path).ConfigureAwait(continueOnCapturedContext: false);
-                                                                                                          }), CancellationToken.None));
+                                                                                                          }).Unwrap(), CancellationToken.None));
                 allDropboxPermissionCheck.Add(CheckDropboxPermissionAsync(() => dropbox.Files.ListFolderAsync(String.Empty)));
                 allDropboxPermissionCheck.Add(CheckDropboxPermissionAsync(() =>
                                                                           {
@@ -1309,7 +1310,7 @@ namespace Peak.Tools.CloudFileStorage.Dropbox
                                                                                                                                             {
                                                                                                                                                 new MemberSelector.Email("permission.check@mail.example")
                                                                                                                                             }))));
-                allDropboxPermissionCheck.Add(CheckDropboxPermissionAsync(() => dropbox.FileRequests.CreateAsync("Test", "/File Requests/Test").ContinueWith(async task => await dropbox.Files.DeleteAsync("/File Requests").ConfigureAwait(continueOnCapturedContext: false))));
+                allDropboxPermissionCheck.Add(CheckDropboxPermissionAsync(() => dropbox.FileRequests.CreateAsync("Test", "/File Requests/Test").ContinueWith(async task => { await task.ConfigureAwait(continueOnCapturedContext: false); await dropbox.Files.DeleteAsync("/File Requests").ConfigureAwait(continueOnCapturedContext: false); }).Unwrap()));
                 allDropboxPermissionCheck.Add(CheckDropboxPermissionAsync(() => dropbox.Contacts.DeleteManualContactsAsync()));
 
                 await Task.WhenAll(allDropboxPermissionCheck).ConfigureAwait(continueOnCapturedContext: false);
