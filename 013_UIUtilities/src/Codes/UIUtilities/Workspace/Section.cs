@@ -364,7 +364,7 @@ namespace UIUtilities.Workspace
                 }
                 else VisibleItems.Remove(updatedItem);
             }
-            SetAddCardVisibility(!criterias.Any() && AddCardVisible, animated: false, null);
+            SetAddCardVisibility(AddCardVisible, animated: false, null);
             Items.Sort();
             VisibleItems.Sort();
             RefreshPositioning();
@@ -790,9 +790,11 @@ namespace UIUtilities.Workspace
                         UIThreadHandler.Post(delegate
                         {
                             activity.Hide();
+                            CurrentOpenedItem = null;
                             UIThreadHandler.UIUtilitiesCallToInteractionEnabledMessage.Execute("True in OpenItem OnOpening failed");
                             UIThreadHandler.InteractionEnabled = true;
                             queue.Cancel();
+                            callback.Execute(null);
                         });
                     }
                 }
