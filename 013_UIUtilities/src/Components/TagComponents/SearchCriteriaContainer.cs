@@ -235,6 +235,7 @@ namespace UIUtilities.TagComponents
             Children.Clear();
             Children.Add(CriteriaTextBox);
             TextBox.Clear();
+            CanFitMoreCriterias = true;
         }
 
         public void UpdateLongestCriteria(List<ICriteria> criterias)
@@ -268,11 +269,10 @@ namespace UIUtilities.TagComponents
             }
             else if (CurrentRow.RemainingWidth < CriteriaTextBox.DesiredSize.Width)
             {
-                if (Rows.Count == MaxRows)
+                if (Rows.Count != MaxRows)
                 {
-                    return;
+                    AddNewRow();
                 }
-                AddNewRow();
             }
             MoveTextBoxTo(CurrentRow);
             UpdateSize();
@@ -329,6 +329,7 @@ namespace UIUtilities.TagComponents
                     RemoveCriteriaFromRow(Rows[last.Row], last, animated: false);
                     AllCriterias.Remove(last);
                     Children.Remove(last.CriteriaView);
+                    CriteriaChanged?.Execute();
                     TextBox.Text = last.SearchTerm;
                     TextBox.MoveCaretToEnd();
                     break;
