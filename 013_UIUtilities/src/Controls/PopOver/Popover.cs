@@ -362,6 +362,8 @@ public class Popover
     public void UpdateContentSize(double width, double height)
     {
         UpdatedPopoverContentSize = true;
+        Content.Width = width;
+        Content.Height = height;
         ContentBorder.Width = width + 12.0;
         ContentBorder.Height = height + 12.0;
     }
