@@ -84,12 +84,14 @@ public class AnimatableScrollViewer : ScrollViewer
     public new void ScrollToHorizontalOffset(double offset)
     {
         SetValue(AnimatableHorizontalOffsetProperty, offset);
+        base.ScrollToHorizontalOffset(offset);
         Scrolled.Execute();
     }
 
     public new void ScrollToVerticalOffset(double offset)
     {
         SetValue(AnimatableVerticalOffsetProperty, offset);
+        base.ScrollToVerticalOffset(offset);
         Scrolled.Execute();
     }
 }
