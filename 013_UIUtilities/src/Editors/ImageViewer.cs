@@ -698,10 +698,16 @@ namespace UIUtilities.Editors
                         }
 
                         CurrentVideoUri = videoData.Uri;
-                        CurrentMediaInfo = null;
+                        if (CurrentMediaInfo == null
+                            || MediaDatas == null
+                            || !MediaDatas.MediaDatasByMediaInfo.TryGetValue(CurrentMediaInfo, out var currentData)
+                            || !ReferenceEquals(currentData, videoData))
+                        {
+                            CurrentMediaInfo = null;
+                        }
                         var vid = new Media(LibVlc, CurrentVideoUri);
 
-                        Modal.FinishedShowing += () =>
+                        void StartVideo()
                         {
                             VideoView.MediaPlayer.Play(vid);
                             vid.Dispose();
@@ -711,7 +717,16 @@ namespace UIUtilities.Editors
                             {
                                 Thumb.Cursor = Cursors.Hand;
                             }
-                        };
+                        }
+
+                        if (ModalContainer.Instance.CurrentModal == Modal)
+                        {
+                            StartVideo();
+                        }
+                        else
+                        {
+                            Modal.FinishedShowing += StartVideo;
+                        }
                         break;
 
                     case MediaDatas newMediaDatas:
