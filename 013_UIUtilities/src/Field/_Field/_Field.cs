@@ -183,16 +183,18 @@ namespace UIUtilities.Fields
 
         public void Dispose()
         {
+            Application.Current.MainWindow.SizeChanged -= HandleWidthCaption;
             Editor.SafeDispose();
         }
 
         private void HandleWidthCaption(object e, SizeChangedEventArgs args)
         {
             MaxWidthForFieldCaption = Math.Max(args.NewSize.Width - 28 - EditorMinimumWidth - 5, 0);
+            var captionText = (CaptionLabel.Content as TextBlock).Text;
 
-            if (Caption.MeasureString(CaptionLabel).Width > MaxWidthForFieldCaption)
+            if (captionText.MeasureString(CaptionLabel).Width > MaxWidthForFieldCaption)
             {
-                SetupPopupBox(Caption);
+                SetupPopupBox(captionText);
             }
         }
     }
