@@ -454,7 +454,9 @@ namespace UIUtilities.Editors
                 && float.TryParse(Value, out var value)
                 && float.IsNaN(value))
             {
+                TextBox.TextChanged -= OnTextChanged;
                 TextBox.Text = Resources.NA;
+                TextBox.TextChanged += OnTextChanged;
             }
             else
             {
