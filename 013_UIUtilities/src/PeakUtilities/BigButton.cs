@@ -46,7 +46,6 @@ namespace UIUtilities
             {
                 ShowActivity();
                 TappedWithCallback.Execute(HideActivity);
-                HideActivity();
             });
         }
 
@@ -65,7 +64,7 @@ namespace UIUtilities
         public class BigButtonOption
         {
             public BigButtonOption(string caption, FontAwesomeIcon icon, Action tapped) : this(caption, icon,
-                BasicButton.Constants.DefaultBackgroundColor, (_) => tapped.Execute())
+                BasicButton.Constants.DefaultBackgroundColor, (callback) => { tapped.Execute(); callback.Execute(); })
             {
             }
 
@@ -75,7 +74,7 @@ namespace UIUtilities
             }
 
             public BigButtonOption(string caption, FontAwesomeIcon icon, Color color, Action tapped) : this(caption,
-                icon, color, (_) => tapped.Execute())
+                icon, color, (callback) => { tapped.Execute(); callback.Execute(); })
             {
             }
 

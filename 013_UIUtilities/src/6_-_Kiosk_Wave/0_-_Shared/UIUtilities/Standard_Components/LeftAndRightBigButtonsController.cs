@@ -10,11 +10,11 @@ public class LeftAndRightBigButtonsController : StackPanel
     {
         Orientation = Orientation.Horizontal;
 
-        LeftButton = new BigButton(leftButtonOption.Caption, leftButtonOption.Icon, leftButtonOption.BackgroundColor, _ => LeftTapped.Execute());
+        LeftButton = new BigButton(leftButtonOption.Caption, leftButtonOption.Icon, leftButtonOption.BackgroundColor, callback => { LeftTapped.Execute(); callback.Execute(); });
         LeftButton.Margin = new Thickness(0, 0, 50, 0);
         Children.Add(LeftButton);
 
-        RightButton = new BigButton(rightButtonOption.Caption, rightButtonOption.Icon, rightButtonOption.BackgroundColor, _ => RightTapped.Execute());
+        RightButton = new BigButton(rightButtonOption.Caption, rightButtonOption.Icon, rightButtonOption.BackgroundColor, callback => { RightTapped.Execute(); callback.Execute(); });
         Children.Add(RightButton);
     }
     public event Action LeftTapped;

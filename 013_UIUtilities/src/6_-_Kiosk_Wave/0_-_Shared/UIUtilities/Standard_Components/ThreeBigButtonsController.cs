@@ -10,16 +10,16 @@ public class ThreeBigButtonsController : StackPanel
     {
         Orientation = Orientation.Horizontal;
 
-        LeftButton = new BigButton(leftButtonOption.Caption, leftButtonOption.Icon, leftButtonOption.BackgroundColor, _ => LeftTapped.Execute());
+        LeftButton = new BigButton(leftButtonOption.Caption, leftButtonOption.Icon, leftButtonOption.BackgroundColor, callback => { LeftTapped.Execute(); callback.Execute(); });
         LeftButton.Margin = new Thickness(0, 0, 50, 0);
         Children.Add(LeftButton);
 
-        MiddleButton = new BigButton(middleButtonOption.Caption, middleButtonOption.Icon, middleButtonOption.BackgroundColor, _ => MiddleTapped.Execute());
+        MiddleButton = new BigButton(middleButtonOption.Caption, middleButtonOption.Icon, middleButtonOption.BackgroundColor, callback => { MiddleTapped.Execute(); callback.Execute(); });
         MiddleButton.Margin = new Thickness(0, 0, 50, 0);
         Children.Add(MiddleButton);
 
 
-        RightButton = new BigButton(rightButtonOption.Caption, rightButtonOption.Icon, rightButtonOption.BackgroundColor, _ => RightTapped.Execute());
+        RightButton = new BigButton(rightButtonOption.Caption, rightButtonOption.Icon, rightButtonOption.BackgroundColor, callback => { RightTapped.Execute(); callback.Execute(); });
         Children.Add(RightButton);
     }
     public event Action LeftTapped;
