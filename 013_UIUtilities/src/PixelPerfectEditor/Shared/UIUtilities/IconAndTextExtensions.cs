@@ -51,7 +51,7 @@ namespace UIUtilities
                 Action transition = () =>
                 {
                     decorator.Child = buttonText;
-                    WpfAnimation.AnimateVisibility(duration, decorator.Child, Visibility.Visible);
+                    WpfAnimation.AnimateVisibility(duration, decorator.Child, Visibility.Visible, callback);
                 };
 
                 if (decorator.Child != null)
@@ -81,9 +81,15 @@ namespace UIUtilities
                 }
                 if (duration != 0)
                 {
-                    WpfAnimation.AnimateVisibility(duration, decorator.Child, Visibility.Hidden, callback);
+                    WpfAnimation.AnimateVisibility(duration, decorator.Child, Visibility.Hidden, () =>
+                    {
+                        decorator.Child = null;
+                        callback.Execute();
+                    });
+                    return;
                 }
                 decorator.Child = null;
+                callback.Execute();
             }
 
             public static System.Windows.Controls.TextBlock CreateText(string text, double fontSize, Color color, double textWidth = 0, Thickness? margins = null,
