@@ -73,6 +73,7 @@ namespace UIUtilities
             CanDraw = canDraw;
             CanvasOffset = PointF.Empty;
             CanvasScale = 1;
+            AlignedLines = new List<List<PointF>>();
             LinesColor = Constants.DefaultLineColor;
             Alignment = ContentAlignment.TopLeft;
             Background = new SolidColorBrush(Colors.White);
@@ -364,7 +365,7 @@ namespace UIUtilities
         private PointF GetCurrentPoint(MouseEventArgs eventArgs)
         {
             Point point = eventArgs.GetPosition(this);
-            return new PointF((float)point.X / CanvasScale, (float)point.Y / CanvasScale);
+            return new PointF((float)point.X, (float)point.Y);
         }
     }
 }
