@@ -53,7 +53,7 @@ namespace UIUtilities
                 UIThreadHandler.Post(() =>
                 {
                     if (!Animated) duration = 0;
-                    WpfAnimation.AnimateDouble(duration, delay, objectToAnimate, propertyToAnimate, toValue, easingFunction, next);
+                    WpfAnimation.AnimateDouble(duration, 0, objectToAnimate, propertyToAnimate, toValue, easingFunction, next);
                 }, System.Windows.Threading.DispatcherPriority.Render);
             });
 
