@@ -19,7 +19,7 @@ namespace UIUtilities.Editors
 
         public override DateTimeOffset Date
         {
-            get => DatePicker.SelectedDate ?? DateTimeOffset.Now;
+            get => CurrentDateTime;
             set
             {
                 SetAndSelectDate(value);
