@@ -16,7 +16,7 @@ namespace UIUtilities.Editors
 
         public override DateTimeOffset Date
         {
-            get => DatePicker.SelectedDate ?? DateTimeOffset.Now;
+            get => TimePicker.Value ?? DateTime.Now;
             set
             {
                 CurrentDateTime = value;
