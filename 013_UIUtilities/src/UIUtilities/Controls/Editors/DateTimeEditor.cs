@@ -172,7 +172,7 @@ namespace UIUtilities.Editors
 
         private void OnKeyUp(Key key)
         {
-            if (key.Equals(Key.Enter))
+            if (key.Equals(Key.Enter) && PickerController != null)
             {
                 DatePickerConfirm();
             }
