@@ -81,8 +81,10 @@ namespace UIUtilities.Editors
             if (string.IsNullOrEmpty(Value.CustomInput) && Value.Any())
             {
                 var key = Value.First();
-                var choice = Choices.First(c => c.Key == key);
-                if (TranslatedLanguage != null && choice.TranslatedCaptions != null && choice.TranslatedCaptions.TryGetValue(TranslatedLanguage, out var caption))
+                var choice = Choices.FirstOrDefault(c => c.Key == key);
+                if (choice == null)
+                    captions.Add(key);
+                else if (TranslatedLanguage != null && choice.TranslatedCaptions != null && choice.TranslatedCaptions.TryGetValue(TranslatedLanguage, out var caption))
                     captions.Add(caption);
                 else
                     captions.Add(choice.Caption);
