@@ -182,7 +182,7 @@ namespace UIUtilities.Editors
                     Color = SignaturePopupBox.Color
                 };
 
-                if (!Handwritten)
+                if (!Handwritten && CurrentUserSignature != null)
                 {
                     signature.UserLinkId = CurrentUserSignature.UserLinkId;
                 }
@@ -208,7 +208,7 @@ namespace UIUtilities.Editors
         {
             if (SignaturePopupBox == null)
             {
-                var hasPermission = Handwritten ? Value == null : Value == null && CurrentUserSignature.Lines == null;
+                var hasPermission = Handwritten ? Value == null : Value == null && CurrentUserSignature?.Lines == null;
                 SignaturePopupBox = new SignaturePopupBox(ContentView, hasPermission);
                 SignaturePopupBox.CanChangeColor = Value == null;
 
