@@ -55,6 +55,8 @@ namespace UIUtilities
         {
             for (int count = 0; !condition() && count * 50 < maxTime; count++)
                 await Task.Delay(50).ConfigureAwait(false);
+            if (callback != null && condition())
+                Post(callback);
         }
 
         public static void ForceUserInteractionEnabled()
