@@ -106,7 +106,8 @@ public class CyclingManager<TItem, TModel> : ICyclingManager<TItem, TModel> wher
 	}
 	public void RemoveModel(int index)
 	{
-		Models[index].LengthChanged -= UpdateLength;
+		var removedModel = Models[index];
+		removedModel.LengthChanged -= UpdateLength;
 		Models.RemoveAt(index);
 		var itemIndex = Items.IndexOf(i => i.Index == index);
 		if (itemIndex >= 0)
@@ -130,7 +131,11 @@ public class CyclingManager<TItem, TModel> : ICyclingManager<TItem, TModel> wher
 		}
 		else if (Items.Count > 0 && Items[0] is { } item0 && item0.Index > index)
 		{
-			Items.ForEach(i => i.Index--);
+			Items.ForEach(i =>
+			{
+				i.Index--;
+				i.Position -= removedModel.Length + SpaceBetweenItem;
+			});
 		}
 	}
 	private void UpdateItems(int startIndex, int maxIndex, bool moveToNewModel)
@@ -225,11 +230,11 @@ public class CyclingManager<TItem, TModel> : ICyclingManager<TItem, TModel> wher
 		{
 			currentModelIndex = beginItem.Index;
 			var begin = beginItem.GetBegin();
-			do
+			while (currentModelIndex > 0 && begin > contentOffset.GetPosition(Orientation))
 			{
 				currentModelIndex--;
 				begin -= Models[currentModelIndex].Length + SpaceBetweenItem;
-			} while (begin > contentOffset.GetPosition(Orientation));
+			}
 		}
 		else if (lastItem.GetBegin() <= contentOffset.GetPosition(Orientation))
 		{
@@ -287,6 +292,7 @@ public class CyclingManager<TItem, TModel> : ICyclingManager<TItem, TModel> wher
 			item.Dispose();
 		}
 		Items.Clear();
+		Models.ForEach(m => m.LengthChanged -= UpdateLength);
 		Models.Clear();
 	}
 	public void Dispose()
@@ -303,6 +309,7 @@ public class CyclingManager<TItem, TModel> : ICyclingManager<TItem, TModel> wher
 		}
 		if (Models is not null)
 		{
+			Models.ForEach(m => m.LengthChanged -= UpdateLength);
 			Models.Clear();
 			Models = null;
 		}
