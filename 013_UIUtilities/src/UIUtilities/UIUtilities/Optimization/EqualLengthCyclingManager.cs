@@ -59,6 +59,7 @@ public class EqualLengthCyclingManager<TItem, TModel> : ICyclingManager<TItem, T
 	public void ReplaceAtIndex(TModel model, int index)
 	{
 		var newModel = new LengthModel(model, ItemLength);
+		Base.Models[index] = newModel;
 		var item = Base.Items.First(i => i.Index == index);
 		item.Cycle(newModel, index, true);
 	}
