@@ -58,7 +58,7 @@ public class EqualLengthLazyLoader<TModel>
 #if WINDOWS
 	public void Scrolled(System.Windows.Point contentOffset, System.Windows.Controls.ScrollViewer scrollViewer)
 	{
-		while (Models.Count > LoadedModels.Count && contentOffset.GetPosition(Orientation) * -1 + LoadedModels.Count * ItemLength <= scrollViewer.ActualHeight)
+		while (Models.Count > LoadedModels.Count && contentOffset.GetPosition(Orientation) * -1 + LoadedModels.Count * ItemLength <= (Orientation == CyclingOrientation.Vertical ? scrollViewer.ActualHeight : scrollViewer.ActualWidth))
 			LoadModelByIndex(LoadedModels.Count);
 	}
 #endif
