@@ -282,7 +282,7 @@ namespace UIUtilities
             animation.FillBehavior = FillBehavior.HoldEnd;
             animation.Completed += (sender, e) =>
             {
-                if (receiver is DependencyObject target && Equals(target.GetValue(property), to))
+                if (receiver is DependencyObject target && IsAtTarget(target.GetValue(property), to))
                 {
                     receiver.BeginAnimation(property, null);
                     target.SetValue(property, to);
@@ -290,6 +290,23 @@ namespace UIUtilities
                 callback?.Invoke();
             };
             receiver.BeginAnimation(property, animation);
+        }
+
+        private static bool IsAtTarget(object value, object to)
+        {
+            if (value is double v && to is double d)
+            {
+                return (float)v == (float)d;
+            }
+            if (value is Color c && to is Color t)
+            {
+                return c.A == t.A && c.R == t.R && c.G == t.G && c.B == t.B;
+            }
+            if (value is Thickness m && to is Thickness n)
+            {
+                return IsAtTarget(m.Left, n.Left) && IsAtTarget(m.Top, n.Top) && IsAtTarget(m.Right, n.Right) && IsAtTarget(m.Bottom, n.Bottom);
+            }
+            return Equals(value, to);
         }
 
         public static IEasingFunction GetEasing(EasingFunctions easing)
