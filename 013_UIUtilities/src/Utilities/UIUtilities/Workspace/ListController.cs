@@ -118,7 +118,7 @@ public class ListController<TCell, TModel>: ListController<TModel> where TCell: 
         }
     }
 
-    private bool IsTopViewVisible { get; set; }
+    private bool IsTopViewVisible { get; set; } = true;
 
     public override void SetTopViewVisibility(bool visible) {
         if (TopView == null || visible == IsTopViewVisible) {
