@@ -103,7 +103,7 @@ public class SearchController: Grid
         SearchField.SizeChanged += HandleSearchFieldSizeChanged;
         SearchField.SearchEnded += () => SearchModeEnded?.Invoke();
         SearchField.NavigationKeyPressed += HandleNavigationKeyPressed;
-        Panel.SetZIndex(this, Layers.SearchBackground);
+        Panel.SetZIndex(SearchField, Layers.SearchBackground);
         this.AddChild(SearchField);
 
         NoResultsText = new TextBlock {
@@ -126,7 +126,7 @@ public class SearchController: Grid
             return;
         }
 
-        RowDefinitions[0].Height = new GridLength((args.NewSize.Height - 415.5) / 2);
+        RowDefinitions[0].Height = new GridLength(Math.Max(0, (args.NewSize.Height - 415.5) / 2));
         UpdateSearchResultsPosition();
     }
 
