@@ -55,6 +55,7 @@ namespace Obberio.Nest
                 else
                 {
                     var condition = TakeUntilStopCondition(words, argumentIndex);
+                    if (condition.Length == 0) return null;
                     var valueFrom = condition.Aggregate((a, c) => a + " " + c);
                     skipCount = argumentIndex + condition.Length;
                     greater.ValueFrom = valueFrom;
@@ -83,6 +84,7 @@ namespace Obberio.Nest
                 else
                 {
                     var condition = TakeUntilStopCondition(words, argumentIndex);
+                    if (condition.Length == 0) return null;
                     var valueFrom = condition.Aggregate((a, c) => a + " " + c);
                     skipCount = argumentIndex + condition.Length;
                     lesser.ValueFrom = valueFrom;
