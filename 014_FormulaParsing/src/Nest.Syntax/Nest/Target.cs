@@ -64,7 +64,7 @@ namespace Obberio.Nest
                 }
             }
 
-            if (captionParts.Count + (is_last_esta ? 2 : 1) >= keywords.Length)
+            if (captionParts.Count == 0 || captionParts.Count + (is_last_esta ? 2 : 1) >= keywords.Length)
                 return null;
 
             string caption = captionParts.Aggregate((a, c) => a + " " + c);
