@@ -46,7 +46,10 @@ namespace Obberio.Notification
 		protected override void HandleAcceptedNotification(SyncStatusNotification notification)
 		{
 			if (DatabaseId == "appstore")
+			{
+				Mutex.Set();
 				return;
+			}
 
 			RemoteSendSyncStatus.Execute(notification.IsTransparent, () =>
 			{
