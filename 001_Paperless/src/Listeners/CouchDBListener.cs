@@ -550,7 +550,17 @@ namespace Obberio.Listeners
             }
             else if (!result.Deleted)
             {
-                T document = Serializer.Deserialize<T>((string)((JValue)result.Document).Value);
+                T document;
+                try
+                {
+                    document = Serializer.Deserialize<T>((string)((JValue)result.Document).Value);
+                }
+                catch (Exception e) when (e.IsOrContainsExceptionOf<JsonException>())
+                {
+                    Logger.Log("An deserialization error occurred while listening in CouchDBListener", e, new Dictionary<string, string> { { "databaseName", DatabaseName },
+                            { "documentId", result.Id } });
+                    return;
+                }
 
                 if (ExecuteEventOnThread)
                 {
