@@ -72,6 +72,25 @@ namespace Obberio.Tests
             Assert.Equal(fromZero, seen.Contains("earlier:created"));
         }
 
+        [Fact]
+        public async Task ListenerGoesOnPastADocumentItCannotRead()
+        {
+            using var couch = LocalServer.StartCouchDb();
+            using var http = new HttpClient();
+            var database = new Uri(couch.Uri, "listener");
+            (await http.PutAsync(database, null)).EnsureSuccessStatusCode();
+            var unreadable = new JObject { ["EntityType"] = "form", ["Entity"] = 5 };
+            (await http.PutAsync(new Uri(database, "listener/unreadable"), new StringContent(unreadable.ToString(), System.Text.Encoding.UTF8, "application/json"))).EnsureSuccessStatusCode();
+            await PutAsync(http, database, "later", null, "created");
+
+            var seen = new ConcurrentQueue<string>();
+            var listener = CreateListener(database, seen);
+            await listener.StartAsync();
+            await WaitForAsync(seen, "later:created");
+            await listener.StopAsync();
+            listener.Dispose();
+        }
+
         private static CheckpointCouchDBListener<JObject> CreateListener(Uri database, ConcurrentQueue<string> seen, bool fromZero = true)
         {
             var listener = new CheckpointCouchDBListener<JObject>(new CheckpointCouchDBListenerOptions
