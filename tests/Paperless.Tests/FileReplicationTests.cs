@@ -4,6 +4,7 @@ using Obberio.Models.EditorElements;
 using Obberio.Models.VisualElements;
 using ParkFramework;
 using Peak.Tools;
+using Peak.Tools.CloudFileStorage;
 using Peak.Tools.CloudFileStorage.Azure;
 
 namespace Obberio.Tests
@@ -83,6 +84,62 @@ namespace Obberio.Tests
             }
         }
 
+        [Fact]
+        public async Task FirstPushSendsALocalAttachmentMissingFromTheCloudUnderItsName()
+        {
+            using var azurite = LocalServer.StartAzurite();
+            LocalDatabasesCollection.UseTestFolder();
+            var (companyId, _) = OpenCompany();
+            var localFolder = FolderConstants.GetFormAttachmentsFor(companyId);
+            var (containerUri, _) = BlobStorageHelper.CreateContainerSharedUri(companyId, azurite.AzuriteConnectionString);
+            try
+            {
+                File.WriteAllText(Path.Combine(localFolder, "unlisted.jpg"), "unlisted image");
+
+                using (var push = new PushFormAttachmentsFileReplicator(Storage(containerUri), companyId))
+                {
+                    await push.ReplicateOneShotAsync();
+                }
+
+                var cloudFile = CloudPath.Combine(PeakConstants.CloudFileStorage.GetFormAttachmentsFolderPath(companyId), "unlisted.jpg");
+                Assert.Equal("unlisted image", System.Text.Encoding.UTF8.GetString(await Storage(containerUri).GetFileAsync(cloudFile)));
+                Assert.Empty(DatabaseInformations.GetFormAttachementsToPush());
+            }
+            finally
+            {
+                Directory.Delete(localFolder, true);
+            }
+        }
+
+        [Fact]
+        public async Task StaleAttachmentIsDownloadedOnceItReachesTheCloud()
+        {
+            using var azurite = LocalServer.StartAzurite();
+            LocalDatabasesCollection.UseTestFolder();
+            var (companyId, _) = OpenCompany();
+            var localFolder = FolderConstants.GetFormAttachmentsFor(companyId);
+            var (containerUri, _) = BlobStorageHelper.CreateContainerSharedUri(companyId, azurite.AzuriteConnectionString);
+            var cloudFolder = PeakConstants.CloudFileStorage.GetFormAttachmentsFolderPath(companyId);
+            var newContent = System.Text.Encoding.UTF8.GetBytes("new image");
+            try
+            {
+                File.WriteAllText(Path.Combine(localFolder, "photo.jpg"), "old image");
+                var md5ByFile = new Dictionary<string, string> { { CloudPath.Combine(cloudFolder, "photo.jpg"), Convert.ToBase64String(System.Security.Cryptography.MD5.HashData(newContent)) } };
+                using var pull = new PullFormAttachmentsWithMD5FileReplicator(Storage(containerUri), companyId, md5ByFile);
+
+                await pull.ReplicateOneShotAsync();
+                await Storage(containerUri).UploadNewFileAsync(cloudFolder, "photo.jpg", newContent, CancellationToken.None);
+                await pull.ReplicateOneShotAsync();
+                await pull.ReplicateOneShotAsync();
+
+                Assert.Equal("new image", File.ReadAllText(Path.Combine(localFolder, "photo.jpg")));
+            }
+            finally
+            {
+                Directory.Delete(localFolder, true);
+            }
+        }
+
         private static (string CompanyId, ILocalParkDB Database) OpenCompany()
         {
             var companyId = "company-" + Guid.NewGuid().ToString("N")[..8];
@@ -114,6 +171,22 @@ namespace Obberio.Tests
         internal static AzureCloudFileStorage Storage(string containerUri)
         {
             return new AzureCloudFileStorage(new AzureSettingsGetter(new AzureSettings { ContainerUri = new Uri(containerUri), IsDefaultVideosFolder = _ => false }));
+        }
+
+        private sealed class PullFormAttachmentsWithMD5FileReplicator : PullFormAttachmentsFileReplicator
+        {
+            private readonly Dictionary<string, string> md5ByFile;
+
+            public PullFormAttachmentsWithMD5FileReplicator(AzureCloudFileStorage storage, string companyId, Dictionary<string, string> md5ByFile)
+                : base(storage, new StaticCredentials(), companyId)
+            {
+                this.md5ByFile = md5ByFile;
+            }
+
+            protected override Dictionary<string, string> GetAllFilesWithMD5ToDownload()
+            {
+                return md5ByFile;
+            }
         }
 
         private sealed class AzureSettingsGetter : IAzureSettingsGetter
