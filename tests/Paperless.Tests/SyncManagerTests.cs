@@ -87,6 +87,14 @@ namespace Obberio.Tests
             }
         }
 
+        [Fact]
+        public void SyncResultWithArchivedCountsApartIsInvalid()
+        {
+            var result = new SyncResult("LocalView", "UI") { ArchivedDocumentCounts = { ExpectedCount = 3, ActualCount = 2 } };
+
+            Assert.False(result.IsValid());
+        }
+
         private static async Task WaitForAsync(Func<bool> condition, ConcurrentQueue<SyncStatus> statuses)
         {
             var deadline = DateTime.UtcNow + Timeout;
