@@ -1,5 +1,6 @@
 using System.Collections.Concurrent;
 using System.Net;
+using System.Net.Sockets;
 using Newtonsoft.Json.Linq;
 using Peak.Tools.Http;
 using Peak.Tools.Logger.Models;
@@ -82,6 +83,119 @@ namespace Obberio.Tests
                 Assert.StartsWith("/api/1/item/ ", sent);
                 Assert.Equal("Sync failed", JObject.Parse(sent.Substring(sent.IndexOf(' ') + 1))["data"].Value<string>("title"));
                 Assert.Single(Directory.GetFiles(Path.Combine(folder, "SslErrorLogs")));
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("ROLLBAR_ENDPOINT", null);
+                logger.Dispose();
+                Directory.Delete(folder, true);
+            }
+        }
+
+        [Fact]
+        public async Task ErrorWhoseSendBrokeOffAsTheEndpointWentDownIsSentWhenItComesBack()
+        {
+            var port = LocalServer.GetFreePort();
+            var endPoint = $"http://127.0.0.1:{port}/api/1/";
+            Environment.SetEnvironmentVariable("ROLLBAR_ENDPOINT", endPoint);
+            var folder = Directory.CreateTempSubdirectory("rollbar-").FullName;
+            using var reachability = ReachabilityPool.Get(new Uri(new Uri(endPoint), "item/"));
+            var wentDown = new TaskCompletionSource();
+            reachability.ReachabilityChanged += isReachable =>
+            {
+                if (!isReachable)
+                {
+                    wentDown.TrySetResult();
+                }
+            };
+            var closing = new TcpListener(IPAddress.Loopback, port);
+            closing.Start();
+            _ = Task.Run(async () =>
+            {
+                while (true)
+                {
+                    using var client = await closing.AcceptTcpClientAsync();
+                    if (await client.GetStream().ReadAsync(new byte[1]) > 0)
+                    {
+                        closing.Stop();
+                        return;
+                    }
+                }
+            });
+            var logger = new RollbarOfflineOutputLogger("test-token", folder, false);
+            using var server = new HttpListener();
+            try
+            {
+                logger.Write(LogEntry.Create("Sync failed", new InvalidOperationException("no sync"), LogLevel.Error, null));
+                await wentDown.Task.WaitAsync(TimeSpan.FromSeconds(30));
+
+                var received = 0;
+                server.Prefixes.Add($"http://127.0.0.1:{port}/");
+                server.Start();
+                _ = Task.Run(async () =>
+                {
+                    while (server.IsListening)
+                    {
+                        var context = await server.GetContextAsync();
+                        Interlocked.Increment(ref received);
+                        context.Response.StatusCode = 200;
+                        context.Response.Close();
+                    }
+                });
+                Assert.True(reachability.GetIsReachable(true));
+
+                var deadline = DateTime.UtcNow.AddSeconds(15);
+                while (Directory.GetFiles(folder, "*.log").Length > 0 && DateTime.UtcNow < deadline)
+                {
+                    await Task.Delay(100);
+                }
+
+                Assert.Equal(1, received);
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("ROLLBAR_ENDPOINT", null);
+                logger.Dispose();
+                Directory.Delete(folder, true);
+            }
+        }
+
+        [Fact]
+        public async Task APayloadThatCannotBeSentDoesNotStopTheNextOnes()
+        {
+            var port = LocalServer.GetFreePort();
+            var endPoint = $"http://127.0.0.1:{port}/api/1/";
+            Environment.SetEnvironmentVariable("ROLLBAR_ENDPOINT", endPoint);
+            var folder = Directory.CreateTempSubdirectory("rollbar-").FullName;
+            File.WriteAllText(Path.Combine(folder, "not-a-report-key.log"), "{\"data\":{\"custom\":{}}}");
+            var received = 0;
+            using var server = new HttpListener();
+            server.Prefixes.Add($"http://127.0.0.1:{port}/");
+            server.Start();
+            _ = Task.Run(async () =>
+            {
+                while (server.IsListening)
+                {
+                    var context = await server.GetContextAsync();
+                    Interlocked.Increment(ref received);
+                    context.Response.StatusCode = 200;
+                    context.Response.Close();
+                }
+            });
+            var logger = new RollbarOfflineOutputLogger("test-token", folder, false);
+            try
+            {
+                for (var sent = 1; sent <= 2; sent++)
+                {
+                    logger.Write(LogEntry.Create($"Sync failed {sent}", new InvalidOperationException("no sync"), LogLevel.Error, null));
+                    var deadline = DateTime.UtcNow.AddSeconds(15);
+                    while (received < sent && DateTime.UtcNow < deadline)
+                    {
+                        await Task.Delay(100);
+                    }
+                }
+
+                Assert.Equal(2, received);
             }
             finally
             {
