@@ -130,6 +130,27 @@ namespace Obberio.Tests
             }
         }
 
+        [Fact]
+        public async Task SessionMonitorStartedAgainAfterItEndedChecksAgain()
+        {
+            var monitor = new SsoSessionMonitor(new RefusingAuthenticator());
+            var reAuthenticationsRequired = new SemaphoreSlim(0);
+            monitor.SsoReAuthFailed += () => reAuthenticationsRequired.Release();
+            monitor.Start();
+            monitor.CheckNow();
+            Assert.True(await reAuthenticationsRequired.WaitAsync(TimeSpan.FromSeconds(10)));
+            while (monitor.IsRunning)
+            {
+                await Task.Delay(10);
+            }
+
+            monitor.Start();
+            monitor.CheckNow();
+
+            Assert.True(await reAuthenticationsRequired.WaitAsync(TimeSpan.FromSeconds(10)));
+            await monitor.StopAsync();
+        }
+
         public void Dispose()
         {
             web.Dispose();
@@ -160,6 +181,16 @@ namespace Obberio.Tests
                 Assert.Equal(HttpStatusCode.Redirect, response.StatusCode);
                 return new BrowserResult { ResultType = BrowserResultType.Success, Response = response.Headers.Location!.ToString() };
             }
+        }
+
+        private sealed class RefusingAuthenticator : ISsoAuthenticator
+        {
+            public Task<SsoResult> AuthenticateAsync(CancellationToken cancellationToken = default, SsoConfigurations ssoConfigurations = null, bool fromLogin = false, bool allowInteractive = true)
+            {
+                return Task.FromResult(new SsoResult { ErrorMessage = "invalid_grant" });
+            }
+
+            public SsoTokens LoadTokens() => null;
         }
 
         private sealed class MemoryTokenStore : ISsoTokenStore
