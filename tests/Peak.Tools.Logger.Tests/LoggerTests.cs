@@ -140,6 +140,35 @@ namespace Peak.Tools.Logger.Tests
             Assert.DoesNotContain("custom output", console.ToString());
         }
 
+        [Fact]
+        public void ExceptionMessageNamesItsParameterOnceAfterLogging()
+        {
+            var exception = new ArgumentException("Bad value", "name");
+
+            LogEntry.Create("failed", exception, LogLevel.Error, null);
+
+            Assert.Equal("Bad value (Parameter 'name')", exception.Message);
+        }
+
+        [Fact]
+        public void ABareFileNameIsWrittenInTheCurrentFolder()
+        {
+            var current = Environment.CurrentDirectory;
+            Environment.CurrentDirectory = folder;
+            try
+            {
+                var provider = new LogProvider { Options = new LogOptions { OutputSources = OutputSources.File, FilePath = "bare.log", Level = LogLevel.Information } };
+
+                provider.Log("no folder");
+            }
+            finally
+            {
+                Environment.CurrentDirectory = current;
+            }
+
+            Assert.Contains(" - no folder", File.ReadAllText(Path.Combine(folder, "bare.log")));
+        }
+
         private sealed class RecordingOutput : IOutputLogger
         {
             public List<string> Messages { get; } = new List<string>();
