@@ -255,7 +255,7 @@ namespace Obberio.Rendering.TargetsOperations
 					if (!isNullOrNa)
 					{
 
-						var choice = ((State) linker.EditorElement).Choices.Values.First(c => c.Key == linker.SerializedValue)
+						var choice = ((State) linker.EditorElement).Choices.Values.FirstOrDefault(c => c.Key == linker.SerializedValue)
 							.Value;
 						isNullOrNa = IsNullOrNaString(choice);
 					}
