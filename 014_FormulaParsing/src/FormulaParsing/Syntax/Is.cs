@@ -199,7 +199,8 @@ namespace Obberio.Nest
                 if (keywords.Length > 5 + offset &&
                     keywords[2 + offset].ToLowerInvariant() == "ou" &&
                     keywords[3 + offset].ToLowerInvariant() == "égal" &&
-                    keywords[4 + offset].ToLowerInvariant() == "à")
+                    (keywords[4 + offset].ToLowerInvariant() == "à" ||
+                     keywords[4 + offset].ToLowerInvariant() == "a"))
                 {
                     orEqual = true;
                     nextIndex = 5 + offset;
@@ -339,7 +340,8 @@ namespace Obberio.Nest
                 if (keywords.Length > 5 + offset &&
                     keywords[2 + offset].ToLowerInvariant() == "ou" &&
                     keywords[3 + offset].ToLowerInvariant() == "égal" &&
-                    keywords[4 + offset].ToLowerInvariant() == "à")
+                    (keywords[4 + offset].ToLowerInvariant() == "à" ||
+                     keywords[4 + offset].ToLowerInvariant() == "a"))
                 {
                     orEqual = true;
                     nextIndex = 5 + offset;
