@@ -874,7 +874,8 @@ namespace Obberio.Rendering.TargetsOperations
                     {
                         if (state.ChoicesTranslations == null || !state.ChoicesTranslations.TryGetValue(linker.SerializedValue, out var stateCaption) || stateCaption == null || stateCaption.TryGetValue(GetStateLanguage(state), out caption) is false)
                         {
-                            caption = state.Choices.Values.First(c => c.Key == linker.SerializedValue).Value;
+                            caption = state.Choices.Values.FirstOrDefault(c => c.Key == linker.SerializedValue).Value;
+                            isNull = caption == null;
                         }
 
                         caption = NormalizeCaption(caption);
