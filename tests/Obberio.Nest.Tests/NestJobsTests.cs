@@ -71,6 +71,20 @@ public class NestJobsTests
     }
 
     [Fact]
+    public void CellsAfterAGapInTheColumnsAreRead()
+    {
+        var bytes = new Workbook()
+            .Text("A1", "Inspection")
+            .Text("A2", "Weight").Text("C2", "optional")
+            .ToBytes();
+
+        var path = NestHelper.SaveFile("db1", bytes);
+        var rows = new ExcelReader(path, CultureInfo.InvariantCulture).ExtractExcelLines().Lines.ToList();
+
+        Assert.Equal("optional", rows[1].Content[2].Value);
+    }
+
+    [Fact]
     public void TemplateCompilesIntoFieldsEditorsAndFormulasWithIds()
     {
         var template = Compile(
