@@ -69,6 +69,15 @@ namespace Obberio.Nest.Syntax.Tests
         }
 
         [Fact]
+        public void ListIdUpdateParse_WithNothingAfterWith_GivesListWithoutTarget()
+        {
+            var result = ListIdUpdate.Parse(Words("updated by Site list with"));
+
+            Assert.Equal("Site list", result.Value.ListId);
+            Assert.Null(result.Value.Target);
+        }
+
+        [Fact]
         public void ChartParse_ReadsParametersInAnyLanguage()
         {
             var chart = Chart.ParseChart("(x: Date y: Value mínimo: 0 maximum: 10 cible: 5)").Value;
