@@ -23,6 +23,7 @@ namespace Obberio.Nest.Syntax.Tests
         [InlineData("greater than or equal to 5 x")]
         [InlineData("plus grand que ou égal à 5 x")]
         [InlineData("plus grand ou égal à 5 x")]
+        [InlineData("plus grand ou égal a 5 x")]
         [InlineData("mayor o igual que 5 x")]
         [InlineData("maior ou igual que 5 x")]
         [InlineData("≥ 5 x")]
