@@ -15,12 +15,14 @@ public class RenderingChartTests
 {
     private static readonly string PaperlessMainFolder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Paperless");
 
-    private static (CompositeMap, ILinker) LinkChart(Chart chart, params (string Label, string X, string Y)[] rows)
+    private static (CompositeMap, ILinker) LinkChart(Chart chart, params (string Label, string X, string Y)[] rows) => LinkChart(chart, new Text(), rows);
+
+    private static (CompositeMap, ILinker) LinkChart(Chart chart, IEditorElement labelEditor, params (string Label, string X, string Y)[] rows)
     {
         var model = new FormModel();
         model.VisualElements.Add(new VisualField { Id = "field1", Caption = "field1", EditorElement = chart });
         var visualTable = new VisualTable { Id = "table1" };
-        visualTable.Columns.Add(new VisualColumn { Id = "label", Caption = "Fruit", TableId = "table1", EditorElement = new Text() });
+        visualTable.Columns.Add(new VisualColumn { Id = "label", Caption = "Fruit", TableId = "table1", EditorElement = labelEditor });
         visualTable.Columns.Add(new VisualColumn { Id = "x", Caption = "Day", TableId = "table1", EditorElement = new Numeric() });
         visualTable.Columns.Add(new VisualColumn { Id = "y", Caption = "Weight", TableId = "table1", EditorElement = new Numeric() });
         model.VisualElements.Add(visualTable);
@@ -53,6 +55,19 @@ public class RenderingChartTests
         File.Delete(png);
         Assert.Equal(new byte[] { 0x89, (byte)'P', (byte)'N', (byte)'G' }, bytes.Take(4));
         Assert.True(bytes.Length > 10000);
+    }
+
+    [Fact]
+    public void StateValueMissingFromTheChoicesIsLeftOutOfTheChart()
+    {
+        Directory.CreateDirectory(PaperlessMainFolder);
+        var state = new State();
+        state.Choices.Add("ok", "Good");
+        var (map, chart) = LinkChart(new Chart { ChartType = ChartType.BarChart, ChartXParameter = "label" }, state, ("ok", "1", "4"), ("removed", "2", "7"));
+
+        map.SelfResolve(chart);
+
+        File.Delete(chart.SerializedValue);
     }
 
     [Theory]
