@@ -131,6 +131,8 @@ public class RenderingJobsTests
     [InlineData("( rounddown2 ( field1 / field2 ) )", "2", "3", "0.66")]
     [InlineData("( field1 / field2 )", "3", "0", "NaN")]
     [InlineData("( field1 + field2 )", "3", "NA", "NaN")]
+    [InlineData("( field1 ^ field2 / field1 ^ field2 )", "10", "30", "1")]
+    [InlineData("( rounddown2 ( field1 ^ field2 ) / field1 ^ field2 )", "10", "28", "1")]
     public void ArithmeticFormulaIsEvaluatedIntoItsTarget(string formula, string a, string b, string expected)
     {
         var form = new Form()
@@ -177,6 +179,18 @@ public class RenderingJobsTests
         Assert.Equal(TimeSpan.FromDays(10), ConverterManager.Convert<TimeSpanNA>(form["field3"]).Span);
     }
 
+    [Fact]
+    public void StateValueMissingFromTheChoicesCountsAsEmpty()
+    {
+        var state = new State();
+        state.Choices.Add("ok", "Good");
+        var form = new Form().Field("field1", state).Field("field2", new Numeric { Arithmetic = "( count field1 )" }).Link();
+
+        form.Edit("field1", "removed");
+
+        Assert.Equal("0", form["field2"]);
+    }
+
     [Theory]
     [InlineData("3", "S")]
     [InlineData("NA", "NA")]
@@ -195,6 +209,22 @@ public class RenderingJobsTests
         form.Edit("field1", value);
 
         Assert.Equal(expectedState, form["field2"]);
+    }
+
+    [Fact]
+    public void ValidityWatchingAStateValueMissingFromTheChoicesIsNotApplicable()
+    {
+        var state = new State();
+        state.Choices.Add("ok", "Good");
+        var validity = new Validity { Validation = "( field1 )" };
+        validity.Choices.Add("S", "S");
+        validity.Choices.Add("U", "U");
+        validity.Choices.Add("NA", "NA");
+        var form = new Form().Field("field1", state).Field("field2", validity).Link();
+
+        form.Edit("field1", "removed");
+
+        Assert.Equal("NA", form["field2"]);
     }
 
     [Fact]
