@@ -74,6 +74,20 @@ public class SerializerTests
         Assert.Equal("a", values[new JsonPath("Items[0].Label")]);
     }
 
+    [Theory]
+    [InlineData("\n")]
+    [InlineData("\r\n")]
+    public void Values_are_patched_in_json_on_several_lines(string newLine)
+    {
+        var serializer = new Serializer();
+        var json = $"{{{newLine}  \"Name\": \"form\",{newLine}  \"Ratio\": 2{newLine}}}";
+
+        var patched = serializer.SetValue("Ratio", 3, json);
+
+        Assert.Equal(3.0, serializer.Deserialize<Document>(patched).Ratio);
+        Assert.Equal("form", serializer.Deserialize<Document>(patched).Name);
+    }
+
     [Fact]
     public void Missing_paths_and_invalid_json_give_defaults()
     {
