@@ -473,7 +473,7 @@ namespace Peak.Tools.CloudFileStorage.Drive
                         {
                             var fields = new List<string> {"parents", "name", "id"};
                             if (currentPath == path)
-                                fields.Add("fileExtension,id,mimeType,modifiedTime,name,version,trashed");
+                                fields.Add("fileExtension,id,mimeType,modifiedTime,name,version,trashed,md5Checksum");
                             File file;
                             try
                             {
@@ -498,7 +498,7 @@ namespace Peak.Tools.CloudFileStorage.Drive
                         {
                             // If there is no file extension, we search the file name in the children
                             listRequest.Q = $"name = '{fileName.EscapeFileName()}' and '{parentId}' in parents and not trashed";
-                            listRequest.Fields = "files/fileExtension,files/id,files/mimeType,files/modifiedTime,files/name,files/version,files/trashed,nextPageToken";
+                            listRequest.Fields = "files/fileExtension,files/id,files/mimeType,files/modifiedTime,files/name,files/version,files/trashed,files/md5Checksum,nextPageToken";
                             var resultQuery = await SurroundWithDriveTryCatchAsync(async () => (await listRequest.ExecuteAsync(cancellationToken).ConfigureAwait(false)).Files, currentPath, cancellationToken).ConfigureAwait(false);
                             foreach (var result in resultQuery)
                             {
@@ -528,7 +528,7 @@ namespace Peak.Tools.CloudFileStorage.Drive
         {
             var request = Service.Files.Get(id);
 
-            request.Fields = fields == null || fields.Length == 0 ? "fileExtension,id,mimeType,modifiedTime,name,version,trashed" : string.Join(",", fields.Concat(new[] {"trashed"}));
+            request.Fields = fields == null || fields.Length == 0 ? "fileExtension,id,mimeType,modifiedTime,name,version,trashed,md5Checksum" : string.Join(",", fields.Concat(new[] {"trashed"}));
 
             var file = await SurroundWithDriveTryCatchAsync(async () => await request.ExecuteAsync(cancellationToken).ConfigureAwait(false), id, cancellationToken).ConfigureAwait(false);
 
