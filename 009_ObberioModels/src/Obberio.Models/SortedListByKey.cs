@@ -24,7 +24,16 @@ namespace Obberio.Models
 
         public IEnumerable<TSort> Keys => InternalList.Keys;
 
-        public T this[TSort key] => InternalList[key];
+        public T this[TSort key]
+        {
+            get
+            {
+                lock (InternalListLock)
+                {
+                    return InternalList[key];
+                }
+            }
+        }
 
         public void Add(T item)
         {
@@ -85,7 +94,10 @@ namespace Obberio.Models
 
         public void CopyTo(T[] array, int arrayIndex)
         {
-            InternalList.Values.CopyTo(array, arrayIndex);
+            lock (InternalListLock)
+            {
+                InternalList.Values.CopyTo(array, arrayIndex);
+            }
         }
 
         public bool Remove(T item)
@@ -106,7 +118,10 @@ namespace Obberio.Models
 
         public bool TryGetValue(TSort key, out T value)
         {
-            return InternalList.TryGetValue(key, out value);
+            lock (InternalListLock)
+            {
+                return InternalList.TryGetValue(key, out value);
+            }
         }
 
         public IEnumerator<T> GetEnumerator()
