@@ -100,6 +100,15 @@ namespace Obberio.Models.Tests
         }
 
         [Fact]
+        public void GetFirstDoableOccurrenceDate_KeepsOccurrencesDueAtEndOfMonth()
+        {
+            var schedule = Schedule(new Daily(), At(1, 6).AddYears(-1));
+            schedule.DueDateType = DueDateType.EndOfMonth;
+
+            Assert.Equal(At(1, 1), TaskScheduleFormGenerator.GetFirstDoableOccurrenceDate(schedule, At(1, 25, 9), Eastern));
+        }
+
+        [Fact]
         public void GetOccurrencesNeedingForms_ListsMissingForcedOccurrences()
         {
             var schedule = Schedule(new Daily(), At(1, 6));
