@@ -119,6 +119,7 @@ namespace Obberio.Models.Tests
         public void DeviceProperties_CompareModelVersionAndFormats()
         {
             Assert.True(DeviceProperties.CompareModelVersion("iPad13,1", "iPad8,1") > 0);
+            Assert.True(DeviceProperties.CompareModelVersion("iPad8,11", "iPad8,2") > 0);
             Assert.Equal(1, DeviceProperties.CompareModelVersion("x86_64", "iPad99,1"));
             Assert.Throws<ArgumentException>(() => DeviceProperties.CompareVersion("2", "1.1"));
             Assert.Throws<ArgumentException>(() => DeviceProperties.CompareModelVersion("iPhone1,1", "iPad8,1"));
