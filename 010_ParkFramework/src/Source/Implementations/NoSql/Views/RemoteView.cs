@@ -18,7 +18,8 @@ namespace ParkFramework.NoSql.Views {
 				var entities = CouchDB.QueryView<DocumentEntity<TResult>>(DesignDocumentName, Name, updateView, Grouped, options);
 
 				foreach (var entity in entities.Rows) {
-					CouchDB.Cache.Add(new CouchEntityCache.CouchWeakEntity(entity.Value.Id, entity.Value.Rev, entity.Value.Entity));
+					CouchDB.Cache.Add(new CouchEntityCache.CouchWeakEntity(entity.Value.Id, entity.Value.Rev, entity.Value.Entity,
+						entity.Value.IsSoftDeleted, entity.Value.SoftDeleteDate));
 				}
 
 				return entities.Rows.Select(r => r.Value.Entity).ToArray();
