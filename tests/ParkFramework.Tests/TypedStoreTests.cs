@@ -1,4 +1,5 @@
 using ParkFramework.Exceptions;
+using ParkFramework.Models;
 
 namespace ParkFramework.Tests;
 
@@ -51,6 +52,31 @@ public class TypedStoreTests : IDisposable
     }
 
     [Fact]
+    public void SoftDeleted_TryGetThenSave_StaysSoftDeleted()
+    {
+        var db = _temp.Create();
+        db.Save(new Pet { Code = "rex", Name = "Rex" });
+        db.SoftDelete(db.Get<Pet>("rex"));
+
+        Assert.True(db.TryGet<Pet>("rex", true, out var softDeleted));
+        softDeleted.Name = "Rex II";
+        db.Save(softDeleted);
+
+        Assert.False(db.TryGet<Pet>("rex", out _));
+    }
+
+    [Fact]
+    public void TryGet_OfADocumentStoredUnderALegacyName_ReturnsIt()
+    {
+        var db = _temp.Create();
+        PilgrimFramework.Pilgrim.GetDatabase(db.Name, Park.Databases.GetDatabaseFolderPath())
+            .Save("{\"_id\":\"rex\",\"EntityType\":\"Zoo.Animal\",\"Entity\":{\"Code\":\"rex\",\"Name\":\"Rex\"}}");
+
+        Assert.True(db.TryGet<Animal>("rex", out var animal));
+        Assert.Equal("Rex", animal.Name);
+    }
+
+    [Fact]
     public void Get_OfAnotherTypeOrMissingId_Throws()
     {
         var db = _temp.Create();
@@ -96,4 +122,11 @@ public class TypedStoreTests : IDisposable
         Assert.Throws<ArgumentNullException>(() => db.BulkSave(new Person[] { null }));
         Assert.False(db.Delete(new Person { Id = Guid.NewGuid() }));
     }
+}
+
+[LegacyName("Zoo.Animal")]
+public class Animal
+{
+    public string Code { get; set; }
+    public string Name { get; set; }
 }
