@@ -158,6 +158,16 @@ public class RemoteDatabaseTests : IClassFixture<CouchServer>, IDisposable
     }
 
     [Fact]
+    public void RemoteAllDocs_OfADeletedId_ThrowsNotFound()
+    {
+        var db = CreatePeople(("Ada", 36));
+        var ada = db.Views.Remote<Person>("people", "docByName", true).Get().Single();
+        db.Delete(ada);
+
+        Assert.Throws<NoSqlNotFoundException>(() => ((ParkDBFacades.RemoteViews)db.Views).AllDocs<Person>(ada.Id));
+    }
+
+    [Fact]
     public void RemoteBulkSave_OfAnExistingIdNotInCache_IsResolvedByTheTypeResolver()
     {
         var db = CreatePeople(("Ada", 36));
