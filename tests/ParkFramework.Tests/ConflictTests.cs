@@ -112,5 +112,29 @@ public class ConflictTests : IDisposable
         Assert.False(HasConflicts(db, id));
         Assert.Equal("Right", db.Get<Person>(id).Name);
     }
-}
 
+    [Fact]
+    public void ContinuousResolveAll_StartedAgainAfterItFailed_ResolvesInTheBackground()
+    {
+        var (db, id) = CreateConflict(_ => { });
+        db.ConflictManager.StartContinuousResolveAll();
+        Thread.Sleep(3000);
+
+        db.Conflicts.Resolvers.UseDefaultFor<Person>();
+        db.ConflictManager.StartContinuousResolveAll();
+        try
+        {
+            var deadline = DateTime.UtcNow.AddSeconds(20);
+            while (HasConflicts(db, id) && DateTime.UtcNow < deadline)
+            {
+                Thread.Sleep(100);
+            }
+        }
+        finally
+        {
+            db.ConflictManager.StopContinuousResolveAll();
+        }
+
+        Assert.False(HasConflicts(db, id));
+    }
+}
