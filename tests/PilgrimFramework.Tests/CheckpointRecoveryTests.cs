@@ -17,10 +17,10 @@ public class CheckpointRecoveryTests : IDisposable
 
     public void Dispose() => _temp.Dispose();
 
-    private static ReplicationOptions Options(bool continuous = false, bool failSafe = false, int formModelVersion = 4, int? previousVersion = null, string previousCheckpointId = null, bool fromZero = false) =>
+    private static ReplicationOptions Options(bool continuous = false, bool failSafe = false, int formModelVersion = 4, int? previousVersion = null, string previousCheckpointId = null, bool fromZero = false, string affix = null) =>
         new(continuous, false, RefreshRate.Instant, "Filters/ByType", new Dictionary<string, string> { { "FormModelVersion", formModelVersion.ToString() } },
             null, null, null, null, null, null, null, null, shouldStartFailSafe: failSafe, shouldRecoverFromZero: fromZero,
-            previousFormModelAndTemplateModelVersion: previousVersion, currentFormModelAndTemplateModelVersion: 4, previousCheckpointId: previousCheckpointId);
+            customAffixCheckpointName: affix, previousFormModelAndTemplateModelVersion: previousVersion, currentFormModelAndTemplateModelVersion: 4, previousCheckpointId: previousCheckpointId);
 
     private string RunFirstPush(IDatabase local, Uri remote, ReplicationOptions options)
     {
@@ -48,6 +48,7 @@ public class CheckpointRecoveryTests : IDisposable
     [InlineData("legacy")]
     [InlineData("previousCheckpointId")]
     [InlineData("previousVersion")]
+    [InlineData("affixedPreviousVersion")]
     [InlineData("searchedVersion")]
     public void Push_CarriesOverAnOlderCheckpoint(string older)
     {
@@ -57,6 +58,7 @@ public class CheckpointRecoveryTests : IDisposable
         {
             "legacy" => RunFirstPush(local, remote, Options()),
             "previousVersion" => RunFirstPush(local, remote, Options(formModelVersion: 3)),
+            "affixedPreviousVersion" => RunFirstPush(local, remote, Options(formModelVersion: 3, affix: "flow")),
             "searchedVersion" => RunFirstPush(local, remote, Options(formModelVersion: 2)),
             _ => "_local/pilgrim_older",
         };
@@ -66,6 +68,7 @@ public class CheckpointRecoveryTests : IDisposable
         {
             "previousCheckpointId" => Options(previousCheckpointId: oldId),
             "previousVersion" => Options(previousVersion: 3),
+            "affixedPreviousVersion" => Options(previousVersion: 3, affix: "flow"),
             "searchedVersion" => Options(previousVersion: 0),
             _ => Options(),
         };
