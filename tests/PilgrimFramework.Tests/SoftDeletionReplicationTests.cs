@@ -50,6 +50,20 @@ public class SoftDeletionReplicationTests : IDisposable
     }
 
     [Fact]
+    public void PullWithExclusions_BringsDocumentsNotHeldLocally()
+    {
+        var remote = _server.CreateDatabase();
+        _server.Put(remote, "new", "{\"IsSoftDeleted\":false}");
+        var local = _temp.Create();
+
+        using (local.Pull(remote, _credentials, ExcludingArchived()).RunOnce())
+        {
+        }
+
+        Assert.Equal(Rev(remote, "new"), (string)JObject.Parse(local.Get("new"))["_rev"]);
+    }
+
+    [Fact]
     public void PullIgnoringUselessDeletions_LeavesOutADeletedBranchOfALiveDocument()
     {
         var remote = _server.CreateDatabase();
