@@ -520,7 +520,9 @@ namespace UIUtilities.Editors
         {
             if (float.TryParse(Value, out var value) && float.IsNaN(value))
             {
+                TextBox.TextChanged -= OnTextChanged;
                 TextBox.Text = Resources.NA;
+                TextBox.TextChanged += OnTextChanged;
             }
         }
 
