@@ -85,7 +85,7 @@ namespace UIUtilities
             Enqueue(next =>
             {
                 if (!Animated) duration = 0;
-                WpfAnimation.AnimateVisibility(duration, delay, elementToAnimate, toValue, easingFunction, next);
+                WpfAnimation.AnimateVisibility(duration, 0, elementToAnimate, toValue, easingFunction, next);
             });
 
             return this;
@@ -116,7 +116,7 @@ namespace UIUtilities
             Enqueue(next =>
             {
                 if (!Animated) duration = 0;
-                WpfAnimation.AnimateDouble(duration, delay, objectToAnimate, propertyToAnimate, toValue, easingFunction, next);
+                WpfAnimation.AnimateDouble(duration, 0, objectToAnimate, propertyToAnimate, toValue, easingFunction, next);
             });
 
             return this;
@@ -147,7 +147,7 @@ namespace UIUtilities
             Enqueue(next =>
             {
                 if (!Animated) duration = 0;
-                WpfAnimation.AnimateColor(duration, delay, objectToAnimate, propertyToAnimate, toValue, easingFunction, next);
+                WpfAnimation.AnimateColor(duration, 0, objectToAnimate, propertyToAnimate, toValue, easingFunction, next);
             });
 
             return this;
@@ -178,7 +178,7 @@ namespace UIUtilities
             Enqueue(next =>
             {
                 if (!Animated) duration = 0;
-                WpfAnimation.AnimateDouble(duration, delay, objectToAnimate, propertyToAnimate, toValue, easingFunction, next);
+                WpfAnimation.AnimateDouble(duration, 0, objectToAnimate, propertyToAnimate, toValue, easingFunction, next);
             });
 
             return this;
@@ -209,7 +209,7 @@ namespace UIUtilities
             Enqueue(next =>
             {
                 if (!Animated) duration = 0;
-                WpfAnimation.AnimateThickness(duration, delay, elementToAnimate, propertyToAnimate, toValue, easingFunction, next);
+                WpfAnimation.AnimateThickness(duration, 0, elementToAnimate, propertyToAnimate, toValue, easingFunction, next);
             });
 
             return this;
@@ -240,7 +240,7 @@ namespace UIUtilities
             Enqueue(next =>
             {
                 if (!Animated) duration = 0;
-                WpfAnimation.ScaleToX(duration, delay, elementToAnimate, targetScaleX, easingFunction, next);
+                WpfAnimation.ScaleToX(duration, 0, elementToAnimate, targetScaleX, easingFunction, next);
             });
 
             return this;
@@ -271,7 +271,7 @@ namespace UIUtilities
             Enqueue(next =>
             {
                 if (!Animated) duration = 0;
-                WpfAnimation.ScaleToY(duration, delay, elementToAnimate, targetScaleY, easingFunction, next);
+                WpfAnimation.ScaleToY(duration, 0, elementToAnimate, targetScaleY, easingFunction, next);
             });
 
             return this;
@@ -322,7 +322,7 @@ namespace UIUtilities
             Enqueue(next =>
             {
                 if (!Animated) duration = 0;
-                WpfAnimation.ScaleTo(duration, delay, elementToAnimate, targetScaleX, targetScaleY, easingFunction, next);
+                WpfAnimation.ScaleTo(duration, 0, elementToAnimate, targetScaleX, targetScaleY, easingFunction, next);
             });
 
             return this;
@@ -353,7 +353,7 @@ namespace UIUtilities
             Enqueue(next =>
             {
                 if (!Animated) duration = 0;
-                WpfAnimation.ScaleByX(duration, delay, elementToAnimate, ratioX, easingFunction, next);
+                WpfAnimation.ScaleByX(duration, 0, elementToAnimate, ratioX, easingFunction, next);
             });
 
             return this;
@@ -384,7 +384,7 @@ namespace UIUtilities
             Enqueue(next =>
             {
                 if (!Animated) duration = 0;
-                WpfAnimation.ScaleByY(duration, delay, elementToAnimate, ratioY, easingFunction, next);
+                WpfAnimation.ScaleByY(duration, 0, elementToAnimate, ratioY, easingFunction, next);
             });
 
             return this;
@@ -435,7 +435,7 @@ namespace UIUtilities
             Enqueue(next =>
             {
                 if (!Animated) duration = 0;
-                WpfAnimation.ScaleBy(duration, delay, elementToAnimate, ratioX, ratioY, easingFunction, next);
+                WpfAnimation.ScaleBy(duration, 0, elementToAnimate, ratioX, ratioY, easingFunction, next);
             });
 
             return this;
@@ -466,7 +466,7 @@ namespace UIUtilities
             Enqueue(next =>
             {
                 if (!Animated) duration = 0;
-                WpfAnimation.TranslateToX(duration, delay, elementToAnimate, targetX, easingFunction, next);
+                WpfAnimation.TranslateToX(duration, 0, elementToAnimate, targetX, easingFunction, next);
             });
 
             return this;
@@ -497,7 +497,7 @@ namespace UIUtilities
             Enqueue(next =>
             {
                 if (!Animated) duration = 0;
-                WpfAnimation.TranslateToY(duration, delay, elementToAnimate, targetY, easingFunction, next);
+                WpfAnimation.TranslateToY(duration, 0, elementToAnimate, targetY, easingFunction, next);
             });
 
             return this;
@@ -528,7 +528,7 @@ namespace UIUtilities
             Enqueue(next =>
             {
                 if (!Animated) duration = 0;
-                WpfAnimation.TranslateTo(duration, delay, elementToAnimate, targetX, targetY, easingFunction, next);
+                WpfAnimation.TranslateTo(duration, 0, elementToAnimate, targetX, targetY, easingFunction, next);
             });
 
             return this;
@@ -559,7 +559,7 @@ namespace UIUtilities
             Enqueue(next =>
             {
                 if (!Animated) duration = 0;
-                WpfAnimation.TranslateByX(duration, delay, elementToAnimate, distanceX, easingFunction, next);
+                WpfAnimation.TranslateByX(duration, 0, elementToAnimate, distanceX, easingFunction, next);
             });
 
             return this;
@@ -590,7 +590,7 @@ namespace UIUtilities
             Enqueue(next =>
             {
                 if (!Animated) duration = 0;
-                WpfAnimation.TranslateByY(duration, delay, elementToAnimate, distanceY, easingFunction, next);
+                WpfAnimation.TranslateByY(duration, 0, elementToAnimate, distanceY, easingFunction, next);
             });
 
             return this;
@@ -621,7 +621,7 @@ namespace UIUtilities
             Enqueue(next =>
             {
                 if (!Animated) duration = 0;
-                WpfAnimation.TranslateBy(duration, delay, elementToAnimate, distanceX, distanceY, easingFunction, next);
+                WpfAnimation.TranslateBy(duration, 0, elementToAnimate, distanceX, distanceY, easingFunction, next);
             });
 
             return this;
