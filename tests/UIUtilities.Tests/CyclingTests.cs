@@ -135,6 +135,17 @@ namespace UIUtilities.Tests
         }
 
         [Fact]
+        public void ScrollingBackIntoTheBeginMarginShowsTheFirstRows()
+        {
+            var manager = CreateManager(20);
+            manager.Cycle(new PointF(0, 5 + 10 * 12));
+
+            manager.Cycle(new PointF(0, 2));
+
+            Assert.Equal(new[] { 0, 1, 2, 3, 4 }, manager.GetItems().Select(v => v.Index));
+        }
+
+        [Fact]
         public void EqualLengthManagerReplacesModelsInPlace()
         {
             var manager = new EqualLengthCyclingManager<RowView, Row>(new CyclingOptions(2, 1) { SpaceBetweenItem = 0 }, 10);
