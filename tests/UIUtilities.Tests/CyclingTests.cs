@@ -165,6 +165,17 @@ namespace UIUtilities.Tests
         }
 
         [Fact]
+        public void EqualLengthManagerReplacesOneModel()
+        {
+            var manager = new EqualLengthCyclingManager<RowView, Row>(new CyclingOptions(2, 1), 10);
+            manager.ReplaceBy(Enumerable.Range(0, 5).Select(i => new Row("a" + i, 0)));
+
+            manager.ReplaceAtIndex(new Row("b1", 0), 1);
+
+            Assert.Equal(new[] { "a0", "b1", "a2", "a3", "a4" }, manager.GetModels().Select(m => m.Name));
+        }
+
+        [Fact]
         public void LazyLoaderLoadsTheFirstItemsThenOnDemand()
         {
             var loader = new EqualLengthLazyLoader<string>(2, 10);
