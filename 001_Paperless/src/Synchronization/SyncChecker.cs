@@ -100,7 +100,7 @@ namespace Obberio.Synchronization
 
 		protected void ClearSyncErrors()
 		{
-			if (FailedSyncCount >= 3 || SyncCheckStatus != DatabaseInformations.SavedSynchronizationCheckStatus.OK)
+			if (FailedSyncCount >= Constants.FailedSyncThreshold || SyncCheckStatus != DatabaseInformations.SavedSynchronizationCheckStatus.OK)
 			{
 				LogSynchronizationOK();
 			}
