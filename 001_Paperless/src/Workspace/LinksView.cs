@@ -90,7 +90,7 @@ namespace Obberio.Workspace {
 			ScrollView = new DraggableScrollViewer(Orientation.Horizontal);
 			this.AddChild(ScrollView, 0, 1);
 
-			var shadow = new HorizontalShadowForScrollView(ScrollView, 57, 40, "Gray128Shadow");
+			var shadow = new HorizontalShadowForScrollView(ScrollView, 57, Constants.ShadowWidth, "Gray128Shadow");
 			this.AddChild(shadow, 0, 1);
 
 			CardContainer = new StackPanel { Orientation = Orientation.Horizontal };
@@ -711,7 +711,7 @@ namespace Obberio.Workspace {
 			formCard.ShowActivity();
 			if (animated) {
 				var rightPosition = formCard.GetRelativePositionFrom(ScrollView, new Point(0, 0)).X;
-				rightPosition += formCard.Width * 1.1;
+				rightPosition += formCard.Width * Constants.CardScaleUpValue;
 				if (rightPosition > ScrollView.ActualWidth) {
 					ScrollView.AnimateHorizontalOffset(Constants.CardScaleAnimationDuration, rightPosition - ScrollView.ActualWidth + ScrollView.ContentHorizontalOffset);
 				}
@@ -744,7 +744,7 @@ namespace Obberio.Workspace {
 				}
 				else {
 					queue.Enqueue(() => {
-						ScaleTo(Constants.CardScaleAnimationDuration, formCard, 1.1);
+						ScaleTo(Constants.CardScaleAnimationDuration, formCard, Constants.CardScaleUpValue);
 						RemoveSelection();
 						PositionCards(IsCurrentlyInFolder);
 						FormCards.ForEach(c => c.HideRemoveButton());
