@@ -1991,8 +1991,8 @@ public partial class StandardWorkspaceManager : WorkspaceManager, IStandardWorks
             ActionQueue queue = new();
             queue.Enqueue(next =>
                      {
-                         WpfAnimation.AnimateVisibility(0.3, FormCard.GlobalCardContainer!, Visibility.Collapsed);
-                         WpfAnimation.ScaleTo(0.3, FormCard.GlobalCardContainer!, 0.9, next);
+                         WpfAnimation.AnimateVisibility(Constants.TransitionAnimationDuration, FormCard.GlobalCardContainer!, Visibility.Collapsed);
+                         WpfAnimation.ScaleTo(Constants.TransitionAnimationDuration, FormCard.GlobalCardContainer!, 0.9, next);
                      });
             queue.Enqueue(CountdownStart);
 
@@ -2014,8 +2014,8 @@ public partial class StandardWorkspaceManager : WorkspaceManager, IStandardWorks
             queue.Enqueue(next =>
                      {
                          FormController.SwitchToFormCard();
-                         WpfAnimation.AnimateVisibility(0.3, FormCard.GlobalCardContainer!, Visibility.Visible);
-                         WpfAnimation.ScaleTo(0.3, FormCard.GlobalCardContainer!, 1, next);
+                         WpfAnimation.AnimateVisibility(Constants.TransitionAnimationDuration, FormCard.GlobalCardContainer!, Visibility.Visible);
+                         WpfAnimation.ScaleTo(Constants.TransitionAnimationDuration, FormCard.GlobalCardContainer!, 1, next);
                      });
             queue.Enqueue(() =>
                      {
