@@ -346,7 +346,7 @@ public abstract class SelectByFolderController : Grid
                 WpfAnimation.AnimateVisibility(Constants.FadeAnimationDuration, item, Visibility.Hidden);
             }
         });
-        queue.Wait(0.25);
+        queue.Wait(Constants.FadeAnimationDuration);
         queue.Enqueue(() =>
         {
             CurrentFolderContainer.TopFolderCellView.Visibility = Visibility.Hidden;
