@@ -151,13 +151,13 @@ namespace Peak.Tools.Logger.Models
                 startIndex += Constants.AfterHttp.Length;
                 result.Append(Constants.AfterHttp);
 
-                var usernameSeprtor = IndexOfBreakOnSpace(value, Constants.UsernameSeparator, startIndex);
-                if (usernameSeprtor == -1)
+                var usernameSeparator = IndexOfBreakOnSpace(value, Constants.UsernameSeparator, startIndex);
+                if (usernameSeparator == -1)
                 {
                     continue;
                 }
 
-                var passwordSeparator = IndexOfBreakOnSpace(value, Constants.PasswordSeparator, usernameSeprtor);
+                var passwordSeparator = IndexOfBreakOnSpace(value, Constants.PasswordSeparator, usernameSeparator);
                 if (passwordSeparator == -1)
                 {
                     continue;
