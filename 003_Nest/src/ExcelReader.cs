@@ -520,11 +520,11 @@ public class ExcelReader
                             ? cells[cellName]
                             : new RowContentWithIndex.CellContent { Value = string.Empty, });
 
-                        var tmp = result.Last();
+                        var cellContent = result.Last();
                         
-                        writer.WriteLine(!(tmp.Formula.IsNullOrEmpty())
-                            ? tmp.Formula
-                            : tmp.Value);
+                        writer.WriteLine(!(cellContent.Formula.IsNullOrEmpty())
+                            ? cellContent.Formula
+                            : cellContent.Value);
                     }
 
                     rows.Enqueue(new RowContentWithIndex { Content = result, Index = rowID });
