@@ -204,9 +204,9 @@ public class ExcelReader
                 = getCellValue(cell).ToLower();
         }
 
-        foreach (XElement row1 in rows.Skip(1))
+        foreach (XElement lexiconRow in rows.Skip(1))
         {
-            IEnumerable<XElement> cells = row1.Elements().Where(e => e.Name.LocalName == "c");
+            IEnumerable<XElement> cells = lexiconRow.Elements().Where(e => e.Name.LocalName == "c");
 
             string? pivotColumn = null;
             foreach (XElement cell in cells)
