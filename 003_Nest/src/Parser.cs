@@ -1237,9 +1237,9 @@ public class Parser
                     return;
                 }
 
-                var visualElementsAz = target.ColumnReference;
-                if (source?.ColumnReference != visualElementsAz &&
-                    visualElementsAz + 1 == source?.ColumnReference && source!.MatchingExcelRowNumber == target.MatchingExcelRowNumber)
+                var targetColumnReference = target.ColumnReference;
+                if (source?.ColumnReference != targetColumnReference &&
+                    targetColumnReference + 1 == source?.ColumnReference && source!.MatchingExcelRowNumber == target.MatchingExcelRowNumber)
                 {
                     (source, target) = (target, source);
                 }
