@@ -1454,16 +1454,16 @@ public class Parser
                             var destinationType = editor.GetType();
                             if (destinationType != typeof(Text) && copiedTargetType != destinationType)
                             {
-                                var tmpCell = string.Empty;
+                                var destinationCaption = string.Empty;
                                 var sourceVisualElement = parser.Fields.FirstOrDefault(f => f.EditorElement == editor) as VisualElement ??
                                                           parser.Columns.FirstOrDefault(c => c.EditorElement == editor);
                                 if (sourceVisualElement is not null)
-                                    tmpCell = sourceVisualElement.Caption;
+                                    destinationCaption = sourceVisualElement.Caption;
 
                                 NestParsingException.ThrowCopyWithIncompatibleTypesException(
                                     currentRowNumber,
                                     copy.CopiedTarget,
-                                    tmpCell,
+                                    destinationCaption,
                                     parser.CurrentCultureInfo);
                             }
 
