@@ -10,7 +10,7 @@ namespace Obberio.Nest
         public override Linker<T> CreateLinker<T>(FormModel model, IEditorElement editorElement, string fieldId)
         {
             var linker = base.CreateLinker<T>(model, editorElement, fieldId);
-            var myData = linker.Value; // Read the value from the linker so that the curio can access it
+            var value = linker.Value; // Read the value from the linker so that the curio can access it
             return linker;
         }
 
