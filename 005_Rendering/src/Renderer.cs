@@ -555,16 +555,16 @@ namespace Obberio.Rendering
 
 			if (row is RowGroup)
 			{
-				foreach (RowGroup row1 in rows)
+				foreach (RowGroup rowGroup in rows)
 				{
-					formTable.AddRowGroup(row1.Caption, row1.TranslatedCaptions, depth++);
+					formTable.AddRowGroup(rowGroup.Caption, rowGroup.TranslatedCaptions, depth++);
 
-					if (row1.Childs.Any())
+					if (rowGroup.Childs.Any())
 					{
 						depth = 0;
 					}
 
-					AddRowsRecursive(formTable, visualTable, modelLinkerContainer, row1.Childs.Values, depth);
+					AddRowsRecursive(formTable, visualTable, modelLinkerContainer, rowGroup.Childs.Values, depth);
 				}
 			}
 			else
