@@ -656,7 +656,7 @@ namespace Obberio.Rendering
 
 			visualFields.Add(field);
 
-			editor.EditorBuilt += editor1 =>
+			editor.EditorBuilt += builtEditor =>
 			{
 				var linker = LinkerFactory.CreateLinker<TValue>(FormModel, field.EditorElement, field.Id);
 				linker.ValueChanged += HandleLinkerValueChanged;
@@ -669,7 +669,7 @@ namespace Obberio.Rendering
 				linker.LimitItemTapped += (target, callback, action, shownValue) => LimitItemTapped?.Invoke(target, callback, action, shownValue);
 				linker.RequestPermissionToClearTable += (positiveCallback, negativeCallback) => RequestPermissionToClearTable(positiveCallback, negativeCallback);
 				
-				editor1.ModelLinker = linker;
+				builtEditor.ModelLinker = linker;
 				LinkerMap.AddField(linker);
 			};
 
