@@ -20,11 +20,11 @@ namespace Obberio.Rendering.Dynamic
                 return false;
             }
 
-            foreach (var (state1, translation) in state.ChoicesTranslations)
+            foreach (var (choiceKey, translation) in state.ChoicesTranslations)
             {
                 if (translation.Values.Contains(val => currentValue == val))
                 {
-                    outDefaultValue = state1;
+                    outDefaultValue = choiceKey;
                     return true;
                 }
             }
