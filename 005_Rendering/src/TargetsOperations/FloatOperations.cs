@@ -314,18 +314,18 @@ namespace Obberio.Rendering.TargetsOperations
                 return result;
             }
 
-            decimal result1;
+            decimal decimalValue;
             try
             {
-                result1 = (decimal)result.RealValue;
+                decimalValue = (decimal)result.RealValue;
             }
             catch (OverflowException)
             {
                 return result;
             }
-            int length = result1.ToString(CultureInfo.InvariantCulture).Split('.')[0].TrimStart('-').Length;
+            int length = decimalValue.ToString(CultureInfo.InvariantCulture).Split('.')[0].TrimStart('-').Length;
             int maxDecimals = 7 - length;
-            decimal rounded = Math.Round(result1, Math.Max(0, maxDecimals), MidpointRounding.AwayFromZero);
+            decimal rounded = Math.Round(decimalValue, Math.Max(0, maxDecimals), MidpointRounding.AwayFromZero);
 
             return new FloatOperand(Single.Parse(rounded.ToString(CultureInfo.InvariantCulture), CultureInfo.InvariantCulture));
         }
