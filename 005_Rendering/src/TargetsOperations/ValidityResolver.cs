@@ -245,8 +245,8 @@ namespace Obberio.Rendering.TargetsOperations
 				{ }
 				else if (linker.EditorElement is Combo)
 				{
-					var temp = ConverterManager.Convert<UICombo>(linker.SerializedValue, null);
-					isNullOrNa = temp == null || temp.IsNa;
+					var comboModel = ConverterManager.Convert<UICombo>(linker.SerializedValue, null);
+					isNullOrNa = comboModel == null || comboModel.IsNa;
 				}
 				else if (linker.EditorElement is State)
 				{
