@@ -21,8 +21,7 @@ namespace Obberio.Nest
                     Is.With(keywords[2]))
                 {
                     var dimension = Conditions.TakeUntilStopCondition(keywords, 3);
-                    var dimensionLength = dimension.Length;
-                    return Result.Package(string.Join(" ", dimension), keywords.Skip(3 + dimensionLength));
+                    return Result.Package(string.Join(" ", dimension), keywords.Skip(3 + dimension.Length));
                 }
             }
 
