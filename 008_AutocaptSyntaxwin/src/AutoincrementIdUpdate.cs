@@ -17,8 +17,7 @@ namespace Obberio.Nest
                 Is.By(keywords[1]))
             {
                 var words = Conditions.TakeUntilStopCondition(keywords, 2);
-                var wordsLength = words.Length;
-                return Result.Package(string.Join(" ", words), keywords.Skip(2 + wordsLength));
+                return Result.Package(string.Join(" ", words), keywords.Skip(2 + words.Length));
             }
 
             return null;
