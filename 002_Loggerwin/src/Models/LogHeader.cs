@@ -32,8 +32,7 @@ namespace Peak.Tools.Logger.Models
         public string GetDefaultFormatHeader()
         {
             var parameters = string.Join(", ", CallingMethodParametersName.ToArray());
-            var header = $"{Date.ToString(Constants.DateOutputFormat)} {Level.ConvertToString()} {CallingMethodNamespace}.{CallingMethodName}({parameters})";
-            return header;
+            return $"{Date.ToString(Constants.DateOutputFormat)} {Level.ConvertToString()} {CallingMethodNamespace}.{CallingMethodName}({parameters})";
         }
     }
 }
