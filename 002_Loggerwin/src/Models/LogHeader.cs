@@ -18,8 +18,8 @@ namespace Peak.Tools.Logger.Models
 
         public string GetDetailValue(string key)
         {
-            Details.TryGetValue(key, out var functionType);
-            return functionType!;
+            Details.TryGetValue(key, out var value);
+            return value!;
         }
 
         public DateTimeOffset Date { get; set; }
