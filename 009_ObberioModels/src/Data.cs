@@ -164,7 +164,7 @@ namespace Obberio.Models
         {
             if (rowContainer.SequencedRows.Count == 0)
                 return Enumerable.Empty<Row>();
-            var rows = rowContainer.SequencedRows.Values.Cast<Row>() as IEnumerable<Row>;
+            var rows = rowContainer.SequencedRows.Values.Cast<Row>();
             if (rowContainer.HasRowGroup)
                 rows = GetRowsFromRowGroupRecursive(rowContainer.SequencedRows.Values).ToArray();
             return rows;
