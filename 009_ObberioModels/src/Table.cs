@@ -28,7 +28,7 @@ namespace Obberio.Models
                     if (Count == 0)
                         throw new KeyNotFoundException();
 
-                    var rows = this.Values.Cast<Row>() as IEnumerable<Row>;
+                    var rows = this.Values.Cast<Row>();
                     if (HasRowGroup)
                         rows = GetRowsFromRowGroupRecursive(this.Values);
 
