@@ -179,8 +179,7 @@ namespace Obberio.Models
                     if (rowGroup.Childs.Count == 0)
                         continue;
 
-                    var children = rowGroup as RowGroup;
-                    foreach (var row in GetRowsFromRowGroupRecursive(children.Childs.Values))
+                    foreach (var row in GetRowsFromRowGroupRecursive(rowGroup.Childs.Values))
                         yield return row;
                 }
                 else if (group is Row row)
