@@ -440,7 +440,7 @@ namespace ParkFramework.Facades
                         return false;
                     }
 
-                    return Uri.Equals(other.Uri) && ((IEquatable<IRefreshableCredentials>)Credentials).Equals(other.Credentials);
+                    return Uri.Equals(other.Uri) && Credentials.Equals(other.Credentials);
                 }
 
                 public override int GetHashCode()
