@@ -332,7 +332,7 @@ namespace PilgrimFramework.Replication
                                 exception => exception.Status == WebExceptionStatus.Timeout,
                                 2,
                                 0);
-                            jsonRevisions.AddRange(responses.Where(r => r.Ok is not null).Select(r => (string)((JRaw)r.Ok).Value));
+                            jsonRevisions.AddRange(responses.Where(r => r.Ok is not null).Select(r => (string)r.Ok.Value));
                         }
                     }
                 }
