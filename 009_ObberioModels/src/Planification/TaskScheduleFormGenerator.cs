@@ -44,7 +44,7 @@ namespace Obberio.Models.Planification
                 date = AdvanceToFirstMatch(date, schedule.Repeat);
 
             // Safety: try up to 10,000 occurrences to find the target
-            int safety = 10000;
+            int safety = Constants.MaxIterationsForNextOccurrence;
             while (date.Date < targetDate.Date)
             {
                 date = schedule.Repeat.GenerateNewDate(date, schedule.StartDate);
@@ -506,7 +506,7 @@ namespace Obberio.Models.Planification
 
             DateTimeOffset occurrenceDate = firstOccurrence.Value;
             int lastOccurrenceNumber = 0;
-            int safety = 10000;
+            int safety = Constants.MaxIterationsForNextOccurrence;
 
             while (safety-- > 0)
             {
