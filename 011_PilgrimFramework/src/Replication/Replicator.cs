@@ -1085,14 +1085,14 @@ namespace PilgrimFramework.Replication
                             foreach (var doc in documents)
                             {
                                 var revisionCount = doc.Revisions.Count();
-                                var revChunks = (revisionCount - 1) / 1000;
+                                var revChunks = (revisionCount - 1) / Constants.MaxRevisionNumber;
 
                                 if (revChunks > 0)
                                 {
                                     for (int i = 1; i <= revChunks; ++i)
                                     {
                                         // we need to level sequentially due to the 1000 max
-                                        var idRev = new PilgrimFramework.Models.IdRev(doc.Id, doc.Revisions.ElementAt(revisionCount - (i * 1000)), doc.SourceSequence);
+                                        var idRev = new PilgrimFramework.Models.IdRev(doc.Id, doc.Revisions.ElementAt(revisionCount - (i * Constants.MaxRevisionNumber)), doc.SourceSequence);
 
                                         missingRevisions.Add(idRev);
                                         var rq = new PilgrimFramework.Models.Sequencable<PilgrimFramework.Models.IdRev>(new PilgrimFramework.Models.SequenceCheckpoint.Range() { Start = 0, End = -1 });
