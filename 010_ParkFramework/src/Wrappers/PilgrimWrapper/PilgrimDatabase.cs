@@ -237,8 +237,7 @@ internal class PilgrimDatabase : ICouchDatabase
             Stale = updateView ? QueryViewOptionsStale.None : QueryViewOptionsStale.UpdateAfter,
             Keys = GetAlternativeCompoundKeys(compoundKey, possibleAdditionalKeys)
         };
-        Int32 count = Database.QueryViewCount(viewName, options);
-        return count;
+        return Database.QueryViewCount(viewName, options);
     }
 
     public int QueryViewCount(string designDocumentName, string viewName, bool updateView)
@@ -247,8 +246,7 @@ internal class PilgrimDatabase : ICouchDatabase
         {
             Stale = updateView ? QueryViewOptionsStale.None : QueryViewOptionsStale.UpdateAfter,
         };
-        Int32 count = Database.QueryViewCount(viewName, options);
-        return count;
+        return Database.QueryViewCount(viewName, options);
     }
 
     public void ListenViewStatusChanged(string name, Action<ViewStatus> statusAction)
