@@ -20,8 +20,7 @@ namespace PilgrimFramework.Utilities
 
             var addComma = json.Length > 2;
             var comma = addComma ? "," : String.Empty;
-            var result = json.Insert(1, String.Format("\"{0}\":{1}{2}", propertyName, serializedValue, comma));
-            return result;
+            return json.Insert(1, String.Format("\"{0}\":{1}{2}", propertyName, serializedValue, comma));
         }
     }
 }
