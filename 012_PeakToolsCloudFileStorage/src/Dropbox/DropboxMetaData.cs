@@ -64,8 +64,7 @@ namespace Peak.Tools.CloudFileStorage.Dropbox
             get
             {
                 var parentFolder = CloudPath.GetDirectoryName(this.Path);
-                var ret = string.IsNullOrEmpty(parentFolder) || parentFolder == CloudPath.DirectorySeparatorChar.ToString() ? null : parentFolder;
-                return ret;
+                return string.IsNullOrEmpty(parentFolder) || parentFolder == CloudPath.DirectorySeparatorChar.ToString() ? null : parentFolder;
             }
         }
 
