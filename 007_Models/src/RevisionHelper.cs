@@ -60,9 +60,7 @@ namespace DatabaseHelper
         public static string GetHash(string revision)
         {
             var firstMinusIndex = revision.IndexOf('-');
-            var hash = revision.Substring(firstMinusIndex + 1);
-
-            return hash;
+            return revision.Substring(firstMinusIndex + 1);
         }
 
         public static (long historyLevel, string hash) Split(string revision)
