@@ -329,28 +329,28 @@ public class Popover
 
     private void SetHorizontalOffset()
     {
-        var num = ElementRectangle.Left + (ElementRectangle.Width / 2.0) - (PopupWidth / 2.0);
+        var centeredLeft = ElementRectangle.Left + (ElementRectangle.Width / 2.0) - (PopupWidth / 2.0);
         const double leftLimit = 10.0;
         var rightLimit = AppWidth - PopupWidth - 10.0;
-        Left = Math.Min(Math.Max(num, leftLimit), rightLimit);
-        var num2 = num - Left;
+        Left = Math.Min(Math.Max(centeredLeft, leftLimit), rightLimit);
+        var arrowOffset = centeredLeft - Left;
         var maxOffset = PopupWidth / 2.0 - 8.0 - 15.0;
         var minOffset = -maxOffset;
-        num2 = Math.Min(Math.Max(num2, minOffset), maxOffset);
-        SetArrowRenderTransform(num2, TranslateTransform.XProperty);
+        arrowOffset = Math.Min(Math.Max(arrowOffset, minOffset), maxOffset);
+        SetArrowRenderTransform(arrowOffset, TranslateTransform.XProperty);
     }
 
     private void SetVerticalOffset()
     {
-        var num = ElementRectangle.Top + (ElementRectangle.Height / 2.0) - (PopupHeight / 2.0);
+        var centeredTop = ElementRectangle.Top + (ElementRectangle.Height / 2.0) - (PopupHeight / 2.0);
         const double topLimit = 10.0;
         var bottomLimit = AppHeight - PopupHeight - 10.0;
-        Top = Math.Min(Math.Max(num, topLimit), bottomLimit);
-        var num2 = num - Top;
+        Top = Math.Min(Math.Max(centeredTop, topLimit), bottomLimit);
+        var arrowOffset = centeredTop - Top;
         var maxOffset = PopupHeight / 2.0 - 8.0 - 15.0;
         var minOffset = -maxOffset;
-        num2 = Math.Min(Math.Max(num2, minOffset), maxOffset);
-        SetArrowRenderTransform(num2, TranslateTransform.YProperty);
+        arrowOffset = Math.Min(Math.Max(arrowOffset, minOffset), maxOffset);
+        SetArrowRenderTransform(arrowOffset, TranslateTransform.YProperty);
     }
 
     private void SetArrowRenderTransform(double arrowOffset, DependencyProperty propertyToAffect)
