@@ -48,8 +48,8 @@ public class Popover
         ContentBorder = new Border
         {
             BorderBrush = new SolidColorBrush(Constants.BrokenBlack),
-            BorderThickness = new Thickness(6.0),
-            CornerRadius = new CornerRadius(5.0),
+            BorderThickness = new Thickness(Constants.BorderThickness),
+            CornerRadius = new CornerRadius(Constants.BorderCornerRadius),
             Background = Brushes.White,
             Child = content,
             Width = content.Width + 12.0,
@@ -206,13 +206,13 @@ public class Popover
         GlobalContainer.Height = AppHeight;
         RefreshContainerSize();
         ElementRectangle = recalculateAfterWindowsResize();
-        var validLeft = ElementRectangle.Right > 38.0 && ElementRectangle.Left < AppWidth - 38.0;
-        var validTop = ElementRectangle.Bottom > 38.0 && ElementRectangle.Top < AppHeight - 38.0;
+        var validLeft = ElementRectangle.Right > Constants.ElementMininumMarginToMainWindow && ElementRectangle.Left < AppWidth - Constants.ElementMininumMarginToMainWindow;
+        var validTop = ElementRectangle.Bottom > Constants.ElementMininumMarginToMainWindow && ElementRectangle.Top < AppHeight - Constants.ElementMininumMarginToMainWindow;
 
-        DoesFitAbove = validLeft && ElementRectangle.Top > PopupHeight + 15.0;
-        DoesFitBelow = validLeft && AppHeight - ElementRectangle.Bottom > PopupHeight + 15.0;
-        DoesFitLeft = validTop && ElementRectangle.Left > PopupWidth + 15.0;
-        DoesFitRight = validTop && AppWidth - ElementRectangle.Right > PopupWidth + 15.0;
+        DoesFitAbove = validLeft && ElementRectangle.Top > PopupHeight + Constants.ArrowHeight;
+        DoesFitBelow = validLeft && AppHeight - ElementRectangle.Bottom > PopupHeight + Constants.ArrowHeight;
+        DoesFitLeft = validTop && ElementRectangle.Left > PopupWidth + Constants.ArrowHeight;
+        DoesFitRight = validTop && AppWidth - ElementRectangle.Right > PopupWidth + Constants.ArrowHeight;
 
         AxesPriority = axesPriority;
         AxesBackup = axesBackup;
@@ -254,7 +254,7 @@ public class Popover
             return false;
         }
 
-        Top = ElementRectangle.Top - PopupHeight - 15.0;
+        Top = ElementRectangle.Top - PopupHeight - Constants.ArrowHeight;
         SetHorizontalOffset();
         DockPanel.SetDock(Arrow, Dock.Bottom);
         Arrow.Points = new PointCollection
@@ -294,7 +294,7 @@ public class Popover
             return false;
         }
 
-        Left = ElementRectangle.Left - PopupWidth - 15.0;
+        Left = ElementRectangle.Left - PopupWidth - Constants.ArrowHeight;
         SetVerticalOffset();
         DockPanel.SetDock(Arrow, Dock.Right);
         Arrow.Points = new PointCollection
@@ -330,8 +330,8 @@ public class Popover
     private void SetHorizontalOffset()
     {
         var centeredLeft = ElementRectangle.Left + (ElementRectangle.Width / 2.0) - (PopupWidth / 2.0);
-        const double leftLimit = 10.0;
-        var rightLimit = AppWidth - PopupWidth - 10.0;
+        const double leftLimit = Constants.WindowMargin;
+        var rightLimit = AppWidth - PopupWidth - Constants.WindowMargin;
         Left = Math.Min(Math.Max(centeredLeft, leftLimit), rightLimit);
         var arrowOffset = centeredLeft - Left;
         var maxOffset = PopupWidth / 2.0 - 8.0 - 15.0;
@@ -343,8 +343,8 @@ public class Popover
     private void SetVerticalOffset()
     {
         var centeredTop = ElementRectangle.Top + (ElementRectangle.Height / 2.0) - (PopupHeight / 2.0);
-        const double topLimit = 10.0;
-        var bottomLimit = AppHeight - PopupHeight - 10.0;
+        const double topLimit = Constants.WindowMargin;
+        var bottomLimit = AppHeight - PopupHeight - Constants.WindowMargin;
         Top = Math.Min(Math.Max(centeredTop, topLimit), bottomLimit);
         var arrowOffset = centeredTop - Top;
         var maxOffset = PopupHeight / 2.0 - 8.0 - 15.0;
