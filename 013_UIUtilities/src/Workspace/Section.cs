@@ -352,13 +352,13 @@ namespace UIUtilities.Workspace
             foreach (TItem newItem in newItems)
             {
                 AddItem(newItem);
-                string name = (newItem.NameTranslations != null && PreferredLanguage != null && newItem.NameTranslations.TryGetValue(PreferredLanguage, out string name0)) ? name0 : newItem.Name;
+                string name = (newItem.NameTranslations != null && PreferredLanguage != null && newItem.NameTranslations.TryGetValue(PreferredLanguage, out string translatedName)) ? translatedName : newItem.Name;
                 if (criterias.Any() && !CriteriaHelper.Match(criterias, name, newItem.Tags)) VisibleItems.Remove(newItem);
             }
             foreach (TItem updatedItem in updatedItems)
             {
-                string name2 = (updatedItem.NameTranslations != null && PreferredLanguage != null && updatedItem.NameTranslations.TryGetValue(PreferredLanguage, out string name1)) ? name1 : updatedItem.Name;
-                if (criterias.Any() == false || CriteriaHelper.Match(criterias, name2, updatedItem.Tags))
+                string name = (updatedItem.NameTranslations != null && PreferredLanguage != null && updatedItem.NameTranslations.TryGetValue(PreferredLanguage, out string translatedName)) ? translatedName : updatedItem.Name;
+                if (criterias.Any() == false || CriteriaHelper.Match(criterias, name, updatedItem.Tags))
                 {
                     if (!VisibleItems.Contains(updatedItem)) VisibleItems.Add(updatedItem);
                 }
@@ -475,7 +475,7 @@ namespace UIUtilities.Workspace
             {
                 foreach (TItem item in Items)
                 {
-                    string name = (item.NameTranslations != null && PreferredLanguage != null && item.NameTranslations.TryGetValue(PreferredLanguage, out string name0)) ? name0 : item.Name;
+                    string name = (item.NameTranslations != null && PreferredLanguage != null && item.NameTranslations.TryGetValue(PreferredLanguage, out string translatedName)) ? translatedName : item.Name;
                     if (CriteriaHelper.Match(criterias, name, item.Tags)) VisibleItems.Add(item);
                 }
                 AddItemCardView.Visibility = Visibility.Collapsed;
