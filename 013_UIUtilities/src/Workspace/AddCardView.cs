@@ -42,7 +42,7 @@ namespace UIUtilities.Workspace
             var plusIcon = new FontAwesomeIconElement
             {
                 Icon = Fa.Solid.Plus,
-                FontSize = (double)(notchRadius * Constants.PlusToCircleRatio),
+                FontSize = notchRadius * Constants.PlusToCircleRatio,
                 Foreground = new SolidColorBrush(Constants.BackgroundColor),
                 HorizontalAlignment = HorizontalAlignment.Center,
                 VerticalAlignment = VerticalAlignment.Center
