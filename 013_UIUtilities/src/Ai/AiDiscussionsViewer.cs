@@ -107,7 +107,7 @@ namespace UIUtilities.Ai
 			AiResponseStatusIcon = new Border();
 			Border toggleAiResponseButtonBackground = new Border();
 			Border toggleAiResponseButtonLetterI = new Border();
-			toggleAiResponseButtonBackground.SetIcon(Fa.Solid.Comment, (float)Constants.IconSize, Colors.White);
+			toggleAiResponseButtonBackground.SetIcon(Fa.Solid.Comment, Constants.IconSize, Colors.White);
 			toggleAiResponseButtonLetterI.SetIcon(Fa.Solid.Info, Constants.AiDiscussionLetterIIconSize, Colors.Blue);
 			ToggleAiResponseButton.AddChild(toggleAiResponseButtonBackground, 0, 0, 2, 2, 1);
 			ToggleAiResponseButton.AddChild(toggleAiResponseButtonLetterI, 0, 0, 2, 2, 2);
