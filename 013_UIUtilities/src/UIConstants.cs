@@ -90,7 +90,7 @@ namespace UIUtilities
         public static double GetMainWindowVerticalBorders()
         {
             return SystemParameters.CaptionHeight
-                    + (double)(2
+                    + (2
                             *
                             (
                                   SystemParameters.ResizeFrameVerticalBorderWidth
@@ -100,7 +100,7 @@ namespace UIUtilities
 
         public static double GetMainWindowHorizontalBorders()
         {
-            return (double)(2
+            return (2
                             *
                             (
                                   SystemParameters.ResizeFrameHorizontalBorderHeight
