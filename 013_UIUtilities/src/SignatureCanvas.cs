@@ -231,9 +231,9 @@ namespace UIUtilities
             }
             double width = maximumX - minimumX;
             double height = maximumY - minimumY;
-            float x2 = (float)Math.Round(width, Peak.Tools.Serialization.SizeFJsonConverter.Decimals, Peak.Tools.Serialization.SizeFJsonConverter.MidpointRoundingMode);
-            float y2 = (float)Math.Round(height, Peak.Tools.Serialization.SizeFJsonConverter.Decimals, Peak.Tools.Serialization.SizeFJsonConverter.MidpointRoundingMode);
-            size = new SizeF(x2, y2);
+            float roundedWidth = (float)Math.Round(width, Peak.Tools.Serialization.SizeFJsonConverter.Decimals, Peak.Tools.Serialization.SizeFJsonConverter.MidpointRoundingMode);
+            float roundedHeight = (float)Math.Round(height, Peak.Tools.Serialization.SizeFJsonConverter.Decimals, Peak.Tools.Serialization.SizeFJsonConverter.MidpointRoundingMode);
+            size = new SizeF(roundedWidth, roundedHeight);
             return true;
         }
 
