@@ -249,8 +249,8 @@ namespace UIUtilities.Editors
 
                     ScannerButton.Tapped += async button =>
                     {
-                        var ptk = new PhotoTaker();
-                        ptk.ScanCode(text =>
+                        var photoTaker = new PhotoTaker();
+                        photoTaker.ScanCode(text =>
                         {
                             TextBox.Text = text;
                         });
