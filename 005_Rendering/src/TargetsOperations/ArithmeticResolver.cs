@@ -755,7 +755,7 @@ namespace Obberio.Rendering.TargetsOperations
 
                     if (!isNullOrNa)
                     {
-                        string label = ((State)linker.EditorElement).Choices.Values.Where(c => object.Equals(c.Key, linker.SerializedValue)).Select(c => c.Value).FirstOrDefault();
+                        string label = ((State)linker.EditorElement).Choices.Values.FirstOrDefault(c => c.Key == linker.SerializedValue).Value;
                         isNullOrNa = IsNullOrNaString(label);
                     }
 
