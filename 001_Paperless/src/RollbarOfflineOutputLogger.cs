@@ -454,8 +454,6 @@ public class RollbarOfflineOutputLogger : IOutputLogger
         if (string.IsNullOrWhiteSpace(accessToken))
             throw new ArgumentException("Access token cannot be null or empty.", nameof(accessToken));
 
-        Client.RequestCompleted -= RequestCompleted;
-
         RollbarConfig = new RollbarConfig(accessToken);
         Client = new RollbarImplementation(RollbarConfig);
         Client.RequestCompleted += RequestCompleted;

@@ -205,6 +205,55 @@ namespace Obberio.Tests
             }
         }
 
+        [Fact]
+        public async Task AReportInFlightWhenTheAccessTokenChangesIsStillCompleted()
+        {
+            var port = LocalServer.GetFreePort();
+            Environment.SetEnvironmentVariable("ROLLBAR_ENDPOINT", $"http://127.0.0.1:{port}/api/1/");
+            var folder = Directory.CreateTempSubdirectory("rollbar-").FullName;
+            var arrived = new TaskCompletionSource();
+            var answer = new TaskCompletionSource();
+            using var server = new HttpListener();
+            server.Prefixes.Add($"http://127.0.0.1:{port}/");
+            server.Start();
+            _ = Task.Run(async () =>
+            {
+                while (server.IsListening)
+                {
+                    var context = await server.GetContextAsync();
+                    if (context.Request.Url.AbsolutePath.EndsWith("/item/") && context.Request.HttpMethod == "POST")
+                    {
+                        arrived.TrySetResult();
+                        await answer.Task;
+                    }
+                    context.Response.StatusCode = 200;
+                    context.Response.Close();
+                }
+            });
+            var logger = new RollbarOfflineOutputLogger("test-token", folder, false);
+            try
+            {
+                logger.Write(LogEntry.Create("Sync failed", new InvalidOperationException("no sync"), LogLevel.Error, null));
+                await arrived.Task.WaitAsync(TimeSpan.FromSeconds(15));
+                logger.UpdateAccessToken("new-token");
+                answer.SetResult();
+
+                var deadline = DateTime.UtcNow.AddSeconds(10);
+                while (Directory.GetFiles(folder, "*.log").Length > 0 && DateTime.UtcNow < deadline)
+                {
+                    await Task.Delay(100);
+                }
+
+                Assert.Empty(Directory.GetFiles(folder, "*.log"));
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("ROLLBAR_ENDPOINT", null);
+                logger.Dispose();
+                Directory.Delete(folder, true);
+            }
+        }
+
         private static Exception ErrorOfKind(string kind)
         {
             return kind switch
