@@ -19,7 +19,7 @@ namespace Peak.Tools
             public const int Pbkdf2Index = 2;
         }
 
-        public const int IterationsForDevice = 5000;
+        public const int IterationsForDevice = 1300000;
         public const int IterationsForPerseus = 1000;
         public static string CreateHash(string password) => CreateHash(password, IterationsForDevice);
 

@@ -12,7 +12,7 @@ public class UtilityTests
         var hash = PasswordHash.CreateHash("s3cret");
         var parts = hash.Split(':');
 
-        Assert.Equal("5000", parts[0]);
+        Assert.Equal("1300000", parts[0]);
         Assert.Equal(20, Convert.FromBase64String(parts[2]).Length);
         Assert.True(PasswordHash.ValidatePassword("s3cret", hash));
         Assert.False(PasswordHash.ValidatePassword("s3cret!", hash));
